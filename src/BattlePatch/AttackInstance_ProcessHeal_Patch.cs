@@ -1,0 +1,29 @@
+using HarmonyLib;
+using UnityEngine;
+using Z_XiakePre_Pllugin.Common;
+
+namespace Z_XiakePre_Pllugin.BattlePatch
+{
+    /// <summary>
+    /// 治疗效果提升
+    /// </summary>
+    [HarmonyPatch(typeof(AttackInstance), "ProcessHeal")]
+    class AttackInstance_ProcessHeal_Patch
+    {
+        /// <summary>
+        /// Runs after the game's heal. Treatment percents from the ability and the healer's tile
+        /// scale the result. Example: 25 + 5 gives 1.3, so 100 becomes 130, with the cast
+        /// truncating.
+        /// </summary>
+        static void Postfix(AttackInstance __instance, UnitTB unit)
+        {
+            UnitTB p = __instance.srcUnit;
+            int distance = GridManager.Distance(p.occupiedTile, __instance.targetUnit.occupiedTile);
+            float healRate = p.GetEffectPartValuePercent(_EffectPartTypeEx.Treatment.GetValue(), __instance.unitAbility, distance);
+            healRate += p.occupiedTile.GetEffectPartValuePercent(_EffectPartTypeEx.Treatment.GetValue(), p);
+            healRate *= 0.01f;
+            healRate += 1f;
+            __instance.damageDone = (int)((float)__instance.damageDone * healRate);
+        }
+    }
+}

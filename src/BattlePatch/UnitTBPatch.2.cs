@@ -1,0 +1,545 @@
+using HarmonyLib;
+using Heluo.Wulin;
+using Heluo.Wulin.Game;
+using System.Collections;
+using UnityEngine;
+using Z_XiakePre_Pllugin.Common;
+using Z_XiakePre_Pllugin.Design;
+using Z_XiakePre_Pllugin.Util;
+using Object = UnityEngine.Object;
+
+namespace Z_XiakePre_Pllugin.BattlePatch
+{
+    /// <summary>
+    /// Replaces the original talent position check entirely; the prefix always returns false so the
+    /// game's own version never runs.
+    /// </summary>
+    [HarmonyPatch(typeof(UnitTB), nameof(UnitTB.CheckTalentPosition))]
+    class UnitTB_CheckTalentPosition_Patch
+    {
+        static bool Prefix(UnitTB __instance, UnitTB target, UnitAbility uab, Tile origTile, bool bShowLog)
+        {
+
+            // A null target adds no chained abilities and still skips the original method.
+            if (target == null)
+            {
+                return false;
+            }
+            if (target.IsEquipYagu())
+            {
+                // Runs before any direction test, so this ID is chained even when no directional
+                // talent fires.
+                uab.chainedAbilityIDList.Add(900129);
+            }
+            AttackInstance currentAttack = Singleton<BattleGlobalVariable>.Instance.CurrentAttackInstance;
+
+            // Angle between the attacker-to-target direction and the target's facing: near 0 means
+            // hit from behind, near 180 means hit from the front.
+            float angle = Quaternion.Angle(Quaternion.LookRotation(target.thisT.position - origTile.pos), target.thisT.rotation);
+
+            DamageDirection direction = DamageDirection.Front; // Default
+
+            // With logging on, the direction comes from the current attack instance; otherwise the
+            // raw angle thresholds below decide it.
+            if (bShowLog && currentAttack != null)
+            {
+                direction = AttackInstancePatch.GetDamageDirection(currentAttack);
+            }
+
+
+            // Every matching effect part appends its iValue, so one talent can chain several
+            // abilities and duplicates are kept.
+            for (int i = 0; i < __instance.characterData.TalentList.Count; i++)
+            {
+                bool flag = false;
+                int num3 = __instance.characterData.TalentList[i];
+                TalentNewDataNode talentData = TalentNewData.GetTalentData(num3);
+                if (talentData != null)
+                {
+                    for (int j = 0; j < talentData.m_cEffetPartList.Count; j++)
+                    {
+                        TalentResultPart talentResultPart = talentData.m_cEffetPartList[j];
+
+                        // 7、背后伤(BackAttack)触发器
+                        if (talentResultPart != null && talentResultPart.m_TalentEffect == (TalentEffect)110)
+                        {
+                            //攻击者在背后
+                            if (bShowLog ? direction == DamageDirection.Back : (angle < 31f))
+                            {
+                                flag = true;
+                                uab.chainedAbilityIDList.Add(talentResultPart.iValue);
+                            }
+                        }
+                        // 8、正面伤(FrontAttack)触发器
+                        if (talentResultPart != null && talentResultPart.m_TalentEffect == (TalentEffect)108)//正面
+                        {
+                            // Without logging, angles between 31 and 149 count as side, below 31
+                            // as back and above 149 as front; exactly 31 or 149 match none of
+                            // them.
+                            if (bShowLog ? direction == DamageDirection.Front : (angle > 149f))
+                            {
+                                flag = true;
+                                uab.chainedAbilityIDList.Add(talentResultPart.iValue);
+                            }
+                        }
+                        // 9、侧面伤(SideAttack)触发器
+                        if (talentResultPart != null && talentResultPart.m_TalentEffect == (TalentEffect)109)
+                        {
+                            if (bShowLog ? direction == DamageDirection.Side : (angle > 31f && angle < 149f))
+                            {
+                                flag = true;
+                                uab.chainedAbilityIDList.Add(talentResultPart.iValue);
+                            }
+                        }
+                        // 10、杀光一方(KillOneSide)触发器
+                        if (talentResultPart != null && talentResultPart.m_TalentEffect == (TalentEffect)111)
+                        {
+                            // Count includes this unit, so 1 or fewer means it is the last one
+                            // left in its faction.
+                            if (UnitControl.GetAllFriend(__instance.factionID).Count <= 1)
+                            {
+                                flag = true;
+                                uab.chainedAbilityIDList.Add(talentResultPart.iValue);
+                            }
+                        }
+                        // 11、先手(FirstAction)触发器
+                        if (talentResultPart != null && talentResultPart.m_TalentEffect == (TalentEffect)125)
+                        {
+                            if (UnitControl.IsFactionFirstAction(__instance.factionID))
+                            {
+                                flag = true;
+                                uab.chainedAbilityIDList.Add(talentResultPart.iValue);
+                            }
+                        }
+                    }
+                    // The message and overlay appear once per talent, not once per matching part.
+                    if (flag && bShowLog)
+                    {
+                        UINGUI.BattleMessage(string.Format(StringTable.GetString(260019), __instance.unitName, talentData.m_strTalentName));
+                        // Offsets each talent's label upward by its list index so several labels
+                        // do not overlap.
+                        new EffectOverlay(__instance.thisT.position + new Vector3(0f, 1.5f + ((float)i), 0f), talentData.m_strTalentName.ToString(), (_OverlayType)18);
+                    }
+                }
+            }
+            return false; // Skip the original method
+        }
+        [HarmonyPatch(typeof(UnitTB), "_ApplyDamage")]
+        class UnitTB__ApplyDamage_Patch
+        {
+            static void Postfix(UnitTB __instance, int dmg, UnitTB unitSrc)
+            {
+                Log.Info(StringUtility.Format("{0}受到伤害 {1}", __instance.unitName, dmg));
+                // A destroyed unit records no statistics and raises no damage event.
+                if (__instance.IsDestroyed())
+                {
+                    return;
+                }
+                UnitTBExtern.AddBattleActions(__instance, BattleActions.NumberOfHpReduced, dmg);
+                // Records the same damage in both the per-round and the per-turn counters.
+                UnitTBExtern.AddBattleActions(__instance, BattleActions.TurnNumberOfHpReduced, dmg);
+                BattleEventTrigger.Instance.OnUnitDamage(__instance, unitSrc, dmg);
+            }
+        }
+        [HarmonyPatch(typeof(UnitTB), "ApplyLessInternalForce")]
+        class UnitTB__ApplyLessInternalForce_Patch
+        {
+            static void Postfix(UnitTB __instance, int val, ref int __result)
+            {
+                Log.Info(StringUtility.Format("{0}内力减少 {1}", __instance.unitName, __result));
+                // Sums the actual amount removed as returned by the original method, not the
+                // amount requested.
+                Singleton<BattleGlobalVariable>.Instance.SpReduceStatistics += __result;
+            }
+        }
+        [HarmonyPatch(typeof(UnitTB), "ApplyInternalForce")]
+        class UnitTB_ApplyInternalForce_Patch
+        {
+            /// <summary>
+            /// Replaces the original: applies flat and percent SP recovery bonuses, then caps at
+            /// full SP.
+            /// </summary>
+            static bool Prefix(UnitTB __instance, int val, ref int __result)
+            {
+                var finalValue = (float)__instance.GetEffectPartValue(EnumExtension.GetValue(_EffectPartTypeEx.SpRecovery), null);
+                var finalRatio = (float)__instance.GetEffectPartValuePercent(EnumExtension.GetValue(_EffectPartTypeEx.SpRecovery), null);
+                // Example: val 100, ratio 20, flat 5 gives (int)(100 * 1.2 + 5) = 125.
+                val = (int)(val * (1f + finalRatio * 0.01f) + finalValue);
+                // Must be computed before SP changes; the amount actually gained, which is what
+                // gets shown and returned.
+                var num = Mathf.Min(__instance.GetFullSP() - __instance.SP, val);
+                __instance.SP += (int)val;
+                __instance.SP = Mathf.Min(__instance.GetFullSP(), __instance.SP);
+                UnitTBExtern.UpdateInternalForceEffectCompare(__instance);
+
+                var traverse = UnitTBExtern.GetTraverse(__instance);
+                // Hidden units and zero gains show no number.
+                if (__instance.thisObj.layer != LayerManager.GetLayerUnitAIInvisible() && num != 0)
+                {
+                    var Time = UnityEngine.Time.time;
+                    var fLastNumberTime = (float)traverse.Field("fLastNumberTime").GetValue();
+                    // If a number was shown within the last 0.5 s, this one is queued 0.5 s after
+                    // it so floating numbers do not overlap; the value passed on becomes the
+                    // delay.
+                    if (fLastNumberTime + 0.5f > Time)
+                    {
+                        fLastNumberTime += 0.5f;
+                        Time = fLastNumberTime + 0.5f - Time;
+                        traverse.Field("fLastNumberTime").SetValue((object)(fLastNumberTime));
+                    }
+                    else
+                    {
+                        fLastNumberTime = Time;
+                        traverse.Field("fLastNumberTime").SetValue((object)(fLastNumberTime));
+                        Time = 0f;
+                    }
+                    new EffectOverlay(__instance.thisT.position + new Vector3(0f, 1f, 0f), num.ToString(), (_OverlayType)3, Time);
+                }
+                __result = num;
+                return false;
+            }
+        }
+
+        [HarmonyPatch(typeof(UnitTB), "GetDamageReduc")]
+        class UnitTB_GetDamageReduc_Patch
+        {
+            /// <summary>
+            /// Replaces the original: flat reductions add first, then the combined multiplier
+            /// scales the sum; the result never drops below zero.
+            /// </summary>
+            static bool Prefix(UnitTB __instance, float fOrigDR, ref float __result)
+            {
+                float num = fOrigDR + __instance.GetTileDamageReduc() + (float)__instance.GetEffectPartValue((_EffectPartType)4, null);
+                // Example: base 10, tile 5, effect 5, percent 20, tile mod 0.1 gives 20 * 1.3 =
+                // 26.
+                num *= 1f + ((float)__instance.GetEffectPartValuePercent((_EffectPartType)4, null)) * 0.01f + __instance.GetTileDamageReducMod();
+                __result = Mathf.Max(0f, num);
+                return false;
+            }
+        }
+
+        [HarmonyPatch(typeof(UnitTB), "CheckAurasAbsoluteBuff")]
+        class UnitTB_CheckAurasAbsoluteBuff_Patch
+        {
+            static bool Prefix(UnitTB __instance, EffectPart part, ref bool __result)
+            {
+                // Only accumulate types 5 and 6 can be absolute buffs; all others return false.
+                if (part.m_effectAccumulateType != (_EffectAccumulateType)5 && part.m_effectAccumulateType != (_EffectAccumulateType)6)
+                {
+                    __result = false;
+                    return false;
+                }
+                if (part.m_effectPartType == (_EffectPartType)26)
+                {
+                    // Effect type 26 holds only while the HP percentage is strictly above iValue1.
+                    __result = (__instance.HP * 1f / (float)__instance.fullHP * 100f > (float)part.m_iValue1);
+                }
+                else
+                {
+                    __result = (part.m_iValue1 == 0 && part.m_iValue2 == 0);
+                }
+                return false;
+            }
+        }
+
+        [HarmonyPatch(typeof(UnitTB), "GetRoutineMartialAttack")]
+        class UnitTB_GetRoutineMartialAttack_Patch
+        {
+            static bool Prefix(UnitTB __instance, int iRoutine, ref int __result)
+            {
+                // A type of 0 or below gives attack 1, so later multiplications never see zero.
+                var mType = __instance.GetRoutineMartialType(iRoutine);
+                if (mType <= 0)
+                {
+                    __result = 1;
+                    return false;
+                }
+                // Type 9 reads the same property slot as type 5.
+                if (mType == 9)
+                {
+                    mType = 5;
+                }
+                // Attack properties sit 20 slots after the martial type, defence properties 40
+                // slots after.
+                mType += 20;
+                __result = __instance.characterData._TotalProperty._MartialArts.Get((CharacterData.PropertyType)mType);
+                return false;
+            }
+        }
+
+        [HarmonyPatch(typeof(UnitTB), "GetRoutineMartialDef")]
+        class UnitTB_GetRoutineMartialDef_Patch
+        {
+            /// <summary>
+            /// Same mapping as the attack patch, but a missing type gives defence 0.
+            /// </summary>
+            static bool Prefix(UnitTB __instance, int iRoutine, ref int __result)
+            {
+                var mType = __instance.GetRoutineMartialType(iRoutine);
+                if (mType <= 0)
+                {
+                    __result = 0;
+                    return false;
+                }
+                if (mType == 9)
+                {
+                    mType = 5;
+                }
+                mType += 40;
+                __result = __instance.characterData._TotalProperty._MartialDef.Get((CharacterData.PropertyType)mType);
+                return false;
+            }
+        }
+
+        [HarmonyPatch(typeof(UnitTB), "ApplyDamageAndBattleMessage")]
+        class UnitTB_ApplyDamageAndBattleMessage_Patch
+        {
+            /// <summary>
+            /// Replaces the original damage routine; each branch returns false so only one outcome
+            /// applies per attack.
+            /// </summary>
+            static bool Prefix(UnitTB __instance, AttackInstance attInstance)
+            {
+                var traverse = UnitTBExtern.GetTraverse(__instance);
+                __instance.ShowBattleMessageDamage(attInstance);
+                int num = 0;
+                float num2 = 0f;
+                int num4 = 0;
+                var thisT = __instance.thisT;
+                // 扣血流程
+                if (attInstance.moveFlower)
+                {
+                    new EffectOverlay(thisT.position + new Vector3(0f, 0.5f, 0f), string.Empty, (_OverlayType)17);
+                    return false;
+                }
+                // Absorbed damage becomes an SP gain of the same amount and HP is untouched.
+                if (attInstance.damageAbsorbToSP)
+                {
+                    new EffectOverlay(thisT.position + new Vector3(0f, 0.5f, 0f), string.Empty, (_OverlayType)13);
+                    __instance.ApplyInternalForce(attInstance.damageDone);
+                    return false;
+                }
+                int num5;
+                float num6, num3;
+
+                // A dodge costs SP equal to fDodgeSpRate times full SP.
+                if (attInstance.missed)
+                {
+                    __instance.EffectPartAfterSuccess((_EffectPartType)6, null, attInstance.srcUnit);
+                    if (__instance.thisObj.layer != LayerManager.GetLayerUnitAIInvisible())
+                    {
+                        new EffectOverlay(thisT.position + new Vector3(0f, 0.5f, 0f), string.Empty, (_OverlayType)5);
+                    }
+                    var fDodgeSpRate = (float)traverse.Field("fDodgeSpRate").GetValue();
+                    var value = fDodgeSpRate * __instance.GetFullSP();
+                    __instance.ApplyLessInternalForce(Mathf.RoundToInt(value));
+                    return false;
+                }
+                // Critical number and crit talents are skipped for hidden units and for effect
+                // types 1 and 3.
+                if (__instance.thisObj.layer != LayerManager.GetLayerUnitAIInvisible() && attInstance.critical && attInstance.unitAbility.effectType != (_EffectType)1 && attInstance.unitAbility.effectType != (_EffectType)3)
+                {
+                    new EffectOverlay(thisT.position + new Vector3(0f, 1.5f, 0f), attInstance.damageDone.ToString(), (_OverlayType)4);
+                    traverse.Method("CheckTalentBeCritical").GetValue();
+                }
+                // Heals restore SP first, then HP, each granting experience to the source; the
+                // return skips damage.
+                if (attInstance.heal)
+                {
+                    if (attInstance.damageSPDone > 0)
+                    {
+                        num = __instance.ApplyInternalForce(attInstance.damageSPDone);
+                        var fHealSpExpRate = (float)traverse.Field("fHealSpExpRate").GetValue();
+                        num2 = fHealSpExpRate * (float)num;
+                        UnitTBExtern.TriggerOnDamageEvent(attInstance.srcUnit, num2);
+                    }
+                    if (attInstance.damageDone > 0)
+                    {
+                        num = __instance.ApplyHeal(attInstance.damageDone);
+                        var fHealHpExpRate = (float)traverse.Field("fHealHpExpRate").GetValue();
+                        num2 = fHealHpExpRate * (float)num;
+                        UnitTBExtern.TriggerOnDamageEvent(attInstance.srcUnit, num2);
+                    }
+                    if (attInstance.cleanDebuffCount > 0)
+                    {
+                        traverse.Method("RemoveDebuff", new object[] { attInstance }).GetValue();
+                    }
+                    return false;
+                }
+                num5 = attInstance.damageDone;
+
+                // Life steal percent: unit value plus tile value, then scaled to a fraction.
+                num6 = (float)__instance.GetEffectPartValuePercent((_EffectPartType)15, null);
+                if (__instance.occupiedTile != null)
+                {
+                    num6 += (float)__instance.occupiedTile.GetEffectPartValuePercent((_EffectPartType)15, __instance);
+                }
+                num6 *= 0.01f;
+                // Shield fraction, clamped to 0..1 so damage can never turn negative or exceed the
+                // attack.
+                num3 = (float)__instance.GetEffectPartValuePercent((_EffectPartType)16, null);
+                if (__instance.occupiedTile != null)
+                {
+                    num3 += (float)__instance.occupiedTile.GetEffectPartValuePercent((_EffectPartType)16, __instance);
+                }
+                num3 *= 0.01f;
+
+                num3 = Mathf.Clamp(num3, 0, 1f);
+                if (num6 > 0f)
+                {
+                    // Calls ApplyDamage on the attacker; the amount is damageDone times the
+                    // life-steal fraction.
+                    num6 = ((float)attInstance.damageDone) * num6;
+                    int hp = Mathf.RoundToInt(num6);
+                    attInstance.srcUnit.ApplyDamage(hp, null);
+                }
+
+                if (num3 > 0f)
+                {
+                    // Example: damage 100, fraction 0.3 gives shield 30 and HP damage 70; with
+                    // only 20 SP the shield takes 20 and HP takes 80.
+                    num4 = Mathf.RoundToInt(num3 * (float)attInstance.damageDone);
+                    if (__instance.SP >= num4)
+                    {
+                        num5 = Mathf.RoundToInt((1f - num3) * (float)attInstance.damageDone);
+
+                    }
+                    else
+                    {
+                        num4 = __instance.SP;
+                        num5 = attInstance.damageDone - __instance.SP;
+                    }
+                    AttackInstancePatch.SetInternalForceShieldDamage(attInstance, num4);
+
+                }
+                // HP damage is applied before the SP cost so experience and events follow the HP
+                // amount first.
+                num = __instance.ApplyDamage(num5, attInstance.srcUnit);
+
+                num2 = (float)traverse.Field("fTankHpExpRate").GetValue() * (float)num;
+                UnitTBExtern.TriggerOnDamageEvent(__instance, num2);
+                num2 = (float)traverse.Field("fDamageExpRate").GetValue() * (float)num;
+                UnitTBExtern.TriggerOnDamageEvent(attInstance.srcUnit, num2);
+                if (num4 > 0)
+                {
+                    num = __instance.ApplyLessInternalForce(num4);
+                    num2 = (float)traverse.Field("fTankHpExpRate").GetValue() * (float)num;
+                    UnitTBExtern.TriggerOnDamageEvent(__instance, num2);
+                    BattleEventTrigger.Instance.OnInternalForceShield(__instance, attInstance.srcUnit, attInstance);
+                }
+                // Records the last returned amount, which is the SP drain when a shield fired,
+                // otherwise the HP damage.
+                UnitTBExtern.AddBattleActions(__instance, BattleActions.RecordNumberOfHpReduced, num);
+                return false;
+            }
+
+        }
+    }
+    public class UnitTBPatchHelper
+    {
+        /// <summary>
+        /// Buff 1002 on the target forces front; buff 1003 on the attacker forces back; otherwise
+        /// the same angle bands as the talent check.
+        /// </summary>
+        public static DamageDirection ProcessTargetDirection(UnitTB target, Tile origTile, bool showEffectOverlay = false)
+        {
+
+            if (target.GetUnitTileAbsoluteBuff((_EffectPartType)1002, null))
+            {
+                if (showEffectOverlay)
+                {
+                    new EffectOverlay(target.thisT.position + new Vector3(0f, 1.5f, 0f), "无懈可击", (_OverlayType)18);
+                }
+                return DamageDirection.Front;//相当于强制将伤害方向设为正面
+            }
+
+            if (origTile.unit && origTile.unit.GetUnitTileAbsoluteBuff((_EffectPartType)1003, null))
+            {
+                // The 1003 overlay shows only once per attacker until its flag is cleared
+                // elsewhere.
+                if (showEffectOverlay && !UnitTBPatch.GetIsClearMindEffect(origTile.unit))
+                {
+                    UnitTBPatch.SetIsClearMindEffect(origTile.unit, true);
+                    new EffectOverlay(origTile.unit.thisT.position + new Vector3(0f, 1.5f, 0f), "避实就虚", (_OverlayType)18);
+                }
+                return DamageDirection.Back;//相当于强制将伤害方向设为背面
+            }
+            float angle = Quaternion.Angle(Quaternion.LookRotation(target.thisT.position - origTile.pos), target.thisT.rotation);
+            DamageDirection targetDirection = DamageDirection.Front;
+            if (angle < 31f)
+            {
+                targetDirection = DamageDirection.Back;
+            }
+            else if (angle < 149f && angle > 31f)
+            {
+                targetDirection = DamageDirection.Side;
+            }
+            return targetDirection;
+        }
+
+        public static IEnumerator CounterAttackRoutine(UnitTB __instance, UnitTB srcUnit, UnitAbility uab, bool bCounterAbility)
+        {
+            // Buff 29 lets a counterattack happen without using up a remaining counter.
+            if (!__instance.GetUnitTileAbsoluteBuff((_EffectPartType)29, uab))
+            {
+                __instance.counterAttackRemain--;
+            }
+            yield return new WaitForSeconds(0.1f);
+            // If the attacker died during the delay, the counter is ended without striking.
+            if (srcUnit.IsDestroyed())
+            {
+                srcUnit.CounterAttackComplete();
+                yield break;
+            }
+            // Counter talents change a clone, so the attacker's own ability is left as it was.
+            UnitAbility uab2 = uab.Clone();
+            var traverse = UnitTBExtern.GetTraverse(__instance);
+            traverse.Method("CheckTalentCountAttack", new object[] { uab2 }).GetValue();
+            __instance.CounterAttack(srcUnit, uab2, bCounterAbility, true);
+        }
+        public static int GetStackStateEffectPartValue(ConditionNode conditionNode, _EffectPartType typePart)
+        {
+            int result = 0;
+            for (int i = 0; i < conditionNode.m_effectPartList.Count; i++)
+            {
+                EffectPart effectPart = conditionNode.m_effectPartList[i];
+                // Only the first matching effect part is summed; the break stops at it.
+                if (typePart == effectPart.m_effectPartType)
+                {
+                    result += effectPart.m_iValueSum;
+                    break;
+                }
+            }
+            return result;
+        }
+        /// <summary>
+        /// Green for buff types, red for debuff types; stack types show both counters for buffs but
+        /// only the attack counter for debuffs.
+        /// </summary>
+        public static string GetConditionShowStr(ConditionNode conditionNode, bool isAppendDesc = true)
+        {
+            string text = string.Empty;
+            if (conditionNode.m_iCondType == (_ConditionType)0 || conditionNode.m_iCondType == (_ConditionType)2)
+            {
+                text = ((conditionNode.m_iRemoveByAttack > 0) ? $"[40FF40]{conditionNode.m_strName}({conditionNode.m_iRemoveByAttack})[-]" : ((conditionNode.m_iRemoveOnHit <= 0) ? ("[40FF40]" + conditionNode.m_strName + "[-]") : $"[40FF40]{conditionNode.m_strName}({conditionNode.m_iRemoveOnHit})[-]"));
+            }
+            else if (conditionNode.m_iCondType == (_ConditionType)4 || conditionNode.m_iCondType == (_ConditionType)_ConditionTypeEx.StackStateBuff)
+            {
+                text = $"[40FF40]{conditionNode.m_strName}({conditionNode.m_iRemoveByAttack}/{conditionNode.m_iRemoveOnHit})[-]";
+            }
+            else if (conditionNode.m_iCondType == (_ConditionType)1 || conditionNode.m_iCondType == (_ConditionType)3)
+            {
+                text = ((conditionNode.m_iRemoveByAttack > 0) ? $"[FF3030]{conditionNode.m_strName}({conditionNode.m_iRemoveByAttack})[-]" : ((conditionNode.m_iRemoveOnHit <= 0) ? ("[FF3030]" + conditionNode.m_strName + "[-]") : $"[FF3030]{conditionNode.m_strName}({conditionNode.m_iRemoveOnHit})[-]"));
+            }
+            else if (conditionNode.m_iCondType == (_ConditionType)5 || conditionNode.m_iCondType == (_ConditionType)_ConditionTypeEx.StackStateDeBuff)
+            {
+                text = $"[FF3030]{conditionNode.m_strName}({conditionNode.m_iRemoveByAttack})[-]";
+            }
+            if (isAppendDesc)
+            {
+                text = text + "\n[FFFFFF]" + conditionNode.m_strDesp + "[-]";
+            }
+            return text;
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using HarmonyLib;
+using System.Runtime.CompilerServices;
+using Heluo.Data;
+using Heluo.Data.Resource;
+using Heluo.Interface;
+using Heluo.Utility;
+using Heluo.Wulin;
+using Heluo.Wulin.BournMural;
+using Heluo.Wulin.Character;
+using Heluo.Wulin.Equip;
+using Heluo.Wulin.Game;
+using Heluo.Wulin.Geomantic;
+using Heluo.Wulin.Json;
+using Heluo.Wulin.PotionAlchemy;
+using Heluo.Wulin.SerializationSystem;
+using Heluo.Wulin.TimeSystem;
+using HighlightingSystem;
+using HS_ModuleSystem;
+using JsonFx.Json;
+using Newtonsoft.Json;
+using UnityEngine;
+using Z_XiakePre_Pllugin.Util;
+using Z_XiakePre_Pllugin.AI;
+using Z_XiakePre_Pllugin.Common;
+using FuncMetaFileDesc;
+namespace Z_XiakePre_Pllugin.BattlePatch
+{
+	/// <summary>
+	/// Every caller of GetCountAttackAbility goes through the mod's counter-ability rule, so
+	/// assist, counter and MoveFlower all pick the same skill.
+	/// </summary>
+	[HarmonyPatch(typeof(UnitTB), "GetCountAttackAbility")]
+	internal class UnitTB_GetCountAttackAbility_Patch
+	{
+		private static bool Prefix(UnitTB __instance, ref UnitAbility __result)
+		{
+			__result = UnitTBExtern.GetCounterAbility(__instance);
+			return false;
+		}
+	}
+}
