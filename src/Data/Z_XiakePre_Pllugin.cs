@@ -1,10 +1,6 @@
 using BepInEx;
 using FileHelpers;
 using HarmonyLib;
-using Heluo.Data.Converter;
-using Heluo.FlowChart;
-using Heluo.Logic;
-using JsonFx.Json;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -18,7 +14,6 @@ using Z_XiakePre_Pllugin.Common;
 using Z_XiakePre_Pllugin.Config;
 using Z_XiakePre_Pllugin.Data;
 using Z_XiakePre_Pllugin.Util;
-using static Heluo.Wulin.CutScene_DefaultConfig.EnumData;
 
 namespace Z_XiakePre_Pllugin.Data
 {
@@ -337,7 +332,7 @@ namespace Z_XiakePre_Pllugin.Config
             bool result = false;
             // characterData is used without a null check in the two inner art branches.
             CharacterData characterData = NPC.m_instance.GetCharacterData(npcID);
-            if (Type == ConditionType.Neigong_Using)
+            if (Type == ConditionType.Neigong_Running)
             {
                 // Value2 is parsed as an int here, so a row with a non-numeric Value2 throws
                 // instead of failing the check.
@@ -886,4 +881,46 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
 
 
+}
+
+namespace Z_XiakePre_Pllugin
+{
+    /// <summary>
+    /// The class BepInEx creates: joins the log, reads the tables and applies every patch.
+    /// </summary>
+    [BepInPlugin(PluginInfo.PLUGIN_GUID, PluginInfo.PLUGIN_NAME, PluginInfo.PLUGIN_VERSION)]
+    public class Plugin : BaseUnityPlugin
+    {
+        private void Awake()
+        {
+            Log.Logger = new BepInExLogger(Logger);
+            Log.Info("Tables loaded: " + Z_XiaPre_Plugin.DataManager.Load());
+            var harmony = new Harmony(PluginInfo.PLUGIN_GUID);
+            harmony.PatchAll();
+            Log.Info("Patched methods: " + harmony.GetPatchedMethods().Count());
+        }
+    }
+
+    /// <summary>
+    /// Hands the plug-in's log lines to the loader's log source.
+    /// </summary>
+    internal class BepInExLogger : ILogger
+    {
+        private readonly BepInEx.Logging.ManualLogSource m_Source;
+
+        public BepInExLogger(BepInEx.Logging.ManualLogSource source)
+        {
+            m_Source = source;
+        }
+
+        public void Log(string message) => m_Source.LogInfo(message);
+        public void Warning(string message) => m_Source.LogWarning(message);
+        public void Error(string message) => m_Source.LogError(message);
+        public void Exception(Exception exception) => m_Source.LogError(exception);
+
+        public void Assert(bool condition, string retStr)
+        {
+            if (!condition) m_Source.LogError(retStr);
+        }
+    }
 }

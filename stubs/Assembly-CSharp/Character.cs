@@ -1,0 +1,173 @@
+// Stand-in for the game (Assembly-CSharp.dll): characters, their arts and the character tables.
+// Plain data holders; the rules the plug-in replaces live in the plug-in.
+using System.Collections.Generic;
+using System.Linq;
+using Heluo.Wulin;
+
+public class MartialProperty
+{
+    private readonly Dictionary<CharacterData.PropertyType, int> m_Values = new Dictionary<CharacterData.PropertyType, int>();
+
+    public int Get(CharacterData.PropertyType type) => m_Values.TryGetValue(type, out int value) ? value : 0;
+
+    public bool Set(CharacterData.PropertyType type, int value)
+    {
+        m_Values[type] = value;
+        return true;
+    }
+
+    public MartialProperty Clone()
+    {
+        var clone = new MartialProperty();
+        foreach (var pair in m_Values) clone.m_Values[pair.Key] = pair.Value;
+        return clone;
+    }
+}
+
+public partial class EquipProperty : MartialProperty
+{
+    public MartialProperty _MartialArts = new MartialProperty();
+    public MartialProperty _MartialDef = new MartialProperty();
+
+    public void Reset()
+    {
+        _MartialArts = new MartialProperty();
+        _MartialDef = new MartialProperty();
+    }
+}
+
+public partial class NeigongNewDataNode
+{
+    public int m_iNeigongID;
+    public string m_strNeigongName;
+}
+
+public partial class NpcNeigong
+{
+    public int iSkillID;
+    public int iLevel = 1;
+    public bool bUse;
+    public NeigongNewDataNode m_Neigong;
+
+    /// <summary>Looks the art up in the game's inner-art table; false when it has no row.</summary>
+    public bool SetNeigongData(int npcId)
+    {
+        m_Neigong = Game.NeigongData.GetNeigongData(iSkillID);
+        return m_Neigong != null;
+    }
+
+    public void SetLv(int lv) => iLevel = lv;
+}
+
+public partial class NpcRoutine
+{
+    public int iSkillID;
+    public int iLevel = 1;
+    public bool bUse;
+    public RoutineNewDataNode m_Routine;
+
+    /// <summary>Looks the routine up in the game's routine table; false when it has no row.</summary>
+    public bool SetRoutine()
+    {
+        m_Routine = Game.RoutineNewData.GetRoutineNewData(iSkillID);
+        return m_Routine != null;
+    }
+
+    public void SetLv(int lv) => iLevel = lv;
+}
+
+public partial class CharacterDataBase
+{
+    public int iNpcID;
+    public int iMaxHp;
+    public int iMaxSp;
+    public int iMoveStep;
+    public int iCri;
+    public int iCounter;
+    public int iDodge;
+    public int iCombo;
+    public int iDefendCri;
+    public int iDefendCounter;
+    public int iDefendDodge;
+    public int iEquipWeaponID;
+    public int iEquipArrorID;
+    public int iEquipNecklaceID;
+    public MartialProperty _MartialDef = new MartialProperty();
+    public MartialProperty _MartialArts = new MartialProperty();
+    public List<int> TalentList = new List<int>();
+    public List<NpcRoutine> RoutineList = new List<NpcRoutine>();
+    public List<NpcNeigong> NeigongList = new List<NpcNeigong>();
+
+    /// <summary>A copy whose lists and properties can change without touching this one.</summary>
+    public CharacterData Clone()
+    {
+        var clone = new CharacterData();
+        foreach (var field in typeof(CharacterDataBase).GetFields())
+        {
+            field.SetValue(clone, field.GetValue(this));
+        }
+        clone._MartialDef = _MartialDef.Clone();
+        clone._MartialArts = _MartialArts.Clone();
+        clone.TalentList = new List<int>(TalentList);
+        clone.RoutineList = RoutineList.Select(r => new NpcRoutine { iSkillID = r.iSkillID, iLevel = r.iLevel, bUse = r.bUse }).ToList();
+        clone.NeigongList = NeigongList.Select(n => new NpcNeigong { iSkillID = n.iSkillID, iLevel = n.iLevel, bUse = n.bUse }).ToList();
+        return clone;
+    }
+}
+
+public partial class CharacterData : CharacterDataBase
+{
+    public enum PropertyType
+    {
+        None,
+        STR = 1,
+        INT = 3,
+        ATTACK = 10,
+        AmsArmor = 12,
+        WeaponDmg = 14,
+    }
+
+    public int NowPractice;
+    public bool binit;
+
+    public void SetEquip(ItemDataNode.ItemType type, int itemId, object arg3, object arg4)
+    {
+        switch (type)
+        {
+            case ItemDataNode.ItemType.Weapon: iEquipWeaponID = itemId; break;
+            case ItemDataNode.ItemType.Cloth: iEquipArrorID = itemId; break;
+            case ItemDataNode.ItemType.Necklace: iEquipNecklaceID = itemId; break;
+        }
+    }
+
+    public void setTotalProperty()
+    {
+    }
+
+    public NpcNeigong GetNowUseNeigong() => NeigongList.FirstOrDefault(n => n.bUse);
+
+    public NpcNeigong GetNeigongData(int neigongId) => NeigongList.FirstOrDefault(n => n.iSkillID == neigongId);
+}
+
+public partial class NPC
+{
+    public static NPC m_instance = new NPC();
+
+    public List<CharacterData> NpcList = new List<CharacterData>();
+
+    public CharacterData GetCharacterData(int npcId) => NpcList.Find(x => x.iNpcID == npcId);
+
+    public int GetNeigongLv(int npcId, int neigongId) => GetCharacterData(npcId)?.GetNeigongData(neigongId)?.iLevel ?? 0;
+}
+
+public partial class CharacterDataManager
+{
+    public static CharacterDataManager Singleton = new CharacterDataManager();
+
+    private List<CharacterDataBase> NPCList = new List<CharacterDataBase>();
+
+    /// <summary>The game reads its character table here; the host fills NPCList beforehand.</summary>
+    public void LoadFile(string filePath)
+    {
+    }
+}

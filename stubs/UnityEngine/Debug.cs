@@ -1,0 +1,33 @@
+// Stand-in for the Unity engine (UnityEngine.dll): Debug, writing one line per message to the console.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static void Log(object message)
+        {
+            Write("", message);
+        }
+
+        public static void LogWarning(object message)
+        {
+            Write("[Warning] ", message);
+        }
+
+        public static void LogError(object message)
+        {
+            Write("[Error] ", message);
+        }
+
+        public static void LogException(Exception exception)
+        {
+            Write("[Exception] ", exception);
+        }
+
+        private static void Write(string prefix, object message)
+        {
+            Console.Out.WriteLine(prefix + (message == null ? "Null" : message.ToString()));
+        }
+    }
+}
