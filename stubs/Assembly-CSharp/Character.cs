@@ -117,16 +117,6 @@ public partial class CharacterDataBase
 
 public partial class CharacterData : CharacterDataBase
 {
-    public enum PropertyType
-    {
-        None,
-        STR = 1,
-        INT = 3,
-        ATTACK = 10,
-        AmsArmor = 12,
-        WeaponDmg = 14,
-    }
-
     public int NowPractice;
     public bool binit;
 

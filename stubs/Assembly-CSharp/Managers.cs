@@ -12,19 +12,6 @@ public static partial class GameGlobal
 
 namespace Heluo.Wulin
 {
-    public enum WeaponType
-    {
-        None,
-        Sword,
-        Blade,
-        Arrow,
-        Fist,
-        Pike,
-        Rod,
-        Whip,
-        Short,
-    }
-
     public partial class ItemDataNode
     {
         public enum ItemType
@@ -185,13 +172,4 @@ namespace Heluo.Wulin
         {
         }
     }
-}
-
-public partial class BattleControl
-{
-    public static BattleControl instance = new BattleControl();
-
-    public int m_iDLCLevelID;
-
-    public int GetDLCLevelID() => m_iDLCLevelID;
 }
