@@ -3,6 +3,7 @@ using Heluo.Wulin;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Pool;
+using Z_XiaPre_Plugin;
 using Z_XiakePre_Pllugin.Config;
 using Z_XiakePre_Pllugin.Util;
 

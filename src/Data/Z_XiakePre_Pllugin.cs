@@ -521,6 +521,14 @@ namespace Z_XiakePre_Pllugin.Config
         }
     }
 
+    internal class TypeWeightData : Item
+    {
+        [FieldOrder(5)]
+        public int Weight;
+        [FieldOrder(10)]
+        public int LimitTimes;
+    }
+
     internal class GlobalData : Item
     {
         [FieldOrder(5)]

@@ -124,7 +124,7 @@ namespace Z_XiakePre_Pllugin.Roguelike
 
         public bool IsNewNode(int id)
         {
-            return !m_Nodes.ContainsKey(id);
+            return !m_Nodes.Values.Any(x => x.Id == id);
         }
 
         public List<NodeData> GetAllNodes()

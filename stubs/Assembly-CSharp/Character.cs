@@ -40,6 +40,13 @@ public partial class NeigongNewDataNode
 {
     public int m_iNeigongID;
     public string m_strNeigongName;
+    public string m_strNeigongTip;
+    public List<LevelUp> m_LevelUP = new List<LevelUp>();
+    public List<LevelUp> m_MaxLevelUP = new List<LevelUp>();
+
+    public void CheckConditionEffectOpen()
+    {
+    }
 }
 
 public partial class NpcNeigong
@@ -57,6 +64,10 @@ public partial class NpcNeigong
     }
 
     public void SetLv(int lv) => iLevel = lv;
+
+    public void SetExp(int exp) => iExp = exp;
+
+    public int iExp;
 }
 
 public partial class NpcRoutine
@@ -74,6 +85,10 @@ public partial class NpcRoutine
     }
 
     public void SetLv(int lv) => iLevel = lv;
+
+    public void SetExp(int exp) => iExp = exp;
+
+    public int iExp;
 }
 
 public partial class CharacterDataBase
@@ -92,6 +107,16 @@ public partial class CharacterDataBase
     public int iEquipWeaponID;
     public int iEquipArrorID;
     public int iEquipNecklaceID;
+    public int iAttack;
+    public int iPrice;
+    public int iJoin;
+    public int iHonor;
+    public int iSmuggleSuccess;
+    public int iSmuggleSurvive;
+    public int iChangeNPCID;
+    public bool bCaptive;
+    public List<string> sVoicList = new List<string>();
+    public List<WeaponType> WeaponTypeList = new List<WeaponType>();
     public MartialProperty _MartialDef = new MartialProperty();
     public MartialProperty _MartialArts = new MartialProperty();
     public List<int> TalentList = new List<int>();
@@ -119,8 +144,76 @@ public partial class CharacterData : CharacterDataBase
 {
     public int NowPractice;
     public bool binit;
+    public int iResistPoint;
+    public int iSkillPoint;
+    public int iNowPracticeExp;
+    public int iNowPracticeNextExp;
+    public eNPCType NpcType;
+    public NpcDataNode _NpcDataNode;
+    public EquipProperty _EquipWeapon;
+    public EquipProperty _EquipArror;
+    public EquipProperty _EquipNecklace;
+    public List<int> passiveNodeList = new List<int>();
 
-    public void SetEquip(ItemDataNode.ItemType type, int itemId, object arg3, object arg4)
+    /// <summary>The plug-in replaces the passive-node rules of the expansion mode.</summary>
+    public void DLC_AddPassiveNode(int passiveNodeID)
+    {
+    }
+
+    public int DLC_NowLevelExp() => 0;
+
+    public int DLC_NowLevelUpExp() => 0;
+
+    private void DLC_Property(int type, int value) => _MartialArts.Set((PropertyType)type, _MartialArts.Get((PropertyType)type) + value);
+
+    private void DLC_AddRoutine(int routineId, int level)
+    {
+        if (!RoutineList.Exists(r => r.iSkillID == routineId))
+        {
+            var routine = new NpcRoutine { iSkillID = routineId, iLevel = level };
+            routine.SetRoutine();
+            RoutineList.Add(routine);
+        }
+    }
+
+    private void DLC_AddTalent(int talentId)
+    {
+        if (!TalentList.Contains(talentId)) TalentList.Add(talentId);
+    }
+
+    public void DLC_ResetNeigongConditionPassive()
+    {
+    }
+
+    public EquipProperty SetNeigongProperty() => new EquipProperty();
+
+    public EquipProperty SetRoutineProperty() => new EquipProperty();
+
+    /// <summary>The item's own property values.</summary>
+    public EquipProperty SetEquipProperty(int _EquipItemID)
+    {
+        var result = new EquipProperty();
+        var node = Game.ItemData.GetItemDataNode(_EquipItemID);
+        if (node != null)
+        {
+            result.Set(PropertyType.AmsArmor, node.m_Property.Get(PropertyType.AmsArmor));
+        }
+        return result;
+    }
+
+    public int GetNowPracticeCurExp() => iNowPracticeExp;
+
+    public int GetNowPracticeNextExp() => iNowPracticeNextExp;
+
+    public void SetNowPracticeExp(int exp) => iNowPracticeExp = exp;
+
+    public bool CheckWeaponType(WeaponType type) => WeaponTypeList.Contains(type);
+
+    public float GetNpcTalentPercentValue(TalentEffect effect) => 0f;
+
+    public int GetTalentValue(TalentEffect effect) => 0;
+
+    public void SetEquip(ItemDataNode.ItemType type, int itemId, object arg3 = null, object arg4 = null)
     {
         switch (type)
         {
@@ -148,6 +241,38 @@ public partial class NPC
     public CharacterData GetCharacterData(int npcId) => NpcList.Find(x => x.iNpcID == npcId);
 
     public int GetNeigongLv(int npcId, int neigongId) => GetCharacterData(npcId)?.GetNeigongData(neigongId)?.iLevel ?? 0;
+
+    /// <summary>The plug-in sets up the expansion mode's list; LoadList holds the characters of a save.</summary>
+    public void setNpcList(List<CharacterData> LoadList = null)
+    {
+    }
+
+    public void SetAffterNPCData()
+    {
+    }
+
+    public void AddNeigong(int npcId, int neigongId, int level)
+    {
+        var character = GetCharacterData(npcId);
+        if (character != null && character.GetNeigongData(neigongId) == null)
+        {
+            var neigong = new NpcNeigong { iSkillID = neigongId, iLevel = level };
+            neigong.SetNeigongData(npcId);
+            character.NeigongList.Add(neigong);
+        }
+    }
+}
+
+public enum eNPCType
+{
+    Normal,
+    ALLY,
+}
+
+public partial class NpcDataNode
+{
+    public int iNpcID;
+    public string strNpcName;
 }
 
 public partial class CharacterDataManager
@@ -160,4 +285,10 @@ public partial class CharacterDataManager
     public void LoadFile(string filePath)
     {
     }
+}
+
+public enum TalentEffect
+{
+    None,
+    AmsWeapon = 60,
 }

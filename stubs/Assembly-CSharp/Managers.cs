@@ -7,6 +7,7 @@ public static partial class GameGlobal
 {
     public static bool m_bDLCMode;
     public static bool m_bBattle;
+    public static bool m_bAffterMode;
     public static string m_strVersion = "1.0";
 }
 
@@ -18,8 +19,75 @@ namespace Heluo.Wulin
         {
             Weapon = 1,
             Cloth = 2,
+            armor = 2,
             Necklace = 3,
+            necklace = 3,
         }
+
+        public int m_iItemID;
+        public int m_iItemType;
+        public WeaponType m_AmsType;
+        public EquipProperty m_Property = new EquipProperty();
+    }
+
+    public enum PassiveNodeType
+    {
+        None,
+        BasicValue,
+        Routine,
+        Talent,
+        ResistPoint,
+        SkillPoint,
+        Neigong = 8,
+    }
+
+    public partial class PassiveNode
+    {
+        public PassiveNodeType pNodeType;
+        public int iValue1;
+        public int iValue2;
+    }
+
+    public partial class LevelUpPassiveNode
+    {
+        public int iID;
+        public string strName;
+        public string strDesc;
+        public List<PassiveNode> m_PassiveNodeList = new List<PassiveNode>();
+    }
+
+    public partial class MissionLevelNode
+    {
+        public int iID;
+        public int iExp;
+    }
+
+    /// <summary>One id-keyed game table; the host fills it.</summary>
+    public class GameTable<T>
+    {
+        public Dictionary<int, T> m_Rows = new Dictionary<int, T>();
+
+        protected T Find(int id) => m_Rows.TryGetValue(id, out T row) ? row : default(T);
+    }
+
+    public partial class LevelUpPassiveManager : GameTable<LevelUpPassiveNode>
+    {
+        public LevelUpPassiveNode GetLevelUpPassiveNode(int id) => Find(id);
+    }
+
+    public partial class MissionLevelManager : GameTable<MissionLevelNode>
+    {
+        public MissionLevelNode GetMissionLevelNode(int id) => Find(id);
+    }
+
+    public partial class ItemDataManager : GameTable<ItemDataNode>
+    {
+        public ItemDataNode GetItemDataNode(int id) => Find(id);
+    }
+
+    public partial class NpcDataManager : GameTable<NpcDataNode>
+    {
+        public NpcDataNode GetNpcData(int id) => Find(id);
     }
 
     public partial class LevelUp
@@ -118,11 +186,9 @@ namespace Heluo.Wulin
         public TalentNewDataNode GetTalentData(int id) => m_TalentList.Find(x => x.m_iTalentID == id);
     }
 
-    public partial class NeigongNewManager
+    public partial class NeigongNewManager : GameTable<NeigongNewDataNode>
     {
-        public Dictionary<int, NeigongNewDataNode> m_NeigongDataNodeDic = new Dictionary<int, NeigongNewDataNode>();
-
-        public NeigongNewDataNode GetNeigongData(int id) => m_NeigongDataNodeDic.TryGetValue(id, out var node) ? node : null;
+        public NeigongNewDataNode GetNeigongData(int id) => Find(id);
     }
 
     public partial class StringTableManager
@@ -139,6 +205,24 @@ namespace Heluo.Wulin
         public static RoutineNewManager RoutineNewData = new RoutineNewManager();
         public static TalentNewManager TalentNewData = new TalentNewManager();
         public static NeigongNewManager NeigongData = new NeigongNewManager();
+        public static LevelUpPassiveManager LevelUpPassiveData = new LevelUpPassiveManager();
+        public static MissionLevelManager MissionLeveData = new MissionLevelManager();
+        public static ItemDataManager ItemData = new ItemDataManager();
+        public static NpcDataManager NpcData = new NpcDataManager();
+    }
+
+    /// <summary>The game's saving and loading of a save: here the party's member ids, one a line.</summary>
+    public static partial class SaveManager
+    {
+        public static void SaveGame(string path)
+        {
+            File.WriteAllLines(path, TeamStatus.m_Instance.m_TeamMemberList.ConvertAll(id => id.ToString()));
+        }
+
+        public static void LoadGame(string path)
+        {
+            TeamStatus.m_Instance.LoadTeamMember(new List<string>(File.ReadAllLines(path)).ConvertAll(int.Parse));
+        }
     }
 
     public partial class TeamStatus
