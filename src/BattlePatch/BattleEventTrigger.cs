@@ -136,7 +136,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             }
             if (!defender.IsDestroyed())
             {
-                defender.EffectPartAfterSuccess(_EffectPartTypeEx.DodgeAttackSucceed, null, attacker);
+                defender.EffectPartAfterSuccess(_EffectPartTypeEx.AfterDodge, null, attacker);
             }
         }
 
@@ -220,7 +220,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
         public void OnBeforeCritical(UnitTB attacker, UnitTB defender, AttackInstance attackInstance)
         {
-            attacker.EffectPartAfterSuccess(_EffectPartType.BeforeCritical, attackInstance.unitAbility, attacker);
+            attacker.EffectPartAfterSuccess(_EffectPartType.BeforeCritical, attackInstance.unitAbility, defender);
             defender.EffectPartAfterSuccess(_EffectPartType.AttackerBeforeCritical, null, attacker);
         }
 
@@ -268,7 +268,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         {
             // 附加条件
             List<TalentResultPart> results = CollectionPool<List<TalentResultPart>, TalentResultPart>.Get();
-            protecter.GetTalentResultParts(TalentEffect._502, results);
+            protecter.GetTalentResultParts((TalentEffect)TalentEffectEx.BeforeProtect, results);
             foreach (var r in results)
             {
                 // iUpDown is applied to the protector and iValue to the protected unit. Zero or
@@ -358,12 +358,12 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// </summary>
         public void OnKillUnit(UnitTB killer, UnitTB dead, AttackInstance attackInstance)
         {
-            killer.EffectPartAfterSuccess(_EffectPartTypeEx.KillUnit, attackInstance.unitAbility, dead);
+            killer.EffectPartAfterSuccess(_EffectPartTypeEx.AfterKill, attackInstance.unitAbility, dead);
         }
 
         public void OnUnitDamage(UnitTB unit, UnitTB srcUnit, int damage)
         {
-            unit.EffectPartAfterSuccess(_EffectPartTypeEx.OnUintDamage, null, srcUnit);
+            unit.EffectPartAfterSuccess(_EffectPartTypeEx.AfterHpReduce, null, srcUnit);
         }
 
         /// <summary>

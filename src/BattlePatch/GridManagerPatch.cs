@@ -115,7 +115,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         }
 
         /// <summary>
-        /// Appends to units without clearing it. For Our and Enemy, the root tile's unit decides
+        /// Appends to units without clearing it. For Friendly and Enemy, the root tile's unit decides
         /// friendship. Any other targetType adds nothing.
         /// </summary>
         public static void GetUnitsWithinRange(Tile rootHT, int range, List<UnitTB> units, UnitTB_EffectPartAfterSuccess_Patch.TargetType targetType)
@@ -134,7 +134,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     {
                         isOk = true;
                     }
-                    else if (targetType == UnitTB_EffectPartAfterSuccess_Patch.TargetType.Our)
+                    else if (targetType == UnitTB_EffectPartAfterSuccess_Patch.TargetType.Friendly)
                     {
                         isOk = rootHT.unit.CheckFriendFaction(tile.unit.factionID);
                     }
@@ -169,7 +169,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     {
                         isOk = true;
                     }
-                    else if (targetType == UnitTB_EffectPartAfterSuccess_Patch.TargetType.Our)
+                    else if (targetType == UnitTB_EffectPartAfterSuccess_Patch.TargetType.Friendly)
                     {
                         isOk = rootHT.unit.CheckFriendFaction(tile.unit.factionID);
                     }

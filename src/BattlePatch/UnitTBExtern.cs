@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Heluo.Data;
-using Heluo.Game;
 using Heluo.Wulin;
 using HarmonyLib;
 using UnityEngine;
@@ -14,7 +12,7 @@ using Z_XiakePre_Pllugin.Common;
 using Z_XiakePre_Pllugin.Util;
 using Z_XiakePre_Pllugin.Data;
 using System.Reflection;
-using static Heluo.Wulin.UnitTB;
+using static UnitTB;
 using UnityEngine.Pool;
 
 namespace Z_XiakePre_Pllugin.BattlePatch
@@ -35,6 +33,12 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         {
             return UnitTBPatch.GetCondition(unit, id); ;
         }
+
+        public static DamageDirection GetDamageDirection(this AttackInstance attack) => AttackInstancePatch.GetDamageDirection(attack);
+
+        public static DamageDirection ProcessTargetDirection(this UnitTB target, Tile origTile, bool showEffectOverlay = false) => UnitTBPatchHelper.ProcessTargetDirection(target, origTile, showEffectOverlay);
+
+        public static bool EffectPartAfterSuccess(this UnitTB unit, _EffectPartTypeEx typePart, UnitAbility currentAbility, UnitTB targetUnit) => unit.EffectPartAfterSuccess(typePart.GetValue(), currentAbility, targetUnit);
 
         public static int GetMoveTileCount(this UnitTB unit)
         {

@@ -1,6 +1,6 @@
 using HarmonyLib;
 using Heluo.Wulin;
-using Heluo.Wulin.Game;
+using static Heluo.Wulin.Game;
 using System.Collections;
 using UnityEngine;
 using Z_XiakePre_Pllugin.Common;

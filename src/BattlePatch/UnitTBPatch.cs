@@ -342,6 +342,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             {
                 item.Value.Clear();
             }
+            m_UnitTBPatchDic.Clear();
         }
 
         public static void ClearAllFlag(UnitTB unit)

@@ -1,23 +1,8 @@
 using System.Linq;
-using Heluo.Wulin.Character;
 using HarmonyLib;
 using UnityEngine;
-using Heluo.Data;
-using Heluo.Data.Resource;
-using Heluo.Interface;
-using Heluo.Utility;
 using Heluo.Wulin;
-using Heluo.Wulin.BournMural;
-using Heluo.Wulin.Equip;
-using Heluo.Wulin.Game;
-using Heluo.Wulin.Geomantic;
-using Heluo.Wulin.Json;
-using Heluo.Wulin.PotionAlchemy;
-using Heluo.Wulin.SerializationSystem;
-using Heluo.Wulin.TimeSystem;
-using HighlightingSystem;
-using HS_ModuleSystem;
-using JsonFx.Json;
+using static Heluo.Wulin.Game;
 using Newtonsoft.Json;
 using Z_XiakePre_Pllugin.Common;
 namespace Z_XiakePre_Pllugin.BattlePatch

@@ -2,23 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Heluo.Data;
-using Heluo.Data.Resource;
-using Heluo.Interface;
-using Heluo.Utility;
 using Heluo.Wulin;
-using Heluo.Wulin.BournMural;
-using Heluo.Wulin.Character;
-using Heluo.Wulin.Equip;
-using Heluo.Wulin.Game;
-using Heluo.Wulin.Geomantic;
-using Heluo.Wulin.Json;
-using Heluo.Wulin.PotionAlchemy;
-using Heluo.Wulin.SerializationSystem;
-using Heluo.Wulin.TimeSystem;
-using HighlightingSystem;
-using HS_ModuleSystem;
-using JsonFx.Json;
+using static Heluo.Wulin.Game;
 using Newtonsoft.Json;
 using HarmonyLib;
 using UnityEngine;
@@ -37,9 +22,9 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         {
             Traverse traverse = UnitTBExtern.GetTraverse(__instance);
             __result = false;
-            // A null ability is refused only when the unit has already attacked. A stunned unit
-            // can never attack.
-            if ((ability == null && __instance.attacked) || __instance.stun > 0)
+            // A null ability is refused, and so is a unit that has already attacked. A stunned
+            // unit can never attack.
+            if ((ability == null || __instance.attacked) || __instance.stun > 0)
             {
                 return false;
             }

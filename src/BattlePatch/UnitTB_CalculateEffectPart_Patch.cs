@@ -357,7 +357,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                         part.m_iValueSum = 0;
                     }
                     return;
-                case (_EffectAccumulateType)_EffactAccumulateTypeEx.CompaeHpPer_SpPer:
+                case (_EffectAccumulateType)_EffectAccumulateTypeEx.CompaeHpPer_SpPer:
                     // A zero fullHP or fullSP throws. m_iValue1 is used only when the HP percent
                     // is strictly higher, and ties go to m_iValue2.
                     int percent = __instance.HP * 100 / __instance.fullHP;
@@ -573,7 +573,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                                 }
                                 return;
                             }
-						case (_EffectAccumulateType)_EffactAccumulateTypeEx.DmgSpReduceStatisticalGain:
+						case (_EffectAccumulateType)_EffectAccumulateTypeEx.CurrentStatisticsSpReduce:
 							{
                                 var num3 = part.m_iValue1;
 								// m_iValue1 is a percentage of the battle-wide SP reduction total.
@@ -581,7 +581,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 								Log.Info("当前统计SP减少量 : " + Singleton<BattleGlobalVariable>.Instance.SpReduceStatistics + " 最终值  : " + part.m_iValueSum);
 								return;
 							}
-						case (_EffectAccumulateType)_EffactAccumulateTypeEx.TypeInertiaGain_swordguard:
+						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefSword:
 							{
                                 var num3 = __instance.GetMartialTypeDef(1);
 								// The guard value is cast to int before the division, so values
@@ -590,7 +590,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 								Log.Info("当前参照破剑值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
-						case (_EffectAccumulateType)_EffactAccumulateTypeEx.TypeInertiaGain_knifeguard:
+						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefBlade:
 							{
                                 // The remaining guard types only log here. m_iValueSum keeps
                                 // whatever it held before.
@@ -598,37 +598,37 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 								Log.Info("当前参照破刀值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
-						case (_EffectAccumulateType)_EffactAccumulateTypeEx.TypeInertiaGain_bowguard:
+						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefArrow:
 							{
                                 var num3 = __instance.GetMartialTypeDef(3);
 								Log.Info("当前参照破箭值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
-						case (_EffectAccumulateType)_EffactAccumulateTypeEx.TypeInertiaGain_fistguard:
+						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefFist:
 							{
                                 var num3 = __instance.GetMartialTypeDef(4);
 								Log.Info("当前参照破拳值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
-						case (_EffectAccumulateType)_EffactAccumulateTypeEx.TypeInertiaGain_airguard:
+						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefGas:
 							{
                                 var num3 = __instance.GetMartialTypeDef(5);
 								Log.Info("当前参照破气值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
-						case (_EffectAccumulateType)_EffactAccumulateTypeEx.TypeInertiaGain_fingerguard:
+						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefRope:
 							{
                                 var num3 = __instance.GetMartialTypeDef(6);
 								Log.Info("当前参照破索值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
-						case (_EffectAccumulateType)_EffactAccumulateTypeEx.TypeInertiaGain_legguard:
+						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefWhip:
 							{
                                 var num3 = __instance.GetMartialTypeDef(7);
 								Log.Info("当前参照破鞭值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
-						case (_EffectAccumulateType)_EffactAccumulateTypeEx.TypeInertiaGain_spearguard:
+						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefPike:
 							{
                                 var num3 = __instance.GetMartialTypeDef(8);
 								Log.Info("当前参照破枪值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);

@@ -188,12 +188,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 {
                     if (__instance.factionID == GameControlTB.GetPlayerFactionID())
                     {
-                        var MI = __instance.GetType().GetEvent("onNewPositionE", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public).GetRaiseMethod();
-                        if (MI != null)
+                        var eventInfo = __instance.GetType().GetField("onNewPositionE", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.GetValue(null);
+                        var MI = eventInfo?.GetType().GetMethod("Invoke");
+                        if (MI == null)
                         {
-                            UnityEngine.Debug.LogError("eventRaiseMethod is not null");
+                            UnityEngine.Debug.LogError("eventRaiseMethod is null");
                         }
-                        MI.Invoke(null, new object[] { __instance });
+                        MI?.Invoke(eventInfo, new object[] { __instance });
                     }
                     else
                     {                        

@@ -1,3 +1,9 @@
+using System.Collections;
+using HarmonyLib;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Pool;
+using static Heluo.Wulin.Game;
 using Z_XiakePre_Pllugin.Common;
 using Z_XiakePre_Pllugin.Design;
 using Z_XiakePre_Pllugin.Util;

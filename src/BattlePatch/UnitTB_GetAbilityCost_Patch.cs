@@ -1,3 +1,5 @@
+using HarmonyLib;
+using UnityEngine;
 using Z_XiakePre_Pllugin.Common;
 
 namespace Z_XiakePre_Pllugin.BattlePatch;

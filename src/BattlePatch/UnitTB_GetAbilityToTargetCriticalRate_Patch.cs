@@ -1,3 +1,5 @@
+using HarmonyLib;
+using UnityEngine;
 using Z_XiakePre_Pllugin.Common;
 using Z_XiakePre_Pllugin.Util;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Heluo.Wulin.Game;
+using static Heluo.Wulin.Game;
 using HarmonyLib;
 
 namespace Z_XiakePre_Pllugin.BattlePatch;

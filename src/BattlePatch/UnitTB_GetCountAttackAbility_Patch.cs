@@ -1,26 +1,10 @@
 using HarmonyLib;
 using System.Runtime.CompilerServices;
-using Heluo.Data;
-using Heluo.Data.Resource;
-using Heluo.Interface;
-using Heluo.Utility;
 using Heluo.Wulin;
-using Heluo.Wulin.BournMural;
-using Heluo.Wulin.Character;
-using Heluo.Wulin.Equip;
-using Heluo.Wulin.Game;
-using Heluo.Wulin.Geomantic;
-using Heluo.Wulin.Json;
-using Heluo.Wulin.PotionAlchemy;
-using Heluo.Wulin.SerializationSystem;
-using Heluo.Wulin.TimeSystem;
-using HighlightingSystem;
-using HS_ModuleSystem;
-using JsonFx.Json;
+using static Heluo.Wulin.Game;
 using Newtonsoft.Json;
 using UnityEngine;
 using Z_XiakePre_Pllugin.Util;
-using Z_XiakePre_Pllugin.AI;
 using Z_XiakePre_Pllugin.Common;
 using FuncMetaFileDesc;
 namespace Z_XiakePre_Pllugin.BattlePatch

@@ -1,4 +1,4 @@
-using Heluo.Wulin.Game;
+using static Heluo.Wulin.Game;
 using HarmonyLib;
 
 namespace Z_XiakePre_Pllugin.BattlePatch;

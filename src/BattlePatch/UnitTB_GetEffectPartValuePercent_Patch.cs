@@ -1,5 +1,5 @@
 using System;
-using Heluo.Wulin.Game;
+using static Heluo.Wulin.Game;
 using HarmonyLib;
 using Z_XiakePre_Pllugin.Common;
 using Z_XiakePre_Pllugin.Util;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Heluo.Wulin.Game;
+using static Heluo.Wulin.Game;
 using HarmonyLib;
 using UnityEngine;
 using Z_XiakePre_Pllugin.Common;
@@ -84,7 +84,7 @@ internal class UnitTB_GetEffectValueString_Patch
                     or _ConditionType.Remove or _ConditionType.Special
                         ? effectPart2.m_effectAccumulateType != _EffectAccumulateType.Absolute
                             ? "[00FF00]+" + effectPart2.m_iValueSum
-                            : "[FFC880]" + traverse.Method("GetEffectAbsoluteStringDebuff", typePart).GetValue<string>()
+                            : "[FFC880]" + traverse.Method("GetEffectAbsoluteStringBuff", typePart).GetValue<string>()
                         : effectPart2.m_effectAccumulateType != _EffectAccumulateType.Absolute
                             ? "[FF0000]-" + effectPart2.m_iValueSum
                             : "[FF4040]" + traverse.Method("GetEffectAbsoluteStringDebuff", typePart)

@@ -1,29 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Heluo.Wulin.Character;
 using HarmonyLib;
 using UnityEngine;
 using System.Collections;
-using Heluo.Interface;
-using Heluo.Data;
-using Heluo.Data.Resource;
-using Heluo.Utility;
 using Heluo.Wulin;
-using Heluo.Wulin.BournMural;
-using Heluo.Wulin.Equip;
-using Heluo.Wulin.Game;
-using Heluo.Wulin.Geomantic;
-using Heluo.Wulin.Json;
-using Heluo.Wulin.PotionAlchemy;
-using Heluo.Wulin.SerializationSystem;
-using Heluo.Wulin.TimeSystem;
-using HighlightingSystem;
-using HS_ModuleSystem;
-using JsonFx.Json;
+using static Heluo.Wulin.Game;
 using Newtonsoft.Json;
 using Z_XiakePre_Pllugin.Util;
-using Z_XiakePre_Pllugin.AI;
 using Z_XiakePre_Pllugin.Common;
 using FuncMetaFileDesc;
 
@@ -51,6 +35,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 CoroutineUtil.Start(traverse.Method("MoveFlowerRoutine", new object[] { attInstance.srcUnit, unitAbility, true }).
                     GetValue<IEnumerator>());
                 __result = attInstance;
+                return false;
             }
 
 

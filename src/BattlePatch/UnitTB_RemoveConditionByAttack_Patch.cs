@@ -1,3 +1,6 @@
+using HarmonyLib;
+using System.Collections.Generic;
+using static Heluo.Wulin.Game;
 using Z_XiakePre_Pllugin.Common;
 
 namespace Z_XiakePre_Pllugin.BattlePatch;

@@ -1,3 +1,5 @@
+using HarmonyLib;
+using static Heluo.Wulin.Game;
 using Z_XiakePre_Pllugin.Common;
 
 namespace Z_XiakePre_Pllugin.BattlePatch;

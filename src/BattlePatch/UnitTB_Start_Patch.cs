@@ -1,28 +1,12 @@
 using Heluo;
-using Heluo.Data;
-using Heluo.Data.Resource;
-using Heluo.Interface;
-using Heluo.Utility;
 using Heluo.Wulin;
-using Heluo.Wulin.BournMural;
-using Heluo.Wulin.Character;
-using Heluo.Wulin.Equip;
-using Heluo.Wulin.Game;
-using Heluo.Wulin.Geomantic;
-using Heluo.Wulin.Json;
-using Heluo.Wulin.PotionAlchemy;
-using Heluo.Wulin.SerializationSystem;
-using Heluo.Wulin.TimeSystem;
-using HighlightingSystem;
-using HS_ModuleSystem;
-using JsonFx.Json;
+using static Heluo.Wulin.Game;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Pool;
 using Z_XiakePre_Pllugin.Common;
 using Z_XiakePre_Pllugin.Design;
-using Z_FuncMetaForJsonFile;
 using FuncMetaFileDesc;
 
 namespace Z_XiakePre_Pllugin.BattlePatch
@@ -50,7 +34,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 			List<TalentResultPart> talentResultParts = CollectionPool<List<TalentResultPart>, TalentResultPart>.Get();
 			// Collects every talent part of the mod's battle-start effect kind. Each part's iValue
 			// is applied as a condition ID.
-			UnitTBExtern.GetTalentResultParts(__instance, (TalentEffect) TalentEffectEx.BalitelLoseIni, talentResultParts);
+			UnitTBExtern.GetTalentResultParts(__instance, (TalentEffect) TalentEffectEx.JoinBattle, talentResultParts);
 			for (int i = 0; i < talentResultParts.Count; i++)
 			{
 				TalentResultPart talentResultPart = talentResultParts[i];

@@ -678,7 +678,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
                 if (uAb.aoeRange != 0)
                 {
-                    tileList.AddRange(GridManager.GetTilesWithinRange(tile, uAb.range));
+                    tileList.AddRange(GridManager.GetTilesWithinRange(tile, uAb.aoeRange));
                 }
 
                 AnalyseAddAINode(unit, tile, tileList, uAb, idn);
@@ -757,7 +757,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
                 if (uab.aoeRange != 0)
                 {
-                    tileList.AddRange(GridManager.GetTilesWithinRange(tile, uab.range));
+                    tileList.AddRange(GridManager.GetTilesWithinRange(tile, uab.aoeRange));
                 }
 
                 if (!needGroup || tileList.Contains(groupTarget))

@@ -17,7 +17,7 @@ namespace Z_XiakePre_Pllugin.Common
         BuPo,
         XinYan,
         /// <summary>
-        /// Set explicitly to 1004, so this band runs 1004 to 1020 after the four members above.
+        /// Set explicitly to 1004, so this band runs 1004 to 1021 after the four members above.
         /// </summary>
         AssistCounter = 0x3ec,
         Simulate,
@@ -36,6 +36,7 @@ namespace Z_XiakePre_Pllugin.Common
         AddAbility,
         Transform,
         ImmunitySpDebuff,
+        PreemptiveAttack,
         ShouZhuPerTurn = 0x7d0,
         XianZhiPerTurn,
         /// <summary>
@@ -131,10 +132,7 @@ namespace Z_XiakePre_Pllugin.Common
         RefreshAbilityRange,
         BeginStatisticsSpReduce,
         NeigongInitAddBuff,
-        /// <summary>
-        /// Pinned to 2004, the same value as AssistCounterPerTurn, so the two names compare equal.
-        /// </summary>
-        ClearBeAttackDamage = 2004,
+        ClearBeAttackDamage,
         CompaeHpPer_SpPer = 0x7530,
     }
 }

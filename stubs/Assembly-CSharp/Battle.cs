@@ -27,6 +27,10 @@ public partial class CharacterData
         ATTACK = 10,
         AmsArmor = 12,
         WeaponDmg = 14,
+        ClearCD = 15,
+        Vibration = 16,
+        MoveFlower = 17,
+        DamageAbsorbToSP = 18,
     }
 }
 
@@ -35,39 +39,317 @@ public partial class BattleControl
     public static BattleControl instance = new BattleControl();
 
     public int m_iDLCLevelID;
+    public BattleAbility m_battleAbility = new BattleAbility();
 
     public int GetDLCLevelID() => m_iDLCLevelID;
+
+    private void BuildBattleMap(BattleField bf, BattleAreaNode ban)
+    {
+    }
+
+    public UnitTB GenerateBattleUnit(int iUnitID, CharacterData dlcCharacterData = null) => null;
+
+    private void LoadEnd()
+    {
+    }
+
+    public void StartBattle(int iBattleID)
+    {
+    }
 }
 
 
+// The plug-in's files were written against several game versions and name some values under
+// more than one name; names on one line share one value. Values past the game's own range are the
+// plug-in's (src/Common/*Ex.cs) and carry the same number here.
 public enum _EffectPartType
 {
-    None,
+    None = 0,
+    HP = 1, AddHP = 1,
+    SP = 2, AddSP = 2, MP = 2,
+    AddHpAndSp = 3,
+    DamageReductPercent = 4,
+    AddInnerPower = 5,
+    DamageModify = 7,
+    Protect = 8, BlockAttackNum = 8,
+    DistanceAvoid = 9,
+    Blind = 10,
+    InternalForceShield = 11,
+    Wait_DeadOrLeave_Remains_12 = 12,
+    DeadOrLeave_Remains_13 = 13,
+    Neigong = 14,
+    DenyCounterAssist = 17,
+    CounterSoulRate = 18,
+    SkillUnavailableAdvancedAlternativeSkill = 19,
+    ClearItsOwnDebuff = 20, RemoveDebuff = 20,
+    ImmobilityBasicAttack = 21,
+    ForceFailCounter = 22,
+    ForceSuccessCounter = 23,
+    ForceFailCritical = 24,
+    ForceSuccessCritical = 25,
+    ForceFailHit = 27,
+    ForceSuccessHit = 28,
+    DoubleBeCriticalDamage = 30,
+    HealthRisesByDamage = 31,
+    SPRisesByDamage = 32,
+    StealDamageAndSkillCounterAttack = 33,
+    AddFixed = 34,
+    BindFriend = 35,
+    BindTarget = 36,
+    SummonTrapCount = 37,
+    AIBindAttackType = 38,
+    IndKillable = 39,
+    OnlyOneX_40 = 40,
+    UseWeaponDefend_41 = 41,
+    RecoverySkill = 42,
+    NotMove_43 = 43,
+    AttackTypePhysics = 44,
+    CreateOrGetTalent_WhenUnitHitTarget = 45,
+    ExecutionTileEnergy = 46,
+    Critical = 47,
+    BeforeCounterAttack = 48,
+    Leave = 49,
+    // Past the game's own range (0-49): the plug-in's values.
+    AddMaxHp = 50,
+    AddMaxSp = 51,
+    Poison = 1006,
+    HpHeal = 1010,
+    BebleedingInnerPower = 1011,
+    RemoveBuff = 1013,
+    Stealth = 1015,
+    AddAbility = 1018,
+    TransformTo = 1019,
+    AddStateBuffStack = 5000,
+    RemoveOnHitBuffTimes = 5002,
+    BeforeAttack = 10003,
+    BeforeDefend = 10007,
+    AfterAttack = 10011,
+    Defend = 10015,
+    BeforeCritical = 10016,
+    AttackerBeforeCritical = 10017,
+    AfterBeCritical = 10018,
+    AfterCounterAttack = 10019,
+    BeforeBeCounterAttack = 10020,
+    AfterBeCounterAttack = 10021,
+    DodgeBeforeAttack = 10022,
+    DodgeBeforeHit = 10023,
+    MissAttack = 10024,
+    Death = 10025,
+    WhenStartBattle = 10033,
+    RoundStart = 10034,
+    RoundEndAfter = 10035,
+    MyTurn = 10036,
+    TurnEnd = 10037,
+    BeforeProtectionOther = 10038,
+    ProtectOther = 10039,
+    UseTactics = 10051,
+    ImplementHealEng = 10052,
+    ImplementHeal = 10053,
+    BeImplementHealEng = 10054,
+    BeImplementHeal = 10055,
+    UseHealingSkillsOrMagic = 10059,
+    OnInternalForceShield = 10071,
+    BattleEnd = 10069,
+    LeaveBattle = 10070,
+    UpdateAbility = 20001,
+    BattleActions = 20002,
+    RecordNumberOfHpReduced = 20004,
 }
 
 public enum _EffectAccumulateType
 {
-    None,
+    Integer = 0,
+    Normal = 1,
+    Absolute = 2,
+    AurasBuff = 3, InvokedAuras = 3,
+    AurasDebuff = 4,
+    AurasAbsoluteBuff = 5, AbsoluteAuras = 5,
+    AurasAbsolute = 6, AbsoluteAurasFriend = 6,
+    AurasAbsoluteDebuff = 7,
+    Range = 8,
+    CurrentAndLimit = 9,
+    // The plug-in names these four only together, in its lists of types worked out from live
+    // battle state.
+    DynamicModifyDefense = 10, ColosDirection = 10, SelfTeamMaxWeaponAttackCount = 10, SelfTeamMaxWeaponDefenceCount = 10,
+    // Past the game's own range (0-10): the plug-in's values.
+    HPReduction_AddSp = 11, SelfHpRate = 11,
+    SPReduction_AddHp = 12, SelfSpRate = 12,
+    TotalHPPer = 13,
+    TotalSPPer = 14,
+    AroundFriend = 15,
+    AroundEnemy = 16, NearDifferentFactionCount = 16,
+    AroundMale = 17,
+    AroundFemale = 18,
+    MoveTileCount = 19,
+    RangeFromTarget = 20,
+    TargetConditionCount = 21,
+    DerivedFromConditionBuff = 23,
+    TargertHPPer = 24,
+    TargertSPPer = 25,
+    TargertFullHPPer = 26,
+    TargertFullSPPer = 27,
+    SrcTargetSPReduction = 29,
+    AddHP_PerSpReduction = 30,
+    AddSP_PerHpReduction = 31,
+    SPPer_AddHp = 32,
+    HPPer_AddSp = 33,
+    SPCostPer = 34,
+    DodgeRatePer = 35,
+    AttackDamagePer = 36,
+    CurrentAbilityUserCostSp = 37,
+    DebuffCount = 38,
+    TargetDebuffCount = 39,
+    LastAttackDamage = 40,
+    WeaponFliedNum = 44,
+    CharacterStatus = 50,
+    AroundFriend_Src = 51,
+    CurrentAttackDamage = 52,
+    MitigationForcedDemolishedPer = 65,
+    HPReductionPer = 66,
+    HitRateDifference = 105,
+    CompaeHpPer_SpPer = 111,
 }
 
 public enum _AttackType
 {
-    None,
+    Normal = 0, Skill = 0,
+    Counter = 1,
+    Dbl = 2,
+    Assist = 3,
+    // 4 to 6 are the plug-in's (_AttackTypeEx).
+    Cooperate = 7,
+    Magic = 8,
+    Move = 9,
+    Out = 10,
+    Special = 11,
+    TurnOverAttack = 12,
 }
 
 public enum _ConditionType
 {
-    State,
-    Item,
+    InstantBuff = 0, Remove = 0, Self = 0,
+    InstantDeBuff = 1, RemoveDebuff = 1,
+    LongTurnBuff = 2, Normal = 2, Global = 2, Passive = 2, OnAttacking = 2,
+    LongTurnDeBuff = 3, Absolute = 3, Invisible = 3,
+    StateBuff = 4, State = 4, Special = 4,
+    StateDeBuff = 5, Item = 5, DontCare = 5,
+    // Past the game's own range (0-5): the plug-in's values (_ConditionTypeEx).
+    StackStateBuff = 6,
+    StackStateDeBuff = 7,
 }
 
-public partial class UnitAbility
+public enum _EffectType
+{
+    Attack = 0, Hostile = 0, Normal = 0,
+    Heal = 1,
+    AttackAndBuff = 2, Both = 2, Special = 2,
+    Friendly = 3,
+    Toggle = 4,
+    Absolute = 5,
+    Item = 6,
+    Other = 7,
+    Magic = 8, MagicalAttack = 8,
+    ArcaneSword = 9,
+}
+
+public enum _TargetArea
+{
+    Self,
+    Circle,
+    Line,
+    Cone,
+    Fan,
+}
+
+public enum _AbilityTargetType
+{
+    Friendly,
+    Hostile,
+    All,
+}
+
+public enum _OverlayType
+{
+    Buff = 1,
+    BuffAura = 2,
+    ClearCD = 6,
+    Shock = 7,
+    Exhaust = 8,
+    OutOfAP = 9,
+    ParentedUI = 18,
+}
+
+public enum TalentEffect
+{
+    AddItemDamage = 1,
+    HaterBoss = 2,
+    HaterHundreds = 3,
+    RestPlusOwnHPBase = 4,
+    RestPlusOwnMPBase = 5,
+}
+
+public enum _EqualType
+{
+    Equal,
+    Greater,
+    Less,
+    Greater_Equal,
+    Less_Equal,
+    NotEqual,
+}
+
+public partial class Effect
+{
+    public _EffectType effectType;
+    public int countTillNextTurn;
+}
+
+public partial class UnitAbility : Effect
 {
     public int ID;
     public string name;
+    public string iconName;
+    public int factionID;
+    public int cost;
+    public int cooldown;
+    public int cdDuration;
+    public int useCount;
+    public int range;
+    public int aoeRange;
+    public int damageMin;
+    public int damageMax;
+    public int skillID;
+    public bool bItemSkill;
+    public bool requireTargetSelection;
+    public _TargetArea targetArea;
+    public _AbilityTargetType targetType;
+    public List<int> skillIDList = new List<int>();
+    public List<int> chainedAbilityIDList = new List<int>();
+
+    /// <summary>A copy whose lists can change without touching this one.</summary>
+    public UnitAbility Clone()
+    {
+        var clone = (UnitAbility)MemberwiseClone();
+        clone.skillIDList = new List<int>(skillIDList);
+        clone.chainedAbilityIDList = new List<int>(chainedAbilityIDList);
+        return clone;
+    }
+
+    public _EffectType GetEffectType() => effectType;
 }
 
 public static partial class AbilityManagerTB
 {
     public static List<UnitAbility> unitAbilityList = new List<UnitAbility>();
+
+    /// <summary>A fresh copy of the ability with that ID; null when there is none.</summary>
+    public static UnitAbility GetUnitAbility(int ID) => unitAbilityList.Find(x => x.ID == ID)?.Clone();
+}
+
+/// <summary>The battle's condition table.</summary>
+public partial class BattleAbility
+{
+    public List<ConditionNode> m_ConditionList = new List<ConditionNode>();
+
+    public ConditionNode GetConditionNode(int iConditionID, UnitTB unit = null) => m_ConditionList.Find(x => x.m_iConditionID == iConditionID);
 }

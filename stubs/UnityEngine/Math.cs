@@ -113,6 +113,11 @@ namespace UnityEngine
             return length > 1e-5f ? v / length : zero;
         }
 
+        public void Normalize()
+        {
+            this = Normalize(this);
+        }
+
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.dll): Screen, Application, Profiler, Resources, textures, audio clips and colliders.
+// Stand-in for the Unity engine (UnityEngine.dll): Screen, Application, Profiler, Resources, asset bundles, textures, audio clips and colliders.
 using System;
 using System.Collections.Generic;
 
@@ -86,6 +86,18 @@ namespace UnityEngine
             }
             s_Prefabs.Clear();
         }
+    }
+
+    /// <summary>A named set of assets; the host adds them.</summary>
+    public class AssetBundle : Object
+    {
+        private readonly Dictionary<string, Object> m_Assets = new Dictionary<string, Object>();
+
+        public void Add(string name, Object asset) => m_Assets[name] = asset;
+
+        public bool Contains(string name) => m_Assets.ContainsKey(name);
+
+        public Object Load(string name) => m_Assets.TryGetValue(name, out Object asset) ? asset : null;
     }
 
     public class Texture : Object
