@@ -2190,7 +2190,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         {
             //武器类型攻击有无增加
             //有的话那么才进行
-            int num = __instance.GetRoutineMartialType(unitAbility.skillID);
+            int num = __instance.GetRoutineMartialType(unitAbility.ID);
 
             return __instance.characterData.CheckWeaponType((WeaponType)num);
         }

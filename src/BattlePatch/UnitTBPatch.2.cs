@@ -218,30 +218,6 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             }
         }
 
-        [HarmonyPatch(typeof(UnitTB), "CheckAurasAbsoluteBuff")]
-        class UnitTB_CheckAurasAbsoluteBuff_Patch
-        {
-            static bool Prefix(UnitTB __instance, EffectPart part, ref bool __result)
-            {
-                // Only accumulate types 5 and 6 can be absolute buffs; all others return false.
-                if (part.m_effectAccumulateType != (_EffectAccumulateType)5 && part.m_effectAccumulateType != (_EffectAccumulateType)6)
-                {
-                    __result = false;
-                    return false;
-                }
-                if (part.m_effectPartType == (_EffectPartType)26)
-                {
-                    // Effect type 26 holds only while the HP percentage is strictly above iValue1.
-                    __result = (__instance.HP * 1f / (float)__instance.fullHP * 100f > (float)part.m_iValue1);
-                }
-                else
-                {
-                    __result = (part.m_iValue1 == 0 && part.m_iValue2 == 0);
-                }
-                return false;
-            }
-        }
-
         [HarmonyPatch(typeof(UnitTB), "GetRoutineMartialAttack")]
         class UnitTB_GetRoutineMartialAttack_Patch
         {

@@ -247,7 +247,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     else
                     {
                         targetUnit = GetTargetUnit(__instance, currentAttackInstance);
-                        var = GridManager.Distance(currentAttackInstance.srcUnit.occupiedTile, targetUnit.occupiedTile);
+                        var = GridManager.Distance(__instance.occupiedTile, targetUnit.occupiedTile);
                         part.m_iValueSum = (int)(var * (float)part.m_iValue1);
                     }
                     return;

@@ -16,11 +16,16 @@ internal class UnitTB_CheckAurasAbsoluteBuff_Patch
         if (part.m_effectAccumulateType == _EffectAccumulateType.AurasAbsoluteBuff ||
             part.m_effectAccumulateType == _EffectAccumulateType.AurasAbsolute)
         {
-            // Types from ShouZhu upward always count, while lower types count only when both
-            // values are zero.
+            // Types from ShouZhu upward always count, type 26 counts by HP, and other lower types
+            // count only when both values are zero.
             if (part.m_effectPartType >= _EffectPartTypeEx.ShouZhu.GetValue())
             {
                 __result = true;
+            }
+            else if (part.m_effectPartType == (_EffectPartType)26)
+            {
+                // Effect type 26 holds only while the HP percentage is strictly above iValue1.
+                __result = __instance.HP * 1f / __instance.fullHP * 100f > part.m_iValue1;
             }
             else
             {

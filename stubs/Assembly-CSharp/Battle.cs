@@ -216,13 +216,13 @@ public enum _AttackType
     Counter = 1,
     Dbl = 2,
     Assist = 3,
-    // 4 to 6 are the plug-in's (_AttackTypeEx).
+    // 4 to 6 are the plug-in's (_AttackTypeEx); its counter-in-turn attack is named here too.
+    TurnOverAttack = 4,
     Cooperate = 7,
     Magic = 8,
     Move = 9,
     Out = 10,
     Special = 11,
-    TurnOverAttack = 12,
 }
 
 public enum _ConditionType
