@@ -47,7 +47,23 @@ public partial class BattleControl
     {
     }
 
-    public UnitTB GenerateBattleUnit(int iUnitID, CharacterData dlcCharacterData = null) => null;
+    /// <summary>A unit on a new object for the character (the given one, else the NPC table's); null when there is none.</summary>
+    public UnitTB GenerateBattleUnit(int iUnitID, CharacterData dlcCharacterData = null)
+    {
+        CharacterData data = dlcCharacterData ?? NPC.m_instance.GetCharacterData(iUnitID);
+        if (data == null)
+        {
+            return null;
+        }
+        UnitTB unit = new UnityEngine.GameObject("Unit" + iUnitID).AddComponent<UnitTB>();
+        unit.iUnitID = iUnitID;
+        unit.characterData = data;
+        unit.HP = unit.fullHP = data.iMaxHp;
+        unit.SP = unit.fullSP = data.iMaxSp;
+        unit.animationTB = unit.gameObject.AddComponent<UnitTBAnimation>();
+        unit.audioTB = unit.gameObject.AddComponent<UnitTBAudio>();
+        return unit;
+    }
 
     private void LoadEnd()
     {
@@ -277,15 +293,6 @@ public enum _OverlayType
     Exhaust = 8,
     OutOfAP = 9,
     ParentedUI = 18,
-}
-
-public enum TalentEffect
-{
-    AddItemDamage = 1,
-    HaterBoss = 2,
-    HaterHundreds = 3,
-    RestPlusOwnHPBase = 4,
-    RestPlusOwnMPBase = 5,
 }
 
 public enum _EqualType

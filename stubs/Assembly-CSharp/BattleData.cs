@@ -19,25 +19,11 @@ public partial class NpcDataNode
     public GenderType m_Gender;
 }
 
-public partial class NeigongNewDataNode
-{
-    public string m_strNeigongTip;
-}
-
-public partial class CharacterDataBase
-{
-    public List<string> sVoicList = new List<string>();
-}
-
 public partial class CharacterData
 {
-    public NpcDataNode _NpcDataNode = new NpcDataNode();
     public EquipProperty _TotalProperty = new EquipProperty();
-    public List<WeaponType> WeaponTypeList = new List<WeaponType>();
     public List<ItemDataNode> Itemlist = new List<ItemDataNode>();
     public int iHurtTurn;
-
-    public bool CheckWeaponType(WeaponType type) => WeaponTypeList.Contains(type);
 
     public NpcRoutine GetRoutineData(int iRoutineID) => RoutineList.Find(r => r.iSkillID == iRoutineID);
 }
@@ -78,18 +64,10 @@ namespace Heluo.Wulin
 {
     public partial class ItemDataNode
     {
-        public int m_iItemID;
         public int m_iUseTime;
         public int m_iSkillID;
 
         public int GetSkillID() => m_iSkillID;
-    }
-
-    public partial class ItemDataManager
-    {
-        public List<ItemDataNode> m_ItemList = new List<ItemDataNode>();
-
-        public ItemDataNode GetItemDataNode(int id) => m_ItemList.Find(x => x.m_iItemID == id);
     }
 
     public partial class TalentNewDataNode
@@ -111,12 +89,60 @@ namespace Heluo.Wulin
     {
         public static BattleControl g_BattleControl = BattleControl.instance;
         public static CharacterDataManager CharacterData = CharacterDataManager.Singleton;
-        public static ItemDataManager ItemData = new ItemDataManager();
         public static AssetBundle g_HexHeadBundle = new AssetBundle();
         public static AssetBundle g_BigHeadBundle = new AssetBundle();
         public static AssetBundle g_AudioBundle = new AssetBundle();
         public static string m_strBGMusic;
 
         public static void PlayBGMusicMapPath(string strMusic) => m_strBGMusic = strMusic;
+    }
+}
+
+// ---- Character and table members the campaign code needs as well. ----
+
+public enum TalentEffect
+{
+    AddItemDamage = 1,
+    HaterBoss = 2,
+    HaterHundreds = 3,
+    RestPlusOwnHPBase = 4,
+    RestPlusOwnMPBase = 5,
+}
+
+public partial class NeigongNewDataNode
+{
+    public string m_strNeigongTip;
+}
+
+public partial class CharacterDataBase
+{
+    public List<string> sVoicList = new List<string>();
+    public List<WeaponType> WeaponTypeList = new List<WeaponType>();
+}
+
+public partial class CharacterData
+{
+    public NpcDataNode _NpcDataNode = new NpcDataNode();
+
+    public bool CheckWeaponType(WeaponType type) => WeaponTypeList.Contains(type);
+}
+
+namespace Heluo.Wulin
+{
+    public partial class ItemDataNode
+    {
+        public int m_iItemID;
+    }
+
+    public partial class ItemDataManager
+    {
+        public List<ItemDataNode> m_ItemList = new List<ItemDataNode>();
+
+        public ItemDataNode GetItemDataNode(int id) => m_ItemList.Find(x => x.m_iItemID == id);
+    }
+
+    public static partial class Game
+    {
+        public static ItemDataManager ItemData = new ItemDataManager();
     }
 }
