@@ -184,16 +184,17 @@ public enum _EffectAccumulateType
     AurasAbsoluteDebuff = 7,
     Range = 8,
     CurrentAndLimit = 9,
-    // The plug-in names these four only together, in its lists of types worked out from live
-    // battle state.
+    // The plug-in names these only together, in its list of types worked out from live battle
+    // state that an inner art's trigger skips.
     DynamicModifyDefense = 10, ColosDirection = 10, SelfTeamMaxWeaponAttackCount = 10, SelfTeamMaxWeaponDefenceCount = 10,
+    NearDifferentFactionCount = 10, SelfHpRate = 10, SelfSpRate = 10,
     // Past the game's own range (0-10): the plug-in's values.
-    HPReduction_AddSp = 11, SelfHpRate = 11,
-    SPReduction_AddHp = 12, SelfSpRate = 12,
+    HPReduction_AddSp = 11,
+    SPReduction_AddHp = 12,
     TotalHPPer = 13,
     TotalSPPer = 14,
     AroundFriend = 15,
-    AroundEnemy = 16, NearDifferentFactionCount = 16,
+    AroundEnemy = 16,
     AroundMale = 17,
     AroundFemale = 18,
     MoveTileCount = 19,

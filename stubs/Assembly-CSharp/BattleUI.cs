@@ -28,14 +28,12 @@ public static partial class LayerManager
     public static int GetLayerUnitAIInvisible() => 31;
 }
 
-public partial class UIAbilityButtons
+public partial class UINGUIAbilityButtons : MonoBehaviour
 {
-    public bool visible;
-
-    public void Hide() => visible = false;
+    public void Hide() => gameObject.SetActive(false);
 }
 
-public partial class UIHUD
+public partial class UINGUIHUD : MonoBehaviour
 {
     public bool controlUnitInfoVisible;
 
@@ -47,11 +45,18 @@ public partial class UINGUI : MonoBehaviour
     public static UINGUI instance;
     public static List<string> battleMessages = new List<string>();
 
-    public UIAbilityButtons uiAbilityButtons = new UIAbilityButtons();
-    public UIHUD uiHUD = new UIHUD();
+    public UINGUIAbilityButtons uiAbilityButtons;
+    public UINGUIHUD uiHUD;
     public BattleControlState battleControlState;
 
-    private void Awake() => instance = this;
+    private void Awake()
+    {
+        instance = this;
+        uiAbilityButtons = new GameObject("AbilityButtons").AddComponent<UINGUIAbilityButtons>();
+        uiHUD = new GameObject("HUD").AddComponent<UINGUIHUD>();
+        uiAbilityButtons.transform.parent = transform;
+        uiHUD.transform.parent = transform;
+    }
 
     public static void BattleMessage(string msg) => battleMessages.Add(msg);
 
