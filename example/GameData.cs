@@ -16,7 +16,7 @@ namespace Example
             for (int i = 0; i < Names.Length; i++)
             {
                 int id = 210001 + i;
-                Game.NpcData.m_Rows[id] = new NpcDataNode { iNpcID = id, strNpcName = Names[i] };
+                Game.NpcData.m_Rows[id] = new NpcDataNode { iNpcID = id, m_strNpcName = Names[i] };
                 routines.Add(new RoutineNewDataNode { m_iRoutineID = 100 + i, m_strRoutineName = Names[i] + " strike", m_iDamage = 100 + 10 * i, m_iRange = 1 });
                 routines.Add(new RoutineNewDataNode { m_iRoutineID = 150 + i, m_strRoutineName = Names[i] + " sweep", m_iDamage = 80, m_iRange = 1, m_iAOE = 1 });
                 Game.NeigongData.m_Rows[200 + i] = new NeigongNewDataNode { m_iNeigongID = 200 + i, m_strNeigongName = Names[i] + " breath" };

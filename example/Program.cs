@@ -25,7 +25,7 @@ namespace Example
             foreach (int id in TeamStatus.m_Instance.m_TeamMemberList)
             {
                 var character = NPC.m_instance.GetCharacterData(id);
-                Console.WriteLine($"party member {id} {character._NpcDataNode.strNpcName}: routines [{string.Join(", ", character.RoutineList.Select(r => r.m_Routine.m_strRoutineName))}], inner arts [{string.Join(", ", character.NeigongList.Select(n => n.m_Neigong.m_strNeigongName + (n.bUse ? " (in use)" : "")))}]");
+                Console.WriteLine($"party member {id} {character._NpcDataNode.m_strNpcName}: routines [{string.Join(", ", character.RoutineList.Select(r => r.m_Routine.m_strRoutineName))}], inner arts [{string.Join(", ", character.NeigongList.Select(n => n.m_Neigong.m_strNeigongName + (n.bUse ? " (in use)" : "")))}]");
             }
         }
     }

@@ -1,6 +1,6 @@
 using HarmonyLib;
 using Heluo.Wulin;
-using Heluo.Wulin.Game;
+using static Heluo.Wulin.Game;
 using System.Collections;
 using UnityEngine;
 using Z_XiakePre_Pllugin.Common;
@@ -214,30 +214,6 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 // 26.
                 num *= 1f + ((float)__instance.GetEffectPartValuePercent((_EffectPartType)4, null)) * 0.01f + __instance.GetTileDamageReducMod();
                 __result = Mathf.Max(0f, num);
-                return false;
-            }
-        }
-
-        [HarmonyPatch(typeof(UnitTB), "CheckAurasAbsoluteBuff")]
-        class UnitTB_CheckAurasAbsoluteBuff_Patch
-        {
-            static bool Prefix(UnitTB __instance, EffectPart part, ref bool __result)
-            {
-                // Only accumulate types 5 and 6 can be absolute buffs; all others return false.
-                if (part.m_effectAccumulateType != (_EffectAccumulateType)5 && part.m_effectAccumulateType != (_EffectAccumulateType)6)
-                {
-                    __result = false;
-                    return false;
-                }
-                if (part.m_effectPartType == (_EffectPartType)26)
-                {
-                    // Effect type 26 holds only while the HP percentage is strictly above iValue1.
-                    __result = (__instance.HP * 1f / (float)__instance.fullHP * 100f > (float)part.m_iValue1);
-                }
-                else
-                {
-                    __result = (part.m_iValue1 == 0 && part.m_iValue2 == 0);
-                }
                 return false;
             }
         }

@@ -894,7 +894,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 namespace Z_XiakePre_Pllugin
 {
     /// <summary>
-    /// The class BepInEx creates: joins the log, reads the tables and applies every patch.
+    /// The class BepInEx creates on an object that survives scene loads: joins the log, reads the
+    /// tables, applies every patch and adds the GM console.
     /// </summary>
     [BepInPlugin(PluginInfo.PLUGIN_GUID, PluginInfo.PLUGIN_NAME, PluginInfo.PLUGIN_VERSION)]
     public class Plugin : BaseUnityPlugin
@@ -906,6 +907,7 @@ namespace Z_XiakePre_Pllugin
             var harmony = new Harmony(PluginInfo.PLUGIN_GUID);
             harmony.PatchAll();
             Log.Info("Patched methods: " + harmony.GetPatchedMethods().Count());
+            gameObject.AddComponent<GM.GMConsle>();
         }
     }
 

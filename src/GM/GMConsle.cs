@@ -2,14 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using Heluo.Data;
 using Heluo.Wulin;
-using Heluo.Wulin.Battle2;
 using Z_XiakePre_Pllugin.Common;
 using Z_XiakePre_Pllugin.Data;
 using HarmonyLib;
 using Z_XiakePre_Pllugin.BattlePatch;
-using Heluo;
 using Z_XiakePre_Pllugin.UI;
 using Z_XiakePre_Pllugin.Util;
 
@@ -658,11 +655,11 @@ namespace Z_XiakePre_Pllugin.GM
             UnityEngine.GUILayout.BeginHorizontal();
             if (UnityEngine.GUILayout.Button("胜利结束战斗"))
             {
-                GameControlTB.BattleEnded(GameControlTB_BattleResult.Victory);
+                GameControlTB.BattleEnded(0);
             }
             if (UnityEngine.GUILayout.Button("失败结束战斗"))
             {
-                GameControlTB.BattleEnded(GameControlTB_BattleResult.Failure);
+                GameControlTB.BattleEnded(1);
             }
             UnityEngine.GUILayout.EndHorizontal();
 

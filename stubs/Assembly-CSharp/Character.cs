@@ -16,6 +16,13 @@ public class MartialProperty
         return true;
     }
 
+    /// <summary>Adds experience to the property; the levels gained (0 here).</summary>
+    public int PlusExp(CharacterData.PropertyType type, int exp)
+    {
+        Set(type, Get(type) + exp);
+        return 0;
+    }
+
     public MartialProperty Clone()
     {
         var clone = new MartialProperty();
@@ -251,6 +258,23 @@ public partial class NPC
     {
     }
 
+    public void AddTalent(int npcId, int talentId)
+    {
+        var character = GetCharacterData(npcId);
+        if (character != null && !character.TalentList.Contains(talentId)) character.TalentList.Add(talentId);
+    }
+
+    public void AddRoutine(int npcId, int routineId, int level)
+    {
+        var character = GetCharacterData(npcId);
+        if (character != null && character.RoutineList.Find(r => r.iSkillID == routineId) == null)
+        {
+            var routine = new NpcRoutine { iSkillID = routineId, iLevel = level };
+            routine.SetRoutine();
+            character.RoutineList.Add(routine);
+        }
+    }
+
     public void AddNeigong(int npcId, int neigongId, int level)
     {
         var character = GetCharacterData(npcId);
@@ -272,7 +296,6 @@ public enum eNPCType
 public partial class NpcDataNode
 {
     public int iNpcID;
-    public string strNpcName;
 }
 
 public partial class CharacterDataManager
@@ -290,5 +313,10 @@ public partial class CharacterDataManager
 public enum TalentEffect
 {
     None,
+    AddItemDamage = 1,
+    HaterBoss = 2,
+    HaterHundreds = 3,
+    RestPlusOwnHPBase = 4,
+    RestPlusOwnMPBase = 5,
     AmsWeapon = 60,
 }

@@ -252,6 +252,8 @@ namespace Heluo.Wulin
 
         public bool CheckTeamMember(int npcId) => m_TeamMemberList.Contains(npcId);
 
+        public void LessTeamMember(int npcId) => m_TeamMemberList.Remove(npcId);
+
         public void UpdateNowLevel()
         {
         }

@@ -34,7 +34,7 @@ namespace Z_XiakePre_Pllugin.Tests
             NPC.m_instance.NpcList.RemoveAll(x => x.iNpcID == id);
             var character = Make();
             NPC.m_instance.NpcList.Add(character);
-            Game.NpcData.m_Rows[id] = new NpcDataNode { iNpcID = id, strNpcName = "npc" + id };
+            Game.NpcData.m_Rows[id] = new NpcDataNode { iNpcID = id, m_strNpcName = "npc" + id };
             return character;
         }
     }
