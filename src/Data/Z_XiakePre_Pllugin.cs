@@ -548,6 +548,18 @@ namespace Z_XiakePre_Pllugin.Config
         public int MaxTimes;
     }
 
+    /// <summary>
+    /// The main types of LevelUpPassiveNodeExtension.MainType, as TypeWeightData lists them.
+    /// </summary>
+    internal enum MainType
+    {
+        属性提升 = 1, // attributes
+        天赋 = 2, // talents
+        内功 = 3, // inner arts
+        秘籍 = 4, // manual items and routines
+        伙伴 = 9, // companions: picking one recruits them
+    }
+
     class NpcDataManagerPatch
     {
 

@@ -1,4 +1,3 @@
-using Heluo.Data;
 using Heluo.Wulin;
 using System.Collections.Generic;
 using UnityEngine;

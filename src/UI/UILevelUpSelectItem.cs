@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using Heluo;
 using Heluo.Wulin;
 using Heluo.Wulin.UI;
 using HarmonyLib;
-using NLSP;
 using UnityEngine;
 using Z_XiakePre_Pllugin.Common;
 using Z_XiakePre_Pllugin.Data;
@@ -220,6 +218,7 @@ namespace Z_XiakePre_Pllugin.UI
             // passive node. Every other type uses only element 0, so the list must not be empty.
             if (node.m_PassiveNodeList[0].pNodeType == PassiveNodeType.POOL_ID_OF_ATTRIBUTE)
             {
+                this.m_PassiveNodeType = PassiveNodeType.POOL_ID_OF_ATTRIBUTE;
                 this.m_GoNew.SetActive(false);
                 Texture texture = Game.g_Item.Load("2dtexture/gameui/item/" + "i00665") as Texture;
                 this.m_CharacterTexture.Texture = texture;
@@ -294,15 +293,15 @@ namespace Z_XiakePre_Pllugin.UI
         }
 
         /// <summary>
-        /// Manual item nodes have no per-item data here and reuse the level-up node's own
-        /// description. m_NodeData must already be set, which Refresh(LevelUpPassiveNode) does
+        /// Manual item nodes have no per-item data here and reuse the level-up node's own name
+        /// and description. m_NodeData must already be set, which Refresh(LevelUpPassiveNode) does
         /// before the coroutine starts.
         /// </summary>
         void RefreshInternal()
         {
             Texture texture = Game.g_Item.Load("2dtexture/gameui/item/" + "i00665") as Texture;
             this.m_CharacterTexture.Texture = texture;
-            this.m_LblName.Text = "属性提升";
+            this.m_LblName.Text = m_NodeData.strName;
             this.m_LblDesc.Text = m_NodeData.strDesc;
         }
 

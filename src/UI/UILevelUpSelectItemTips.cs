@@ -1,5 +1,4 @@
 using System.Text;
-using Heluo;
 using Heluo.Wulin;
 using HarmonyLib;
 using UnityEngine;

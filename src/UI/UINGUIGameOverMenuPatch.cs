@@ -1,24 +1,16 @@
-using Heluo;
-using Heluo.Data;
-using Heluo.Data.Converter;
-using Heluo.Utility;
 using HarmonyLib;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Heluo.Logic;
-using Heluo.Resource;
-using Heluo.UI;
-using Heluo.UI.Animation;
 using Heluo.Wulin;
 using Heluo.Wulin.UI;
-using NLSP;
 using UnityEngine;
 using UnityEngine.Events;
 using Z_XiakePre_Pllugin.BattlePatch;
 using Z_XiakePre_Pllugin.Common;
 using Z_XiakePre_Pllugin.Roguelike;
+using Z_XiakePre_Pllugin.Util;
 
 namespace Z_XiakePre_Pllugin.UI
 {

@@ -3,6 +3,7 @@ using Heluo.Wulin.UI;
 using HarmonyLib;
 using UnityEngine;
 using Z_XiakePre_Pllugin.BattlePatch;
+using Z_XiakePre_Pllugin.Util;
 
 namespace Z_XiakePre_Pllugin.UI
 {

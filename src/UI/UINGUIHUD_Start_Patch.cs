@@ -1,6 +1,5 @@
 using HarmonyLib;
 using UnityEngine;
-using Z_XiakePre_Pllugin.UI.Mod;
 
 namespace Z_XiakePre_Pllugin.UI
 {

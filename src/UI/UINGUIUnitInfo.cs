@@ -1,7 +1,5 @@
 using HarmonyLib;
-using Heluo;
-using Heluo.Wulin.DLC.Data;
-using Heluo.Wulin.Game;
+using static Heluo.Wulin.Game;
 using Heluo.Wulin.UI;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using HarmonyLib;
-using Heluo;
-using Heluo.Wulin.Game;
+using static Heluo.Wulin.Game;
 using UnityEngine;
 using Z_XiakePre_Pllugin.BattlePatch;
+using Z_XiakePre_Pllugin.Util;
 
 namespace Z_XiakePre_Pllugin.UI
 {

@@ -1,10 +1,7 @@
 using HarmonyLib;
-using Heluo;
-using Heluo.Wulin.DLC.Data;
-using Heluo.Wulin.Game;
+using static Heluo.Wulin.Game;
 using Heluo.Wulin.UI;
 using UnityEngine;
-using Z_XiakePre_Pllugin.GameData;
 
 namespace Z_XiakePre_Pllugin.UI
 {

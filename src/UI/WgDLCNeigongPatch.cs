@@ -1,6 +1,6 @@
 using HarmonyLib;
-using Heluo.Wulin.DLC.Data;
-using Heluo.Wulin.Game;
+using Heluo.Wulin;
+using static Heluo.Wulin.Game;
 using Heluo.Wulin.UI;
 using UnityEngine;
 

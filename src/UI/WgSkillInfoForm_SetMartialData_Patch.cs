@@ -1,5 +1,5 @@
 using Heluo.Wulin;
-using Heluo.Wulin.Game;
+using static Heluo.Wulin.Game;
 using Heluo.Wulin.UI;
 using HarmonyLib;
 using System.Collections.Generic;

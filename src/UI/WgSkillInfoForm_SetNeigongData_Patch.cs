@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Heluo.Wulin;
-using Heluo.Wulin.Game;
+using static Heluo.Wulin.Game;
 using Heluo.Wulin.UI;
 using HarmonyLib;
 using UnityEngine;

@@ -198,5 +198,16 @@ namespace Z_XiakePre_Pllugin.Util
             }
             return list[random.Next(beginIndx, list.Count)];
         }
+
+        /// <summary>
+        /// Shows or hides the object; a null object is left alone.
+        /// </summary>
+        public static void SetActive(UnityEngine.GameObject go, bool state)
+        {
+            if (go != null)
+            {
+                go.SetActive(state);
+            }
+        }
     }
 }

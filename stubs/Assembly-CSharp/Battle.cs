@@ -14,6 +14,9 @@ namespace Heluo.Wulin
         Rod,
         Whip,
         Short,
+        拳掌 = Fist,
+        枪法 = Pike,
+        陷阱 = 10,
     }
 }
 
@@ -43,6 +46,8 @@ public partial class BattleControl
 public enum _EffectPartType
 {
     None,
+    DEFENSE,
+    DAMAGE_REDUCE,
 }
 
 public enum _EffectAccumulateType
@@ -59,6 +64,12 @@ public enum _ConditionType
 {
     State,
     Item,
+    BUFF,
+    FRENZY,
+    GOD,
+    POSITIVE,
+    PERIODRECOVERY = 8,
+    BUFF_HP_CHANGE,
 }
 
 public partial class UnitAbility

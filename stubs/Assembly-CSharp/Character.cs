@@ -290,5 +290,6 @@ public partial class CharacterDataManager
 public enum TalentEffect
 {
     None,
+    INCREASING_FIGHT_EXP,
     AmsWeapon = 60,
 }

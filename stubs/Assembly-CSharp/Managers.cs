@@ -30,15 +30,31 @@ namespace Heluo.Wulin
         public EquipProperty m_Property = new EquipProperty();
     }
 
+    /// <summary>
+    /// The plug-in's files name some values two or three ways (written against different game
+    /// versions); each name below shares its value with its twins.
+    /// </summary>
     public enum PassiveNodeType
     {
         None,
         BasicValue,
+        Property = BasicValue,
+        AllAbilityAdd = BasicValue,
+        POOL_ID_OF_ATTRIBUTE = BasicValue,
         Routine,
+        附属技能 = Routine,
+        POOL_ID_OF_TALENT = Routine,
         Talent,
+        POOL_ID_OF_TALENT_NODE = Talent,
         ResistPoint,
         SkillPoint,
+        SkillAbilityAdd = SkillPoint,
+        上毒招 = 6,
+        POOL_ID_OF_MANUALITEM = 7,
         Neigong = 8,
+        附属特技 = Neigong,
+        POOL_ID_OF_NEIGONG = Neigong,
+        POOL_ID_OF_TEAM = 9,
     }
 
     public partial class PassiveNode

@@ -137,6 +137,15 @@ namespace UnityEngine
     {
     }
 
+    /// <summary>A bundle of the game's assets; here every texture it loads is a blank placeholder.</summary>
+    public class AssetBundle : Object
+    {
+        public Object Load(string name)
+        {
+            return new Texture2D(1, 1) { name = name };
+        }
+    }
+
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
