@@ -15,7 +15,7 @@ namespace Z_XiakePre_Pllugin.UI
 		/// <summary>
 		/// Set by the popup; a hovered row asks it to scroll that row into view.
 		/// </summary>
-		public Action<GameObject> SetScrollBar;
+		public new Action<GameObject> SetScrollBar;
 
 		private UIDLCCharacter m_UICharacter;
 

@@ -25,7 +25,7 @@ public partial class NpcRoutine : NpcSkill
 }
 
 /// <summary>One effect of an inner art: a battle condition, open when its conditions are met.</summary>
-public class NeigongConditionEffect
+public class ConditionEffect
 {
     public int m_iBattleConditionID;
     public List<CheckConditionNode> m_ConditionList = new List<CheckConditionNode>();
@@ -51,7 +51,7 @@ public static class ConditionManager
 public partial class NeigongNewDataNode
 {
     public string m_strUpgradeNotes = string.Empty;
-    public List<NeigongConditionEffect> m_ConditionEffectList = new List<NeigongConditionEffect>();
+    public List<ConditionEffect> m_ConditionEffectList = new List<ConditionEffect>();
     public List<int> m_iConditionList = new List<int>();
 }
 

@@ -12,6 +12,10 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal bool m_IsAsset;
 
+        public GameObject() : this("New Game Object", false)
+        {
+        }
+
         public GameObject(string name) : this(name, false)
         {
         }
@@ -31,14 +35,14 @@ namespace UnityEngine
             }
         }
 
-        private GameObject()
+        private GameObject(object bare)
         {
         }
 
         /// <summary>A GameObject with no components and no registration, for the cloner.</summary>
         internal static GameObject CreateBare(string name)
         {
-            var go = new GameObject();
+            var go = new GameObject((object)null);
             go.name = name;
             return go;
         }
