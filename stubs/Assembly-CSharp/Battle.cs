@@ -15,6 +15,9 @@ namespace Heluo.Wulin
         Rod,
         Whip,
         Short,
+        拳掌 = Fist,
+        枪法 = Pike,
+        陷阱 = 10,
     }
 }
 
@@ -36,6 +39,11 @@ public partial class CharacterData
     }
 }
 
+public partial class TeamExploits
+{
+    public int iUnitID;
+}
+
 public partial class BattleTriggerClip
 {
     public int m_iTriggerValue1;
@@ -50,6 +58,15 @@ public partial class BattleControl
 
     public int m_iDLCLevelID;
     public BattleAbility m_battleAbility = new BattleAbility();
+    public List<TeamExploits> m_teamExploitsList = new List<TeamExploits>();
+    public int m_iVictoryFactionID = -1;
+
+    /// <summary>Closes the battle with its winner.</summary>
+    public void EndBattle(int iVictoryFactionID)
+    {
+        m_iVictoryFactionID = iVictoryFactionID;
+        GameGlobal.m_bBattle = false;
+    }
 
     public int GetDLCLevelID() => m_iDLCLevelID;
 
@@ -109,7 +126,8 @@ public enum _EffectPartType
     SP = 2, AddSP = 2, MP = 2,
     AddHpAndSp = 3,
     DamageReductPercent = 4,
-    DAMREDUCE = 4,
+    DAMREDUCE = 4, DAMAGE_REDUCE = 4,
+    DEFENSE = 6,
     AddInnerPower = 5,
     DamageModify = 7,
     Protect = 8, BlockAttackNum = 8,
@@ -269,11 +287,11 @@ public enum _AttackType
 
 public enum _ConditionType
 {
-    InstantBuff = 0, Remove = 0, Self = 0,
+    InstantBuff = 0, Remove = 0, Self = 0, BUFF = 0, POSITIVE = 0,
     InstantDeBuff = 1, RemoveDebuff = 1,
-    LongTurnBuff = 2, Normal = 2, Global = 2, Passive = 2, OnAttacking = 2,
+    LongTurnBuff = 2, Normal = 2, Global = 2, Passive = 2, OnAttacking = 2, FRENZY = 2, PERIODRECOVERY = 2,
     LongTurnDeBuff = 3, Absolute = 3, Invisible = 3,
-    StateBuff = 4, State = 4, Special = 4,
+    StateBuff = 4, State = 4, Special = 4, GOD = 4, BUFF_HP_CHANGE = 4,
     StateDeBuff = 5, Item = 5, DontCare = 5,
     // Past the game's own range (0-5): the plug-in's values (_ConditionTypeEx).
     StackStateBuff = 6,
@@ -292,22 +310,29 @@ public enum _EffectType
     Other = 7,
     Magic = 8, MagicalAttack = 8,
     ArcaneSword = 9,
+    // The two unit screens name these two types differently and treat each pair alike.
+    POSITIVE = 10, DEBUFF = 10,
+    NEGATIVE = 11, DEBUFF_2 = 11,
 }
 
 public enum _TargetArea
 {
     Self,
-    Circle,
-    Line,
+    Circle, CIRCLE = 1, DENSITY = 1,
+    Line, LINE = 2, UNIT_RANGE = 2,
     Cone,
     Fan,
+    HORIZONTAL_UNIT, CROSS = 5,
+    VERTICAL_UNIT, RANGE = 6,
 }
 
 public enum _AbilityTargetType
 {
-    Friendly,
-    Hostile,
-    All,
+    Friendly, FRIENDLY_UNIT = 0, ALLY = 0,
+    Hostile, ENEMY_UNIT = 1, ENEMY = 1,
+    All, ANY_UNIT = 2, BOTH = 2,
+    ANY_TILE, WALL = 3,
+    NEARBY_ENEMY_UNIT, TILE = 4,
 }
 
 public enum _OverlayType

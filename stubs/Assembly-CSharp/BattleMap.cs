@@ -65,6 +65,8 @@ public partial class GridManager : MonoBehaviour
 
     public void AddTile(Tile tile) => allTiles.Add(tile);
 
+    public static bool AllPlaceableTileOccupied() => instance.allTiles.Where(t => t.openForPlacement).All(t => t.unit != null);
+
     public Tile GetTile(int tileIndex) => tileIndex >= 0 && tileIndex < allTiles.Count ? allTiles[tileIndex] : null;
 
     /// <summary>Steps between two tiles along the neighbour links; -1 when they are not linked.</summary>
@@ -167,6 +169,14 @@ public partial class UnitControl : MonoBehaviour
     public bool IsFactionAllUnitPlaced() => false;
 
     public UnitTB FindUnit(int iUnitID) => allUnits.Find(u => u.iUnitID == iUnitID);
+
+    /// <summary>The player's starting units not yet put on a tile.</summary>
+    public static List<UnitTB> GetUnplacedUnit() => instance.playerUnitsList == null ? new List<UnitTB>() : instance.playerUnitsList.SelectMany(p => p.starting).Where(u => u.occupiedTile == null).ToList();
+
+    /// <summary>Which unplaced unit the placement screen shows.</summary>
+    public static int GetUnitPlacementID() => instance.unitPlacementID;
+
+    public int unitPlacementID;
 
     public static List<UnitTB> GetAllUnit() => instance.allUnits;
 

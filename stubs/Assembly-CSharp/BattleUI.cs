@@ -39,30 +39,3 @@ public partial class UINGUIHUD : MonoBehaviour
 
     public void HideControlUnitInfo() => controlUnitInfoVisible = false;
 }
-
-public partial class UINGUI : MonoBehaviour
-{
-    public static UINGUI instance;
-    public static List<string> battleMessages = new List<string>();
-
-    public UINGUIAbilityButtons uiAbilityButtons;
-    public UINGUIHUD uiHUD;
-    public BattleControlState battleControlState;
-
-    private void Awake()
-    {
-        instance = this;
-        uiAbilityButtons = new GameObject("AbilityButtons").AddComponent<UINGUIAbilityButtons>();
-        uiHUD = new GameObject("HUD").AddComponent<UINGUIHUD>();
-        uiAbilityButtons.transform.parent = transform;
-        uiHUD.transform.parent = transform;
-    }
-
-    public static void BattleMessage(string msg) => battleMessages.Add(msg);
-
-    public static void OnEndTurn()
-    {
-    }
-
-    public void DelayBattleControlState(BattleControlState state) => battleControlState = state;
-}

@@ -318,5 +318,6 @@ public enum TalentEffect
     HaterHundreds = 3,
     RestPlusOwnHPBase = 4,
     RestPlusOwnMPBase = 5,
+    INCREASING_FIGHT_EXP = 6,
     AmsWeapon = 60,
 }

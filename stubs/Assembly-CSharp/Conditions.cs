@@ -5,6 +5,7 @@ using System.Linq;
 
 public partial class ConditionNode
 {
+    public string m_strIconName;
     public int m_iConditionID;
     public string m_strName;
     public string m_strDesp;

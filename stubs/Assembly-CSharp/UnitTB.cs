@@ -107,6 +107,8 @@ public partial class UnitTB : MonoBehaviour
     private bool m_AlreadyCheckPlusAttack;
     private bool m_bDestroyed;
 
+    public int GetAbilityDamage(UnitAbility ability) => ability.damageMax;
+
     private void Awake()
     {
         thisT = transform;

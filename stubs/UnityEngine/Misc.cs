@@ -88,7 +88,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A named set of assets; the host adds them.</summary>
+    /// <summary>A named set of assets; the host adds them, and any other texture it loads is a blank placeholder.</summary>
     public class AssetBundle : Object
     {
         private readonly Dictionary<string, Object> m_Assets = new Dictionary<string, Object>();
@@ -97,7 +97,7 @@ namespace UnityEngine
 
         public bool Contains(string name) => m_Assets.ContainsKey(name);
 
-        public Object Load(string name) => m_Assets.TryGetValue(name, out Object asset) ? asset : null;
+        public Object Load(string name) => m_Assets.TryGetValue(name, out Object asset) ? asset : new Texture2D(1, 1) { name = name };
     }
 
     public class Texture : Object
