@@ -6,7 +6,6 @@ using System.IO;
 using Heluo.Wulin;
 using Heluo.Wulin.UI;
 using UnityEngine;
-using UnityEngine.Events;
 using Z_XiakePre_Pllugin.BattlePatch;
 using Z_XiakePre_Pllugin.Common;
 using Z_XiakePre_Pllugin.Roguelike;

@@ -161,9 +161,3 @@ namespace UnityEngine
         public Vector3 size { get; set; } = Vector3.one;
     }
 }
-
-namespace UnityEngine.Events
-{
-    /// <summary>Present so that `using UnityEngine.Events;` in the plug-in resolves.</summary>
-    public delegate void UnityAction();
-}
