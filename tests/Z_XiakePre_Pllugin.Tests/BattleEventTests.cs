@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Linq;
+using HarmonyLib;
 using Heluo.Wulin;
 using UnityEngine;
 using Xunit;
@@ -21,6 +24,10 @@ namespace Z_XiakePre_Pllugin.Tests
         /// <summary>An effect part that, on the event, applies a condition to the unit itself.</summary>
         private static EffectPart OnEvent(_EffectPartType type, int conditionId) =>
             new EffectPart { m_effectPartType = type, m_effectAccumulateType = _EffectAccumulateType.CurrentAndLimit, m_iValue1 = conditionId };
+
+        /// <summary>The head of a list whose later effects wait for the conditions after it (all of them when allMustPass).</summary>
+        private static EffectPart ConditionTrigger(bool allMustPass) =>
+            new EffectPart { m_effectPartType = _EffectPartTypeEx.ConditionTrigger.GetValue(), m_bPercent = allMustPass };
 
         private static bool Has(UnitTB unit, int conditionId) => unit.unitConditionList.Any(c => c.m_iConditionID == conditionId);
 
@@ -61,6 +68,125 @@ namespace Z_XiakePre_Pllugin.Tests
 
             GameControlTB.BattleEnded(0);
             Assert.True(Has(ours, 9105) && Has(theirs, 9105));
+        }
+
+        [Fact]
+        public void NextTurnRaisesMyTurnOnlyForTheFactionInTurn()
+        {
+            Condition(9111);
+            var (ours, theirs) = Battle(Condition(9110, OnEvent(_EffectPartType.MyTurn, 9111)));
+            GameControlTB.turnID = 1;
+            ours.OnNextTurn();
+            theirs.OnNextTurn();
+            Assert.False(Has(ours, 9111));
+            Assert.True(Has(theirs, 9111));
+        }
+
+        [Fact]
+        public void DeathCheckRaisesDeathTriggersOnlyOnceTheUnitHasDied()
+        {
+            Condition(9121);
+            var onDeath = OnEvent(_EffectPartType.Death, 9121);
+            onDeath.m_bPercent = true;
+            var (ours, killer) = Battle(Condition(9120, onDeath));
+
+            ours.CheckTalentDeadth(killer);
+            Assert.False(Has(killer, 9121));
+
+            ours.ApplyDamage(ours.HP, killer);
+            ours.CheckTalentDeadth(killer);
+            Assert.True(Has(killer, 9121));
+            Assert.False(Has(ours, 9121));
+        }
+
+        [Fact]
+        public void TalentPositionChainsAbilitiesByDirectionAndLoneness()
+        {
+            var talent = new TalentNewDataNode { m_iTalentID = 9130, m_strTalentName = "talent9130" };
+            foreach (var (effect, chained) in new[] { (110, 701), (108, 702), (109, 703), (111, 704) })
+            {
+                talent.m_cEffetPartList.Add(new TalentResultPart { m_TalentEffect = (TalentEffect)effect, iValue = chained });
+            }
+            Game.TalentNewData.GetTalentList().RemoveAll(t => t.m_iTalentID == 9130);
+            Game.TalentNewData.GetTalentList().Add(talent);
+            GameWorld.AddNpc(910003, new int[0], new int[0], new[] { 9130 });
+            BattleWorld.New();
+            BattleWorld.Ability(501, 10);
+            var attacker = BattleWorld.Unit(910003, 0, 0, 501);
+            var target = BattleWorld.Unit(910002, 1, 1, 501);
+            target.transform.position = BattleWorld.Tiles[1].pos;
+            EngineLoop.RunFrames(1);
+
+            int[] Chained(Vector3 facing)
+            {
+                var ability = new UnitAbility();
+                target.thisT.rotation = Quaternion.LookRotation(facing);
+                attacker.CheckTalentPosition(target, ability, BattleWorld.Tiles[0], false);
+                return ability.chainedAbilityIDList.ToArray();
+            }
+            Assert.Equal(new[] { 701, 704 }, Chained(new Vector3(1, 0, 0)));
+            Assert.Equal(new[] { 702, 704 }, Chained(new Vector3(-1, 0, 0)));
+            Assert.Equal(new[] { 703, 704 }, Chained(new Vector3(0, 0, 1)));
+
+            var none = new UnitAbility();
+            attacker.CheckTalentPosition(null, none, BattleWorld.Tiles[0], false);
+            Assert.Empty(none.chainedAbilityIDList);
+        }
+
+        [Fact]
+        public void MoveWalksTheUnitAndRestCountsTheTilesWalked()
+        {
+            Condition(9141);
+            Condition(9142);
+            var moveCondition = new EffectPart { m_effectPartType = _EffectPartTypeEx.Condition.GetValue(), m_iValueLimit = (int)TriggerConditionType.MoveTileCount, m_iValue1 = 1, m_iValue2 = (int)_EqualType.Equal };
+            var (unit, _) = Battle(Condition(9140, ConditionTrigger(true), moveCondition, OnEvent(_EffectPartType.RoundStart, 9141)));
+            unit.unitConditionList.Add(Condition(9143, OnEvent(_EffectPartType.NotMove_43, 9142)));
+            int newPositions = 0;
+            UnitPositionHandler onNewPosition = u => newPositions++;
+            UnitTB.onNewPositionE += onNewPosition;
+            GameControlTB.enableFogOfWar = true;
+            try
+            {
+                unit.OnNextTurn();
+                Assert.True(unit.Move(BattleWorld.Tiles[0]));
+                EngineLoop.RunFrames(60);
+            }
+            finally
+            {
+                UnitTB.onNewPositionE -= onNewPosition;
+                GameControlTB.enableFogOfWar = false;
+            }
+            Assert.Same(unit, BattleWorld.Tiles[0].unit);
+            Assert.Null(BattleWorld.Tiles[1].unit);
+            Assert.True(unit.moved && unit.bIsMoving);
+            Assert.Equal(0, unit.actionQueued);
+            Assert.Equal(1, newPositions);
+
+            GameControlTB.OnNewRound();
+            Assert.True(Has(unit, 9141));
+            unit.RestAndRecoveHPMP();
+            Assert.False(Has(unit, 9142));
+            unit.RestAndRecoveHPMP();
+            Assert.True(Has(unit, 9142));
+
+            unit.RemoveConditionID(9142, "");
+            unit.Move(BattleWorld.Tiles[1]);
+            EngineLoop.RunFrames(60);
+            unit.BackToOrigTile();
+            unit.RestAndRecoveHPMP();
+            Assert.True(Has(unit, 9142));
+
+            unit.stun = 1;
+            Assert.False(unit.Move(BattleWorld.Tiles[0]));
+        }
+
+        [Fact]
+        public void RecoveryEndsTheUnitsTurn()
+        {
+            var (unit, _) = Battle(Condition(9150));
+            unit.OnNextTurn();
+            unit.RecoveHPMP(0);
+            Assert.True(unit.attacked && unit.moved);
         }
     }
 }
