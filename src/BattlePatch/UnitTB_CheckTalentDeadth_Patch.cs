@@ -735,9 +735,9 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 conditions.Add(m_effectPartList[index]);
             }
             // With m_bPercent set, every condition must pass and the first failure stops the
-            // check. Without it the loop breaks on the first pass and never sets the flag, so the
-            // result stays true either way, even with no conditions.
-            bool conditionCheckPass = true;
+            // check. Without it one passing condition is enough and the first pass stops the
+            // check. No conditions at all pass either way.
+            bool conditionCheckPass = effectPart_ConditionTrigger.m_bPercent || conditions.Count == 0;
             for (int i = 0; i < conditions.Count; i++)
             {
                 if (TriggerConditionHelper.CheckTriggerCondition(conditions[i], __instance))
@@ -748,6 +748,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     }
                     else
                     {
+                        conditionCheckPass = true;
                         break;
                     }
                 }

@@ -188,5 +188,59 @@ namespace Z_XiakePre_Pllugin.Tests
             unit.RecoveHPMP(0);
             Assert.True(unit.attacked && unit.moved);
         }
+    
+        private static EffectPart When(TriggerConditionType type, int value1, int value2 = 0, bool percent = false) =>
+            new EffectPart { m_effectPartType = _EffectPartTypeEx.Condition.GetValue(), m_iValueLimit = (int)type, m_iValue1 = value1, m_iValue2 = value2, m_bPercent = percent };
+
+        [Fact]
+        public void EachTriggerConditionTypeGatesTheEffect()
+        {
+            Condition(9161);
+            var (unit, _) = Battle(Condition(9160));
+            var stacks = Condition(9162);
+            stacks.m_iCondType = _ConditionType.StackStateBuff;
+            stacks.m_iRemoveByAttack = 3;
+            stacks.m_iRemoveOnHit = 5;
+            unit.ApplyConditionID(9162);
+            unit.ApplyDamage(300);
+            unit.SP = 10;
+            unit.fullSP = 100;
+            var gate = new ConditionNode { m_iConditionID = 9160, m_strName = "gate" };
+            bool Fires(bool allMustPass, params EffectPart[] conditions)
+            {
+                unit.unitConditionList.RemoveAll(c => c.m_iConditionID == 9160 || c.m_iConditionID == 9161);
+                gate.m_effectPartList = new[] { ConditionTrigger(allMustPass) }.Concat(conditions).Append(OnEvent(_EffectPartType.RoundStart, 9161)).ToList();
+                unit.unitConditionList.Add(gate);
+                unit.EffectPartAfterSuccess(_EffectPartType.RoundStart, null, null);
+                return Has(unit, 9161);
+            }
+
+            Assert.True(Fires(true, When(TriggerConditionType.Probability, 100)));
+            Assert.False(Fires(true, When(TriggerConditionType.Probability, 0)));
+            Assert.True(Fires(true, When(TriggerConditionType.TurnNumberOfDefend_Equal, 0)));
+            Assert.False(Fires(true, When(TriggerConditionType.TurnNumberOfDefend_Equal, 1)));
+            Assert.False(Fires(true, When(TriggerConditionType.AttackType, 1)));
+            Assert.True(Fires(true, When(TriggerConditionType.Hp_Low, 50, percent: true)));
+            Assert.False(Fires(true, When(TriggerConditionType.Hp_Low, 100)));
+            Assert.True(Fires(true, When(TriggerConditionType.Sp_Low, 20, percent: true)));
+            Assert.False(Fires(true, When(TriggerConditionType.Sp_Low, 5)));
+            Assert.True(Fires(true, When(TriggerConditionType.BuffStackNum, 3, 9162)));
+            Assert.False(Fires(true, When(TriggerConditionType.BuffStackNum, 4, 9162)));
+
+            var hpLost = When(TriggerConditionType.AccHpReduce_Per, 50);
+            Assert.True(Fires(true, hpLost));
+            Assert.False(Fires(true, hpLost));
+
+            var coolDown = When(TriggerConditionType.CD, 0, 2);
+            Assert.True(Fires(true, coolDown));
+            Assert.False(Fires(true, coolDown));
+            Traverse.Create(unit).Method("CalculateUnitCondition", gate).GetValue();
+            Traverse.Create(unit).Method("CalculateUnitCondition", gate).GetValue();
+            Assert.True(Fires(true, coolDown));
+
+            Assert.False(Fires(true, When(TriggerConditionType.Probability, 100), When(TriggerConditionType.Probability, 0)));
+            Assert.True(Fires(false, When(TriggerConditionType.Probability, 0), When(TriggerConditionType.Probability, 100)));
+            Assert.False(Fires(false, When(TriggerConditionType.Probability, 0)));
+        }
     }
 }
