@@ -242,5 +242,67 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.True(Fires(false, When(TriggerConditionType.Probability, 0), When(TriggerConditionType.Probability, 100)));
             Assert.False(Fires(false, When(TriggerConditionType.Probability, 0)));
         }
+    
+        [Fact]
+        public void RangeGuardAndHoveredTilePrint()
+        {
+            BattleWorld.New();
+            Assert.Empty(GridManager.GetTilesWithinRange(null, 1, 2));
+
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                GM.GMConsle.EablePrintCell = false;
+                Traverse.Create(BattleWorld.Tiles[3]).Method("OnTouchMouseEnter").GetValue();
+                GM.GMConsle.EablePrintCell = true;
+                Traverse.Create(BattleWorld.Tiles[5]).Method("OnTouchMouseEnter").GetValue();
+            }
+            finally
+            {
+                GM.GMConsle.EablePrintCell = false;
+                Console.SetOut(console);
+            }
+            Assert.DoesNotContain("Tile3", output.ToString());
+            Assert.Contains("Tile5", output.ToString());
+        }
+
+        [Fact]
+        public void AroundCountsAndRangeTriggersReachTheUnitsInRange()
+        {
+            Condition(9171);
+            Condition(9172);
+            EffectPart Apply(int conditionId) => new EffectPart { m_effectPartType = _EffectPartType.RoundStart, m_iValue1 = conditionId, m_bPercent = true };
+            EffectPart Trigger(_EffectPartTypeEx type) => new EffectPart { m_effectPartType = type.GetValue(), m_iValue1 = 1, m_iValue2 = 2, m_iValueLimit = (int)UnitTB_EffectPartAfterSuccess_Patch.TargetType.Enemy };
+            var once = new EffectPart { m_iValue1 = 1, m_iValue2 = 2 };
+            BattleWorld.New();
+            BattleWorld.Ability(501, 10);
+            var source = BattleWorld.Unit(910001, 0, 3, 501);
+            var near = BattleWorld.Unit(910002, 1, 2, 501);
+            var friend = BattleWorld.Unit(910004, 0, 4, 501);
+            var second = BattleWorld.Unit(910005, 1, 5, 501);
+            BattleWorld.Unit(910006, 0, 6, 501);
+            var far = BattleWorld.Unit(910007, 1, 7, 501);
+            source.unitConditionList.Add(Condition(9170, Trigger(_EffectPartTypeEx.RangeTrigger_DiffRangeDiffEffect_Add), once, once, Apply(9171), Apply(9172)));
+            EngineLoop.RunFrames(1);
+
+            var friends = new EffectPart { m_effectAccumulateType = _EffectAccumulateType.AroundFriend, m_iValue1 = 10, m_iValue2 = 3, m_iValueLimit = 15 };
+            var enemies = new EffectPart { m_effectAccumulateType = _EffectAccumulateType.AroundEnemy, m_iValue1 = 10, m_iValue2 = 2 };
+            source.CalculateEffectPart(friends);
+            source.CalculateEffectPart(enemies);
+            Assert.Equal(15, friends.m_iValueSum);
+            Assert.Equal(20, enemies.m_iValueSum);
+
+            source.EffectPartAfterSuccess(_EffectPartType.RoundStart, null, null);
+            Assert.True(Has(near, 9171) && Has(near, 9172) && Has(second, 9172));
+            Assert.False(Has(second, 9171) || Has(friend, 9172) || Has(far, 9172) || Has(source, 9171));
+
+            second.RemoveConditionID(9172, "");
+            source.unitConditionList[0] = Condition(9173, Trigger(_EffectPartTypeEx.RangeTrigger_DiffRangeDiffEffect_Cover), once, once, Apply(9171), Apply(9172));
+            source.EffectPartAfterSuccess(_EffectPartType.RoundStart, null, null);
+            Assert.True(Has(second, 9172));
+            Assert.False(Has(friend, 9172) || Has(far, 9172));
+        }
     }
 }
