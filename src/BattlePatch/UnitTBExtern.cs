@@ -1478,7 +1478,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 cons.Add(conditionNode.m_effectPartList[i]);
             }
 
-            bool b = true;
+            bool b = effectPart.m_bPercent || cons.Count == 0;
 
             for (int j = 0; j < cons.Count; j++)
             {
@@ -1489,6 +1489,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     // loop ends early.
                     if (effectPart.m_bPercent)
                     continue;
+                    b = true;
                     break;
                 }
 
