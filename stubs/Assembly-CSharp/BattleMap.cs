@@ -190,8 +190,11 @@ public partial class UnitControl : MonoBehaviour
 
     public static bool IsFactionFirstAction(int factionID) => false;
 
+    /// <summary>The unit has taken its turn: it leaves its faction's list of units yet to move.</summary>
     public static void MoveUnit(UnitTB unit)
     {
+        Faction faction = GetFaction(unit.factionID);
+        faction?.unitYetToMove.Remove(faction.allUnitList.IndexOf(unit));
     }
 
     public static void OneMoreMoveUnit(UnitTB unit)
@@ -295,8 +298,13 @@ namespace Heluo.Wulin
         {
         }
 
+        /// <summary>The skill's hit event, without the animation: each target is hit at once.</summary>
         public void PlaySkill(int iSkillID, List<AttackInstance> TileList)
         {
+            foreach (AttackInstance aInst in TileList)
+            {
+                aInst.srcUnit.HitTarget(aInst.targetUnit, aInst);
+            }
         }
     }
 }
