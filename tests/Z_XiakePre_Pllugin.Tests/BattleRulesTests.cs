@@ -216,5 +216,194 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(20 * 5 / 10 + 30 + 50 - 7, unit.GetEffectPartValue(_EffectPartType.DEFENSE));
             Assert.Equal(15, unit.GetEffectPartValuePercent(_EffectPartType.DEFENSE));
         }
+
+        [Fact]
+        public void CustomAccumulateTypesWorkTheirValuesOutFromTheBattle()
+        {
+            BattleWorld.New();
+            var unit = Started(7251, 0, 2);
+            BattleWorld.Unit(7252, 0, 3, 7001);
+            BattleWorld.Unit(7253, 1, 1, 7001);
+            unit.HP = 300;
+            unit.SP = 10;
+            var stack = Condition(7254, _ConditionType.StackStateBuff);
+            stack.m_iRemoveByAttack = 5;
+            stack.m_iRemoveOnHit = 9;
+            BattleGlobalVariable.Instance.SpReduceStatistics = 80;
+            Condition(7255, _ConditionType.Normal,
+                Part(_EffectPartType.DEFENSE, _EffectAccumulateType.HPReduction_AddSp, 20, 5),
+                Part(_EffectPartType.DamageModify, _EffectAccumulateType.SPReduction_AddHp, 10, 10, 50),
+                Part(_EffectPartType.DistanceAvoid, _EffectAccumulateType.TargetConditionCount, 10, 2, 7254),
+                Part(_EffectPartType.Blind, _EffectAccumulateType.TargetConditionCount, 99, 0, 7299),
+                Part(_EffectPartType.CounterSoulRate, _EffectAccumulateType.CompaeHpPer_SpPer, 4, 8),
+                Part(_EffectPartType.Critical, _EffectAccumulateType.AroundFriend, 6, 1),
+                Part(_EffectPartType.ForceFailHit, _EffectAccumulateTypeEx.CurrentStatisticsSpReduce.GetValue(), 25));
+            unit.ApplyConditionID(7254);
+            unit.ApplyConditionID(7255);
+
+            Assert.Equal(40 / 20 * 5, unit.GetEffectPartValue(_EffectPartType.DEFENSE));
+            Assert.Equal(50, unit.GetEffectPartValue(_EffectPartType.DamageModify));
+            Assert.Equal((5 - 2) * 10, unit.GetEffectPartValue(_EffectPartType.DistanceAvoid));
+            Assert.Equal(99, unit.GetEffectPartValue(_EffectPartType.Blind));
+            Assert.Equal(4, unit.GetEffectPartValue(_EffectPartType.CounterSoulRate));
+            Assert.Equal(6, unit.GetEffectPartValue(_EffectPartType.Critical));
+            Assert.Equal(20, unit.GetEffectPartValue(_EffectPartType.ForceFailHit));
+            unit.HP = 5;
+            Assert.Equal(8, unit.GetEffectPartValue(_EffectPartType.CounterSoulRate));
+        }
+
+        [Fact]
+        public void AbsoluteBuffsComeFromConditionsAbilitiesAndAurasOnFriendsOrEnemies()
+        {
+            BattleWorld.New();
+            var unit = Started(7261, 0, 2);
+            Condition(7262, _ConditionType.Normal, Part(_EffectPartType.Blind, _EffectAccumulateType.Absolute, 0));
+            Condition(7263, _ConditionType.LongTurnDeBuff, Part(_EffectPartType.ForceFailHit, _EffectAccumulateType.Absolute, 0));
+            Condition(7264, _ConditionType.Global, Part(_EffectPartType.ForceSuccessHit, _EffectAccumulateType.Absolute, 0));
+            unit.ApplyConditionID(7262);
+            unit.ApplyConditionID(7263);
+            var ability = unit.unitAbilityList[0];
+            ability.chainedAbilityIDList.Add(7264);
+            Assert.True(unit.GetEffectPartAbsoluteBuff(_EffectPartType.Blind));
+            Assert.False(unit.GetEffectPartAbsoluteBuff(_EffectPartType.ForceFailHit));
+            Assert.True(unit.GetEffectPartAbsoluteBuff(_EffectPartType.ForceSuccessHit, ability));
+            Assert.False(unit.GetEffectPartAbsoluteBuff(_EffectPartType.ForceSuccessHit));
+
+            Condition(7265, _ConditionType.LongTurnBuff,
+                Part(_EffectPartType.DenyCounterAssist, _EffectAccumulateType.AurasAbsoluteBuff, 0, 0, 2),
+                Part(_EffectPartType.ForceFailCritical, _EffectAccumulateType.AurasAbsolute, 0, 0, 1),
+                Part(_EffectPartType.ForceSuccessCritical, _EffectAccumulateType.AurasAbsoluteBuff, 5, 0, 2),
+                Part((_EffectPartType)26, _EffectAccumulateType.AurasAbsoluteBuff, 50, 0, 2));
+            unit.ApplyConditionID(7265);
+            Assert.True(unit.GetEffectPartAurasAbsoluteBuff(_EffectPartType.DenyCounterAssist, 2, 0));
+            Assert.False(unit.GetEffectPartAurasAbsoluteBuff(_EffectPartType.DenyCounterAssist, 2, 1));
+            Assert.False(unit.GetEffectPartAurasAbsoluteBuff(_EffectPartType.DenyCounterAssist, 3, 0));
+            Assert.True(unit.GetEffectPartAurasAbsoluteBuff(_EffectPartType.ForceFailCritical, 1, 1));
+            Assert.False(unit.GetEffectPartAurasAbsoluteBuff(_EffectPartType.ForceFailCritical, 2, 1));
+            Assert.False(unit.GetEffectPartAurasAbsoluteBuff(_EffectPartType.ForceSuccessCritical, 1, 0));
+            unit.HP = unit.fullHP * 6 / 10;
+            Assert.True(unit.GetEffectPartAurasAbsoluteBuff((_EffectPartType)26, 1, 0));
+            unit.HP = unit.fullHP / 2;
+            Assert.False(unit.GetEffectPartAurasAbsoluteBuff((_EffectPartType)26, 1, 0));
+
+            Assert.True(unit.CheckAurasAbsoluteDebuff(Part(_EffectPartType.Blind, _EffectAccumulateType.AurasAbsoluteDebuff, 0)));
+            Assert.False(unit.CheckAurasAbsoluteDebuff(Part(_EffectPartType.Blind, _EffectAccumulateType.AurasAbsoluteDebuff, 3)));
+            Assert.True(unit.CheckAurasAbsoluteDebuff(Part(_EffectPartTypeEx.BuPo.GetValue(), _EffectAccumulateType.AurasAbsoluteDebuff, 3)));
+            Assert.False(unit.CheckAurasAbsoluteDebuff(Part(_EffectPartType.Blind, _EffectAccumulateType.AurasAbsoluteBuff, 0)));
+        }
+
+        [Fact]
+        public void ConditionInstantValuesCountOnlyGlobalAndInvisibleConditions()
+        {
+            BattleWorld.New();
+            var unit = Started(7271, 0, 2);
+            Condition(7272, _ConditionType.Global,
+                Part(_EffectPartType.DEFENSE, _EffectAccumulateType.Integer, 12),
+                Part(_EffectPartType.DEFENSE, _EffectAccumulateType.TotalHPPer, 2),
+                Part(_EffectPartType.DEFENSE, _EffectAccumulateType.Integer, 30, percent: true));
+            Condition(7273, _ConditionType.Invisible, Part(_EffectPartType.DEFENSE, _EffectAccumulateType.Integer, 9, percent: true));
+            Condition(7274, _ConditionType.StateBuff, Part(_EffectPartType.DEFENSE, _EffectAccumulateType.Integer, 5));
+            Assert.Equal(12 + 10, unit.GetConditionInstantValue(_EffectPartType.DEFENSE, 7272));
+            Assert.Equal(30, unit.GetConditionInstantValuePercent(_EffectPartType.DEFENSE, 7272));
+            Assert.Equal(-9, unit.GetConditionInstantValuePercent(_EffectPartType.DEFENSE, 7273));
+            Assert.Equal(0, unit.GetConditionInstantValue(_EffectPartType.DEFENSE, 7274));
+            Assert.Equal(0, unit.GetConditionInstantValue(_EffectPartType.DEFENSE, 7279));
+        }
+
+        [Fact]
+        public void BuffConditionFromTheDataHealsRaisesInnerPowerAndResetsStatistics()
+        {
+            BattleWorld.New();
+            var unit = Started(7301, 0, 2);
+            Condition(7302, _ConditionType.LongTurnBuff,
+                Part(_EffectPartType.AddHpAndSp, _EffectAccumulateType.TotalHPPer, 10),
+                Part(_EffectPartType.AddInnerPower, _EffectAccumulateType.TotalSPPer, 20),
+                Part(_EffectPartType.BattleActions, _EffectAccumulateType.Integer, 0),
+                Part(_EffectPartType.RecordNumberOfHpReduced, _EffectAccumulateType.Integer, 0));
+            unit.ApplyConditionID(7302);
+            unit.HP = 200;
+            unit.SP = 50;
+            BattleGlobalVariable.Instance.SpReduceStatistics = 30;
+            unit.AddBattleActions(BattleActions.RecordNumberOfHpReduced, 80);
+
+            Call(unit, "CalculateCondition", Find(unit, 7302));
+            Assert.Equal(250, unit.HP);
+            Assert.Equal(70, unit.SP);
+            Assert.Equal(0, BattleGlobalVariable.Instance.SpReduceStatistics);
+            Assert.Equal(0, unit.GetBattleActions(BattleActions.RecordNumberOfHpReduced));
+        }
+
+        [Fact]
+        public void DirectEffectsHurtDrainAndBuffTheWeakestFriend()
+        {
+            BattleWorld.New();
+            var unit = Started(7311, 0, 2);
+            var friend = BattleWorld.Unit(7312, 0, 3, 7001);
+            var enemy = BattleWorld.Unit(7313, 1, 1, 7001);
+            EngineLoop.RunFrames(1);
+            Call(unit, "CalculateCondition", Condition(7314, _ConditionType.LongTurnDeBuff,
+                Part(_EffectPartType.AddHpAndSp, _EffectAccumulateType.TotalHPPer, 10),
+                Part(_EffectPartType.AddInnerPower, _EffectAccumulateType.TotalSPPer, 20)));
+            Assert.Equal(450, unit.HP);
+            Assert.Equal(80, unit.SP);
+
+            Condition(7315, _ConditionType.LongTurnBuff);
+            friend.HP = 460;
+            unit.DirectEffectPart("lowest", Part(_EffectPartTypeEx.AddBuff2LowestHpUnit.GetValue(), _EffectAccumulateType.Integer, 7315), _ConditionType.LongTurnBuff, 10);
+            Assert.NotNull(Find(unit, 7315));
+            Assert.Null(Find(friend, 7315));
+
+            BattleGlobalVariable.Instance.CurrentAttackInstance = new AttackInstance { srcUnit = unit, targetUnit = enemy };
+            try
+            {
+                enemy.SP = 60;
+                unit.DirectEffectPart("drain", Part(_EffectPartType.HpHeal, _EffectAccumulateType.Integer, 30), _ConditionType.LongTurnBuff, 10);
+                unit.DirectEffectPart("drain", Part(_EffectPartType.BebleedingInnerPower, _EffectAccumulateType.Integer, 15), _ConditionType.LongTurnBuff, 10);
+            }
+            finally
+            {
+                BattleGlobalVariable.Instance.CurrentAttackInstance = null;
+            }
+            Assert.Equal(480, unit.HP);
+            Assert.Equal(470, enemy.HP);
+            Assert.Equal(95, unit.SP);
+            Assert.Equal(45, enemy.SP);
+        }
+
+        [Fact]
+        public void DirectEffectsChangeTheUnitItself()
+        {
+            BattleWorld.New();
+            var unit = Started(7321, 0, 2);
+            BattleWorld.Unit(7322, 0, 3, 7001);
+            EngineLoop.RunFrames(1);
+            unit.HP = 100;
+            unit.DirectEffectPart("max", Part(_EffectPartType.AddMaxHp, _EffectAccumulateType.Integer, 10, percent: true), _ConditionType.LongTurnBuff, 10);
+            unit.DirectEffectPart("max", Part(_EffectPartType.AddMaxSp, _EffectAccumulateType.Normal, 30, percent: true), _ConditionType.LongTurnBuff, 10);
+            Assert.Equal(new[] { 550, 550, 130, 130 }, new[] { unit.HP, unit.fullHP, unit.SP, unit.fullSP });
+
+            var stack = Condition(7323, _ConditionType.StackStateBuff);
+            stack.m_iRemoveByAttack = 3;
+            stack.m_iRemoveOnHit = 5;
+            unit.ApplyConditionID(7323);
+            unit.DirectEffectPart("stack", Part(_EffectPartType.AddStateBuffStack, _EffectAccumulateType.Integer, 4, 0, 7323), _ConditionType.LongTurnBuff, 10);
+            Assert.Equal(5, Find(unit, 7323).m_iRemoveByAttack);
+            unit.DirectEffectPart("stack", Part(_EffectPartType.AddStateBuffStack, _EffectAccumulateType.Integer, -9, 0, 7323), _ConditionType.LongTurnBuff, 10);
+            Assert.Equal(0, Find(unit, 7323).m_iRemoveByAttack);
+            unit.DirectEffectPart("remove", Part(_EffectPartType.RemoveBuff, _EffectAccumulateType.Integer, 0, 0, 7323), _ConditionType.LongTurnBuff, 10);
+            Assert.Null(Find(unit, 7323));
+
+            unit.DirectEffectPart("stealth", Part(_EffectPartType.Stealth, _EffectAccumulateType.Integer, 0), _ConditionType.LongTurnBuff, 10);
+            Assert.True(unit.bStealth);
+
+            BattleWorld.Ability(7324, 25);
+            unit.DirectEffectPart("ability", Part(_EffectPartType.AddAbility, _EffectAccumulateType.Integer, 0, 0, 7324), _ConditionType.LongTurnBuff, 10);
+            Assert.Equal(new[] { 7001, 7324 }, unit.unitAbilityList.Select(a => a.ID));
+
+            GameWorld.AddNpc(7325, new int[0], new int[0], new int[0]);
+            Game.CharacterData.GetCharacterData(7325)._NpcDataNode = new NpcDataNode { iNpcID = 7325, m_strNpcName = "tiger" };
+            unit.DirectEffectPart("transform", Part(_EffectPartType.TransformTo, _EffectAccumulateType.Integer, 0, 0, 7325), _ConditionType.LongTurnBuff, 10);
+            Assert.Equal(new object[] { "tiger", 7325 }, new object[] { unit.unitName, unit.iUnitID });
+        }
     }
 }
