@@ -26,7 +26,7 @@ namespace Z_XiakePre_Pllugin.GM
         private string npcId = "输入侠客id";
         private string talentId = "输入天赋id";
         private string routineId = "输入招式id";
-        private string neigongId = "输入招式id";
+        private string neigongId = "输入内功id";
         private string routineExp = "输入套路经验";
         private string timeScale = "1";
 
@@ -371,7 +371,7 @@ namespace Z_XiakePre_Pllugin.GM
             {
                 if (int.TryParse(npcId, out iNpcId) && int.TryParse(neigongId, out iNeigongId))
                 {
-                    Z_XiakePre_Pllugin.Common.Log.Info("添加内功");
+                    Z_XiakePre_Pllugin.Common.Log.Info("删除内功");
                     NPC.m_instance.RemoveNeigong(iNpcId, iNeigongId);
                 }
             }

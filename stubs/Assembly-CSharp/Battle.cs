@@ -110,9 +110,9 @@ public partial class BattleControl
     {
     }
 
-    public void StartBattle(int iBattleID)
-    {
-    }
+    public int m_iBattleID;
+
+    public void StartBattle(int iBattleID) => m_iBattleID = iBattleID;
 }
 
 
