@@ -560,7 +560,7 @@ namespace Z_XiakePre_Pllugin.GM
                         bool pBtnRemoveAll = UnityEngine.GUILayout.Button("移除");
                         if (pBtnRemoveAll)
                         {
-                            unit.RemoveCondition(conditionNode);
+                            unit.unitNeigongConditionList.Remove(conditionNode);
                             // If the removal shrinks the list, this decrement makes the next pass
                             // re-read the same index, so the neigong condition that slides into
                             // the freed slot is not skipped.

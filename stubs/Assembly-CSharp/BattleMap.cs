@@ -213,7 +213,13 @@ public partial class GameControlTB : MonoBehaviour
 
     private void Awake() => instance = this;
 
-    public static void BattleEnded(int vicFactionID) => battleEnded = true;
+    public static int victoryFactionID = -1;
+
+    public static void BattleEnded(int vicFactionID)
+    {
+        battleEnded = true;
+        victoryFactionID = vicFactionID;
+    }
 
     public static void MoveToNextTurn()
     {

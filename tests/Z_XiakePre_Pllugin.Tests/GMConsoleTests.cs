@@ -32,6 +32,7 @@ namespace Z_XiakePre_Pllugin.Tests
             Console.SetOut(m_Console);
             UnityEngine.Time.timeScale = 1f;
             GMConsle.EablePrintCell = false;
+            AIManager_AIRoutine_Patch.IsUseThread = true;
         }
 
         /// <summary>Plays the input into the next frame and runs it.</summary>
@@ -112,6 +113,74 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Empty(npc.RoutineList);
             Assert.Empty(npc.NeigongList);
             Assert.Contains("] 删除内功", m_Log.ToString());
+        }
+
+        [Fact]
+        public void BattlePanelEditsUnitsConditionsAndEndsBattle()
+        {
+            BattleWorld.New();
+            var conditions = Game.g_BattleControl.m_battleAbility.m_ConditionList;
+            conditions.RemoveAll(c => c.m_iConditionID == 5001);
+            conditions.Add(new ConditionNode { m_iConditionID = 5001, m_strName = "poison" });
+            var ally = BattleWorld.Unit(210040, 0, 0);
+            var enemy = BattleWorld.Unit(210041, 1, 3);
+            GameWorld.AddNpc(210042, new int[0], new int[0], new int[0]).iMaxHp = 300;
+            ally.unitNeigong = new NeigongNewDataNode { m_iNeigongID = 1001, m_strNeigongName = "neigong1001" };
+            ally.unitNeigongConditionList.Add(new ConditionNode { m_iConditionID = 5002, m_strName = "calm" });
+            ally.moved = true;
+            ally.attackRemain = 0;
+            Open();
+            Frame(() => GUIInput.Press("unit210040(210040)"));
+            Assert.Contains("Window:战斗GM窗口", GUIInput.Drawn);
+            Assert.Contains("Box:状态1: calm(5002)", GUIInput.Drawn);
+
+            var rates = new[] { "基础命中", "基础闪避", "基础暴击", "基础反击", "基础抗暴", "基础抗反" };
+            Frame(() =>
+            {
+                GUIInput.SetText(FieldAfter("Label:单位ID"), "210042");
+                GUIInput.SetText(FieldAfter("Label:阵营ID"), "1");
+                GUIInput.SetText(FieldAfter("Label:格子ID"), "5");
+                GUIInput.SetText(FieldAfter("Label:气血"), "123");
+                GUIInput.SetText(FieldAfter("Label:内力"), "45");
+                GUIInput.SetText(FieldAfter("Label:基础移动距离"), "4");
+                for (int i = 0; i < rates.Length; i++)
+                {
+                    GUIInput.SetText(FieldAfter("Label:" + rates[i]), (12.5f * (i + 1)).ToString());
+                }
+                GUIInput.SetText(FieldAfter("Label:攻击力"), "77");
+                GUIInput.SetText(FieldBefore("Button:添加状态"), "5001");
+                foreach (var b in new[] { "添加单位", "再次行动", "添加状态", "AI是否使用线程" })
+                {
+                    GUIInput.Press(b);
+                }
+            });
+            Frame();
+            var backup = UnitControl.instance.allUnits.Single(u => u.iUnitID == 210042);
+            Assert.Equal((1, BattleWorld.Tiles[5], 300), (backup.factionID, backup.occupiedTile, backup.HP));
+            Assert.Equal((123, 45, 4), (ally.HP, ally.SP, ally.movementRange));
+            Assert.Equal(new[] { 0.125f, 0.25f, 0.375f, 0.5f, 0.625f, 0.75f },
+                new[] { ally.fHitRate, ally.fDodgeRate, ally.fCriticalRate, ally.fCounterRate, ally.fDefCriticalRate, ally.fDefCounterRate });
+            Assert.Equal(77, ally.characterData._TotalProperty.Get(CharacterData.PropertyType.ATTACK_RATE));
+            Assert.Equal((false, 1), (ally.moved, ally.attackRemain));
+            Assert.False(AIManager_AIRoutine_Patch.IsUseThread);
+            Assert.Contains("Box:状态1: poison(5001)", GUIInput.Drawn);
+
+            Frame(() => GUIInput.Press("移除"));
+            Assert.Empty(ally.unitNeigongConditionList);
+            Frame(() => GUIInput.Press("移除"));
+            Assert.Empty(ally.unitConditionList);
+
+            Frame(() => GUIInput.Press("全体敌方添加状态"));
+            Assert.Equal(new[] { 0, 1, 1 }, new[] { ally, enemy, backup }.Select(u => u.unitConditionList.Count));
+            Frame(() => { GUIInput.Press("全体友方添加状态"); GUIInput.Press("全体单位添加状态"); });
+            Assert.Equal(new[] { 2, 2, 2 }, new[] { ally, enemy, backup }.Select(u => u.unitConditionList.Count));
+
+            Frame(() => { GUIInput.SetText(FieldBefore("Button:时间缩放"), "0.5"); GUIInput.Press("时间缩放"); });
+            Assert.Equal(0.5f, UnityEngine.Time.timeScale);
+            Frame(() => { GUIInput.Press("时间暂停"); GUIInput.Press("失败结束战斗"); });
+            Assert.Equal((0f, true, 1), (UnityEngine.Time.timeScale, GameControlTB.battleEnded, GameControlTB.victoryFactionID));
+            Frame(() => GUIInput.Press("胜利结束战斗"));
+            Assert.Equal(0, GameControlTB.victoryFactionID);
         }
     }
 }
