@@ -58,11 +58,11 @@ namespace Z_XiakePre_Pllugin.Tests
             return FieldIndex(drawn.Skip(drawn.IndexOf(entry)).First(d => d.StartsWith("TextField#")));
         }
 
-        /// <summary>Index of the last text field drawn before the entry (e.g. "Button:侠客入队").</summary>
+        /// <summary>Index of the text field drawn last before the entry's last drawing (e.g. "Button:侠客入队").</summary>
         private static int FieldBefore(string entry)
         {
             var drawn = GUIInput.Drawn.ToList();
-            return FieldIndex(drawn.Take(drawn.IndexOf(entry)).Last(d => d.StartsWith("TextField#")));
+            return FieldIndex(drawn.Take(drawn.LastIndexOf(entry)).Last(d => d.StartsWith("TextField#")));
         }
 
         private static int FieldIndex(string drawn) => int.Parse(drawn.Substring(10, drawn.IndexOf(':') - 10));
@@ -181,6 +181,57 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal((0f, true, 1), (UnityEngine.Time.timeScale, GameControlTB.battleEnded, GameControlTB.victoryFactionID));
             Frame(() => GUIInput.Press("胜利结束战斗"));
             Assert.Equal(0, GameControlTB.victoryFactionID);
+        }
+
+        [Fact]
+        public void NewConsoleShowsEachIdFieldsHint()
+        {
+            GameGlobal.m_bBattle = false;
+            var go = new GameObject("GM");
+            go.AddComponent<GMConsle>();
+            try
+            {
+                Frame(() => { GUIInput.Press("GM窗口"); GUIInput.Press("GM窗口"); });
+                var drawn = GUIInput.Drawn;
+                Assert.Contains("TextField#" + FieldBefore("Button:添加内功") + ":输入内功id", drawn);
+                Assert.Contains("TextField#" + FieldBefore("Button:添加招式") + ":输入招式id", drawn);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(go);
+            }
+        }
+
+        [Fact]
+        public void TextThatDoesNotParseGivesZeroOrIsIgnored()
+        {
+            BattleWorld.New();
+            var unit = BattleWorld.Unit(210050, 0, 0);
+            unit.fHitRate = 0.5f;
+            Open();
+            Frame(() => GUIInput.Press("unit210050(210050)"));
+            Frame(() =>
+            {
+                GUIInput.SetText(FieldAfter("Label:气血"), "12a");
+                GUIInput.SetText(FieldAfter("Label:基础命中"), "");
+                GUIInput.SetText(FieldBefore("Button:时间缩放"), "fast");
+                GUIInput.Press("时间缩放");
+            });
+            Assert.Equal((0, 0f, 1f), (unit.HP, unit.fHitRate, UnityEngine.Time.timeScale));
+
+            GameGlobal.m_bBattle = false;
+            TeamStatus.m_Instance.Reset();
+            Game.g_BattleControl.m_iBattleID = -1;
+            Frame();
+            Frame(() =>
+            {
+                GUIInput.SetText(FieldBefore("Button:侠客入队"), "npc");
+                GUIInput.SetText(FieldAfter("Label:战斗ID"), "x");
+                GUIInput.Press("侠客入队");
+                GUIInput.Press("进入战斗");
+            });
+            Assert.Empty(TeamStatus.m_Instance.m_TeamMemberList);
+            Assert.Equal(0, Game.g_BattleControl.m_iBattleID);
         }
     }
 }
