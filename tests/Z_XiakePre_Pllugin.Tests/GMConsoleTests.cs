@@ -7,6 +7,7 @@ using UnityEngine;
 using Xunit;
 using Z_XiakePre_Pllugin.BattlePatch;
 using Z_XiakePre_Pllugin.GM;
+using Z_XiakePre_Pllugin.UI;
 
 namespace Z_XiakePre_Pllugin.Tests
 {
@@ -127,6 +128,9 @@ namespace Z_XiakePre_Pllugin.Tests
             GameWorld.AddNpc(210042, new int[0], new int[0], new int[0]).iMaxHp = 300;
             ally.unitNeigong = new NeigongNewDataNode { m_iNeigongID = 1001, m_strNeigongName = "neigong1001" };
             ally.unitNeigongConditionList.Add(new ConditionNode { m_iConditionID = 5002, m_strName = "calm" });
+            var gameOver = new GameObject("GameOver");
+            gameOver.AddComponent<UINGUIGameOverMenu>();
+            UILevelUpSelect.ShowRefresh = false;
             ally.moved = true;
             ally.attackRemain = 0;
             Open();
@@ -149,7 +153,7 @@ namespace Z_XiakePre_Pllugin.Tests
                 }
                 GUIInput.SetText(FieldAfter("Label:攻击力"), "77");
                 GUIInput.SetText(FieldBefore("Button:添加状态"), "5001");
-                foreach (var b in new[] { "添加单位", "再次行动", "添加状态", "AI是否使用线程" })
+                foreach (var b in new[] { "添加单位", "再次行动", "添加状态", "AI是否使用线程", "显示刷新按钮" })
                 {
                     GUIInput.Press(b);
                 }
@@ -163,10 +167,13 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(77, ally.characterData._TotalProperty.Get(CharacterData.PropertyType.ATTACK_RATE));
             Assert.Equal((false, 1), (ally.moved, ally.attackRemain));
             Assert.False(AIManager_AIRoutine_Patch.IsUseThread);
+            var reroll = UINGUIGameOverMenuPatch.UINGUIGameOverMenuDecorator.LevelUpSelectUI.transform.Find("BtnPractice").gameObject;
+            Assert.True(reroll.activeSelf);
             Assert.Contains("Box:状态1: poison(5001)", GUIInput.Drawn);
 
-            Frame(() => GUIInput.Press("移除"));
+            Frame(() => { GUIInput.Press("移除"); GUIInput.Press("显示刷新按钮"); });
             Assert.Empty(ally.unitNeigongConditionList);
+            Assert.False(reroll.activeSelf);
             Frame(() => GUIInput.Press("移除"));
             Assert.Empty(ally.unitConditionList);
 
@@ -181,6 +188,7 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal((0f, true, 1), (UnityEngine.Time.timeScale, GameControlTB.battleEnded, GameControlTB.victoryFactionID));
             Frame(() => GUIInput.Press("胜利结束战斗"));
             Assert.Equal(0, GameControlTB.victoryFactionID);
+            UnityEngine.Object.DestroyImmediate(gameOver);
         }
 
         [Fact]
