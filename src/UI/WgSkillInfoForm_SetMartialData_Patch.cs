@@ -54,7 +54,7 @@ namespace Z_XiakePre_Pllugin.UI
 			float num = data.m_Routine.m_iDamage;
 			num *= 0.1f;
 			float num2 = data.m_Routine.m_iRequestSP;
-			num2 *= 0.01f;
+			num2 /= 100f;
 			float num3 = (float)maxSp * num2;
 			int iLevel = data.iLevel;
 			// The cost is truncated toward zero, so 199.9 becomes 199.

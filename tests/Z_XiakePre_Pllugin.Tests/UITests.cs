@@ -5,6 +5,7 @@ using Heluo.Wulin;
 using Heluo.Wulin.UI;
 using UnityEngine;
 using Xunit;
+using Z_XiakePre_Pllugin.Data;
 using Z_XiakePre_Pllugin.Roguelike;
 using Z_XiakePre_Pllugin.UI;
 using Decorator = Z_XiakePre_Pllugin.UI.UINGUIGameOverMenuPatch.UINGUIGameOverMenuDecorator;
@@ -185,6 +186,194 @@ namespace Z_XiakePre_Pllugin.Tests
             EngineLoop.RunFrames(1);
             Assert.Equal("node701", Label(card, "NameSprite/Name"));
             Assert.Equal("desc701", Label(card, "StrMsg"));
+        }
+
+        /// <summary>A hero with routines 31, 32 in use and 33 not, inner arts 1001 in use and 1002 not.</summary>
+        private static CharacterData Hero(int id)
+        {
+            var npc = GameWorld.AddNpc(id, new[] { 31, 32, 33 }, new[] { 1001, 1002 }, new int[0]);
+            npc.RoutineList.ForEach(r => r.SetRoutine());
+            npc.NeigongList.ForEach(n => n.SetNeigongData(id));
+            npc.RoutineList[2].bUse = false;
+            npc.NeigongList[1].bUse = false;
+            return npc;
+        }
+
+        private static Transform CharacterScreen(CharacterData npc)
+        {
+            var screen = Game.UI.Get<UIDLCCharacter>();
+            EngineLoop.RunFrames(1);
+            screen.m_CtrlCharacter.m_CurCaraData = npc;
+            screen.m_CtrlCharacter.UpdateCaracterData();
+            EngineLoop.RunFrames(1);
+            return screen.transform.Find("Group");
+        }
+
+        private static List<Transform> Children(Transform t) => t.Cast<Transform>().Where(c => c.gameObject.activeSelf).ToList();
+
+        [Fact]
+        public void CounterEntryShowsRoutineAndAPopupRowSetsIt()
+        {
+            var npc = Hero(210031);
+            npc.RoutineList[0].iLevel = 4;
+            CharacterDataPatch.SetCurrentCounterAbilityID(210031, 31);
+            var group = CharacterScreen(npc);
+            var entry = group.Find("NowPractice(Clone)");
+            Assert.Equal("routine31   4", Label(entry, "LblNowPractice"));
+
+            Click(entry.Find("IconPracticeOpen"));
+            EngineLoop.RunFrames(1);
+            var popup = group.Find("PracticeTwoForm(Clone)");
+            Assert.True(popup.gameObject.activeSelf);
+            var rows = Children(popup.Find("PracticeScrollView/GridPractice"));
+            Assert.Equal(new[] { "routine31", "routine32" }, rows.Select(r => Label(r, "LblPracticeName")));
+            Assert.Equal(new[] { true, false }, rows.Select(r => r.Find("SpriteUsing").gameObject.activeSelf));
+
+            Click(rows[1]);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(32, CharacterDataPatch.GetCurrentCounterAbilityID(210031));
+            Assert.Equal("routine32   1", Label(entry, "LblNowPractice"));
+            Assert.False(popup.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ExpansionCharacterScreenShowsInnerArtSlotsAttackTypesAndPractice()
+        {
+            var npc = Hero(210032);
+            npc.WeaponTypeList = new List<WeaponType> { WeaponType.Sword, WeaponType.Fist };
+            npc._TotalProperty._MartialArts.Set((CharacterData.PropertyType)21, 620);
+            npc._TotalProperty._MartialArts.Set((CharacterData.PropertyType)24, 30);
+            var group = CharacterScreen(npc);
+
+            var slots = group.Find("GridTalentl(Clone)").Cast<Transform>().ToList();
+            Assert.Equal(6, slots.Count);
+            Assert.Equal(new[] { "neigong1001", "neigong1002", "" }, slots.Take(3).Select(t => Label(t, "LblSkillName")));
+            Assert.Equal(new[] { true, false, false }, slots.Take(3).Select(t => t.Find("SpriteUsing").gameObject.activeSelf));
+            var attackTypes = Children(group.Find("GridAtk(Clone)"));
+            Assert.Equal(new[] { "120", "30" }, attackTypes.Select(t => Label(t, "LblAtkValue")));
+            Assert.Equal("neigong1001", Label(group, "Neigong/LblNeigongName"));
+            Assert.Equal(1001, npc.NowPractice);
+        }
+
+        [Fact]
+        public void PractiseArrowsWrapAndHoverShowsTheInnerArtInUse()
+        {
+            var npc = Hero(210033);
+            var group = CharacterScreen(npc);
+            var neigong = group.Find("Neigong");
+            Click(neigong.Find("BtnLeft(Clone)"));
+            Assert.Equal(1002, npc.NowPractice);
+            Assert.Equal("neigong1002", Label(neigong, "LblNeigongName"));
+            Click(neigong.Find("BtnRight(Clone)"));
+            Assert.Equal(1001, npc.NowPractice);
+
+            npc.NeigongList[0].bUse = false;
+            npc.NeigongList[1].bUse = true;
+            var info = group.Find("SkillInfoForm");
+            UIEventListener.Get(neigong.gameObject).onHover(neigong.gameObject, true);
+            Assert.True(info.gameObject.activeSelf);
+            Assert.Equal("neigong1002", Label(info, "SkillInfoTitle"));
+            UIEventListener.Get(neigong.gameObject).onHover(neigong.gameObject, false);
+            Assert.False(info.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TalentTreeListsNodesByTypeAndLearningOneAssignsIt()
+        {
+            var npc = Hero(210034);
+            var manager = RoguelikeManager.Instance;
+            manager.AddAvailableNode(101);
+            int stat = manager.LastSelectedNodeGUID;
+            manager.AddAvailableNode(401);
+            manager.AddAvailableNode(201);
+            npc.DLC_AddPassiveNode(manager.LastSelectedNodeGUID);
+            Game.StringTable.m_Strings[990090] = "learned";
+            var form = new GameObject("TalentForm").AddComponent<WgTalentTwoForm>();
+
+            form.SetTalent(new UpgradeNode(), npc);
+            var nodes = form.transform.Find("Talent").Cast<Transform>().ToList();
+            Assert.Equal(new[] { 250f, 140f, 30f }, nodes.Select(n => n.localPosition.y));
+            Assert.Equal(new[] { Color.gray, Color.gray, Color.white }, nodes.Select(n => n.GetComponent<UISprite>().color));
+            Assert.False(form.transform.Find("TalentPoint/TalentPointText").gameObject.activeSelf);
+
+            Click(nodes[0]);
+            var upgrade = form.transform.Find("UpgradeTalent");
+            Assert.True(upgrade.gameObject.activeSelf);
+            Assert.Equal("node101", Label(upgrade, "LblSkill"));
+            Click(upgrade.Find("BtnOK"));
+            Assert.False(upgrade.gameObject.activeSelf);
+            Assert.Equal("learned", Label(Game.UI.Get<UIMapMessage>().transform, "LblMsg"));
+            Assert.Contains(101, npc.passiveNodeList);
+            Assert.Equal(3, npc._MartialArts.Get(CharacterData.PropertyType.STR));
+            Assert.Equal(210034, manager.GetNodeData(stat).UserID);
+        }
+
+        [Fact]
+        public void TalentNodeClicksSkipTakenNodesAndUnusableWeaponsAndShowDetail()
+        {
+            var npc = Hero(210035);
+            Game.RoutineNewData.GetRoutineNewData(31).m_RoutineType = WeaponType.Sword;
+            Game.RoutineNewData.GetRoutineNewData(31).m_strUpgradeNotes = "";
+            Game.StringTable.m_Strings[600002] = "cannot wield";
+            var manager = RoguelikeManager.Instance;
+            manager.AddAvailableNode(401);
+            manager.AddAvailableNode(101);
+            npc.DLC_AddPassiveNode(manager.LastSelectedNodeGUID);
+            var form = new GameObject("TalentForm").AddComponent<WgTalentTwoForm>();
+            form.SetTalent(new UpgradeNode(), npc);
+            var nodes = form.transform.Find("Talent").Cast<Transform>().ToList();
+            var upgrade = form.transform.Find("UpgradeTalent");
+
+            Click(nodes[0]);
+            Assert.False(upgrade.gameObject.activeSelf);
+            Click(nodes[1]);
+            Assert.False(upgrade.gameObject.activeSelf);
+            Assert.Equal("cannot wield", Label(Game.UI.Get<UIMapMessage>().transform, "LblMsg"));
+            npc.WeaponTypeList.Add(WeaponType.Sword);
+            Click(nodes[1]);
+            Assert.Equal("node401:routine31", Label(upgrade, "LblSkill"));
+
+            var info = new GameObject("Info").AddComponent<WgSkillInfoForm>();
+            info.UpdateSkillTowFormDLC(int.Parse(nodes[0].name));
+            Assert.Equal("node101", Label(info.transform, "SkillInfoTitle"));
+            Assert.Equal("STR+3", Label(info.transform, "SkillInfoExplain"));
+            info.UpdateSkillTowFormDLC(int.Parse(nodes[1].name));
+            Assert.Equal("routine31", Label(info.transform, "SkillInfoTitle"));
+        }
+
+        [Fact]
+        public void SkillInfoShowsDamageCostAndUnlearnedEffects()
+        {
+            var conditions = BattleControl.instance.m_battleAbility.m_ConditionList;
+            conditions.RemoveAll(c => c.m_iConditionID / 10 == 500);
+            conditions.Add(new ConditionNode { m_iConditionID = 5001, m_strName = "cond5001", m_strDesp = "d5001" });
+            conditions.Add(new ConditionNode { m_iConditionID = 5002, m_strName = "cond5002", m_strDesp = "d5002" });
+            var routine = new NpcRoutine { iSkillID = 31, iLevel = 10 };
+            routine.SetRoutine();
+            routine.m_Routine.m_iDamage = 50;
+            routine.m_Routine.m_iRequestSP = 20;
+            routine.m_Routine.m_strUpgradeNotes = "a<br>b";
+            routine.m_Routine.m_iConditionIDList = new List<int> { 5001 };
+            var neigong = new NpcNeigong { iSkillID = 1001 };
+            neigong.SetNeigongData(0);
+            neigong.m_Neigong.m_strUpgradeNotes = "up";
+            neigong.m_Neigong.m_ConditionEffectList = new List<ConditionEffect>
+            {
+                new ConditionEffect { m_iBattleConditionID = 5001 },
+                new ConditionEffect { m_iBattleConditionID = 5002, m_ConditionList = { new CheckConditionNode { m_bPass = false } } },
+            };
+            var info = new GameObject("Info").AddComponent<WgSkillInfoForm>().transform;
+
+            info.GetComponent<WgSkillInfoForm>().UpdateMartialTwoFormData(routine, 1000);
+            Assert.Equal("tip31\n\na\nb", Label(info, "SkillInfoExplain"));
+            Assert.Equal("2000", Label(info, "LblDamage"));
+            Assert.Equal("200", Label(info, "LblRequestSP"));
+            Assert.Equal("cond5001", Label(info, "MartialEffects/MartialEffect0/LblMartialEffectName"));
+
+            info.GetComponent<WgSkillInfoForm>().UpdateNeigongTwoFormData(neigong);
+            Assert.Equal("tip1001\n\nup", Label(info, "SkillInfoExplain"));
+            Assert.Equal("cond5001", Label(info, "NeigongEffects/NeigongEffect0/LblNeigongEffectName"));
+            Assert.Equal("cond5002(未领悟)", Label(info, "NeigongEffects/NeigongEffect1/LblNeigongEffectName"));
         }
     }
 }
