@@ -375,5 +375,114 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal("cond5001", Label(info, "NeigongEffects/NeigongEffect0/LblNeigongEffectName"));
             Assert.Equal("cond5002(未领悟)", Label(info, "NeigongEffects/NeigongEffect1/LblNeigongEffectName"));
         }
+
+        /// <summary>A battle with one unit holding ability 9101 (range 3) and a buff.</summary>
+        private static UnitTB HudUnit()
+        {
+            BattleWorld.New();
+            var config = BattleWorld.Ability(9101, 40, range: 3, cost: 10);
+            config.targetArea = _TargetArea.LINE;
+            config.targetType = _AbilityTargetType.ENEMY;
+            var unit = BattleWorld.Unit(210040, 0, 0, 9101);
+            unit.unitConditionList.Add(new ConditionNode { m_iConditionID = 5003, m_strName = "guard", m_strDesp = "holds", m_strIconName = "icon5003" });
+            Game.StringTable.m_Strings[263030] = "enemy";
+            Game.StringTable.m_Strings[263038] = "{0} {1}";
+            Game.StringTable.m_Strings[263041] = "none";
+            Game.StringTable.m_Strings[263042] = " SP";
+            return unit;
+        }
+
+        private static void Hover(GameObject go, bool state) => UIEventListener.Get(go).onHover(go, state);
+
+        [Fact]
+        public void BattleHudAddsAbilityButtonTooltipsAndDraggableLog()
+        {
+            var unit = HudUnit();
+            var ui = UINGUI.Ensure();
+            EngineLoop.RunFrames(1);
+            var bar = ui.uiAbilityButtons;
+            Assert.Equal(7, bar.buttonList.Count);
+            Assert.Equal(new Vector3(1560, 0, 0), bar.buttonList[6].rootObj.transform.localPosition);
+            Assert.Equal(new Vector3(850, 180, 0), bar.buttonItem.transform.localPosition);
+
+            Traverse.Create(bar).Field("selectedUnit").SetValue(unit);
+            Hover(bar.buttonList[0].rootObj, true);
+            Assert.True(bar.InfoBoxObj.activeSelf);
+            Assert.Equal(new[] { "ability9101", "40", "none", "3 enemy", "10 SP" },
+                new[] { bar.lbAbilityName, bar.lbAbilityDamage, bar.lbAbilityStatus, bar.lbAbilityDesp, bar.lbAbilityCost }.Select(l => l.text));
+            Hover(bar.buttonList[0].rootObj, false);
+            Hover(bar.buttonList[6].rootObj, true);
+            Assert.False(bar.InfoBoxObj.activeSelf);
+
+            var hudUnit = new GameObject("HUDUnit").AddComponent<UINGUIHUDUnit>();
+            Traverse.Create(hudUnit).Field("m_currentUnit").SetValue(unit);
+            Hover(hudUnit.conditionItems[0].rootObj, true);
+            Assert.True(hudUnit.m_tooltipObj.activeSelf);
+            Assert.Equal("[40FF40]guard[-]\n[FFFFFF]holds[-]", hudUnit.m_lbTooltip.text);
+            Hover(hudUnit.conditionItems[0].rootObj, false);
+            Assert.False(hudUnit.m_tooltipObj.activeSelf);
+
+            var log = ui.uiHUD.battleMessageObj.GetComponent<UITextList>();
+            Assert.NotNull(log.textLabel.GetComponent<BoxCollider>());
+            float scroll = log.scrollValue;
+            UIEventListener.Get(log.textLabel.gameObject).onDrag(log.textLabel.gameObject, new Vector2(0, 12));
+            Assert.Equal(scroll + 12f, log.scrollValue);
+        }
+
+        [Fact]
+        public void UnitInfoShowsDamageReductionAndConditionsAndPlacementShowsUnplacedUnit()
+        {
+            var unit = HudUnit();
+            var info = new GameObject("UnitInfo").AddComponent<UINGUIUnitInfo>();
+            EngineLoop.RunFrames(1);
+            var row = info.transform.Find("Armor/ArmorTitle8(Clone)");
+            Assert.Equal(-270f, row.localPosition.y);
+            info.Show(unit);
+            EngineLoop.RunFrames(1);
+            Assert.Equal("减伤", row.GetComponent<UILabel>().text);
+            Assert.Equal("[FFFFFF]0[-]", Label(row, "ArmorVal8"));
+            Assert.Equal(new[] { true, false }, info.effectItems.Take(2).Select(e => e.rootObj.activeSelf));
+            Assert.Equal("icon5003", info.effectItems[0].spIcon.spriteName);
+            Hover(info.effectItems[0].rootObj, true);
+            Assert.Equal("[40FF40]guard[-]", info.lbTooltip.text);
+            Assert.Equal("holds", info.lbTooltipDesc.text);
+            Hover(row.Find("ArmorVal8").gameObject, true);
+            Assert.Equal(_EffectPartType.DAMAGE_REDUCE.ToString(), info.lbTooltip.text);
+
+            var placement = new GameObject("Placement").AddComponent<UINGUIUnitPlacement>();
+            EngineLoop.RunFrames(1);
+            Assert.Equal(new Vector3(546, -360, 0), placement.buttonStart.transform.localPosition);
+            Assert.Equal("AnchorBottom", placement.buttonStart.transform.parent.name);
+            unit.occupiedTile = null;
+            BattleWorld.Tiles[5].openForPlacement = true;
+            UnitControl.instance.playerUnitsList = new List<PlayerUnits> { new PlayerUnits(0) { starting = { unit } } };
+            placement.UpdateUnitInfo();
+            Assert.Equal("unit210040", placement.lbUnitName.text);
+            Assert.Equal(new[] { true, false }, placement.abilityList.Take(2).Select(l => l.gameObject.activeSelf));
+            Assert.True(placement.controlObj.activeSelf);
+            UnitControl.instance.unitPlacementID = 1;
+            placement.UpdateUnitInfo();
+            Assert.False(placement.controlObj.activeSelf);
+            Assert.True(placement.buttonStart.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void BackpackGetsAnExtraPartySlotAndCampMenuKeepsShopEntries()
+        {
+            var backpack = new GameObject("Backpack").AddComponent<UIBackpack>();
+            EngineLoop.RunFrames(1);
+            var grid = backpack.transform.Find("Group/GridMember");
+            Assert.Equal(6, grid.childCount);
+            Assert.Equal(new Vector3(0, -900, 0), grid.GetChild(5).localPosition);
+            Assert.Equal(0.8f, grid.localScale.x);
+            Assert.Equal(6, Traverse.Create(backpack).Field("m_MemberList").GetValue<System.Collections.IList>().Count);
+
+            var menu = new GameObject("CombatMenu").AddComponent<WgCombatMenu>();
+            menu.ResetShopAndInfo();
+            var entries = menu.transform.Find("OptionGroup");
+            Assert.True(entries.Find("Treasury").gameObject.activeSelf);
+            Assert.True(entries.Find("Trade").gameObject.activeSelf);
+            Assert.Equal(-160f, entries.Find("Info").localPosition.y);
+        }
     }
 }
