@@ -133,9 +133,8 @@ namespace Z_XiakePre_Pllugin.UI
 
                 var config = UnitAbilityExtensions.GetAbilityConfig(unitAbility.ID);
                 // This is the difference between the current range and the configured base range.
-                // For example, range 5 with base 3 shows "5(3+2)". When the range is below base,
-                // the negative difference is printed after a "-" sign, so 2 with base 3 shows
-                // "2(3--1)".
+                // For example, range 5 with base 3 shows "5(3+2)", and 2 with base 3 shows
+                // "2(3-1)".
                 var range = unitAbility.range - config.range;
                 if (range > 0)
                 {
@@ -143,7 +142,7 @@ namespace Z_XiakePre_Pllugin.UI
                 }
                 else if (range < 0)
                 {
-                    rangeText = StringUtility.Format("[FF3030]{0}[-]([FFC880]{1}[-]-[FF3030]{2}[-])", unitAbility.range, config.range, range);
+                    rangeText = StringUtility.Format("[FF3030]{0}[-]([FFC880]{1}[-]-[FF3030]{2}[-])", unitAbility.range, config.range, -range);
                 }
                 else
                 {

@@ -29,24 +29,24 @@ namespace Z_XiakePre_Pllugin.Tests
             Node(101, PassiveNodeType.POOL_ID_OF_ATTRIBUTE, 1, 3);
             Node(102, PassiveNodeType.POOL_ID_OF_ATTRIBUTE, 3, 2);
             Node(201, PassiveNodeType.POOL_ID_OF_TALENT_NODE, 21);
-            Node(301, PassiveNodeType.POOL_ID_OF_NEIGONG, 1001);
-            Node(401, PassiveNodeType.POOL_ID_OF_TALENT, 31);
+            Node(301, PassiveNodeType.POOL_ID_OF_NEIGONG, 9141);
+            Node(401, PassiveNodeType.POOL_ID_OF_TALENT, 9131);
             Node(901, PassiveNodeType.POOL_ID_OF_TEAM, 210010);
             Game.TalentNewData.GetTalentList().RemoveAll(t => t.m_iTalentID == 21);
             Game.TalentNewData.GetTalentList().Add(new TalentNewDataNode { m_iTalentID = 21, m_strTalentName = "talent21", m_strTalentTip = "t21" });
             Game.StringTable.m_Strings[110101] = "STR";
             Game.StringTable.m_Strings[110103] = "CON";
             Game.MissionLeveData.m_Rows[100001] = new MissionLevelNode { iID = 100001, iExp = 50 };
-            GameWorld.AddNpc(210010, new[] { 31 }, new[] { 1001 }, new int[0]);
+            GameWorld.AddNpc(210010, new[] { 9131 }, new[] { 9141 }, new int[0]);
             RoguelikeManager.Instance.OnAfterLoad(new SaveGameDataNodeDecorator());
             UILevelUpSelect.ShowRefresh = false;
             YoungHeroTime.m_instance.m_iNowRound = 1;
         }
 
-        /// <summary>What each node's card shows as its name.</summary>
+        /// <summary>The node behind each card, by the name it shows (its text for stat cards).</summary>
         private static readonly Dictionary<string, int> CardNames = new Dictionary<string, int>
         {
-            ["STR+3"] = 101, ["CON+2"] = 102, ["talent21"] = 201, ["neigong1001"] = 301, ["routine31"] = 401, ["npc210010"] = 901,
+            ["STR+3"] = 101, ["CON+2"] = 102, ["talent21"] = 201, ["neigong9141"] = 301, ["routine9131"] = 401, ["npc210010"] = 901,
         };
 
         private static UINGUIGameOverMenu OpenGameOverMenu()
@@ -174,7 +174,7 @@ namespace Z_XiakePre_Pllugin.Tests
             EngineLoop.RunFrames(1);
             UIEventListener.Get(card.gameObject).onHover(card.gameObject, true);
             Assert.True(tips.gameObject.activeSelf);
-            Assert.Equal("routine31", Label(tips, "ItemName"));
+            Assert.Equal("routine9131", Label(tips, "ItemName"));
 
             item.Refresh(Game.LevelUpPassiveData.GetLevelUpPassiveNode(101));
             EngineLoop.RunFrames(1);
@@ -188,10 +188,10 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal("desc701", Label(card, "StrMsg"));
         }
 
-        /// <summary>A hero with routines 31, 32 in use and 33 not, inner arts 1001 in use and 1002 not.</summary>
+        /// <summary>A hero with routines 9131, 9132 in use and 9133 not, inner arts 9141 in use and 9142 not.</summary>
         private static CharacterData Hero(int id)
         {
-            var npc = GameWorld.AddNpc(id, new[] { 31, 32, 33 }, new[] { 1001, 1002 }, new int[0]);
+            var npc = GameWorld.AddNpc(id, new[] { 9131, 9132, 9133 }, new[] { 9141, 9142 }, new int[0]);
             npc.RoutineList.ForEach(r => r.SetRoutine());
             npc.NeigongList.ForEach(n => n.SetNeigongData(id));
             npc.RoutineList[2].bUse = false;
@@ -216,23 +216,23 @@ namespace Z_XiakePre_Pllugin.Tests
         {
             var npc = Hero(210031);
             npc.RoutineList[0].iLevel = 4;
-            CharacterDataPatch.SetCurrentCounterAbilityID(210031, 31);
+            CharacterDataPatch.SetCurrentCounterAbilityID(210031, 9131);
             var group = CharacterScreen(npc);
             var entry = group.Find("NowPractice(Clone)");
-            Assert.Equal("routine31   4", Label(entry, "LblNowPractice"));
+            Assert.Equal("routine9131   4", Label(entry, "LblNowPractice"));
 
             Click(entry.Find("IconPracticeOpen"));
             EngineLoop.RunFrames(1);
             var popup = group.Find("PracticeTwoForm(Clone)");
             Assert.True(popup.gameObject.activeSelf);
             var rows = Children(popup.Find("PracticeScrollView/GridPractice"));
-            Assert.Equal(new[] { "routine31", "routine32" }, rows.Select(r => Label(r, "LblPracticeName")));
+            Assert.Equal(new[] { "routine9131", "routine9132" }, rows.Select(r => Label(r, "LblPracticeName")));
             Assert.Equal(new[] { true, false }, rows.Select(r => r.Find("SpriteUsing").gameObject.activeSelf));
 
             Click(rows[1]);
             EngineLoop.RunFrames(1);
-            Assert.Equal(32, CharacterDataPatch.GetCurrentCounterAbilityID(210031));
-            Assert.Equal("routine32   1", Label(entry, "LblNowPractice"));
+            Assert.Equal(9132, CharacterDataPatch.GetCurrentCounterAbilityID(210031));
+            Assert.Equal("routine9132   1", Label(entry, "LblNowPractice"));
             Assert.False(popup.gameObject.activeSelf);
         }
 
@@ -247,12 +247,12 @@ namespace Z_XiakePre_Pllugin.Tests
 
             var slots = group.Find("GridTalentl(Clone)").Cast<Transform>().ToList();
             Assert.Equal(6, slots.Count);
-            Assert.Equal(new[] { "neigong1001", "neigong1002", "" }, slots.Take(3).Select(t => Label(t, "LblSkillName")));
+            Assert.Equal(new[] { "neigong9141", "neigong9142", "" }, slots.Take(3).Select(t => Label(t, "LblSkillName")));
             Assert.Equal(new[] { true, false, false }, slots.Take(3).Select(t => t.Find("SpriteUsing").gameObject.activeSelf));
             var attackTypes = Children(group.Find("GridAtk(Clone)"));
             Assert.Equal(new[] { "120", "30" }, attackTypes.Select(t => Label(t, "LblAtkValue")));
-            Assert.Equal("neigong1001", Label(group, "Neigong/LblNeigongName"));
-            Assert.Equal(1001, npc.NowPractice);
+            Assert.Equal("neigong9141", Label(group, "Neigong/LblNeigongName"));
+            Assert.Equal(9141, npc.NowPractice);
         }
 
         [Fact]
@@ -262,17 +262,17 @@ namespace Z_XiakePre_Pllugin.Tests
             var group = CharacterScreen(npc);
             var neigong = group.Find("Neigong");
             Click(neigong.Find("BtnLeft(Clone)"));
-            Assert.Equal(1002, npc.NowPractice);
-            Assert.Equal("neigong1002", Label(neigong, "LblNeigongName"));
+            Assert.Equal(9142, npc.NowPractice);
+            Assert.Equal("neigong9142", Label(neigong, "LblNeigongName"));
             Click(neigong.Find("BtnRight(Clone)"));
-            Assert.Equal(1001, npc.NowPractice);
+            Assert.Equal(9141, npc.NowPractice);
 
             npc.NeigongList[0].bUse = false;
             npc.NeigongList[1].bUse = true;
             var info = group.Find("SkillInfoForm");
             UIEventListener.Get(neigong.gameObject).onHover(neigong.gameObject, true);
             Assert.True(info.gameObject.activeSelf);
-            Assert.Equal("neigong1002", Label(info, "SkillInfoTitle"));
+            Assert.Equal("neigong9142", Label(info, "SkillInfoTitle"));
             UIEventListener.Get(neigong.gameObject).onHover(neigong.gameObject, false);
             Assert.False(info.gameObject.activeSelf);
         }
@@ -312,8 +312,8 @@ namespace Z_XiakePre_Pllugin.Tests
         public void TalentNodeClicksSkipTakenNodesAndUnusableWeaponsAndShowDetail()
         {
             var npc = Hero(210035);
-            Game.RoutineNewData.GetRoutineNewData(31).m_RoutineType = WeaponType.Sword;
-            Game.RoutineNewData.GetRoutineNewData(31).m_strUpgradeNotes = "";
+            Game.RoutineNewData.GetRoutineNewData(9131).m_RoutineType = WeaponType.Sword;
+            Game.RoutineNewData.GetRoutineNewData(9131).m_strUpgradeNotes = "";
             Game.StringTable.m_Strings[600002] = "cannot wield";
             var manager = RoguelikeManager.Instance;
             manager.AddAvailableNode(401);
@@ -331,14 +331,14 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal("cannot wield", Label(Game.UI.Get<UIMapMessage>().transform, "LblMsg"));
             npc.WeaponTypeList.Add(WeaponType.Sword);
             Click(nodes[1]);
-            Assert.Equal("node401:routine31", Label(upgrade, "LblSkill"));
+            Assert.Equal("node401:routine9131", Label(upgrade, "LblSkill"));
 
             var info = new GameObject("Info").AddComponent<WgSkillInfoForm>();
             info.UpdateSkillTowFormDLC(int.Parse(nodes[0].name));
             Assert.Equal("node101", Label(info.transform, "SkillInfoTitle"));
             Assert.Equal("STR+3", Label(info.transform, "SkillInfoExplain"));
             info.UpdateSkillTowFormDLC(int.Parse(nodes[1].name));
-            Assert.Equal("routine31", Label(info.transform, "SkillInfoTitle"));
+            Assert.Equal("routine9131", Label(info.transform, "SkillInfoTitle"));
         }
 
         [Fact]
@@ -348,13 +348,13 @@ namespace Z_XiakePre_Pllugin.Tests
             conditions.RemoveAll(c => c.m_iConditionID / 10 == 500);
             conditions.Add(new ConditionNode { m_iConditionID = 5001, m_strName = "cond5001", m_strDesp = "d5001" });
             conditions.Add(new ConditionNode { m_iConditionID = 5002, m_strName = "cond5002", m_strDesp = "d5002" });
-            var routine = new NpcRoutine { iSkillID = 31, iLevel = 10 };
+            var routine = new NpcRoutine { iSkillID = 9131, iLevel = 10 };
             routine.SetRoutine();
             routine.m_Routine.m_iDamage = 50;
             routine.m_Routine.m_iRequestSP = 20;
             routine.m_Routine.m_strUpgradeNotes = "a<br>b";
             routine.m_Routine.m_iConditionIDList = new List<int> { 5001 };
-            var neigong = new NpcNeigong { iSkillID = 1001 };
+            var neigong = new NpcNeigong { iSkillID = 9141 };
             neigong.SetNeigongData(0);
             neigong.m_Neigong.m_strUpgradeNotes = "up";
             neigong.m_Neigong.m_ConditionEffectList = new List<ConditionEffect>
@@ -365,13 +365,13 @@ namespace Z_XiakePre_Pllugin.Tests
             var info = new GameObject("Info").AddComponent<WgSkillInfoForm>().transform;
 
             info.GetComponent<WgSkillInfoForm>().UpdateMartialTwoFormData(routine, 1000);
-            Assert.Equal("tip31\n\na\nb", Label(info, "SkillInfoExplain"));
+            Assert.Equal("tip9131\n\na\nb", Label(info, "SkillInfoExplain"));
             Assert.Equal("2000", Label(info, "LblDamage"));
             Assert.Equal("200", Label(info, "LblRequestSP"));
             Assert.Equal("cond5001", Label(info, "MartialEffects/MartialEffect0/LblMartialEffectName"));
 
             info.GetComponent<WgSkillInfoForm>().UpdateNeigongTwoFormData(neigong);
-            Assert.Equal("tip1001\n\nup", Label(info, "SkillInfoExplain"));
+            Assert.Equal("tip9141\n\nup", Label(info, "SkillInfoExplain"));
             Assert.Equal("cond5001", Label(info, "NeigongEffects/NeigongEffect0/LblNeigongEffectName"));
             Assert.Equal("cond5002(未领悟)", Label(info, "NeigongEffects/NeigongEffect1/LblNeigongEffectName"));
         }
@@ -405,10 +405,11 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(new Vector3(1560, 0, 0), bar.buttonList[6].rootObj.transform.localPosition);
             Assert.Equal(new Vector3(850, 180, 0), bar.buttonItem.transform.localPosition);
 
+            unit.unitAbilityList[0].range = 2;
             Traverse.Create(bar).Field("selectedUnit").SetValue(unit);
             Hover(bar.buttonList[0].rootObj, true);
             Assert.True(bar.InfoBoxObj.activeSelf);
-            Assert.Equal(new[] { "ability9101", "40", "none", "3 enemy", "10 SP" },
+            Assert.Equal(new[] { "ability9101", "40", "none", "[FF3030]2[-]([FFC880]3[-]-[FF3030]1[-]) enemy", "10 SP" },
                 new[] { bar.lbAbilityName, bar.lbAbilityDamage, bar.lbAbilityStatus, bar.lbAbilityDesp, bar.lbAbilityCost }.Select(l => l.text));
             Hover(bar.buttonList[0].rootObj, false);
             Hover(bar.buttonList[6].rootObj, true);
