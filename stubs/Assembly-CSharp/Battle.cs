@@ -102,6 +102,7 @@ public partial class BattleControl
         unit.HP = unit.fullHP = data.iMaxHp;
         unit.SP = unit.fullSP = data.iMaxSp;
         unit.animationTB = unit.gameObject.AddComponent<UnitTBAnimation>();
+        unit.animationTB.meleeAttackAniBody = unit.gameObject;
         unit.audioTB = unit.gameObject.AddComponent<UnitTBAudio>();
         return unit;
     }

@@ -223,7 +223,11 @@ public partial class GameControlTB : MonoBehaviour
 
     public static void _OnNewRound() => roundCounter++;
 
-    public static bool ActionCommenced() => true;
+    public static bool ActionCommenced()
+    {
+        actionInProgress = true;
+        return true;
+    }
 
     public static bool IsActionInProgress() => actionInProgress;
 
@@ -295,8 +299,14 @@ namespace Heluo.Wulin
         {
         }
 
+        /// <summary>The skill's animation hits each target at once.</summary>
         public void PlaySkill(int iSkillID, List<AttackInstance> TileList)
         {
+            foreach (AttackInstance aInst in TileList)
+            {
+                aInst.srcUnit.HitTarget(aInst.targetUnit, aInst);
+                _HitTargetApplyCondition(aInst, aInst.unitAbility.name, aInst.unitAbility.chainedAbilityIDList);
+            }
         }
     }
 }

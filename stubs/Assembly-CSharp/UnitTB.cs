@@ -183,7 +183,8 @@ public partial class UnitTB : MonoBehaviour
 
     private IEnumerator ActionComplete(float delay)
     {
-        yield break;
+        yield return new WaitForSeconds(delay);
+        GameControlTB.actionInProgress = false;
     }
 
     public void ApplyCondition(ConditionNode conditionNode, bool bShowContinueLog = true)
@@ -453,6 +454,7 @@ public partial class UnitTB : MonoBehaviour
 
     public void ApplyHitEffect(AttackInstance attInstance)
     {
+        ApplyDamageAndBattleMessage(attInstance);
     }
 
     public void ApplyCounterAttack()
