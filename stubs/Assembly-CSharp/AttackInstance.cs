@@ -47,7 +47,7 @@ public partial class AttackInstance
     {
     }
 
-    public bool ProcessCounterAttack() => false;
+    public bool ProcessCounterAttack() => UnityEngine.Random.Range(0f, 1f) < targetUnit.GetAbilityToTargetCounterRate(srcUnit, unitAbility);
 
     private bool ProcessHitOrMiss() => true;
 

@@ -299,7 +299,7 @@ namespace Heluo.Wulin
         {
         }
 
-        /// <summary>The skill's animation hits each target at once.</summary>
+        /// <summary>The skill's hit event, without the animation: each target is hit at once.</summary>
         public void PlaySkill(int iSkillID, List<AttackInstance> TileList)
         {
             foreach (AttackInstance aInst in TileList)

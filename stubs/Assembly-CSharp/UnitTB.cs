@@ -465,6 +465,7 @@ public partial class UnitTB : MonoBehaviour
     public void CounterAttackComplete()
     {
         actionQueued--;
+        CheckActionQueued(lastAttackInstance);
     }
 
     public void AssistAttackComplete()

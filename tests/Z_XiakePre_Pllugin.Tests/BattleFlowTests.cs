@@ -23,5 +23,72 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(0, attacker.actionQueued);
             Assert.False(GameControlTB.IsActionInProgress());
         }
+
+        [Fact]
+        public void DefenderCountersOnlyAttackerInItsAbilityRange()
+        {
+            foreach (int attackerTile in new[] { 2, 1 })
+            {
+                BattleWorld.New();
+                BattleWorld.Ability(9001, 50, range: 2, cost: 10);
+                BattleWorld.Ability(9002, 50, range: 1, cost: 10);
+                var attacker = BattleWorld.Unit(300001, 0, attackerTile, 9001);
+                var defender = BattleWorld.Unit(300002, 1, 3, 9002);
+                defender.unitConditionList.Add(Condition(500001, _EffectPartType.ForceSuccessCounter, _EffectAccumulateType.Absolute, 0));
+                EngineLoop.RunFrames(2);
+                attacker.OnNextTurn();
+                attacker.Attack(new List<Tile> { defender.occupiedTile }, attacker.unitAbilityList[0]);
+                EngineLoop.RunFrames(200);
+                Assert.Equal(attackerTile == 2, attacker.HP < attacker.fullHP);
+                Assert.True(defender.HP < defender.fullHP);
+                Assert.Equal(0, attacker.actionQueued);
+                Assert.False(GameControlTB.IsActionInProgress());
+            }
+        }
+
+        [Fact]
+        public void ProcessedHitHurtsDefenderByAttackAgainstDefence()
+        {
+            BattleWorld.New();
+            GameGlobal.m_bDLCMode = true;
+            GameWorld.AddNpc(310001, new[] { 9101 }, new int[0], new int[0]);
+            Game.RoutineNewData.GetRoutineNewData(9101).m_RoutineType = WeaponType.Sword;
+            BattleWorld.Ability(9101, 50, cost: 10);
+            var attacker = BattleWorld.Unit(310001, 0, 2, 9101);
+            var defender = BattleWorld.Unit(310002, 1, 3, 9101);
+            attacker.characterData._TotalProperty._MartialArts.Set((CharacterData.PropertyType)21, 40);
+            defender.characterData._TotalProperty._MartialDef.Set((CharacterData.PropertyType)41, 10);
+            var hit = new AttackInstance { srcUnit = attacker, unitAbility = attacker.unitAbilityList[0] };
+            hit.Process(defender);
+            // 0.1 x damage 50 x cost 10 SP, times 0.6 + 1.2 x (tanh((40 - 10) / 30) + 1) / 2 = 1.657.
+            Assert.Equal(83, hit.damageDone);
+            defender.ApplyHitEffect(hit);
+            Assert.Equal(defender.fullHP - 83, defender.HP);
+        }
+
+        [Fact]
+        public void ShieldTakesItsShareFromSpWhileSpLasts()
+        {
+            BattleWorld.New();
+            BattleWorld.Ability(9001, 50, cost: 10);
+            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
+            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+            defender.unitConditionList.Add(Condition(500002, (_EffectPartType)16, _EffectAccumulateType.Normal, 30, percent: true));
+            var hit = new AttackInstance { srcUnit = attacker, targetUnit = defender, unitAbility = attacker.unitAbilityList[0], damageDone = 100 };
+            defender.ApplyHitEffect(hit);
+            Assert.Equal(defender.fullHP - 70, defender.HP);
+            Assert.Equal(defender.fullSP - 30, defender.SP);
+
+            defender.SP = 20;
+            defender.ApplyHitEffect(hit);
+            Assert.Equal(defender.fullHP - 70 - 80, defender.HP);
+            Assert.Equal(0, defender.SP);
+        }
+
+        private static ConditionNode Condition(int id, _EffectPartType type, _EffectAccumulateType accumulate, int value, bool percent = false)
+        {
+            var part = new EffectPart { m_effectPartType = type, m_effectAccumulateType = accumulate, m_iValue1 = value, m_iValueSum = value, m_bPercent = percent };
+            return new ConditionNode { m_iConditionID = id, m_strName = "condition" + id, m_iCondType = _ConditionType.Normal, m_effectPartList = { part } };
+        }
     }
 }
