@@ -85,6 +85,43 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(0, defender.SP);
         }
 
+        [Fact]
+        public void HitRateHonoursForcedMissAndCostGrowsWithKills()
+        {
+            BattleWorld.New();
+            BattleWorld.Ability(9001, 50, cost: 10);
+            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
+            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+            var ability = attacker.unitAbilityList[0];
+            Assert.Equal(1f, attacker.GetAbilityToTargetHitRate(defender, ability, attacker.occupiedTile));
+            defender.unitConditionList.Add(Condition(500003, _EffectPartType.ForceFailHit, _EffectAccumulateType.Absolute, 0));
+            Assert.Equal(0f, attacker.GetAbilityToTargetHitRate(defender, ability, attacker.occupiedTile));
+
+            Assert.Equal(10, attacker.GetAbilityCost(ability));
+            attacker.iDeadPlus = 1;
+            Assert.Equal(20, attacker.GetAbilityCost(ability));
+            Assert.Equal(10, attacker.GetAbilityCost(ability, true));
+        }
+
+        [Fact]
+        public void CriticalRateTakesTheBonusOfTheSideHit()
+        {
+            BattleWorld.New();
+            BattleWorld.Ability(9001, 50, cost: 10);
+            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
+            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+            var table = BattleControl.instance.m_battleAbility.m_ConditionList;
+            var bonuses = new[] { Condition(400001, _EffectPartType.ForceSuccessCritical, _EffectAccumulateType.Normal, 10, true), Condition(400003, _EffectPartType.ForceSuccessCritical, _EffectAccumulateType.Normal, 30, true), Condition(400005, _EffectPartType.ForceSuccessCritical, _EffectAccumulateType.Normal, 20, true) };
+            table.AddRange(bonuses);
+            var rates = new[] { new Vector3(-1, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 0, 1) }.Select(facing =>
+            {
+                defender.transform.rotation = Quaternion.LookRotation(facing);
+                return Mathf.RoundToInt(100 * attacker.GetAbilityToTargetCriticalRate(defender, attacker.unitAbilityList[0], attacker.occupiedTile));
+            }).ToArray();
+            bonuses.ToList().ForEach(c => table.Remove(c));
+            Assert.Equal(new[] { 10, 30, 20 }, rates);
+        }
+
         private static ConditionNode Condition(int id, _EffectPartType type, _EffectAccumulateType accumulate, int value, bool percent = false)
         {
             var part = new EffectPart { m_effectPartType = type, m_effectAccumulateType = accumulate, m_iValue1 = value, m_iValueSum = value, m_bPercent = percent };

@@ -71,6 +71,7 @@ namespace Z_XiakePre_Pllugin.Tests
             unit.factionID = factionID;
             unit.transform.SetParent(s_Root.transform);
             unit.occupiedTile = Tiles[tileIndex];
+            unit.transform.position = Tiles[tileIndex].pos;
             Tiles[tileIndex].SetUnit(unit);
             unit.abilityIDList.AddRange(abilityIds);
             foreach (int id in abilityIds)
