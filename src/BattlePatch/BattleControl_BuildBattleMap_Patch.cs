@@ -29,6 +29,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 BattleControl_GenerateBattleUnit_Patch.units.Clear();
                 ban.m_TeamList = m_EmptyTeamList;
                 m_RandomEnemyList.Clear();
+                m_AddEnemyList.Clear();
                 //重新随机敌人站位
 
                 //如果担心存在其他mod 影响这里的话 可以改成非static数据

@@ -84,8 +84,13 @@ public partial class BattleControl
         yield break;
     }
 
+    /// <summary>Makes a unit for each team member; the placement puts them on tiles.</summary>
     private void BuildBattleMap(BattleField bf, BattleAreaNode ban)
     {
+        foreach (CharacterData member in Heluo.Wulin.TeamStatus.m_Instance.GetTeamMemberList())
+        {
+            GenerateBattleUnit(member.iNpcID, member);
+        }
     }
 
     /// <summary>A unit on a new object for the character (the given one, else the NPC table's); null when there is none.</summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using HarmonyLib;
 using Heluo.Wulin;
 using UnityEngine;
 using Xunit;
@@ -121,6 +122,41 @@ namespace Z_XiakePre_Pllugin.Tests
             bonuses.ToList().ForEach(c => table.Remove(c));
             Assert.Equal(new[] { 10, 30, 20 }, rates);
         }
+
+        [Fact]
+        public void ExpansionBattlePlacesRandomEnemiesAndRebuildsTeam()
+        {
+            BattleWorld.New();
+            GameGlobal.m_bDLCMode = true;
+            BattleWorld.Tiles.Skip(4).ToList().ForEach(t => t.factionID = 1);
+            GameWorld.AddNpc(320001, new int[0], new int[0], new int[0]);
+            GameWorld.AddNpc(320002, new int[0], new int[0], new int[0]).iHurtTurn = 2;
+            TeamStatus.m_Instance.m_TeamMemberList = new List<int> { 320001, 320002 };
+            var ban = new BattleAreaNode { m_iID = 1 };
+            for (int id = 320011; id <= 320014; id++)
+            {
+                GameWorld.AddNpc(id, new int[0], new int[0], new int[0]);
+                ban.m_EnemyList.Add(new BattleJoinCharacterNode { m_iCharID = id, m_iFaction = 1, m_iTurn = id == 320014 ? 0 : -1 });
+            }
+            BuildBattleMap(ban);
+
+            Assert.Equal(320014, Assert.Single(ban.m_EnemyList).m_iCharID);
+            var enemies = UnitControl.instance.allUnits;
+            Assert.Equal(2, enemies.Count);
+            Assert.All(enemies, u => Assert.True(u.iUnitID < 320014 && u.occupiedTile.factionID == 1 && u.occupiedTile.unit == u));
+            Assert.Equal(new[] { 320001 }, UnitControl.instance.playerUnitsList[0].starting.Select(u => u.iUnitID));
+            Assert.True(UnitControl.instance.IsFactionAllUnitPlaced());
+            BattleControl.instance.StartBattle(1);
+            Assert.StartsWith("Battle0", Game.m_strBGMusic);
+
+            // A map without random enemies gets none, not the last map's.
+            BattleWorld.New();
+            BattleWorld.Tiles.Skip(4).ToList().ForEach(t => t.factionID = 1);
+            BuildBattleMap(new BattleAreaNode { m_iID = 1 });
+            Assert.Empty(UnitControl.instance.allUnits);
+        }
+
+        private static void BuildBattleMap(BattleAreaNode ban) => Traverse.Create(BattleControl.instance).Method("BuildBattleMap", new BattleField(), ban).GetValue();
 
         private static ConditionNode Condition(int id, _EffectPartType type, _EffectAccumulateType accumulate, int value, bool percent = false)
         {
