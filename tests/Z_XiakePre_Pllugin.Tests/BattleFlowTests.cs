@@ -13,14 +13,28 @@ namespace Z_XiakePre_Pllugin.Tests
         public void AttackHitsDefenderAndCompletesAction()
         {
             BattleWorld.New();
-            BattleWorld.Ability(9001, 50, cost: 10);
+            var mark = Condition(500010, _EffectPartType.HP, _EffectAccumulateType.Normal, 0);
+            mark.m_iCondType = _ConditionType.State;
+            mark.m_iCondTarget = 1;
+            BattleControl.instance.m_battleAbility.m_ConditionList.RemoveAll(c => c.m_iConditionID == 500010);
+            BattleControl.instance.m_battleAbility.m_ConditionList.Add(mark);
+            var table = BattleWorld.Ability(9001, 50, cost: 10);
+            table.cdDuration = 2;
+            table.chainedAbilityIDList.Add(500010);
             var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
             var defender = BattleWorld.Unit(300002, 1, 3, 9001);
             EngineLoop.RunFrames(2);
             attacker.OnNextTurn();
-            Assert.True(attacker.Attack(new List<Tile> { defender.occupiedTile }, attacker.unitAbilityList[0]));
+            var ability = attacker.unitAbilityList[0];
+            attacker.AbilityActivated(ability, false);
+            Assert.Equal(attacker.fullSP - 10, attacker.SP);
+            Assert.Equal(2, ability.cooldown);
+
+            Assert.True(attacker.Attack(new List<Tile> { defender.occupiedTile }, ability));
             EngineLoop.RunFrames(200);
-            Assert.True(defender.HP < defender.fullHP);
+            int damage = defender.fullHP - defender.HP;
+            Assert.True(damage > 0);
+            Assert.Equal(damage, defender.unitConditionList.Single(c => c.m_iConditionID == 500010).m_effectPartList[0].m_iValueBase);
             Assert.Equal(0, attacker.actionQueued);
             Assert.False(GameControlTB.IsActionInProgress());
         }
