@@ -2117,7 +2117,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
 
             //下面的方法内的死亡代码直接转移过来c31
-            traverse.Method("CheckActionQueued", traverse.Field("lastAttackInstance").GetValue<AttackInstance>()).GetValue();
+            traverse.Method("CheckActionQueued", new[] { typeof(AttackInstance) }, new object[] { traverse.Field("lastAttackInstance").GetValue<AttackInstance>() }).GetValue();
         }
 
         /// <summary>

@@ -172,6 +172,29 @@ namespace Z_XiakePre_Pllugin.Tests
 
         private static void BuildBattleMap(BattleAreaNode ban) => Traverse.Create(BattleControl.instance).Method("BuildBattleMap", new BattleField(), ban).GetValue();
 
+        [Fact]
+        public void CounterAndFriendsAssistBothHitAndAttackersQueueEndsAtZero()
+        {
+            BattleWorld.New();
+            BattleWorld.Ability(9001, 50, cost: 10);
+            BattleWorld.Ability(9003, 50, range: 2, cost: 10);
+            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
+            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+            var friend = BattleWorld.Unit(300003, 1, 4, 9003);
+            var assist = Condition(500005, (_EffectPartType)0x3ec, _EffectAccumulateType.Normal, 100);
+            assist.m_effectPartList[0].m_iValueLimit = 5;
+            friend.unitConditionList.Add(assist);
+            defender.occupiedTile.AurasUnitList.Add(friend);
+            defender.unitConditionList.Add(Condition(500001, _EffectPartType.ForceSuccessCounter, _EffectAccumulateType.Absolute, 0));
+            EngineLoop.RunFrames(2);
+            attacker.OnNextTurn();
+            attacker.Attack(new List<Tile> { defender.occupiedTile }, attacker.unitAbilityList[0]);
+            EngineLoop.RunFrames(300);
+            Assert.Equal(attacker.fullHP - 2 * (defender.fullHP - defender.HP), attacker.HP);
+            Assert.Equal(0, attacker.actionQueued);
+            Assert.False(GameControlTB.IsActionInProgress());
+        }
+
         private static ConditionNode Condition(int id, _EffectPartType type, _EffectAccumulateType accumulate, int value, bool percent = false)
         {
             var part = new EffectPart { m_effectPartType = type, m_effectAccumulateType = accumulate, m_iValue1 = value, m_iValueSum = value, m_bPercent = percent };
