@@ -62,6 +62,26 @@ namespace Z_XiakePre_Pllugin.Tests
         }
 
         [Fact]
+        public void DoubleAttackPaysAgainHitsAndCompletes()
+        {
+            BattleWorld.New();
+            BattleWorld.Ability(9001, 50, cost: 10);
+            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
+            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+            EngineLoop.RunFrames(2);
+            foreach (var targets in new[] { new List<Tile>(), new List<Tile> { defender.occupiedTile } })
+            {
+                GameControlTB.actionInProgress = true;
+                attacker.DoubleAttack(attacker.unitAbilityList[0], targets);
+                EngineLoop.RunFrames(200);
+                Assert.False(GameControlTB.IsActionInProgress());
+            }
+            Assert.Equal(attacker.fullSP - 10, attacker.SP);
+            Assert.True(defender.HP < defender.fullHP);
+            Assert.Equal(0, attacker.actionQueued);
+        }
+
+        [Fact]
         public void ProcessedHitHurtsDefenderByAttackAgainstDefence()
         {
             BattleWorld.New();
@@ -170,8 +190,6 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Empty(UnitControl.instance.allUnits);
         }
 
-        private static void BuildBattleMap(BattleAreaNode ban) => Traverse.Create(BattleControl.instance).Method("BuildBattleMap", new BattleField(), ban).GetValue();
-
         [Fact]
         public void CounterAndFriendsAssistBothHitAndAttackersQueueEndsAtZero()
         {
@@ -194,6 +212,9 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(0, attacker.actionQueued);
             Assert.False(GameControlTB.IsActionInProgress());
         }
+
+        /// <summary>The game builds the map of a battle area as the battle loads.</summary>
+        private static void BuildBattleMap(BattleAreaNode ban) => Traverse.Create(BattleControl.instance).Method("BuildBattleMap", new BattleField(), ban).GetValue();
 
         private static ConditionNode Condition(int id, _EffectPartType type, _EffectAccumulateType accumulate, int value, bool percent = false)
         {
