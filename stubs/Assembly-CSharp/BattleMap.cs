@@ -232,7 +232,11 @@ public partial class GameControlTB : MonoBehaviour
 
     public static void _OnNewRound() => roundCounter++;
 
-    public static bool ActionCommenced() => true;
+    public static bool ActionCommenced()
+    {
+        actionInProgress = true;
+        return true;
+    }
 
     public static bool IsActionInProgress() => actionInProgress;
 
@@ -310,6 +314,7 @@ namespace Heluo.Wulin
             foreach (AttackInstance aInst in TileList)
             {
                 aInst.srcUnit.HitTarget(aInst.targetUnit, aInst);
+                _HitTargetApplyCondition(aInst, aInst.unitAbility.name, aInst.unitAbility.chainedAbilityIDList);
             }
         }
     }
