@@ -268,7 +268,7 @@ public partial class AIManager : MonoBehaviour
     {
     }
 
-    private List<Tile> WalkableTiles(UnitTB unit) => GridManager.GetTilesWithinRange(unit.occupiedTile, 0, unit.GetMovePerTurn());
+    private List<Tile> WalkableTiles(UnitTB unit) => GridManager.GetTilesWithinRange(unit.occupiedTile, 0, unit.GetMovePerTurn()).Where(t => t.unit == null || t.unit == unit).ToList();
 
     private void NoActionForUnit(UnitTB unit)
     {
