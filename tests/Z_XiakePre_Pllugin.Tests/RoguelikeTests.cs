@@ -78,6 +78,17 @@ namespace Z_XiakePre_Pllugin.Tests
                 manager.RandomNodes(offered);
                 Assert.Equal(new[] { 1, 3, 4 }, offered.Select(n => n.iID / 100).OrderBy(x => x));
             }
+
+            manager.OnAfterLoad(new SaveGameDataNodeDecorator());
+            for (int i = 0; i < 5; i++)
+            {
+                manager.AddAvailableNode(101);
+            }
+            for (int i = 0; i < 5; i++)
+            {
+                manager.RandomNodes(offered);
+                Assert.DoesNotContain(1, offered.Select(n => n.iID / 100));
+            }
         }
 
         [Fact]

@@ -16,6 +16,7 @@ namespace Z_XiakePre_Pllugin.Tests
         {
             Host.Boot();
             Assert.True(Chainloader.PluginInfos.ContainsKey(PluginInfo.PLUGIN_GUID));
+            Assert.NotNull(Chainloader.PluginInfos[PluginInfo.PLUGIN_GUID].Instance.GetComponent<GM.GMConsle>());
             Assert.NotNull(DataManager.Get<GlobalData>(1001));
 
             var output = new StringWriter();
