@@ -26,7 +26,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             Traverse traverse = UnitTBExtern.GetTraverse(__instance);
             // The weapon-type check uses the martial type of the incoming skill. With the matching
             // buff, the attacker's own ability is turned back.
-            int routineMartialType = __instance.GetRoutineMartialType(attInstance.unitAbility.skillID);
+            int routineMartialType = __instance.GetRoutineMartialType(attInstance.unitAbility.ID);
             if (__instance.GetUnitTileAbsoluteBuff(_EffectPartType.StealDamageAndSkillCounterAttack, null) &&
                 __instance.characterData.CheckWeaponType((WeaponType)routineMartialType))
             {

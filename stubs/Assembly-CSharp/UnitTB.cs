@@ -422,7 +422,8 @@ public partial class UnitTB : MonoBehaviour
 
     public float CheckTeamTalentPercent(TalentEffect effect, bool bFriend, bool bEnemy, bool bAll) => 0f;
 
-    public bool GetUnitTileAbsoluteBuff(_EffectPartType typePart, UnitAbility uAb = null) => false;
+    /// <summary>The unit's own absolute buff; tiles carry no buffs here.</summary>
+    public bool GetUnitTileAbsoluteBuff(_EffectPartType typePart, UnitAbility uAb = null) => GetEffectPartAbsoluteBuff(typePart, uAb);
 
     public bool GetUnitTileAbsoluteDebuff(_EffectPartType typePart, UnitAbility uAb = null) => false;
 

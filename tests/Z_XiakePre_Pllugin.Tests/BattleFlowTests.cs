@@ -62,6 +62,25 @@ namespace Z_XiakePre_Pllugin.Tests
         }
 
         [Fact]
+        public void StolenSkillTurnsBackAHitOfAWeaponTheDefenderUses()
+        {
+            BattleWorld.New();
+            var routines = Traverse.Create(Game.RoutineNewData).Field("m_RoutineDataNodeList").GetValue<List<RoutineNewDataNode>>();
+            routines.RemoveAll(r => r.m_iRoutineID == 9103);
+            routines.Add(new RoutineNewDataNode { m_iRoutineID = 9103, m_RoutineType = WeaponType.Blade });
+            BattleWorld.Ability(9103, 50).skillID = 77;
+            BattleWorld.Ability(9104, 50, range: 0);
+            var attacker = BattleWorld.Unit(300001, 0, 2, 9103);
+            var defender = BattleWorld.Unit(300002, 1, 3, 9104);
+            defender.characterData.WeaponTypeList.Add(WeaponType.Blade);
+            defender.unitConditionList.Add(Condition(500011, _EffectPartType.StealDamageAndSkillCounterAttack, _EffectAccumulateType.Absolute, 0));
+            EngineLoop.RunFrames(2);
+            var aInst = new AttackInstance { srcUnit = attacker, targetUnit = defender, unitAbility = attacker.unitAbilityList[0] };
+            Assert.Same(aInst, defender.MoveFlower(aInst));
+            Assert.True(aInst.counterAttacking);
+        }
+
+        [Fact]
         public void DoubleAttackPaysAgainHitsAndCompletes()
         {
             BattleWorld.New();
