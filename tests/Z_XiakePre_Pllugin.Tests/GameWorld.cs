@@ -37,5 +37,14 @@ namespace Z_XiakePre_Pllugin.Tests
             Game.NpcData.m_Rows[id] = new NpcDataNode { iNpcID = id, m_strNpcName = "npc" + id };
             return character;
         }
+
+        /// <summary>A level-up passive node of the game's table with one passive entry.</summary>
+        public static LevelUpPassiveNode PassiveNode(int id, PassiveNodeType type, int value1, int value2 = 0)
+        {
+            var node = new LevelUpPassiveNode { iID = id, strName = "node" + id, strDesc = "desc" + id };
+            node.m_PassiveNodeList.Add(new PassiveNode { pNodeType = type, iValue1 = value1, iValue2 = value2 });
+            Game.LevelUpPassiveData.m_Rows[id] = node;
+            return node;
+        }
     }
 }

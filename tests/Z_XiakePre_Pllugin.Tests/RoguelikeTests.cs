@@ -10,24 +10,16 @@ namespace Z_XiakePre_Pllugin.Tests
 {
     public class RoguelikeTests
     {
-        private static LevelUpPassiveNode Node(int id, PassiveNodeType type, int value1, int value2 = 0)
-        {
-            var node = new LevelUpPassiveNode { iID = id, strName = "node" + id, strDesc = "desc" + id };
-            node.m_PassiveNodeList.Add(new PassiveNode { pNodeType = type, iValue1 = value1, iValue2 = value2 });
-            Game.LevelUpPassiveData.m_Rows[id] = node;
-            return node;
-        }
-
         public RoguelikeTests()
         {
             Host.Boot();
             GameGlobal.m_bDLCMode = true;
-            Node(101, PassiveNodeType.BasicValue, 1, 3);
-            Node(102, PassiveNodeType.BasicValue, 3, 2);
-            Node(201, PassiveNodeType.Talent, 21);
-            Node(301, PassiveNodeType.Neigong, 1001);
-            Node(401, PassiveNodeType.Routine, 31);
-            Node(901, PassiveNodeType.BasicValue, 210010);
+            GameWorld.PassiveNode(101, PassiveNodeType.BasicValue, 1, 3);
+            GameWorld.PassiveNode(102, PassiveNodeType.BasicValue, 3, 2);
+            GameWorld.PassiveNode(201, PassiveNodeType.Talent, 21);
+            GameWorld.PassiveNode(301, PassiveNodeType.Neigong, 1001);
+            GameWorld.PassiveNode(401, PassiveNodeType.Routine, 31);
+            GameWorld.PassiveNode(901, PassiveNodeType.BasicValue, 210010);
             Game.MissionLeveData.m_Rows[100001] = new MissionLevelNode { iID = 100001, iExp = 50 };
             Game.TalentNewData.GetTalentList().Add(new TalentNewDataNode { m_iTalentID = 21, m_strTalentName = "talent21", m_strTalentTip = "t21" });
             Game.StringTable.m_Strings[110101] = "STR";

@@ -14,24 +14,17 @@ namespace Z_XiakePre_Pllugin.Tests
 {
     public class UITests
     {
-        private static void Node(int id, PassiveNodeType type, int value1, int value2 = 0)
-        {
-            var node = new LevelUpPassiveNode { iID = id, strName = "node" + id, strDesc = "desc" + id };
-            node.m_PassiveNodeList.Add(new PassiveNode { pNodeType = type, iValue1 = value1, iValue2 = value2 });
-            Game.LevelUpPassiveData.m_Rows[id] = node;
-        }
-
         public UITests()
         {
             Host.Boot();
             GameGlobal.m_bDLCMode = true;
             GameGlobal.m_bBattle = true;
-            Node(101, PassiveNodeType.POOL_ID_OF_ATTRIBUTE, 1, 3);
-            Node(102, PassiveNodeType.POOL_ID_OF_ATTRIBUTE, 3, 2);
-            Node(201, PassiveNodeType.POOL_ID_OF_TALENT_NODE, 21);
-            Node(301, PassiveNodeType.POOL_ID_OF_NEIGONG, 9141);
-            Node(401, PassiveNodeType.POOL_ID_OF_TALENT, 9131);
-            Node(901, PassiveNodeType.POOL_ID_OF_TEAM, 210010);
+            GameWorld.PassiveNode(101, PassiveNodeType.POOL_ID_OF_ATTRIBUTE, 1, 3);
+            GameWorld.PassiveNode(102, PassiveNodeType.POOL_ID_OF_ATTRIBUTE, 3, 2);
+            GameWorld.PassiveNode(201, PassiveNodeType.POOL_ID_OF_TALENT_NODE, 21);
+            GameWorld.PassiveNode(301, PassiveNodeType.POOL_ID_OF_NEIGONG, 9141);
+            GameWorld.PassiveNode(401, PassiveNodeType.POOL_ID_OF_TALENT, 9131);
+            GameWorld.PassiveNode(901, PassiveNodeType.POOL_ID_OF_TEAM, 210010);
             Game.TalentNewData.GetTalentList().RemoveAll(t => t.m_iTalentID == 21);
             Game.TalentNewData.GetTalentList().Add(new TalentNewDataNode { m_iTalentID = 21, m_strTalentName = "talent21", m_strTalentTip = "t21" });
             Game.StringTable.m_Strings[110101] = "STR";
@@ -164,7 +157,7 @@ namespace Z_XiakePre_Pllugin.Tests
         [Fact]
         public void CardsHideTipOnStatCardsAndTitleManualItemsByName()
         {
-            Node(701, PassiveNodeType.POOL_ID_OF_MANUALITEM, 5);
+            GameWorld.PassiveNode(701, PassiveNodeType.POOL_ID_OF_MANUALITEM, 5);
             Bill(OpenGameOverMenu(), 0);
             var card = Card(0);
             var item = card.GetComponent<UILevelUpSelectItem>();
