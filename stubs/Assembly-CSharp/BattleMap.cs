@@ -38,7 +38,17 @@ public partial class Tile : MonoBehaviour
 
     public void SetState(_TileState newState) => state = newState;
 
-    public int CheckTalentAssistAttack(UnitTB srcUnit, List<Tile> targetTileList, bool bShowLog) => 0;
+    /// <summary>Each friend of the attacker listed on this tile is asked to assist it; the number that do.</summary>
+    public int CheckTalentAssistAttack(UnitTB srcUnit, List<Tile> targetTileList, bool bShowLog)
+    {
+        int count = 0;
+        foreach (UnitTB friend in AurasUnitList.Where(u => u != srcUnit && u.CheckFriendFaction(srcUnit.factionID)))
+        {
+            friend.assistTheUnit = srcUnit;
+            count += friend.AssistAttack(targetTileList) ? 1 : 0;
+        }
+        return count;
+    }
 
     public bool GetEffectPartAbsoluteBuff(_EffectPartType typePart, UnitTB tileUnit) => false;
 

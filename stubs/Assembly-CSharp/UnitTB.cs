@@ -88,7 +88,7 @@ public partial class UnitTB : MonoBehaviour
     public UnitTB aiTarget;
 
     private AttackInstance lastAttackInstance;
-    private UnitTB assistTheUnit;
+    internal UnitTB assistTheUnit;
     private GameObject goStealth;
     private Tile moveOrigTile;
     private Quaternion beforeMoveRot;

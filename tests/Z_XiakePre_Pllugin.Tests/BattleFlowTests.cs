@@ -4,6 +4,8 @@ using HarmonyLib;
 using Heluo.Wulin;
 using UnityEngine;
 using Xunit;
+using Z_XiakePre_Pllugin.Common;
+using Z_XiakePre_Pllugin.Data;
 
 namespace Z_XiakePre_Pllugin.Tests
 {
@@ -230,6 +232,88 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(attacker.fullHP - 2 * (defender.fullHP - defender.HP), attacker.HP);
             Assert.Equal(0, attacker.actionQueued);
             Assert.False(GameControlTB.IsActionInProgress());
+        }
+
+        [Fact]
+        public void FriendWithAnAssistTalentJoinsTheAttackUnlessItLacksSp()
+        {
+            var losses = new List<int>();
+            foreach (int friendSp in new[] { 5, 100 })
+            {
+                BattleWorld.New();
+                BattleWorld.Ability(9001, 50, cost: 10);
+                var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
+                var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+                var friend = BattleWorld.Unit(300003, 0, 1, 9001);
+                friend.SP = friendSp;
+                attacker.occupiedTile.AurasUnitList.Add(friend);
+                EngineLoop.RunFrames(2);
+                attacker.OnNextTurn();
+                attacker.Attack(new List<Tile> { defender.occupiedTile }, attacker.unitAbilityList[0]);
+                EngineLoop.RunFrames(300);
+                losses.Add(defender.fullHP - defender.HP);
+                Assert.Equal(friendSp == 100 ? 90 : 5, friend.SP);
+                Assert.Equal(0, attacker.actionQueued);
+                Assert.False(GameControlTB.IsActionInProgress());
+            }
+            Assert.True(losses[0] > 0);
+            Assert.Equal(2 * losses[0], losses[1]);
+        }
+
+        [Fact]
+        public void CounterSkillIsTheMembersChoiceElseTheStrongestReadyOne()
+        {
+            BattleWorld.New();
+            BattleWorld.Ability(9001, 50);
+            BattleWorld.Ability(9002, 80);
+            GameWorld.AddNpc(330003, new[] { 9002, 9001 }, new int[0], new int[0]);
+            var chosen = BattleWorld.Unit(330001, 0, 1, 9001, 9002);
+            var inUse = BattleWorld.Unit(330003, 0, 2, 9001, 9002);
+            var enemy = BattleWorld.Unit(330002, 1, 3, 9001, 9002);
+            TeamStatus.m_Instance.m_TeamMemberList = new List<int> { 330001, 330003 };
+            CharacterDataPatch.characterDataPatchDic.Remove(330003);
+            CharacterDataPatch.SetCurrentCounterAbilityID(330001, 9002);
+            Assert.Equal(9002, chosen.GetCountAttackAbility().ID);
+            CharacterDataPatch.SetCurrentCounterAbilityID(330001, 9999);
+            Assert.Equal(9001, chosen.GetCountAttackAbility().ID);
+            Assert.Equal(9002, inUse.GetCountAttackAbility().ID);
+
+            Assert.Equal(9002, enemy.GetCountAttackAbility().ID);
+            enemy.unitAbilityList[1].cooldown = 1;
+            Assert.Equal(9001, enemy.GetCountAttackAbility().ID);
+        }
+
+        [Fact]
+        public void AbsorbedHitRestoresSpWithTheRecoveryBonusUpToFull()
+        {
+            BattleWorld.New();
+            BattleWorld.Ability(9001, 50, cost: 10);
+            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
+            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+            var recovery = _EffectPartTypeEx.SpRecovery.GetValue();
+            defender.unitConditionList.Add(Condition(500020, recovery, _EffectAccumulateType.Normal, 50, percent: true));
+            defender.unitConditionList.Add(Condition(500021, recovery, _EffectAccumulateType.Normal, 5));
+            defender.SP = 10;
+            var hit = new AttackInstance { srcUnit = attacker, targetUnit = defender, unitAbility = attacker.unitAbilityList[0], damageDone = 40, damageAbsorbToSP = true };
+            defender.ApplyHitEffect(hit);
+            // 40 x 1.5 + 5.
+            Assert.Equal(10 + 65, defender.SP);
+            Assert.Equal(defender.fullHP, defender.HP);
+            defender.ApplyHitEffect(hit);
+            Assert.Equal(defender.fullSP, defender.SP);
+        }
+
+        [Fact]
+        public void BattleMusicIsPickedAgainAtLoadEndOnlyInTheExpansion()
+        {
+            BattleWorld.New();
+            foreach (bool expansion in new[] { false, true })
+            {
+                GameGlobal.m_bDLCMode = expansion;
+                Game.m_strBGMusic = "town";
+                Traverse.Create(BattleControl.instance).Method("LoadEnd").GetValue();
+                Assert.Equal(expansion, Game.m_strBGMusic.StartsWith("Battle0"));
+            }
         }
 
         /// <summary>The game builds the map of a battle area as the battle loads.</summary>
