@@ -46,7 +46,9 @@ namespace Example
             enemies.unitYetToMove.Add(0);
             int heroHp = hero.HP;
             AIManager.AIRoutine(1);
-            for (int i = 0; i < 600 && !enemies.allUnitMoved; i++)
+            // The planner's workers run in real time while frames are run at once.
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!enemies.allUnitMoved && clock.Elapsed.TotalSeconds < 30)
             {
                 EngineLoop.RunFrames(1);
             }

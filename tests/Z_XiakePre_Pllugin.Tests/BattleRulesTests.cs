@@ -66,7 +66,10 @@ namespace Z_XiakePre_Pllugin.Tests
             try
             {
                 AIManager.AIRoutine(1);
-                for (int i = 0; i < 600 && !faction.allUnitMoved; i++)
+                // The planner's workers run in real time while frames are run at once, so the turn is
+                // given real seconds rather than a count of frames.
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (!faction.allUnitMoved && clock.Elapsed.TotalSeconds < 30)
                 {
                     EngineLoop.RunFrames(1);
                 }
