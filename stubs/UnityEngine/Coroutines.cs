@@ -140,15 +140,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Clear()
-        {
-            foreach (Coroutine coroutine in s_Running)
-            {
-                coroutine.m_Done = true;
-            }
-            s_Running.Clear();
-        }
-
         /// <summary>
         /// Ends the routine. Routines waiting on it resume at once when it ran to its end, and on
         /// the next frame when it was stopped.

@@ -39,38 +39,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>
-        /// Destroys every live object (OnDisable and OnDestroy run), stops all coroutines and
-        /// resets Time, GUI input and loaded prefabs.
-        /// </summary>
-        public static void Reset()
-        {
-            if (s_InFrame)
-            {
-                throw new InvalidOperationException("Reset cannot be called from inside a frame.");
-            }
-            // OnDestroy may create objects again (a lazily made helper, say), so a few passes are made.
-            for (int pass = 0; pass < 10 && s_Objects.Count > 0; pass++)
-            {
-                foreach (GameObject go in s_Objects.ToArray())
-                {
-                    if (!go.m_Destroyed && (object)go.m_Transform.m_Parent == null)
-                    {
-                        DestroyNow(go);
-                    }
-                }
-                s_PendingDestroy.Clear();
-            }
-            s_Objects.Clear();
-            s_Behaviours.Clear();
-            s_PendingDestroy.Clear();
-            CoroutineRunner.Clear();
-            Time.Reset();
-            GUIInput.Clear();
-            GUI.ResetSkin();
-            Resources.Reset();
-        }
-
         private static void RunFrame()
         {
             FlushDestroys();

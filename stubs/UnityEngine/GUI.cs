@@ -152,11 +152,6 @@ namespace UnityEngine
             func(id);
             return clientRect;
         }
-
-        internal static void ResetSkin()
-        {
-            s_Skin = GUISkin.CreateDefault();
-        }
     }
 
     /// <summary>Controls draw nothing: they are recorded in GUIInput.Drawn and answer its presses and texts.</summary>

@@ -77,27 +77,14 @@ namespace UnityEngine
         {
             GC.Collect();
         }
-
-        internal static void Reset()
-        {
-            foreach (GameObject prefab in s_Prefabs.Values)
-            {
-                prefab.m_Destroyed = true;
-            }
-            s_Prefabs.Clear();
-        }
     }
 
-    /// <summary>A named set of assets; the host adds them, and any other texture it loads is a blank placeholder.</summary>
+    /// <summary>A bundle of the game's art, which can't be had here: it holds nothing, and a texture it loads is a blank placeholder.</summary>
     public class AssetBundle : Object
     {
-        private readonly Dictionary<string, Object> m_Assets = new Dictionary<string, Object>();
+        public bool Contains(string name) => false;
 
-        public void Add(string name, Object asset) => m_Assets[name] = asset;
-
-        public bool Contains(string name) => m_Assets.ContainsKey(name);
-
-        public Object Load(string name) => m_Assets.TryGetValue(name, out Object asset) ? asset : new Texture2D(1, 1) { name = name };
+        public Object Load(string name) => new Texture2D(1, 1) { name = name };
     }
 
     public class Texture : Object

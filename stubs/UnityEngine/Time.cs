@@ -55,14 +55,5 @@ namespace UnityEngine
             s_Time += FrameSeconds * s_TimeScale;
             s_RealTime += FrameSeconds;
         }
-
-        internal static void Reset()
-        {
-            s_Time = 0;
-            s_RealTime = 0;
-            s_DeltaTime = 0f;
-            s_TimeScale = 1f;
-            s_FrameCount = 0;
-        }
     }
 }
