@@ -85,10 +85,7 @@ namespace Z_XiakePre_Pllugin.Tests
         [Fact]
         public void DoubleAttackPaysAgainHitsAndCompletes()
         {
-            BattleWorld.New();
-            BattleWorld.Ability(9001, 50, cost: 10);
-            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
-            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+            var (attacker, defender) = Duel();
             EngineLoop.RunFrames(2);
             foreach (var targets in new[] { new List<Tile>(), new List<Tile> { defender.occupiedTile } })
             {
@@ -125,10 +122,7 @@ namespace Z_XiakePre_Pllugin.Tests
         [Fact]
         public void ShieldTakesItsShareFromSpWhileSpLasts()
         {
-            BattleWorld.New();
-            BattleWorld.Ability(9001, 50, cost: 10);
-            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
-            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+            var (attacker, defender) = Duel();
             defender.unitConditionList.Add(Condition(500002, (_EffectPartType)16, _EffectAccumulateType.Normal, 30, percent: true));
             var hit = new AttackInstance { srcUnit = attacker, targetUnit = defender, unitAbility = attacker.unitAbilityList[0], damageDone = 100 };
             defender.ApplyHitEffect(hit);
@@ -144,10 +138,7 @@ namespace Z_XiakePre_Pllugin.Tests
         [Fact]
         public void HitRateHonoursForcedMissAndCostGrowsWithKills()
         {
-            BattleWorld.New();
-            BattleWorld.Ability(9001, 50, cost: 10);
-            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
-            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+            var (attacker, defender) = Duel();
             var ability = attacker.unitAbilityList[0];
             Assert.Equal(1f, attacker.GetAbilityToTargetHitRate(defender, ability, attacker.occupiedTile));
             defender.unitConditionList.Add(Condition(500003, _EffectPartType.ForceFailHit, _EffectAccumulateType.Absolute, 0));
@@ -162,10 +153,7 @@ namespace Z_XiakePre_Pllugin.Tests
         [Fact]
         public void CriticalRateTakesTheBonusOfTheSideHit()
         {
-            BattleWorld.New();
-            BattleWorld.Ability(9001, 50, cost: 10);
-            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
-            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+            var (attacker, defender) = Duel();
             var table = BattleControl.instance.m_battleAbility.m_ConditionList;
             var bonuses = new[] { Condition(400001, _EffectPartType.ForceSuccessCritical, _EffectAccumulateType.Normal, 10, true), Condition(400003, _EffectPartType.ForceSuccessCritical, _EffectAccumulateType.Normal, 30, true), Condition(400005, _EffectPartType.ForceSuccessCritical, _EffectAccumulateType.Normal, 20, true) };
             table.AddRange(bonuses);
@@ -214,11 +202,8 @@ namespace Z_XiakePre_Pllugin.Tests
         [Fact]
         public void CounterAndFriendsAssistBothHitAndAttackersQueueEndsAtZero()
         {
-            BattleWorld.New();
-            BattleWorld.Ability(9001, 50, cost: 10);
+            var (attacker, defender) = Duel();
             BattleWorld.Ability(9003, 50, range: 2, cost: 10);
-            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
-            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
             var friend = BattleWorld.Unit(300003, 1, 4, 9003);
             var assist = Condition(500005, (_EffectPartType)0x3ec, _EffectAccumulateType.Normal, 100);
             assist.m_effectPartList[0].m_iValueLimit = 5;
@@ -240,10 +225,7 @@ namespace Z_XiakePre_Pllugin.Tests
             var losses = new List<int>();
             foreach (int friendSp in new[] { 5, 100 })
             {
-                BattleWorld.New();
-                BattleWorld.Ability(9001, 50, cost: 10);
-                var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
-                var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+                var (attacker, defender) = Duel();
                 var friend = BattleWorld.Unit(300003, 0, 1, 9001);
                 friend.SP = friendSp;
                 attacker.occupiedTile.AurasUnitList.Add(friend);
@@ -286,10 +268,7 @@ namespace Z_XiakePre_Pllugin.Tests
         [Fact]
         public void AbsorbedHitRestoresSpWithTheRecoveryBonusUpToFull()
         {
-            BattleWorld.New();
-            BattleWorld.Ability(9001, 50, cost: 10);
-            var attacker = BattleWorld.Unit(300001, 0, 2, 9001);
-            var defender = BattleWorld.Unit(300002, 1, 3, 9001);
+            var (attacker, defender) = Duel();
             var recovery = _EffectPartTypeEx.SpRecovery.GetValue();
             defender.unitConditionList.Add(Condition(500020, recovery, _EffectAccumulateType.Normal, 50, percent: true));
             defender.unitConditionList.Add(Condition(500021, recovery, _EffectAccumulateType.Normal, 5));
@@ -314,6 +293,14 @@ namespace Z_XiakePre_Pllugin.Tests
                 Traverse.Create(BattleControl.instance).Method("LoadEnd").GetValue();
                 Assert.Equal(expansion, Game.m_strBGMusic.StartsWith("Battle0"));
             }
+        }
+
+        /// <summary>A new battle with two units face to face, each with ability 9001.</summary>
+        private static (UnitTB attacker, UnitTB defender) Duel()
+        {
+            BattleWorld.New();
+            BattleWorld.Ability(9001, 50, cost: 10);
+            return (BattleWorld.Unit(300001, 0, 2, 9001), BattleWorld.Unit(300002, 1, 3, 9001));
         }
 
         /// <summary>The game builds the map of a battle area as the battle loads.</summary>
