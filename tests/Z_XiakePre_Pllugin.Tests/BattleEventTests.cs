@@ -12,14 +12,7 @@ namespace Z_XiakePre_Pllugin.Tests
 {
     public class BattleEventTests
     {
-        /// <summary>A condition in the battle's condition table.</summary>
-        private static ConditionNode Condition(int id, params EffectPart[] parts)
-        {
-            Game.g_BattleControl.m_battleAbility.m_ConditionList.RemoveAll(c => c.m_iConditionID == id);
-            var condition = new ConditionNode { m_iConditionID = id, m_strName = "condition" + id, m_iCondType = _ConditionType.LongTurnBuff, m_effectPartList = parts.ToList() };
-            Game.g_BattleControl.m_battleAbility.m_ConditionList.Add(condition);
-            return condition;
-        }
+        private static ConditionNode Condition(int id, params EffectPart[] parts) => BattleWorld.Condition(id, _ConditionType.LongTurnBuff, parts);
 
         /// <summary>An effect part that, on the event, applies a condition to the unit itself.</summary>
         private static EffectPart OnEvent(_EffectPartType type, int conditionId) =>

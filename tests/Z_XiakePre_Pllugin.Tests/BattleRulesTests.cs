@@ -13,16 +13,7 @@ namespace Z_XiakePre_Pllugin.Tests
     {
         private static readonly _EffectPartType HpAgainstSp = _EffectPartTypeEx.CompaeHpPer_SpPer.GetValue();
 
-        /// <summary>A condition in the battle's condition table.</summary>
-        private static ConditionNode Condition(int id, _ConditionType type, params EffectPart[] parts)
-        {
-            var table = Game.g_BattleControl.m_battleAbility.m_ConditionList;
-            table.RemoveAll(c => c.m_iConditionID == id);
-            var node = new ConditionNode { m_iConditionID = id, m_strName = "condition" + id, m_iCondType = type };
-            node.m_effectPartList.AddRange(parts);
-            table.Add(node);
-            return node;
-        }
+        private static ConditionNode Condition(int id, _ConditionType type, params EffectPart[] parts) => BattleWorld.Condition(id, type, parts);
 
         /// <summary>An effect part as the table holds it, its value already summed.</summary>
         private static EffectPart Part(_EffectPartType type, _EffectAccumulateType accumulate, int value1, int value2 = 0, int limit = 0, bool percent = false)

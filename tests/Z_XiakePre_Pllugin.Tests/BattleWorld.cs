@@ -51,6 +51,17 @@ namespace Z_XiakePre_Pllugin.Tests
             GameControlTB.battleEnded = false;
         }
 
+        /// <summary>A condition in the battle's condition table.</summary>
+        public static ConditionNode Condition(int id, _ConditionType type, params EffectPart[] parts)
+        {
+            var table = Game.g_BattleControl.m_battleAbility.m_ConditionList;
+            table.RemoveAll(c => c.m_iConditionID == id);
+            var node = new ConditionNode { m_iConditionID = id, m_strName = "condition" + id, m_iCondType = type };
+            node.m_effectPartList.AddRange(parts);
+            table.Add(node);
+            return node;
+        }
+
         /// <summary>An ability in the game's ability table.</summary>
         public static UnitAbility Ability(int id, int damage, int range = 1, int cost = 0)
         {
