@@ -3,7 +3,8 @@ using System.Text;
 namespace Z_XiakePre_Pllugin.Util
 {
     /// <summary>
-    /// String building through one shared StringBuilder; meant for the main thread only.
+    /// String helpers; the shared StringBuilder is for the UI on the main thread only, while Format
+    /// and Concat build their own strings and may run on the AI's worker threads.
     /// </summary>
     public static class StringUtility
     {
@@ -16,18 +17,12 @@ namespace Z_XiakePre_Pllugin.Util
 
         public static string Format(string format, params object[] args)
         {
-            Clear(StringBuilder);
-            return StringBuilder.AppendFormat(format, args).ToString();
+            return string.Format(format, args);
         }
 
         public static string Concat(params object[] values)
         {
-            Clear(StringBuilder);
-            foreach (object value in values)
-            {
-                StringBuilder.Append(value);
-            }
-            return StringBuilder.ToString();
+            return string.Concat(values);
         }
     }
 }
