@@ -40,8 +40,12 @@ namespace Example
             Node(201, "Talent", PassiveNodeType.Talent, 21);
             Node(301, "Inner art", PassiveNodeType.Neigong, 200);
             Node(401, "Manual", PassiveNodeType.Routine, 100);
+            Node(202, "Second talent", PassiveNodeType.Talent, 22);
+            Node(302, "Second inner art", PassiveNodeType.Neigong, 201);
+            Node(402, "Second manual", PassiveNodeType.Routine, 101);
             Node(901, "Companion", PassiveNodeType.POOL_ID_OF_TEAM, 210005);
             Game.TalentNewData.GetTalentList().Add(new TalentNewDataNode { m_iTalentID = 21, m_strTalentName = "Iron skin", m_strTalentTip = "takes less damage" });
+            Game.TalentNewData.GetTalentList().Add(new TalentNewDataNode { m_iTalentID = 22, m_strTalentName = "Swift step", m_strTalentTip = "moves further" });
             Game.StringTable.m_Strings[110101] = "STR";
             Game.StringTable.m_Strings[110103] = "CON";
             Game.MissionLeveData.m_Rows[100001] = new MissionLevelNode { iID = 100001, iExp = 50 };

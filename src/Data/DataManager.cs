@@ -20,7 +20,7 @@ namespace Z_XiaPre_Plugin
     }
 
     /// <summary>
-    /// A comma list such as "1,2,3"; an empty column gives an empty list.
+    /// A comma list such as "1,2,3"; an empty column gives null, as the readers of these lists expect.
     /// </summary>
     public class IntArrayConverter : ConverterBase
     {
@@ -28,7 +28,7 @@ namespace Z_XiaPre_Plugin
 
         public override object StringToField(string from)
         {
-            return (from ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(int.Parse).ToList();
+            return string.IsNullOrWhiteSpace(from) ? null : from.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(int.Parse).ToList();
         }
 
         public override string FieldToString(object from)

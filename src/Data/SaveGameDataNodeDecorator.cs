@@ -38,10 +38,17 @@ namespace Z_XiakePre_Pllugin
             static void Postfix(string path)
             {
                 string file = GetPath(path);
-                var decorator = File.Exists(file) ? JsonConvert.DeserializeObject<SaveGameDataNodeDecorator>(File.ReadAllText(file)) : new SaveGameDataNodeDecorator();
-                RoguelikeManager.Instance.OnAfterLoad(decorator);
-                CharacterDataPatch.OnAfterLoad(decorator);
+                OnAfterLoad(File.Exists(file) ? JsonConvert.DeserializeObject<SaveGameDataNodeDecorator>(File.ReadAllText(file)) : new SaveGameDataNodeDecorator());
             }
+        }
+
+        /// <summary>
+        /// Hands a loaded save's part to the plug-in's state; an empty one, as a new game gets, clears it.
+        /// </summary>
+        public static void OnAfterLoad(SaveGameDataNodeDecorator decorator)
+        {
+            RoguelikeManager.Instance.OnAfterLoad(decorator);
+            CharacterDataPatch.OnAfterLoad(decorator);
         }
     }
 }

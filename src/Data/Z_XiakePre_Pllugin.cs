@@ -69,6 +69,8 @@ namespace Z_XiakePre_Pllugin.Data
             static bool Prefix(Heluo.Wulin.TeamStatus __instance, bool bDLC = false)
             {
                 __instance.Reset();
+                // A new game has no save, so the plug-in's state starts empty.
+                SaveGameDataNodeDecorator.OnAfterLoad(new SaveGameDataNodeDecorator());
                 if (bDLC)
                 {
                     // In the expansion mode the four starting members are read from the GlobalData

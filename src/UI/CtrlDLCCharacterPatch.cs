@@ -34,25 +34,24 @@ namespace Z_XiakePre_Pllugin.UI
 
             /// <summary>
             /// Shows the inner skill being practised; if the current practice is not an inner
-            /// skill, NeigongList[0] is used and written back as NowPractice.
+            /// skill, NeigongList[0], if any, is used and written back as NowPractice.
             /// </summary>
             public static void SetPracticeNeigong(CtrlDLCCharacter __instance)
             {
-                NpcNeigong inNeigong;
+                NpcNeigong inNeigong = null;
                 NpcSkill nowPractice = __instance.m_CurCaraData.GetNowPractice();
                 if (nowPractice != null && nowPractice.m_SkillType == NpcSkill.SkillType.INNER)
                 {
                     inNeigong = nowPractice as NpcNeigong;
                 }
-                else
+                else if (__instance.m_CurCaraData.NeigongList.Count > 0)
                 {
-                    // Throws when NeigongList is empty, and the Prefix above always calls this
-                    // method.
                     inNeigong = __instance.m_CurCaraData.NeigongList[0];
                     __instance.m_CurCaraData.NowPractice = __instance.m_CurCaraData.NeigongList[0].m_Neigong.m_iNeigongID;
                 }
+                // With no inner art, nothing is practised and the slot shows empty.
                 Traverse.Create(__instance.m_UICharacter).Field("m_Neigong")
-                    .GetValue<WgDLCNeigong>().SetNeigong(inNeigong, __instance.type, inNeigong.iLevel);
+                    .GetValue<WgDLCNeigong>().SetNeigong(inNeigong, __instance.type, inNeigong?.iLevel ?? 0);
             }
         }
 

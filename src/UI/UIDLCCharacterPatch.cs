@@ -31,10 +31,10 @@ namespace Z_XiakePre_Pllugin.UI
             static void Postfix(UIDLCCharacter __instance, int idx, NpcNeigong neigong, UIDLCCharacter.UIType type, int iNeigongLV)
             {
                 // idx indexes m_NeigongList, so it must be below m_iOnceSkillMax, the number of
-                // widgets made in CreateNeigongGrid; neigong is dereferenced here without a null
-                // check, yet the character patch passes null when NeigongList is empty.
+                // widgets made in CreateNeigongGrid; neigong is null for a character with no inner
+                // art, whose slot stays empty.
                 UIDLCCharacterDecorator.m_NeigongList[idx].SetGroupSkillText(neigong);
-                if (neigong.bUse)
+                if (neigong != null && neigong.bUse)
                 {
                     Traverse traverse = UIDLCCharacterDecorator.Traverse;
                     WgDLCNeigong wgDLCNeigong = traverse.Field("m_Neigong").GetValue<WgDLCNeigong>();

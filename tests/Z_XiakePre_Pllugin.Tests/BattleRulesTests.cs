@@ -159,6 +159,19 @@ namespace Z_XiakePre_Pllugin.Tests
         }
 
         [Fact]
+        public void RoutineOverrideRowAddsRangeDamageAndConditionAndKeepsTheRest()
+        {
+            BattleWorld.New();
+            BattleWorld.Ability(1001, 40, range: 1, cost: 10);
+            var unit = BattleWorld.Unit(7235, 1, 2, 1001);
+            EngineLoop.RunFrames(1);
+            var ability = unit.unitAbilityList[0];
+            Assert.Equal(("ability1001", 3, 190, 30), (ability.name, ability.range, ability.damageMin, ability.cost));
+            Assert.Equal(_EffectType.Attack, ability.effectType);
+            Assert.Contains(3001, ability.chainedAbilityIDList);
+        }
+
+        [Fact]
         public void InnerArtGainsTableBuffsAndTriggersItsConditionsAtItsLevel()
         {
             BattleWorld.New();
@@ -172,6 +185,7 @@ namespace Z_XiakePre_Pllugin.Tests
             unit.iNeigongLv = 6;
             unit.InitNeigong();
             Assert.Equal(new[] { 3001, 3002 }, unit.unitNeigongConditionList.Select(c => c.m_iConditionID));
+            Assert.Equal("neigong1001", unit.unitNeigong.m_strNeigongName);
 
             unit.unitNeigongConditionList.Clear();
             unit.unitNeigongConditionList.Add(Condition(7233, _ConditionType.LongTurnBuff,

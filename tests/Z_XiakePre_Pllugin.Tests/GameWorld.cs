@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using HarmonyLib;
 using Heluo.Wulin;
+using Z_XiakePre_Pllugin.Roguelike;
 
 namespace Z_XiakePre_Pllugin.Tests
 {
@@ -45,6 +46,30 @@ namespace Z_XiakePre_Pllugin.Tests
             node.m_PassiveNodeList.Add(new PassiveNode { pNodeType = type, iValue1 = value1, iValue2 = value2 });
             Game.LevelUpPassiveData.m_Rows[id] = node;
             return node;
+        }
+
+        /// <summary>
+        /// The game's level-up passive nodes that the shipped LevelUpPassiveNodeExtension rows name, with
+        /// what their cards show; node 901 recruits 210010. The roguelike state starts empty.
+        /// </summary>
+        public static void LevelUpNodes()
+        {
+            PassiveNode(101, PassiveNodeType.POOL_ID_OF_ATTRIBUTE, 1, 3);
+            PassiveNode(102, PassiveNodeType.POOL_ID_OF_ATTRIBUTE, 3, 2);
+            foreach (int i in new[] { 1, 2 })
+            {
+                PassiveNode(200 + i, PassiveNodeType.POOL_ID_OF_TALENT_NODE, 20 + i);
+                PassiveNode(300 + i, PassiveNodeType.POOL_ID_OF_NEIGONG, 9140 + i);
+                PassiveNode(400 + i, PassiveNodeType.POOL_ID_OF_TALENT, 9130 + i);
+                Game.TalentNewData.GetTalentList().RemoveAll(t => t.m_iTalentID == 20 + i);
+                Game.TalentNewData.GetTalentList().Add(new TalentNewDataNode { m_iTalentID = 20 + i, m_strTalentName = "talent" + (20 + i), m_strTalentTip = "t" + (20 + i) });
+            }
+            PassiveNode(901, PassiveNodeType.POOL_ID_OF_TEAM, 210010);
+            Game.StringTable.m_Strings[110101] = "STR";
+            Game.StringTable.m_Strings[110103] = "CON";
+            Game.MissionLeveData.m_Rows[100001] = new MissionLevelNode { iID = 100001, iExp = 50 };
+            AddNpc(210010, new[] { 9131, 9132 }, new[] { 9141, 9142 }, new int[0]);
+            RoguelikeManager.Instance.OnAfterLoad(new SaveGameDataNodeDecorator());
         }
     }
 }

@@ -14,17 +14,7 @@ namespace Z_XiakePre_Pllugin.Tests
         {
             Host.Boot();
             GameGlobal.m_bDLCMode = true;
-            GameWorld.PassiveNode(101, PassiveNodeType.BasicValue, 1, 3);
-            GameWorld.PassiveNode(102, PassiveNodeType.BasicValue, 3, 2);
-            GameWorld.PassiveNode(201, PassiveNodeType.Talent, 21);
-            GameWorld.PassiveNode(301, PassiveNodeType.Neigong, 1001);
-            GameWorld.PassiveNode(401, PassiveNodeType.Routine, 31);
-            GameWorld.PassiveNode(901, PassiveNodeType.BasicValue, 210010);
-            Game.MissionLeveData.m_Rows[100001] = new MissionLevelNode { iID = 100001, iExp = 50 };
-            Game.TalentNewData.GetTalentList().Add(new TalentNewDataNode { m_iTalentID = 21, m_strTalentName = "talent21", m_strTalentTip = "t21" });
-            Game.StringTable.m_Strings[110101] = "STR";
-            GameWorld.AddNpc(210010, new int[0], new int[0], new int[0]);
-            RoguelikeManager.Instance.OnAfterLoad(new SaveGameDataNodeDecorator());
+            GameWorld.LevelUpNodes();
         }
 
         [Fact]
@@ -59,20 +49,24 @@ namespace Z_XiakePre_Pllugin.Tests
         }
 
         [Fact]
-        public void TypesAtMaxTimesOrLimitTimesAreNotOffered()
+        public void ShippedRowsOfferThreeTypesForTenWinsAndClosedTypesAreNotOffered()
         {
             var manager = RoguelikeManager.Instance;
-            manager.AddAvailableNode(201);
-            manager.AddAvailableNode(901);
             var offered = new List<LevelUpPassiveNode>();
-            for (int i = 0; i < 5; i++)
+            // The companion type is closed by its node's MaxTimes; then the rest of ten wins' picks,
+            // each taking the card of the highest main type, which closes the small types first.
+            manager.AddAvailableNode(901);
+            for (int pick = 1; pick < 20; pick++)
             {
                 manager.RandomNodes(offered);
-                Assert.Equal(new[] { 1, 3, 4 }, offered.Select(n => n.iID / 100).OrderBy(x => x));
+                var types = offered.Select(n => n.iID / 100).ToList();
+                Assert.Equal(3, types.Distinct().Count());
+                Assert.DoesNotContain(9, types);
+                manager.AddAvailableNode(offered.Max(n => n.iID));
             }
 
             manager.OnAfterLoad(new SaveGameDataNodeDecorator());
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 10; i++)
             {
                 manager.AddAvailableNode(101);
             }
@@ -102,6 +96,10 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(31, CharacterDataPatch.GetCurrentCounterAbilityID(210010));
             manager.AddAvailableNode(401);
             Assert.Equal(2, manager.GetAllNodes().Count);
+
+            TeamStatus.m_Instance.StartNewGame(true);
+            Assert.Empty(manager.GetAllNodes());
+            Assert.NotEqual(31, CharacterDataPatch.GetCurrentCounterAbilityID(210010));
         }
     }
 }

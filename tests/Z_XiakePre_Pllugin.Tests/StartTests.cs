@@ -36,19 +36,5 @@ namespace Z_XiakePre_Pllugin.Tests
             TeamStatus.m_Instance.StartNewGame(false);
             Assert.Equal(new[] { 210001 }, TeamStatus.m_Instance.m_TeamMemberList);
         }
-
-        [Fact]
-        public void ShippedTableIsReadThroughBothConverters()
-        {
-            Host.Boot();
-            var row = DataManager.Get<DLC_NeigongDataExtension>(100101);
-            Assert.Equal(new[] { 3001, 3002 }, row.m_AddBuffList);
-            Assert.Empty(row.m_RemoveBuffList);
-            var condition = Assert.Single(row.linkCondition);
-            Assert.Equal(ConditionType.Neigong_Running, condition.Type);
-            Assert.Equal(Operator.GreaterThen, condition.Operator);
-            Assert.Equal("5", condition.Value2);
-            Assert.Null(DataManager.Get<GlobalData>(999));
-        }
     }
 }

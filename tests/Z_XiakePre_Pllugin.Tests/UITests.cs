@@ -19,19 +19,7 @@ namespace Z_XiakePre_Pllugin.Tests
             Host.Boot();
             GameGlobal.m_bDLCMode = true;
             GameGlobal.m_bBattle = true;
-            GameWorld.PassiveNode(101, PassiveNodeType.POOL_ID_OF_ATTRIBUTE, 1, 3);
-            GameWorld.PassiveNode(102, PassiveNodeType.POOL_ID_OF_ATTRIBUTE, 3, 2);
-            GameWorld.PassiveNode(201, PassiveNodeType.POOL_ID_OF_TALENT_NODE, 21);
-            GameWorld.PassiveNode(301, PassiveNodeType.POOL_ID_OF_NEIGONG, 9141);
-            GameWorld.PassiveNode(401, PassiveNodeType.POOL_ID_OF_TALENT, 9131);
-            GameWorld.PassiveNode(901, PassiveNodeType.POOL_ID_OF_TEAM, 210010);
-            Game.TalentNewData.GetTalentList().RemoveAll(t => t.m_iTalentID == 21);
-            Game.TalentNewData.GetTalentList().Add(new TalentNewDataNode { m_iTalentID = 21, m_strTalentName = "talent21", m_strTalentTip = "t21" });
-            Game.StringTable.m_Strings[110101] = "STR";
-            Game.StringTable.m_Strings[110103] = "CON";
-            Game.MissionLeveData.m_Rows[100001] = new MissionLevelNode { iID = 100001, iExp = 50 };
-            GameWorld.AddNpc(210010, new[] { 9131 }, new[] { 9141 }, new int[0]);
-            RoguelikeManager.Instance.OnAfterLoad(new SaveGameDataNodeDecorator());
+            GameWorld.LevelUpNodes();
             UILevelUpSelect.ShowRefresh = false;
             YoungHeroTime.m_instance.m_iNowRound = 1;
         }
@@ -39,7 +27,8 @@ namespace Z_XiakePre_Pllugin.Tests
         /// <summary>The node behind each card, by the name it shows (its text for stat cards).</summary>
         private static readonly Dictionary<string, int> CardNames = new Dictionary<string, int>
         {
-            ["STR+3"] = 101, ["CON+2"] = 102, ["talent21"] = 201, ["neigong9141"] = 301, ["routine9131"] = 401, ["npc210010"] = 901,
+            ["STR+3"] = 101, ["CON+2"] = 102, ["talent21"] = 201, ["talent22"] = 202, ["neigong9141"] = 301, ["neigong9142"] = 302,
+            ["routine9131"] = 401, ["routine9132"] = 402, ["npc210010"] = 901,
         };
 
         private static UINGUIGameOverMenu OpenGameOverMenu()
@@ -246,6 +235,10 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(new[] { "120", "30" }, attackTypes.Select(t => Label(t, "LblAtkValue")));
             Assert.Equal("neigong9141", Label(group, "Neigong/LblNeigongName"));
             Assert.Equal(9141, npc.NowPractice);
+
+            group = CharacterScreen(GameWorld.AddNpc(210036, new int[0], new int[0], new int[0]));
+            Assert.Equal("", Label(group.Find("GridTalentl(Clone)").GetChild(0), "LblSkillName"));
+            Assert.Equal("", Label(group, "Neigong/LblNeigongName"));
         }
 
         [Fact]
