@@ -81,7 +81,7 @@ namespace Example
             AbilityManagerTB.unitAbilityList.Add(new UnitAbility { ID = 100, name = "Swordsman strike", damageMin = 60, damageMax = 60, range = 2, cost = 10, skillID = 100, targetArea = _TargetArea.Line });
             AbilityManagerTB.unitAbilityList.Add(new UnitAbility { ID = 104, name = "Rogue strike", damageMin = 40, damageMax = 40, range = 1, cost = 10, skillID = 104, targetArea = _TargetArea.Line });
             var units = new List<UnitTB>();
-            foreach (var (npcId, faction, tileIndex, abilityId) in new[] { (210001, 0, 1, 100), (210005, 1, 3, 104) })
+            foreach (var (npcId, faction, tileIndex) in new[] { (210001, 0, 1), (210005, 1, 3) })
             {
                 var unit = BattleControl.instance.GenerateBattleUnit(npcId);
                 unit.unitName = Names[npcId - 210001];
@@ -89,8 +89,6 @@ namespace Example
                 unit.occupiedTile = tiles[tileIndex];
                 unit.transform.position = tiles[tileIndex].pos;
                 tiles[tileIndex].SetUnit(unit);
-                unit.abilityIDList.Add(abilityId);
-                unit.unitAbilityList.Add(AbilityManagerTB.GetUnitAbility(abilityId));
                 var factionData = UnitControl.GetFaction(faction);
                 if (factionData == null)
                 {

@@ -6,8 +6,8 @@ using UnityEngine;
 namespace Z_XiakePre_Pllugin.BattlePatch
 {
     /// <summary>
-    /// Takes over the attack calculation for every ability whose effect is neither Other nor Item.
-    /// A null ability also falls through to the game's own method.
+    /// Takes over the attack calculation for every ability whose effect is neither Other, Item nor
+    /// Heal. A null ability also falls through to the game's own method.
     /// </summary>
     [HarmonyPatch(typeof(AttackInstance), "Process")]
     class AttackInstance_Process_Patch
@@ -18,7 +18,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// </summary>
         static bool Prefix(AttackInstance __instance, UnitTB unit)
         {
-            if (__instance.unitAbility == null || __instance.unitAbility.effectType == _EffectType.Other || __instance.unitAbility.effectType == _EffectType.Item)
+            if (__instance.unitAbility == null || __instance.unitAbility.effectType == _EffectType.Other || __instance.unitAbility.effectType == _EffectType.Item
+                || __instance.unitAbility.effectType == _EffectType.Heal)
             {
                 return true;
             }

@@ -585,52 +585,57 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 							{
                                 var num3 = __instance.GetMartialTypeDef(1);
 								// The guard value is cast to int before the division, so values
-								// below m_iValue1 give 0.
+								// below m_iValue1 give 0; every guard type below does the same.
 								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
 								Log.Info("当前参照破剑值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefBlade:
 							{
-                                // The remaining guard types only log here. m_iValueSum keeps
-                                // whatever it held before.
                                 var num3 = __instance.GetMartialTypeDef(2);
+								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
 								Log.Info("当前参照破刀值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefArrow:
 							{
                                 var num3 = __instance.GetMartialTypeDef(3);
+								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
 								Log.Info("当前参照破箭值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefFist:
 							{
                                 var num3 = __instance.GetMartialTypeDef(4);
+								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
 								Log.Info("当前参照破拳值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefGas:
 							{
                                 var num3 = __instance.GetMartialTypeDef(5);
+								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
 								Log.Info("当前参照破气值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefRope:
 							{
                                 var num3 = __instance.GetMartialTypeDef(6);
+								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
 								Log.Info("当前参照破索值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefWhip:
 							{
                                 var num3 = __instance.GetMartialTypeDef(7);
+								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
 								Log.Info("当前参照破鞭值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefPike:
 							{
                                 var num3 = __instance.GetMartialTypeDef(8);
+								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
 								Log.Info("当前参照破枪值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}

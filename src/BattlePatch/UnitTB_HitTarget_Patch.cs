@@ -167,18 +167,18 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 }
             }
             yield return new WaitForSeconds(0.1f);
+            if (assistCounterNum > 0)
+            {
+                // One slot per assist counter; this hit's own slot is taken below, or by the
+                // counter's completion. Example: with 1 queued and 2 assists, 1 + 2 − 1 = 2, so
+                // completion waits for both.
+                __instance.actionQueued += assistCounterNum;
+            }
             // A counter now owns the flow. This routine stops without touching actionQueued, and
             // the counter's completion continues the turn.
             if (attInstance.counterAttacking)
             {
                 yield break;
-            }
-            if (assistCounterNum > 0)
-            {
-                // Swaps this hit's slot for one slot per assist counter. Example: with 1 queued
-                // and 2 assists, 1 − 1 + 2 = 2, so completion waits for both.
-                __instance.actionQueued--;
-                __instance.actionQueued += assistCounterNum;
             }
             if (!__instance.IsDestroyed() && !attInstance.captureTarget && target.IsDestroyed())
             {

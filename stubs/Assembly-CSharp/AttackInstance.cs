@@ -1,5 +1,6 @@
 // Stand-in for the game (Assembly-CSharp.dll): one attack of one unit on one target. Plain data
-// holder; the plug-in works out the attack itself.
+// holder that rolls hits, criticals and counters against the unit's rates; the plug-in works out
+// the attack itself, and a heal is the ability's damage.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -41,15 +42,22 @@ public partial class AttackInstance
     public void Process(UnitTB unit)
     {
         targetUnit = unit;
+        if (unitAbility != null && unitAbility.effectType == _EffectType.Heal)
+        {
+            heal = true;
+            ProcessHeal(unit);
+        }
     }
 
+    /// <summary>The amount healed is the ability's damage.</summary>
     private void ProcessHeal(UnitTB unit)
     {
+        damageDone = unitAbility.damageMin;
     }
 
     public bool ProcessCounterAttack() => UnityEngine.Random.Range(0f, 1f) < targetUnit.GetAbilityToTargetCounterRate(srcUnit, unitAbility);
 
-    private bool ProcessHitOrMiss() => true;
+    private bool ProcessHitOrMiss() => UnityEngine.Random.Range(0f, 1f) < srcUnit.GetAbilityToTargetHitRate(targetUnit, unitAbility, srcUnit.occupiedTile);
 
-    private bool ProcessCritical() => false;
+    private bool ProcessCritical() => UnityEngine.Random.Range(0f, 1f) < srcUnit.GetAbilityToTargetCriticalRate(targetUnit, unitAbility, srcUnit.occupiedTile);
 }

@@ -93,7 +93,10 @@ public partial class BattleControl
         }
     }
 
-    /// <summary>A unit on a new object for the character (the given one, else the NPC table's); null when there is none.</summary>
+    /// <summary>
+    /// A unit on a new object for the character (the given one, else the NPC table's), with the
+    /// abilities of its routines in use; null when there is none.
+    /// </summary>
     public UnitTB GenerateBattleUnit(int iUnitID, CharacterData dlcCharacterData = null)
     {
         CharacterData data = dlcCharacterData ?? NPC.m_instance.GetCharacterData(iUnitID);
@@ -109,6 +112,15 @@ public partial class BattleControl
         unit.animationTB = unit.gameObject.AddComponent<UnitTBAnimation>();
         unit.animationTB.meleeAttackAniBody = unit.gameObject;
         unit.audioTB = unit.gameObject.AddComponent<UnitTBAudio>();
+        foreach (NpcRoutine routine in data.RoutineList)
+        {
+            UnitAbility ability = routine.bUse ? AbilityManagerTB.GetUnitAbility(routine.iSkillID) : null;
+            if (ability != null)
+            {
+                unit.abilityIDList.Add(ability.ID);
+                unit.unitAbilityList.Add(ability);
+            }
+        }
         return unit;
     }
 

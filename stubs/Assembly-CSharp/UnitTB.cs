@@ -472,6 +472,7 @@ public partial class UnitTB : MonoBehaviour
     public void AssistAttackComplete()
     {
         actionQueued--;
+        CheckActionQueued(lastAttackInstance);
     }
 
     public void CheckTalentNightFragrance()

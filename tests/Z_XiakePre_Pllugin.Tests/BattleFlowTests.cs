@@ -120,6 +120,23 @@ namespace Z_XiakePre_Pllugin.Tests
         }
 
         [Fact]
+        public void HealRaisesAFriendsHpByTheTreatmentScaledAmount()
+        {
+            BattleWorld.New();
+            BattleWorld.Ability(9005, 40, range: 2, cost: 10).effectType = _EffectType.Heal;
+            var healer = BattleWorld.Unit(300001, 0, 2, 9005);
+            var friend = BattleWorld.Unit(300003, 0, 3, 9005);
+            healer.unitConditionList.Add(Condition(500030, _EffectPartTypeEx.Treatment.GetValue(), _EffectAccumulateType.Normal, 50, percent: true));
+            friend.HP = 100;
+            EngineLoop.RunFrames(2);
+            healer.OnNextTurn();
+            healer.Attack(new List<Tile> { friend.occupiedTile }, healer.unitAbilityList[0]);
+            EngineLoop.RunFrames(200);
+            Assert.Equal(100 + 40 * 3 / 2, friend.HP);
+            Assert.False(GameControlTB.IsActionInProgress());
+        }
+
+        [Fact]
         public void ShieldTakesItsShareFromSpWhileSpLasts()
         {
             var (attacker, defender) = Duel();
@@ -140,9 +157,13 @@ namespace Z_XiakePre_Pllugin.Tests
         {
             var (attacker, defender) = Duel();
             var ability = attacker.unitAbilityList[0];
-            Assert.Equal(1f, attacker.GetAbilityToTargetHitRate(defender, ability, attacker.occupiedTile));
             defender.unitConditionList.Add(Condition(500003, _EffectPartType.ForceFailHit, _EffectAccumulateType.Absolute, 0));
             Assert.Equal(0f, attacker.GetAbilityToTargetHitRate(defender, ability, attacker.occupiedTile));
+            var hit = new AttackInstance { srcUnit = attacker, unitAbility = ability };
+            hit.Process(defender);
+            defender.ApplyHitEffect(hit);
+            Assert.True(hit.missed);
+            Assert.Equal(defender.fullHP, defender.HP);
 
             Assert.Equal(10, attacker.GetAbilityCost(ability));
             attacker.iDeadPlus = 1;
@@ -213,10 +234,20 @@ namespace Z_XiakePre_Pllugin.Tests
             EngineLoop.RunFrames(2);
             attacker.OnNextTurn();
             attacker.Attack(new List<Tile> { defender.occupiedTile }, attacker.unitAbilityList[0]);
-            EngineLoop.RunFrames(300);
+            // Each completion of the attacker's action is seen once: the next action is started at once.
+            int completions = 0;
+            for (int frame = 0; frame < 300; frame++)
+            {
+                EngineLoop.RunFrames(1);
+                if (!GameControlTB.IsActionInProgress())
+                {
+                    completions++;
+                    GameControlTB.actionInProgress = true;
+                }
+            }
             Assert.Equal(attacker.fullHP - 2 * (defender.fullHP - defender.HP), attacker.HP);
             Assert.Equal(0, attacker.actionQueued);
-            Assert.False(GameControlTB.IsActionInProgress());
+            Assert.Equal(1, completions);
         }
 
         [Fact]

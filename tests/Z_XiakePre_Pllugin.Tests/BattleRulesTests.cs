@@ -245,7 +245,9 @@ namespace Z_XiakePre_Pllugin.Tests
                 Part(_EffectPartType.Blind, _EffectAccumulateType.TargetConditionCount, 99, 0, 7299),
                 Part(_EffectPartType.CounterSoulRate, _EffectAccumulateType.CompaeHpPer_SpPer, 4, 8),
                 Part(_EffectPartType.Critical, _EffectAccumulateType.AroundFriend, 6, 1),
-                Part(_EffectPartType.ForceFailHit, _EffectAccumulateTypeEx.CurrentStatisticsSpReduce.GetValue(), 25));
+                Part(_EffectPartType.ForceFailHit, _EffectAccumulateTypeEx.CurrentStatisticsSpReduce.GetValue(), 25),
+                Part(_EffectPartType.ForceSuccessHit, _EffectAccumulateTypeEx.DefBlade.GetValue(), 10, 3));
+            unit.characterData._MartialDef.Set((CharacterData.PropertyType)42, 35);
             unit.ApplyConditionID(7254);
             unit.ApplyConditionID(7255);
 
@@ -256,6 +258,7 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(4, unit.GetEffectPartValue(_EffectPartType.CounterSoulRate));
             Assert.Equal(6, unit.GetEffectPartValue(_EffectPartType.Critical));
             Assert.Equal(20, unit.GetEffectPartValue(_EffectPartType.ForceFailHit));
+            Assert.Equal(35 / 10 * 3, unit.GetEffectPartValue(_EffectPartType.ForceSuccessHit));
             unit.HP = 5;
             Assert.Equal(8, unit.GetEffectPartValue(_EffectPartType.CounterSoulRate));
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Heluo.Wulin;
 using UnityEngine;
 
@@ -49,6 +50,7 @@ namespace Z_XiakePre_Pllugin.Tests
             }
             GameGlobal.m_bBattle = true;
             GameControlTB.battleEnded = false;
+            GameControlTB.actionInProgress = false;
         }
 
         /// <summary>A condition in the battle's condition table.</summary>
@@ -71,7 +73,7 @@ namespace Z_XiakePre_Pllugin.Tests
             return ability;
         }
 
-        /// <summary>A unit of the character on the tile, with the abilities, started like the game's units.</summary>
+        /// <summary>A unit of the character on the tile, with the abilities it lacks added, started like the game's units.</summary>
         public static UnitTB Unit(int npcId, int factionID, int tileIndex, params int[] abilityIds)
         {
             var character = NPC.m_instance.GetCharacterData(npcId) ?? GameWorld.AddNpc(npcId, new int[0], new int[0], new int[0]);
@@ -84,9 +86,9 @@ namespace Z_XiakePre_Pllugin.Tests
             unit.occupiedTile = Tiles[tileIndex];
             unit.transform.position = Tiles[tileIndex].pos;
             Tiles[tileIndex].SetUnit(unit);
-            unit.abilityIDList.AddRange(abilityIds);
-            foreach (int id in abilityIds)
+            foreach (int id in abilityIds.Except(unit.abilityIDList).ToList())
             {
+                unit.abilityIDList.Add(id);
                 unit.unitAbilityList.Add(AbilityManagerTB.GetUnitAbility(id));
             }
             UnitControl.instance.allUnits.Add(unit);
