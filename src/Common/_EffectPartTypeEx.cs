@@ -132,7 +132,10 @@ namespace Z_XiakePre_Pllugin.Common
         RefreshAbilityRange,
         BeginStatisticsSpReduce,
         NeigongInitAddBuff,
-        ClearBeAttackDamage,
+        /// <summary>
+        /// Pinned to 2004, the same value as AssistCounterPerTurn, so the two names compare equal.
+        /// </summary>
+        ClearBeAttackDamage = 2004,
         CompaeHpPer_SpPer = 0x7530,
     }
 }

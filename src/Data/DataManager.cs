@@ -30,11 +30,6 @@ namespace Z_XiaPre_Plugin
         {
             return string.IsNullOrWhiteSpace(from) ? null : from.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(int.Parse).ToList();
         }
-
-        public override string FieldToString(object from)
-        {
-            return string.Join(",", (List<int>)from);
-        }
     }
 
     /// <summary>
@@ -47,11 +42,6 @@ namespace Z_XiaPre_Plugin
         public override object StringToField(string from)
         {
             return string.IsNullOrWhiteSpace(from) ? new List<T>() : JsonConvert.DeserializeObject<List<T>>(from);
-        }
-
-        public override string FieldToString(object from)
-        {
-            return JsonConvert.SerializeObject(from);
         }
     }
 

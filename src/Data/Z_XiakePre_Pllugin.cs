@@ -556,10 +556,6 @@ namespace Z_XiakePre_Pllugin.Config
     internal enum MainType
     {
         属性提升 = 1, // attributes
-        天赋 = 2, // talents
-        内功 = 3, // inner arts
-        秘籍 = 4, // manual items and routines
-        伙伴 = 9, // companions: picking one recruits them
     }
 
     class NpcDataManagerPatch

@@ -7,6 +7,7 @@ using Z_XiakePre_Pllugin.Common;
 using Z_XiakePre_Pllugin.Data;
 using HarmonyLib;
 using Z_XiakePre_Pllugin.BattlePatch;
+using Heluo;
 using Z_XiakePre_Pllugin.UI;
 using Z_XiakePre_Pllugin.Util;
 

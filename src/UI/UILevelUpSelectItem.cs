@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using Heluo;
 using Heluo.Wulin;
 using Heluo.Wulin.UI;
 using HarmonyLib;

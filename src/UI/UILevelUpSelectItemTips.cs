@@ -1,4 +1,5 @@
 using System.Text;
+using Heluo;
 using Heluo.Wulin;
 using HarmonyLib;
 using UnityEngine;

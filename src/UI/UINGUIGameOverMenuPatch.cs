@@ -1,3 +1,4 @@
+using Heluo;
 using HarmonyLib;
 using System;
 using System.Collections;

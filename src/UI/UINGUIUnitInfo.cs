@@ -1,4 +1,5 @@
 using HarmonyLib;
+using Heluo;
 using static Heluo.Wulin.Game;
 using Heluo.Wulin.UI;
 using System.Collections;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using HarmonyLib;
+using Heluo;
 using static Heluo.Wulin.Game;
 using UnityEngine;
 using Z_XiakePre_Pllugin.BattlePatch;

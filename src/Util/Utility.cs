@@ -200,14 +200,11 @@ namespace Z_XiakePre_Pllugin.Util
         }
 
         /// <summary>
-        /// Shows or hides the object; a null object is left alone.
+        /// Shows or hides the object.
         /// </summary>
         public static void SetActive(UnityEngine.GameObject go, bool state)
         {
-            if (go != null)
-            {
-                go.SetActive(state);
-            }
+            go.SetActive(state);
         }
     }
 }

@@ -131,7 +131,6 @@ public class UIEventListener : MonoBehaviour
     public object parameter;
     public VoidDelegate onClick;
     public BoolDelegate onHover;
-    public BoolDelegate onPress;
     public BoolDelegate onKeySelect;
     public VectorDelegate onDrag;
 

@@ -34,8 +34,6 @@ public class ConditionEffect
 /// <summary>One game condition; the host says whether it is met.</summary>
 public class CheckConditionNode
 {
-    public int m_iType;
-    public int m_iValue;
     public bool m_bPass;
 }
 

@@ -580,7 +580,6 @@ namespace Heluo.Wulin.UI
         private Control m_OptionGroup;
         private Control m_Treasury;
         private Control m_Trade;
-        private Control m_Info;
 
         private void Awake()
         {
@@ -590,7 +589,7 @@ namespace Heluo.Wulin.UI
             m_OptionGroup = grid.transform;
             m_Treasury = StandInUI.Button(grid.transform, "Treasury").transform;
             m_Trade = StandInUI.Button(grid.transform, "Trade").transform;
-            m_Info = StandInUI.Button(grid.transform, "Info").transform;
+            StandInUI.Button(grid.transform, "Info");
             grid.Reposition();
         }
 

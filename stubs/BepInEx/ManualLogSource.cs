@@ -18,8 +18,6 @@ namespace BepInEx.Logging
     {
         public string SourceName { get; }
 
-        public event Action<LogLevel, object> LogEvent;
-
         public ManualLogSource(string sourceName)
         {
             SourceName = sourceName;
@@ -28,7 +26,6 @@ namespace BepInEx.Logging
         public void Log(LogLevel level, object data)
         {
             Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
-            LogEvent?.Invoke(level, data);
         }
 
         public void LogInfo(object data) => Log(LogLevel.Info, data);

@@ -41,16 +41,6 @@ namespace UnityEngine
             return (object)m_GameObject != null ? m_GameObject.GetComponent<T>() : default(T);
         }
 
-        public Component GetComponent(Type type)
-        {
-            return (object)m_GameObject != null ? m_GameObject.GetComponent(type) : null;
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return (object)m_GameObject != null ? m_GameObject.GetComponentInChildren<T>() : default(T);
-        }
-
         /// <summary>A copy of this component for the cloned owner; the engine's own state is reset.</summary>
         internal virtual Component CloneFor(GameObject owner)
         {
@@ -303,30 +293,6 @@ namespace UnityEngine
                 return null;
             }
             return CoroutineRunner.Start(this, routine);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in m_Coroutines.ToArray())
-            {
-                if (coroutine.m_Routine == routine)
-                {
-                    CoroutineRunner.Stop(coroutine);
-                }
-            }
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.m_Owner == this)
-            {
-                CoroutineRunner.Stop(routine);
-            }
-        }
-
-        public void StopAllCoroutines()
-        {
-            CoroutineRunner.StopAll(this);
         }
 
         internal override void OnEnabledChanged()

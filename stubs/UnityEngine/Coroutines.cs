@@ -127,11 +127,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Stop(Coroutine coroutine)
-        {
-            Finish(coroutine, false);
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine coroutine in owner.m_Coroutines.ToArray())

@@ -159,41 +159,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type type)
-        {
-            foreach (Component component in m_Components)
-            {
-                if (type.IsInstanceOfType(component) && !component.m_Destroyed)
-                {
-                    return component;
-                }
-            }
-            return null;
-        }
-
-        /// <summary>Depth first over this object and its active descendants.</summary>
-        public T GetComponentInChildren<T>()
-        {
-            if (!activeInHierarchy)
-            {
-                return default(T);
-            }
-            T found = GetComponent<T>();
-            if (found != null)
-            {
-                return found;
-            }
-            foreach (Transform child in m_Transform.m_Children)
-            {
-                found = child.m_GameObject.GetComponentInChildren<T>();
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return default(T);
-        }
-
         /// <summary>
         /// Finds an active object by name; a name with '/' is a path ("a/b", or "/a/b" from a root).
         /// </summary>

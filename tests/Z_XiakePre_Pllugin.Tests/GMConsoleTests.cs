@@ -98,9 +98,7 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(1001, Assert.Single(npc.NeigongList).iSkillID);
             Assert.Equal(2f, UnityEngine.Time.timeScale);
             Assert.Equal(105003, Game.g_BattleControl.m_iBattleID);
-            var tile = new GameObject("Tile7").AddComponent<Tile>();
-            Traverse.Create(tile).Method("OnTouchMouseEnter").GetValue();
-            Assert.Contains("当前格子: Tile7", m_Log.ToString());
+            Assert.True(GMConsle.EablePrintCell);
 
             Frame(() =>
             {

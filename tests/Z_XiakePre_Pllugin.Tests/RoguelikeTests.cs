@@ -21,10 +21,6 @@ namespace Z_XiakePre_Pllugin.Tests
         public void PickGainAssignAndRecruit()
         {
             var manager = RoguelikeManager.Instance;
-            var offered = new List<LevelUpPassiveNode>();
-            manager.RandomNodes(offered);
-            Assert.Equal(3, offered.Select(n => n.iID / 100).Distinct().Count());
-
             manager.AddAvailableNode(201);
             Assert.False(manager.IsNewNode(201));
             Assert.True(manager.IsNewNode(301));

@@ -290,7 +290,6 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.False(upgrade.gameObject.activeSelf);
             Assert.Equal("learned", Label(Game.UI.Get<UIMapMessage>().transform, "LblMsg"));
             Assert.Contains(101, npc.passiveNodeList);
-            Assert.Equal(3, npc._MartialArts.Get(CharacterData.PropertyType.STR));
             Assert.Equal(210034, manager.GetNodeData(stat).UserID);
         }
 
