@@ -264,6 +264,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             // removes 50.
             internalForceShield = 0.01f * (float)defendUnit.fullHP * (float)srcUnit.GetUnitAbilityValuePercent(_EffectPartType.InternalForceShield, ability, distance);
             damageDone -=internalForceShield;
+            damageDone = Mathf.Max(0f, damageDone);
             if (ability.bItemSkill)
             {
                 float itemDamageRate = 1f + srcUnit.CheckTalentSelfAndTeamPlus(TalentEffect.AddItemDamage, true, true);

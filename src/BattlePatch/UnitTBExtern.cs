@@ -1046,6 +1046,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 {
                     __instance.EffectPartAfterSuccess(typePart, attackInstance.unitAbility, attackInstance.targetUnit);
                 }
+                CollectionPool<List<AttackInstance>, AttackInstance>.Release(resultTargetList);
 
                 isActive = true;
 
@@ -1069,7 +1070,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             // The range of the counter ability before the update. A change in it triggers the aura
             // range refresh below.
             var counterAbility = __instance.GetCounterAbility();
-            range = counterAbility.range;
+            range = counterAbility?.range ?? 0;
 
             bool setAurasUpdate = false;
 
@@ -1161,9 +1162,9 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                                     ability.skillIDList.Remove(skillID);
                                 }
 
-                                // skillID always follows the first remaining entry, so removing
-                                // every entry without adding one leaves the index empty.
-                                ability.skillID = ability.skillIDList[0];
+                                // skillID always follows the first remaining entry, and is 0
+                                // once every entry is removed.
+                                ability.skillID = ability.skillIDList.FirstOrDefault();
                             }
 
 

@@ -184,7 +184,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     if (fLastNumberTime + 0.5f > Time)
                     {
                         fLastNumberTime += 0.5f;
-                        Time = fLastNumberTime + 0.5f - Time;
+                        Time = fLastNumberTime - Time;
                         traverse.Field("fLastNumberTime").SetValue((object)(fLastNumberTime));
                     }
                     else

@@ -50,23 +50,23 @@ internal class UnitTB_DirectEffectPart_Patch
             if (part.m_effectAccumulateType > _EffectAccumulateType.Normal)
             {
                 // The enum value reads as max HP, but the scale uses fullSP. For example, with
-                // m_iValueSum 20 and fullSP 500, the result is (int)(20*500/100f) = 100.
+                // m_iValueSum 20 and fullSP 500, the result is (int)(20*500/100f) = 100. The
+                // shared part keeps its own value.
+                var value = part.m_iValueSum;
                 if (part.m_effectAccumulateType == _EffectAccumulateTypeEx.Damage_TargetMaxHp.GetValue())
                 {
-                    // This overwrites m_iValueSum on the shared part, so the same part is scaled
-                    // again each time it runs.
-                    part.m_iValueSum = (int)(part.m_iValueSum * __instance.fullSP / 100f);
+                    value = (int)(part.m_iValueSum * __instance.fullSP / 100f);
                 }
 
                 switch (ctType)
                 {
                     case _ConditionType.InstantBuff:
                     case _ConditionType.LongTurnBuff:
-                        var str = string.Format(StringTable.GetString(260022), __instance.unitName, name, part.m_iValueSum);
+                        var str = string.Format(StringTable.GetString(260022), __instance.unitName, name, value);
 
                         UINGUI.BattleMessage(str);
 
-                        __instance.ApplyInternalForce(part.m_iValueSum);
+                        __instance.ApplyInternalForce(value);
                         Log.Info(str);
                         break;
                     case _ConditionType.InstantDeBuff:
@@ -79,10 +79,10 @@ internal class UnitTB_DirectEffectPart_Patch
                         }
                         else
                         {
-                            var str2 = string.Format(StringTable.GetString(260023), __instance.unitName, name, part.m_iValueSum);
+                            var str2 = string.Format(StringTable.GetString(260023), __instance.unitName, name, value);
                             UINGUI.BattleMessage(str2);
                             Log.Info(str2);
-                            __instance.ApplyLessInternalForce(part.m_iValueSum);
+                            __instance.ApplyLessInternalForce(value);
                         }
 
                         break;
@@ -175,6 +175,11 @@ internal class UnitTB_DirectEffectPart_Patch
                 targetUnit.ApplyDamage(part.m_iValueSum,__instance);
                 break;
             case _EffectPartType.BebleedingInnerPower:
+                if (attackInstance == null)
+                {
+                    break;
+                }
+
                 targetUnit = __instance.GetTargetUnit(attackInstance);
                 var str2 = $"{__instance.unitName} 吸取内力 {part.m_iValueSum}";
                 UINGUI.BattleMessage(str2);
@@ -233,10 +238,9 @@ internal class UnitTB_DirectEffectPart_Patch
                 conditions.GetRandomElements(ref results, Mathf.Min(part.m_iValue1, conditions.Count));
                 for (int index = 0, count = results.Count; index < count; index++)
                 {
-                    ConditionNode selected = results[index];
-                    // The selected nodes come from the target's list and are changed in place.
-                    // They get the caster's turn count and a "name-" prefix, which the
-                    // ApplyCondition patch strips off again.
+                    ConditionNode selected = results[index].Clone();
+                    // Copies of the target's nodes get the caster's turn count and a "name-"
+                    // prefix, which the ApplyCondition patch strips off again.
                     selected.m_iMaxTurn = part.m_iValue2;
                     selected.m_strName = $"{name}-{selected.m_strName}";
                     __instance.ApplyCondition(selected);

@@ -91,10 +91,9 @@ internal class UnitTB_GetAbilityToTargetCriticalRate_Patch
 
         num1 -= target.GetDefanceCriticalRate(uab, distance);
         // Doubling comes after the subtraction, so a doubled value only grows when it was already
-        // positive. For example, (0.3-0.1)*2 = 0.4. occupiedTile is used here without a null
-        // check.
+        // positive. For example, (0.3-0.1)*2 = 0.4.
         if (target.GetEffectPartAbsoluteDebuff(_EffectPartType.DoubleBeCriticalDamage) ||
-            target.occupiedTile.GetEffectPartAbsoluteDebuff(_EffectPartType.DoubleBeCriticalDamage, target))
+            target.occupiedTile != null && target.occupiedTile.GetEffectPartAbsoluteDebuff(_EffectPartType.DoubleBeCriticalDamage, target))
         {
             num1 *= 2f;
         }

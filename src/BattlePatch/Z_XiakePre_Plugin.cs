@@ -513,8 +513,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                                 ThreadPool.QueueUserWorkItem((state) => 
                                 { 
                                     var s = state as AnalyseItemNode;
-                                    AnalyseItemFormTile(s.unit, s.tile, s.itemData);
-                                    s.action();
+                                    try
+                                    {
+                                        AnalyseItemFormTile(s.unit, s.tile, s.itemData);
+                                    }
+                                    finally
+                                    {
+                                        s.action();
+                                    }
 
                                 }, userThreadData);
                             }
@@ -539,8 +545,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                             ThreadPool.QueueUserWorkItem((state) => 
                             {
                                 var ss = state as AnalyseAbilityNode;
-                                AnalyseAbilityFormTile(ss.unit, ss.tile, ss.unitAbility);
-                                ss.action();
+                                try
+                                {
+                                    AnalyseAbilityFormTile(ss.unit, ss.tile, ss.unitAbility);
+                                }
+                                finally
+                                {
+                                    ss.action();
+                                }
 
                             }, analyNode);
                         }
@@ -581,8 +593,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
         /// <summary>
         /// Would log and swallow an analysis exception and always signal completion. The lambdas
-        /// that are actually queued call the completion action without try/finally, so a throwing
-        /// work item leaves the counter above zero.
+        /// that are actually queued signal completion in a finally too, so a throwing work item
+        /// never leaves the counter above zero.
         /// </summary>
         static void AnalyseAbilityFormTileThread(object state)
         {

@@ -132,10 +132,7 @@ namespace Z_XiakePre_Pllugin.Common
         RefreshAbilityRange,
         BeginStatisticsSpReduce,
         NeigongInitAddBuff,
-        /// <summary>
-        /// Pinned to 2004, the same value as AssistCounterPerTurn, so the two names compare equal.
-        /// </summary>
-        ClearBeAttackDamage = 2004,
+        ClearBeAttackDamage,
         CompaeHpPer_SpPer = 0x7530,
     }
 }

@@ -185,6 +185,11 @@ namespace Z_XiakePre_Pllugin.Tests
             }).ToArray();
             bonuses.ToList().ForEach(c => table.Remove(c));
             Assert.Equal(new[] { 10, 30, 20 }, rates);
+
+            // A target on no tile is rated as on a tile without the doubling debuff.
+            float onTile = attacker.GetAbilityToTargetCriticalRate(defender, attacker.unitAbilityList[0], attacker.occupiedTile);
+            defender.occupiedTile = null;
+            Assert.Equal(onTile, attacker.GetAbilityToTargetCriticalRate(defender, attacker.unitAbilityList[0], attacker.occupiedTile));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using HarmonyLib;
 using Heluo.Wulin;
@@ -5,6 +6,7 @@ using UnityEngine;
 using Xunit;
 using Z_XiakePre_Pllugin.BattlePatch;
 using Z_XiakePre_Pllugin.Common;
+using Z_XiakePre_Pllugin.Config;
 
 namespace Z_XiakePre_Pllugin.Tests
 {
@@ -169,6 +171,20 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(("ability1001", 3, 190, 30), (ability.name, ability.range, ability.damageMin, ability.cost));
             Assert.Equal(_EffectType.Attack, ability.effectType);
             Assert.Contains(3001, ability.chainedAbilityIDList);
+
+            // A row that removes every visual skill id leaves the ability with none.
+            BattleWorld.Ability(1001, 40).skillIDList.Add(1001);
+            var row = Z_XiaPre_Plugin.DataManager.Get<DLC_RoutineNewDataExtension>(100101);
+            row.m_RemoveSkillEffectIDList = new List<int> { 1001 };
+            try
+            {
+                unit.UpdateAbility();
+            }
+            finally
+            {
+                row.m_RemoveSkillEffectIDList = null;
+            }
+            Assert.Equal(0, unit.unitAbilityList[0].skillID);
         }
 
         [Fact]
@@ -364,12 +380,25 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.NotNull(Find(unit, 7315));
             Assert.Null(Find(friend, 7315));
 
+            // Inner power scaled by full SP: the part keeps its value, so twice gains twice as much.
+            unit.fullSP = 200;
+            var scaled = Part(_EffectPartType.AddInnerPower, _EffectAccumulateTypeEx.Damage_TargetMaxHp.GetValue(), 10);
+            unit.DirectEffectPart("scaled", scaled, _ConditionType.LongTurnBuff, 10);
+            unit.DirectEffectPart("scaled", scaled, _ConditionType.LongTurnBuff, 10);
+            Assert.Equal(80 + 2 * 20, unit.SP);
+            unit.fullSP = 100;
+            unit.SP = 80;
+
+            var poisoned = Condition(7316, _ConditionType.LongTurnDeBuff);
+            poisoned.m_iMaxTurn = 9;
+            enemy.unitNeigongConditionList.Add(poisoned);
             BattleGlobalVariable.Instance.CurrentAttackInstance = new AttackInstance { srcUnit = unit, targetUnit = enemy };
             try
             {
                 enemy.SP = 60;
                 unit.DirectEffectPart("drain", Part(_EffectPartType.HpHeal, _EffectAccumulateType.Integer, 30), _ConditionType.LongTurnBuff, 10);
                 unit.DirectEffectPart("drain", Part(_EffectPartType.BebleedingInnerPower, _EffectAccumulateType.Integer, 15), _ConditionType.LongTurnBuff, 10);
+                unit.DirectEffectPart("poison", Part(_EffectPartType.Poison, _EffectAccumulateType.Integer, 1, 3), _ConditionType.LongTurnBuff, 10);
             }
             finally
             {
@@ -379,6 +408,13 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(470, enemy.HP);
             Assert.Equal(95, unit.SP);
             Assert.Equal(45, enemy.SP);
+            // The poison copies the target's inner-art condition and leaves the target's own as it was.
+            Assert.Equal(3, Find(unit, 7316).m_iMaxTurn);
+            Assert.Equal(("condition7316", 9), (poisoned.m_strName, poisoned.m_iMaxTurn));
+
+            // With no attack under way there is nobody to drain.
+            unit.DirectEffectPart("drain", Part(_EffectPartType.BebleedingInnerPower, _EffectAccumulateType.Integer, 15), _ConditionType.LongTurnBuff, 10);
+            Assert.Equal(95, unit.SP);
         }
 
         [Fact]
