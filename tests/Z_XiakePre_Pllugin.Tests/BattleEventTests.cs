@@ -234,6 +234,17 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.False(Fires(true, When(TriggerConditionType.Probability, 100), When(TriggerConditionType.Probability, 0)));
             Assert.True(Fires(false, When(TriggerConditionType.Probability, 0), When(TriggerConditionType.Probability, 100)));
             Assert.False(Fires(false, When(TriggerConditionType.Probability, 0)));
+
+            // A passive condition passes the same gate when it is calculated.
+            var passive = new ConditionNode { m_iCondType = _ConditionType.Passive, m_strName = "passive" };
+            foreach (int chance in new[] { 0, 100 })
+            {
+                var raise = new EffectPart { m_effectPartType = _EffectPartType.AddMaxHp, m_effectAccumulateType = _EffectAccumulateType.Integer, m_iValueSum = 10 };
+                passive.m_effectPartList = new[] { ConditionTrigger(false), When(TriggerConditionType.Probability, chance), raise }.ToList();
+                int fullHP = unit.fullHP;
+                Traverse.Create(unit).Method("CalculateCondition", passive).GetValue();
+                Assert.Equal(chance == 0 ? fullHP : fullHP + 10, unit.fullHP);
+            }
         }
     
         [Fact]
