@@ -32,6 +32,7 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(attacker.fullSP - 10, attacker.SP);
             Assert.Equal(2, ability.cooldown);
 
+            Assert.False(attacker.Attack(new List<Tile> { defender.occupiedTile }, null));
             Assert.True(attacker.Attack(new List<Tile> { defender.occupiedTile }, ability));
             EngineLoop.RunFrames(200);
             int damage = defender.fullHP - defender.HP;
