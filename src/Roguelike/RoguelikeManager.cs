@@ -255,11 +255,10 @@ namespace Z_XiakePre_Pllugin.Roguelike
                 }
             }
 
-            var types = Utility.WeightedRandomPick(ids, weights, count);
+            // No more types are drawn than are still valid, so fewer may come back than count.
+            var types = Utility.WeightedRandomPick(ids, weights, Math.Min(count, ids.Count));
 
-            // Reads three entries, so with the default count the pick is expected to return at
-            // least three types.
-            Log.Info(StringUtility.Format("当前随到的大类型: {0},{1},{2}", types[0], types[1], types[2]));
+            Log.Info(StringUtility.Format("当前随到的大类型: {0}", string.Join(",", types)));
 
             foreach (var item in types)
             {

@@ -82,15 +82,15 @@ namespace Z_XiakePre_Pllugin.UI
             m_LblTitle.Text = "能力选择";
             m_BtnReRandom.Text = "重新随机";
             m_LblTips.Text = "点击选择一个能力获得";
-            // Fills m_LevelUpPassiveNodes with three nodes; the loop below reads indexes 0..2 with
-            // no bounds check.
+            // Fills m_LevelUpPassiveNodes with three nodes, or fewer when fewer main types are
+            // open; a card past that count keeps what it showed.
             RoguelikeManager.Instance.RandomNodes(m_LevelUpPassiveNodes, 3);
             // This check only logs; the loop below still runs.
             if (m_LevelUpPassiveNodes == null)
             {
                 Debug.LogError($"m_LevelUpPassiveNodes is null");
             }
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < m_LevelUpPassiveNodes.Count; i++)
             {
                 LevelUpPassiveNode n = m_LevelUpPassiveNodes[i];
                 m_LevelUpSelectItems[i].Refresh(n);

@@ -71,6 +71,18 @@ namespace Z_XiakePre_Pllugin.Tests
                 manager.RandomNodes(offered);
                 Assert.DoesNotContain(1, offered.Select(n => n.iID / 100));
             }
+
+            // A smaller count, and fewer open main types than the count, give fewer cards.
+            manager.RandomNodes(offered, 1);
+            Assert.Single(offered);
+            manager.AddAvailableNode(901);
+            for (int i = 0; i < 5; i++)
+            {
+                manager.AddAvailableNode(201);
+                manager.AddAvailableNode(202);
+            }
+            manager.RandomNodes(offered);
+            Assert.Equal(new[] { 3, 4 }, offered.Select(n => n.iID / 100).OrderBy(t => t));
         }
 
         [Fact]

@@ -82,6 +82,20 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.False(Decorator.LevelUpSelectUI.activeSelf);
             Assert.False(GameGlobal.m_bBattle);
             Assert.Equal(0, BattleControl.instance.m_iVictoryFactionID);
+
+            // With main types 1-3 closed, only the two open ones get a new card, and the refresh
+            // goes on to show the reroll of this interval round.
+            YoungHeroTime.m_instance.m_iNowRound = 3;
+            RoguelikeManager.Instance.OnAfterLoad(new SaveGameDataNodeDecorator());
+            for (int i = 0; i < 10; i++)
+            {
+                RoguelikeManager.Instance.AddAvailableNode(101);
+                RoguelikeManager.Instance.AddAvailableNode(201 + i % 2);
+                RoguelikeManager.Instance.AddAvailableNode(301 + i % 2);
+            }
+            Bill(menu, 0);
+            Assert.Equal(new[] { 4, 9 }, new[] { Offered(0), Offered(1) }.Select(id => id / 100).OrderBy(t => t));
+            Assert.True(Decorator.LevelUpSelectUI.transform.Find("BtnPractice").gameObject.activeSelf);
         }
 
         [Fact]
