@@ -23,13 +23,12 @@ namespace Z_XiakePre_Pllugin.UI
 			var title = traverse.Field("m_LblMartialEffectNameList").GetValue<List<Control>>();
 			var title2 = traverse.Field("m_LblMartailEffectList").GetValue<List<Control>>();
 			var btnBar = traverse.Field("m_MartialEffectList").GetValue<List<Control>>();
-			// Rows past the condition count are left unchanged, and an ID of 0 shows the bar but
-			// leaves its text as it was.
+			// Rows past the condition count, and those with an ID of 0, are hidden.
 			for (int i = 0; i < title.Count; i++)
 			{
 				if (i < data.m_Routine.m_iConditionIDList.Count)
 				{
-					btnBar[i].GameObject.SetActive(value: true);
+					btnBar[i].GameObject.SetActive(value: data.m_Routine.m_iConditionIDList[i] != 0);
 					if (data.m_Routine.m_iConditionIDList[i] != 0)
 					{
 						int iBattleConditionID = data.m_Routine.m_iConditionIDList[i];
@@ -46,6 +45,10 @@ namespace Z_XiakePre_Pllugin.UI
 							title2[i].Text = conditionNode.m_strDesp;
 						}
 					}
+				}
+				else
+				{
+					btnBar[i].GameObject.SetActive(value: false);
 				}
 			}
 			// Damage shown is cost × (damage/10) × (1 + level/10). For example, maxSp 1000 and
@@ -71,9 +74,7 @@ namespace Z_XiakePre_Pllugin.UI
 			if (data.m_Routine._NeigonLinkID != 0)
 			{
 				control6.GameObject.SetActive(value: true);
-				// Appends to the label's existing text, so a prefix already in that label comes
-				// before the name.
-				control6.Text = control6.Text + NeigongData.GetNeigongName(data.m_Routine._NeigonLinkID);
+				control6.Text = NeigongData.GetNeigongName(data.m_Routine._NeigonLinkID);
 			}
 			else
 			{

@@ -352,7 +352,8 @@ namespace Z_XiakePre_Pllugin.Tests
             routine.m_Routine.m_iDamage = 50;
             routine.m_Routine.m_iRequestSP = 20;
             routine.m_Routine.m_strUpgradeNotes = "a<br>b";
-            routine.m_Routine.m_iConditionIDList = new List<int> { 5001 };
+            routine.m_Routine.m_iConditionIDList = new List<int> { 5001, 5002 };
+            routine.m_Routine._NeigonLinkID = 9141;
             var neigong = new NpcNeigong { iSkillID = 9141 };
             neigong.SetNeigongData(0);
             neigong.m_Neigong.m_strUpgradeNotes = "up";
@@ -368,6 +369,12 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal("2000", Label(info, "LblDamage"));
             Assert.Equal("200", Label(info, "LblRequestSP"));
             Assert.Equal("cond5001", Label(info, "MartialEffects/MartialEffect0/LblMartialEffectName"));
+            // A zero condition, and one past the list, hide their bars; the linked art is named once.
+            routine.m_Routine.m_iConditionIDList = new List<int> { 0 };
+            info.GetComponent<WgSkillInfoForm>().SetMartialData(routine, 1000);
+            Assert.Equal(new[] { false, false }, new[] { 0, 1 }.Select(i => info.Find("MartialEffects/MartialEffect" + i).gameObject.activeSelf));
+            info.GetComponent<WgSkillInfoForm>().UpdateMartialTwoFormData(routine, 1000);
+            Assert.Equal("neigong9141", Label(info, "LblNeigonLink"));
 
             info.GetComponent<WgSkillInfoForm>().UpdateNeigongTwoFormData(neigong);
             Assert.Equal("tip9141\n\nup", Label(info, "SkillInfoExplain"));
