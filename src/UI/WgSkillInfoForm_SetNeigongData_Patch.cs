@@ -32,7 +32,7 @@ namespace Z_XiakePre_Pllugin.UI
 			var talentBar = traverse.Field("m_LblNeigongEffectNameList").GetValue<List<Control>>();
 			var talentBarLabel = traverse.Field("m_LblNeigongEffectList").GetValue<List<Control>>();
 			
-			// Rows beyond the effect count are left unchanged and are not hidden here.
+			// Rows beyond the effect count are hidden.
 			for(int i =0; i< talentBar.Count; i++)
 			{
 				if (i < data.m_Neigong.m_ConditionEffectList.Count)
@@ -58,6 +58,11 @@ namespace Z_XiakePre_Pllugin.UI
 						talentBar[i].Text = conditionCheck ? conditionNode.m_strName : conditionNode.m_strName + "(未领悟)";
 						talentBarLabel[i].Text = conditionNode.m_strDesp;
 					}
+				}
+				else
+				{
+					talentBar[i].GameObject.SetActive(value: false);
+					talentBarLabel[i].GameObject.SetActive(value: false);
 				}
 			}
 			return false;

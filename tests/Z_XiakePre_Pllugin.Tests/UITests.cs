@@ -380,6 +380,10 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal("tip9141\n\nup", Label(info, "SkillInfoExplain"));
             Assert.Equal("cond5001", Label(info, "NeigongEffects/NeigongEffect0/LblNeigongEffectName"));
             Assert.Equal("cond5002(未领悟)", Label(info, "NeigongEffects/NeigongEffect1/LblNeigongEffectName"));
+            // An inner art with fewer effects hides the rows past them.
+            neigong.m_Neigong.m_ConditionEffectList.RemoveAt(1);
+            info.GetComponent<WgSkillInfoForm>().UpdateNeigongTwoFormData(neigong);
+            Assert.False(info.Find("NeigongEffects/NeigongEffect1/LblNeigongEffectName").gameObject.activeSelf);
         }
 
         /// <summary>A battle with one unit holding ability 9101 (range 3) and a buff.</summary>
