@@ -123,9 +123,8 @@ namespace Z_XiakePre_Pllugin.Data
                     }
                     npc.NeigongList.Clear();
                     npc.NeigongList.AddRange(tempNeigongList);
-                    // Unless exactly one is active, the first is forced on; this adds to any
-                    // already active ones rather than turning them off.
-                    if (num != 1 && !result && npc.NeigongList.Count > 0)
+                    // When none is active, the first is forced on.
+                    if (num == 0 && !result && npc.NeigongList.Count > 0)
                     {
                         npc.NeigongList[0].bUse = true;
                     }
@@ -173,13 +172,13 @@ namespace Z_XiakePre_Pllugin.Data
                     }
                     if (!result)
                     {
-                        if (npc.RoutineList.Count > 0)
+                        if (npc.RoutineList.Count > 0 && npc.RoutineList[0].m_Routine != null)
                         {
                             // The inner-art assignment below overwrites this, so practice goes to
-                            // a style only when the NPC has no inner arts.
+                            // a style only when the first inner art is missing or has no data.
                             NpcList[i].NowPractice = npc.RoutineList[0].m_Routine.m_iRoutineID;
                         }
-                        if (npc.NeigongList.Count > 0)
+                        if (npc.NeigongList.Count > 0 && npc.NeigongList[0].m_Neigong != null)
                         {
                             NpcList[i].NowPractice = npc.NeigongList[0].m_Neigong.m_iNeigongID;
                         }

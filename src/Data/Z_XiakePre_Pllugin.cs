@@ -156,11 +156,10 @@ namespace Z_XiakePre_Pllugin.Data
                             item.NeigongList.AddRange(neigongList);
                             foreach (NpcNeigong npcNeigong in item.NeigongList)
                             {
-                                // When the count of active inner arts is anything but exactly one,
-                                // the first entry is forced on; with two active it stays on and
-                                // the count is not rechecked. The loop does the same check on
-                                // every pass, so its body runs at most once in effect.
-                                if (num != 1 && item.NeigongList.Count > 0)
+                                // When no inner art is active, the first entry is forced on. The
+                                // loop does the same check on every pass, so its body runs at most
+                                // once in effect.
+                                if (num == 0 && item.NeigongList.Count > 0)
                                 {
                                     item.NeigongList[0].bUse = true;
                                 }
@@ -198,13 +197,13 @@ namespace Z_XiakePre_Pllugin.Data
                                     npcRoutine.bUse = true;
                                 }
                             }
-                            if (item.RoutineList.Count > 0)
+                            if (item.RoutineList.Count > 0 && item.RoutineList[0].m_Routine != null)
                             {
                                 item.NowPractice = item.RoutineList[0].m_Routine.m_iRoutineID;
                             }
                             // Runs after the routine check, so when both lists hold entries the
-                            // first inner art wins as the one being practised.
-                            if (item.NeigongList.Count > 0)
+                            // first inner art wins as the one being practised, if its data loaded.
+                            if (item.NeigongList.Count > 0 && item.NeigongList[0].m_Neigong != null)
                             {
                                 item.NowPractice = item.NeigongList[0].m_Neigong.m_iNeigongID;
                             }
