@@ -166,7 +166,7 @@ namespace Z_XiakePre_Pllugin.UI
 		{
 			if (m_PracticeTwoForm != null && m_PracticeTwoForm.GameObject.activeSelf)
 			{
-				CheckMouseWheel(m_WgPracticeNode.Count, m_iTwoFormMaxAmount, m_PracticeScrollBar, m_PracticeScrollView, false);
+				CheckMouseWheel(m_iMaxCount, m_iTwoFormMaxAmount, m_PracticeScrollBar, m_PracticeScrollView, false);
 				SetMouseWheel(m_PracticeScrollBar);
 			}
 		}
