@@ -74,14 +74,14 @@ namespace Z_XiakePre_Pllugin.UI
 						control2.SpriteName = spriteName;
 						i++;
 						// A row wraps after 20 icons. The wrap is skipped when the node is last in
-						// the whole list, not the last of its type, so a type that fills a row
-						// exactly can leave an empty row.
+						// the whole list; a type that ends on a wrap leaves flag unset, so the next
+						// type starts on that new row.
 						if (num != count - 1 && i >= 20)
 						{
 							index++;
 							i = 0;
 						}
-						flag = true;
+						flag = i > 0;
 					}
 				}
 				CollectionPool<List<RoguelikeManager.NodeData>, RoguelikeManager.NodeData>.Release(tmpData);
