@@ -82,6 +82,20 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.False(Decorator.LevelUpSelectUI.activeSelf);
             Assert.False(GameGlobal.m_bBattle);
             Assert.Equal(0, BattleControl.instance.m_iVictoryFactionID);
+
+            // With main types 1-3 closed, only the two open ones get a new card, and the refresh
+            // goes on to show the reroll of this interval round.
+            YoungHeroTime.m_instance.m_iNowRound = 3;
+            RoguelikeManager.Instance.OnAfterLoad(new SaveGameDataNodeDecorator());
+            for (int i = 0; i < 10; i++)
+            {
+                RoguelikeManager.Instance.AddAvailableNode(101);
+                RoguelikeManager.Instance.AddAvailableNode(201 + i % 2);
+                RoguelikeManager.Instance.AddAvailableNode(301 + i % 2);
+            }
+            Bill(menu, 0);
+            Assert.Equal(new[] { 4, 9 }, new[] { Offered(0), Offered(1) }.Select(id => id / 100).OrderBy(t => t));
+            Assert.True(Decorator.LevelUpSelectUI.transform.Find("BtnPractice").gameObject.activeSelf);
         }
 
         [Fact]
@@ -338,7 +352,8 @@ namespace Z_XiakePre_Pllugin.Tests
             routine.m_Routine.m_iDamage = 50;
             routine.m_Routine.m_iRequestSP = 20;
             routine.m_Routine.m_strUpgradeNotes = "a<br>b";
-            routine.m_Routine.m_iConditionIDList = new List<int> { 5001 };
+            routine.m_Routine.m_iConditionIDList = new List<int> { 5001, 5002 };
+            routine.m_Routine._NeigonLinkID = 9141;
             var neigong = new NpcNeigong { iSkillID = 9141 };
             neigong.SetNeigongData(0);
             neigong.m_Neigong.m_strUpgradeNotes = "up";
@@ -354,11 +369,21 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal("2000", Label(info, "LblDamage"));
             Assert.Equal("200", Label(info, "LblRequestSP"));
             Assert.Equal("cond5001", Label(info, "MartialEffects/MartialEffect0/LblMartialEffectName"));
+            // A zero condition, and one past the list, hide their bars; the linked art is named once.
+            routine.m_Routine.m_iConditionIDList = new List<int> { 0 };
+            info.GetComponent<WgSkillInfoForm>().SetMartialData(routine, 1000);
+            Assert.Equal(new[] { false, false }, new[] { 0, 1 }.Select(i => info.Find("MartialEffects/MartialEffect" + i).gameObject.activeSelf));
+            info.GetComponent<WgSkillInfoForm>().UpdateMartialTwoFormData(routine, 1000);
+            Assert.Equal("neigong9141", Label(info, "LblNeigonLink"));
 
             info.GetComponent<WgSkillInfoForm>().UpdateNeigongTwoFormData(neigong);
             Assert.Equal("tip9141\n\nup", Label(info, "SkillInfoExplain"));
             Assert.Equal("cond5001", Label(info, "NeigongEffects/NeigongEffect0/LblNeigongEffectName"));
             Assert.Equal("cond5002(未领悟)", Label(info, "NeigongEffects/NeigongEffect1/LblNeigongEffectName"));
+            // An inner art with fewer effects hides the rows past them.
+            neigong.m_Neigong.m_ConditionEffectList.RemoveAt(1);
+            info.GetComponent<WgSkillInfoForm>().UpdateNeigongTwoFormData(neigong);
+            Assert.False(info.Find("NeigongEffects/NeigongEffect1/LblNeigongEffectName").gameObject.activeSelf);
         }
 
         /// <summary>A battle with one unit holding ability 9101 (range 3) and a buff.</summary>
