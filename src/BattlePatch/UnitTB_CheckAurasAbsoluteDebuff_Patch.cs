@@ -4,7 +4,7 @@ using Z_XiakePre_Pllugin.Common;
 namespace Z_XiakePre_Pllugin.BattlePatch;
 
 [HarmonyPatch(typeof(UnitTB), "CheckAurasAbsoluteDebuff")]
-internal class UnitTBCheckAurasAbsoluteDebuff_Patch
+internal class UnitTB_CheckAurasAbsoluteDebuff_Patch
 {
     /// <summary>
     /// Counts only AurasAbsoluteDebuff and AurasAbsolute parts; every other accumulate type yields
