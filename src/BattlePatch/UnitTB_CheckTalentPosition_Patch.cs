@@ -51,9 +51,9 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             // abilities and duplicates are kept.
             for (int i = 0; i < __instance.characterData.TalentList.Count; i++)
             {
-                bool flag = false;
-                int num3 = __instance.characterData.TalentList[i];
-                TalentNewDataNode talentData = TalentNewData.GetTalentData(num3);
+                bool talentTriggered = false;
+                int talentID = __instance.characterData.TalentList[i];
+                TalentNewDataNode talentData = TalentNewData.GetTalentData(talentID);
                 if (talentData != null)
                 {
                     for (int j = 0; j < talentData.m_cEffetPartList.Count; j++)
@@ -66,7 +66,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                             //攻击者在背后
                             if (bShowLog ? direction == DamageDirection.Back : (angle < 31f))
                             {
-                                flag = true;
+                                talentTriggered = true;
                                 uab.chainedAbilityIDList.Add(talentResultPart.iValue);
                             }
                         }
@@ -78,7 +78,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                             // them.
                             if (bShowLog ? direction == DamageDirection.Front : (angle > 149f))
                             {
-                                flag = true;
+                                talentTriggered = true;
                                 uab.chainedAbilityIDList.Add(talentResultPart.iValue);
                             }
                         }
@@ -87,7 +87,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                         {
                             if (bShowLog ? direction == DamageDirection.Side : (angle > 31f && angle < 149f))
                             {
-                                flag = true;
+                                talentTriggered = true;
                                 uab.chainedAbilityIDList.Add(talentResultPart.iValue);
                             }
                         }
@@ -98,7 +98,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                             // left in its faction.
                             if (UnitControl.GetAllFriend(__instance.factionID).Count <= 1)
                             {
-                                flag = true;
+                                talentTriggered = true;
                                 uab.chainedAbilityIDList.Add(talentResultPart.iValue);
                             }
                         }
@@ -107,18 +107,18 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                         {
                             if (UnitControl.IsFactionFirstAction(__instance.factionID))
                             {
-                                flag = true;
+                                talentTriggered = true;
                                 uab.chainedAbilityIDList.Add(talentResultPart.iValue);
                             }
                         }
                     }
                     // The message and overlay appear once per talent, not once per matching part.
-                    if (flag && bShowLog)
+                    if (talentTriggered && bShowLog)
                     {
                         UINGUI.BattleMessage(string.Format(StringTable.GetString(260019), __instance.unitName, talentData.m_strTalentName));
                         // Offsets each talent's label upward by its list index so several labels
                         // do not overlap.
-                        new EffectOverlay(__instance.thisT.position + new Vector3(0f, 1.5f + ((float)i), 0f), talentData.m_strTalentName.ToString(), (_OverlayType)18);
+                        new EffectOverlay(__instance.thisT.position + new Vector3(0f, 1.5f + i, 0f), talentData.m_strTalentName.ToString(), _OverlayType.ParentedUI);
                     }
                 }
             }
@@ -167,35 +167,35 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 val = (int)(val * (1f + finalRatio * 0.01f) + finalValue);
                 // Must be computed before SP changes; the amount actually gained, which is what
                 // gets shown and returned.
-                var num = Mathf.Min(__instance.GetFullSP() - __instance.SP, val);
-                __instance.SP += (int)val;
+                var gained = Mathf.Min(__instance.GetFullSP() - __instance.SP, val);
+                __instance.SP += val;
                 __instance.SP = Mathf.Min(__instance.GetFullSP(), __instance.SP);
                 UnitTBExtern.UpdateInternalForceEffectCompare(__instance);
 
                 var traverse = UnitTBExtern.GetTraverse(__instance);
                 // Hidden units and zero gains show no number.
-                if (__instance.thisObj.layer != LayerManager.GetLayerUnitAIInvisible() && num != 0)
+                if (__instance.thisObj.layer != LayerManager.GetLayerUnitAIInvisible() && gained != 0)
                 {
-                    var Time = UnityEngine.Time.time;
+                    var time = UnityEngine.Time.time;
                     var fLastNumberTime = (float)traverse.Field("fLastNumberTime").GetValue();
                     // If a number was shown within the last 0.5 s, this one is queued 0.5 s after
                     // it so floating numbers do not overlap; the value passed on becomes the
                     // delay.
-                    if (fLastNumberTime + 0.5f > Time)
+                    if (fLastNumberTime + 0.5f > time)
                     {
                         fLastNumberTime += 0.5f;
-                        Time = fLastNumberTime - Time;
+                        time = fLastNumberTime - time;
                         traverse.Field("fLastNumberTime").SetValue((object)(fLastNumberTime));
                     }
                     else
                     {
-                        fLastNumberTime = Time;
+                        fLastNumberTime = time;
                         traverse.Field("fLastNumberTime").SetValue((object)(fLastNumberTime));
-                        Time = 0f;
+                        time = 0f;
                     }
-                    new EffectOverlay(__instance.thisT.position + new Vector3(0f, 1f, 0f), num.ToString(), (_OverlayType)3, Time);
+                    new EffectOverlay(__instance.thisT.position + new Vector3(0f, 1f, 0f), gained.ToString(), (_OverlayType)3, time);
                 }
-                __result = num;
+                __result = gained;
                 return false;
             }
         }
@@ -209,11 +209,11 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             /// </summary>
             static bool Prefix(UnitTB __instance, float fOrigDR, ref float __result)
             {
-                float num = fOrigDR + __instance.GetTileDamageReduc() + (float)__instance.GetEffectPartValue((_EffectPartType)4, null);
+                float damageReduce = fOrigDR + __instance.GetTileDamageReduc() + (float)__instance.GetEffectPartValue(_EffectPartType.DamageReductPercent, null);
                 // Example: base 10, tile 5, effect 5, percent 20, tile mod 0.1 gives 20 * 1.3 =
                 // 26.
-                num *= 1f + ((float)__instance.GetEffectPartValuePercent((_EffectPartType)4, null)) * 0.01f + __instance.GetTileDamageReducMod();
-                __result = Mathf.Max(0f, num);
+                damageReduce *= 1f + ((float)__instance.GetEffectPartValuePercent(_EffectPartType.DamageReductPercent, null)) * 0.01f + __instance.GetTileDamageReducMod();
+                __result = Mathf.Max(0f, damageReduce);
                 return false;
             }
         }
@@ -278,9 +278,9 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             {
                 var traverse = UnitTBExtern.GetTraverse(__instance);
                 __instance.ShowBattleMessageDamage(attInstance);
-                int num = 0;
-                float num2 = 0f;
-                int num4 = 0;
+                int applied = 0;
+                float exp = 0f;
+                int shieldDamage = 0;
                 var thisT = __instance.thisT;
                 // 扣血流程
                 if (attInstance.moveFlower)
@@ -295,13 +295,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     __instance.ApplyInternalForce(attInstance.damageDone);
                     return false;
                 }
-                int num5;
-                float num6, num3;
+                int hpDamage;
+                float lifeStealRate, shieldRate;
 
                 // A dodge costs SP equal to fDodgeSpRate times full SP.
                 if (attInstance.missed)
                 {
-                    __instance.EffectPartAfterSuccess((_EffectPartType)6, null, attInstance.srcUnit);
+                    __instance.EffectPartAfterSuccess(_EffectPartType.DEFENSE, null, attInstance.srcUnit);
                     if (__instance.thisObj.layer != LayerManager.GetLayerUnitAIInvisible())
                     {
                         new EffectOverlay(thisT.position + new Vector3(0f, 0.5f, 0f), string.Empty, (_OverlayType)5);
@@ -313,7 +313,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 }
                 // Critical number and crit talents are skipped for hidden units and for effect
                 // types 1 and 3.
-                if (__instance.thisObj.layer != LayerManager.GetLayerUnitAIInvisible() && attInstance.critical && attInstance.unitAbility.effectType != (_EffectType)1 && attInstance.unitAbility.effectType != (_EffectType)3)
+                if (__instance.thisObj.layer != LayerManager.GetLayerUnitAIInvisible() && attInstance.critical && attInstance.unitAbility.effectType != _EffectType.Heal && attInstance.unitAbility.effectType != _EffectType.Friendly)
                 {
                     new EffectOverlay(thisT.position + new Vector3(0f, 1.5f, 0f), attInstance.damageDone.ToString(), (_OverlayType)4);
                     traverse.Method("CheckTalentBeCritical").GetValue();
@@ -324,17 +324,17 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 {
                     if (attInstance.damageSPDone > 0)
                     {
-                        num = __instance.ApplyInternalForce(attInstance.damageSPDone);
+                        applied = __instance.ApplyInternalForce(attInstance.damageSPDone);
                         var fHealSpExpRate = (float)traverse.Field("fHealSpExpRate").GetValue();
-                        num2 = fHealSpExpRate * (float)num;
-                        UnitTBExtern.TriggerOnDamageEvent(attInstance.srcUnit, num2);
+                        exp = fHealSpExpRate * applied;
+                        UnitTBExtern.TriggerOnDamageEvent(attInstance.srcUnit, exp);
                     }
                     if (attInstance.damageDone > 0)
                     {
-                        num = __instance.ApplyHeal(attInstance.damageDone);
+                        applied = __instance.ApplyHeal(attInstance.damageDone);
                         var fHealHpExpRate = (float)traverse.Field("fHealHpExpRate").GetValue();
-                        num2 = fHealHpExpRate * (float)num;
-                        UnitTBExtern.TriggerOnDamageEvent(attInstance.srcUnit, num2);
+                        exp = fHealHpExpRate * applied;
+                        UnitTBExtern.TriggerOnDamageEvent(attInstance.srcUnit, exp);
                     }
                     if (attInstance.cleanDebuffCount > 0)
                     {
@@ -342,70 +342,70 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     }
                     return false;
                 }
-                num5 = attInstance.damageDone;
+                hpDamage = attInstance.damageDone;
 
                 // Life steal percent: unit value plus tile value, then scaled to a fraction.
-                num6 = (float)__instance.GetEffectPartValuePercent((_EffectPartType)15, null);
+                lifeStealRate = (float)__instance.GetEffectPartValuePercent((_EffectPartType)15, null);
                 if (__instance.occupiedTile != null)
                 {
-                    num6 += (float)__instance.occupiedTile.GetEffectPartValuePercent((_EffectPartType)15, __instance);
+                    lifeStealRate += (float)__instance.occupiedTile.GetEffectPartValuePercent((_EffectPartType)15, __instance);
                 }
-                num6 *= 0.01f;
+                lifeStealRate *= 0.01f;
                 // Shield fraction, clamped to 0..1 so damage can never turn negative or exceed the
                 // attack.
-                num3 = (float)__instance.GetEffectPartValuePercent((_EffectPartType)16, null);
+                shieldRate = (float)__instance.GetEffectPartValuePercent((_EffectPartType)16, null);
                 if (__instance.occupiedTile != null)
                 {
-                    num3 += (float)__instance.occupiedTile.GetEffectPartValuePercent((_EffectPartType)16, __instance);
+                    shieldRate += (float)__instance.occupiedTile.GetEffectPartValuePercent((_EffectPartType)16, __instance);
                 }
-                num3 *= 0.01f;
+                shieldRate *= 0.01f;
 
-                num3 = Mathf.Clamp(num3, 0, 1f);
-                if (num6 > 0f)
+                shieldRate = Mathf.Clamp(shieldRate, 0, 1f);
+                if (lifeStealRate > 0f)
                 {
                     // Calls ApplyDamage on the attacker; the amount is damageDone times the
                     // life-steal fraction.
-                    num6 = ((float)attInstance.damageDone) * num6;
-                    int hp = Mathf.RoundToInt(num6);
+                    lifeStealRate = ((float)attInstance.damageDone) * lifeStealRate;
+                    int hp = Mathf.RoundToInt(lifeStealRate);
                     attInstance.srcUnit.ApplyDamage(hp, null);
                 }
 
-                if (num3 > 0f)
+                if (shieldRate > 0f)
                 {
                     // Example: damage 100, fraction 0.3 gives shield 30 and HP damage 70; with
                     // only 20 SP the shield takes 20 and HP takes 80.
-                    num4 = Mathf.RoundToInt(num3 * (float)attInstance.damageDone);
-                    if (__instance.SP >= num4)
+                    shieldDamage = Mathf.RoundToInt(shieldRate * (float)attInstance.damageDone);
+                    if (__instance.SP >= shieldDamage)
                     {
-                        num5 = Mathf.RoundToInt((1f - num3) * (float)attInstance.damageDone);
+                        hpDamage = Mathf.RoundToInt((1f - shieldRate) * (float)attInstance.damageDone);
 
                     }
                     else
                     {
-                        num4 = __instance.SP;
-                        num5 = attInstance.damageDone - __instance.SP;
+                        shieldDamage = __instance.SP;
+                        hpDamage = attInstance.damageDone - __instance.SP;
                     }
-                    AttackInstancePatch.SetInternalForceShieldDamage(attInstance, num4);
+                    AttackInstancePatch.SetInternalForceShieldDamage(attInstance, shieldDamage);
 
                 }
                 // HP damage is applied before the SP cost so experience and events follow the HP
                 // amount first.
-                num = __instance.ApplyDamage(num5, attInstance.srcUnit);
+                applied = __instance.ApplyDamage(hpDamage, attInstance.srcUnit);
 
-                num2 = (float)traverse.Field("fTankHpExpRate").GetValue() * (float)num;
-                UnitTBExtern.TriggerOnDamageEvent(__instance, num2);
-                num2 = (float)traverse.Field("fDamageExpRate").GetValue() * (float)num;
-                UnitTBExtern.TriggerOnDamageEvent(attInstance.srcUnit, num2);
-                if (num4 > 0)
+                exp = (float)traverse.Field("fTankHpExpRate").GetValue() * applied;
+                UnitTBExtern.TriggerOnDamageEvent(__instance, exp);
+                exp = (float)traverse.Field("fDamageExpRate").GetValue() * applied;
+                UnitTBExtern.TriggerOnDamageEvent(attInstance.srcUnit, exp);
+                if (shieldDamage > 0)
                 {
-                    num = __instance.ApplyLessInternalForce(num4);
-                    num2 = (float)traverse.Field("fTankHpExpRate").GetValue() * (float)num;
-                    UnitTBExtern.TriggerOnDamageEvent(__instance, num2);
+                    applied = __instance.ApplyLessInternalForce(shieldDamage);
+                    exp = (float)traverse.Field("fTankHpExpRate").GetValue() * applied;
+                    UnitTBExtern.TriggerOnDamageEvent(__instance, exp);
                     BattleEventTrigger.Instance.OnInternalForceShield(__instance, attInstance.srcUnit, attInstance);
                 }
                 // Records the last returned amount, which is the SP drain when a shield fired,
                 // otherwise the HP damage.
-                UnitTBExtern.AddBattleActions(__instance, BattleActions.RecordNumberOfHpReduced, num);
+                UnitTBExtern.AddBattleActions(__instance, BattleActions.RecordNumberOfHpReduced, applied);
                 return false;
             }
 
