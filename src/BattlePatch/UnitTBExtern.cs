@@ -393,14 +393,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 if (effectPart.m_iValue2 == 0)
                 {
                     /** 随机目前是选择 套数 **/
-                    List<NpcRoutine> Rouenity = __instance.characterData.RoutineList;
+                    List<NpcRoutine> routines = __instance.characterData.RoutineList;
 
                     if (effectPart.m_iValueLimit != -1)
                     {
-                        Rouenity = Rouenity.FindAll(x => (int)x.m_Routine.m_RoutineType == effectPart.m_iValueLimit);
+                        routines = routines.FindAll(x => (int)x.m_Routine.m_RoutineType == effectPart.m_iValueLimit);
                     }
 
-                    NpcRoutine routine = Utility.GetRandomElement(Rouenity);
+                    NpcRoutine routine = Utility.GetRandomElement(routines);
                     if (routine == null)
                     {
                         return false;
@@ -415,14 +415,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 else if (effectPart.m_iValue2 == 1)
                 {
                     /** 随机目前是选择 武器类型  !! 手动攻击Dbl会报错请千万不要设置非攻击类型的武功。 */
-                    List<UnitAbility> Rouenity = __instance.unitAbilityList;
+                    List<UnitAbility> abilities = __instance.unitAbilityList;
 
                     if (effectPart.m_iValueLimit != -1)
                     {
-                        Rouenity = Rouenity.FindAll(x => (int)x.GetWeaponType() == effectPart.m_iValueLimit);
+                        abilities = abilities.FindAll(x => (int)x.GetWeaponType() == effectPart.m_iValueLimit);
                     }
 
-                    toUseAbility = Rouenity.GetRandomElement();
+                    toUseAbility = abilities.GetRandomElement();
                     if (toUseAbility == null)
                     {         
                         return false;
@@ -633,7 +633,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             t.Field("bSteal").SetValue(false);
             // 360 marks that no target was seen, and the check below then snaps to the original
             // rotation. If the unit targets its own tile, 0 keeps it facing the same way.
-            float num = 360f;
+            float turnAngle = 360f;
             Transform thisT = __instance.thisT;
             Quaternion lookRotation = thisT.rotation;
 
@@ -647,17 +647,17 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
                         if (tile.unit == __instance)
                         {
-                            num = 0;
+                            turnAngle = 0;
                             lookRotation = thisT.rotation;
                             break;
                         }
 
                         Quaternion quaternion = Quaternion.LookRotation(tile.pos - thisT.position);
-                        float num2 = Quaternion.Angle(thisT.rotation, quaternion);
-                        if (num2 < num)
+                        float angle = Quaternion.Angle(thisT.rotation, quaternion);
+                        if (angle < turnAngle)
                         {
                             lookRotation = quaternion;
-                            num = num2;
+                            turnAngle = angle;
                         }
                         tile.unit.bBeTarget = true;
                     }
@@ -668,18 +668,18 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
                 if (targetTileList[0].unit == __instance)
                 {
-                    num = 0;
+                    turnAngle = 0;
                     lookRotation = thisT.rotation;
                 }
                 else
                 {
                     lookRotation = Quaternion.LookRotation(targetTileList[0].pos - thisT.position);
-                    num = Quaternion.Angle(thisT.rotation, lookRotation);
+                    turnAngle = Quaternion.Angle(thisT.rotation, lookRotation);
                 }
             }
 
             //旋转不到5度则直接旋转
-            if (num < 5f || num >= 360f)
+            if (turnAngle < 5f || turnAngle >= 360f)
             {
                 thisT.rotation = lookRotation;
             }
@@ -689,11 +689,11 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 do
                 {
                     time += Time.deltaTime;
-                    float num3 = Time.deltaTime * t.Field("rotateSpeed").GetValue<float>();
+                    float slerpFactor = Time.deltaTime * t.Field("rotateSpeed").GetValue<float>();
                     // The per-frame slerp factor is at least 0.05 so turning still finishes at
                     // very high frame rates.
-                    num3 = Mathf.Clamp(num3, 0.05f, 1f);
-                    thisT.rotation = Quaternion.Slerp(thisT.rotation, lookRotation, num3);
+                    slerpFactor = Mathf.Clamp(slerpFactor, 0.05f, 1f);
+                    thisT.rotation = Quaternion.Slerp(thisT.rotation, lookRotation, slerpFactor);
 
                     if (Quaternion.Angle(thisT.rotation, lookRotation) < 2f || time > 0.5f)
                     {
@@ -802,7 +802,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 collection[0].srcUnit.RotateToUnit(collection[0].targetUnit);
             }
             __instance.SetCurAttackInstances(collection);
-            int num4 = 0;
+            int preemptiveCount = 0;
             // Preemptive counters raise actionQueued above this cached value. The loop below waits
             // until each one has called its completion and brought the count back.
             int actionQueuedCached = __instance.actionQueued;
@@ -813,12 +813,12 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     && CheckPreemptiveAttack(item.targetUnit, item) )
                 {
 
-                    num4++;
+                    preemptiveCount++;
                 }
             }
-            if (num4 > 0)
+            if (preemptiveCount > 0)
             {
-                __instance.actionQueued += num4;
+                __instance.actionQueued += preemptiveCount;
 
                 while (__instance.actionQueued > actionQueuedCached)
                 {
@@ -859,27 +859,27 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 NpcRoutine routineData = __instance.characterData.GetRoutineData(attInstance.unitAbility.ID);
                 if (routineData != null)
                 {
-                    int num7 = __instance.GetRoutineMartialAttack(attInstance.unitAbility.ID);
+                    int routineExp = __instance.GetRoutineMartialAttack(attInstance.unitAbility.ID);
                     // Experience is the martial attack scaled by (0.5 × cooldown + 1). For
                     // example, attack 40 with cooldown 2 gives (1 + 1) × 40 = 80.
-                    num7 = Mathf.RoundToInt((0.5f * (float)attInstance.unitAbility.cdDuration + 1f) * (float)num7);
-                    int num8 = NPC.m_instance.SetRoutineExp(__instance.characterData, attInstance.unitAbility.ID, num7);
+                    routineExp = Mathf.RoundToInt((0.5f * (float)attInstance.unitAbility.cdDuration + 1f) * (float)routineExp);
+                    int levelsGained = NPC.m_instance.SetRoutineExp(__instance.characterData, attInstance.unitAbility.ID, routineExp);
                     // 0 or more means experience was added. A positive value also means that many
                     // levels were gained.
-                    if (num8 >= 0)
+                    if (levelsGained >= 0)
                     {
-                        UINGUI.BattleMessage(string.Format(Game.StringTable.GetString(260016), __instance.unitName, attInstance.unitAbility.name, num7.ToString()));
+                        UINGUI.BattleMessage(string.Format(Game.StringTable.GetString(260016), __instance.unitName, attInstance.unitAbility.name, routineExp.ToString()));
                     }
-                    if (num8 > 0)
+                    if (levelsGained > 0)
                     {
                         
                         UINGUI.BattleMessage(string.Format(Game.StringTable.GetString(260017)
                             , __instance.unitName
                             , attInstance.unitAbility.name
-                            , (string)__instance.GetRoutineLv(attInstance.unitAbility.ID).ToString()
+                            , __instance.GetRoutineLv(attInstance.unitAbility.ID).ToString()
                             ));
 
-                        UINGUI.BattleMessage(string.Format(Game.StringTable.GetString(260018), __instance.unitName, routineData.GetLvUpString(num8)));
+                        UINGUI.BattleMessage(string.Format(Game.StringTable.GetString(260018), __instance.unitName, routineData.GetLvUpString(levelsGained)));
 
                     }
                 }
@@ -1479,7 +1479,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 cons.Add(conditionNode.m_effectPartList[i]);
             }
 
-            bool b = effectPart.m_bPercent || cons.Count == 0;
+            bool triggered = effectPart.m_bPercent || cons.Count == 0;
 
             for (int j = 0; j < cons.Count; j++)
             {
@@ -1490,23 +1490,23 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     // loop ends early.
                     if (effectPart.m_bPercent)
                     continue;
-                    b = true;
+                    triggered = true;
                     break;
                 }
 
                 // In all-must-pass mode, one failing condition cancels the trigger. In
-                // any-may-pass mode a failure is simply skipped. An empty condition list leaves b
+                // any-may-pass mode a failure is simply skipped. An empty condition list leaves triggered
                 // true, so the effects always fire.
                 if (effectPart.m_bPercent) 
                 {
-                    b = false;
+                    triggered = false;
                     break;
                 }
             }
 
-            if (b)
+            if (triggered)
             {
-                Log.Error("TriggerCondition_Conditional : " + b + " begin index : " + i);
+                Log.Error("TriggerCondition_Conditional : " + triggered + " begin index : " + i);
                 // Applies only the parts after the condition run. Part 0 is the trigger header and
                 // is never applied itself.
                 for (; i < conditionNode.m_effectPartList.Count; i++)
@@ -1613,14 +1613,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             }
             else
             {
-                float num = 0f;
+                float maxDamageMin = 0f;
                 for (int j = 0, m = __instance.unitAbilityList.Count; j < m; j++)
                 {
                     
-                    if (__instance.unitAbilityList[j].cooldown == 0 && __instance.unitAbilityList[j].damageMin > num)
+                    if (__instance.unitAbilityList[j].cooldown == 0 && __instance.unitAbilityList[j].damageMin > maxDamageMin)
                     {
                         unitAbility = __instance.unitAbilityList[j];
-                        num = unitAbility.damageMin;
+                        maxDamageMin = unitAbility.damageMin;
                     }
                 }
 
@@ -1774,7 +1774,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// </summary>
         public static int CheckShouZhuDaiTu(this UnitTB __instance)
         {
-            int num = 0;
+            int ambushCount = 0;
             Tile tile = __instance.occupiedTile;
             for (int i = 0; i < tile.AurasUnitList.Count; i++)
             {
@@ -1798,13 +1798,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     int distance = GridManager.Distance(tile, unitTB.occupiedTile);
                     if (distance > 0 && CheckShouZhuDaiTu(unitTB, __instance, distance))
                     {
-                        num++;
+                        ambushCount++;
                     }
                 }
             }
 
             // Any triggered ambush stops the moving unit, so the attack lands where it stands.
-            if (num > 0)
+            if (ambushCount > 0)
             {
                 UnitTBAudio audioTB = __instance.audioTB;
                 audioTB.StopMove();
@@ -1812,7 +1812,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 __instance.bIsMoving = false;
                 __instance.ClearMovePath();
             }
-            return num;
+            return ambushCount;
         }
 
         /// <summary>
@@ -1948,7 +1948,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// <returns></returns>
         public static int CheckAssisCounterAttack(this UnitTB assisUnit, Tile __instance, UnitTB targetUnit)
         {
-            int num = 0;
+            int assistCount = 0;
             for (int j = 0; j < __instance.AurasUnitList.Count; j++)
             {
                 UnitTB unitTB = __instance.AurasUnitList[j];
@@ -1976,13 +1976,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                         // Marked before the counter starts, so one attack gets at most one assist
                         // from each unit.
                         targetUnit.RecordByCounterAttackUnit(unitTB);
-                        num++;
+                        assistCount++;
                     }
                 }
             }
 
 
-            return num;
+            return assistCount;
         }
 
         /// <summary>
@@ -2192,9 +2192,9 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         {
             //武器类型攻击有无增加
             //有的话那么才进行
-            int num = __instance.GetRoutineMartialType(unitAbility.ID);
+            int martialType = __instance.GetRoutineMartialType(unitAbility.ID);
 
-            return __instance.characterData.CheckWeaponType((WeaponType)num);
+            return __instance.characterData.CheckWeaponType((WeaponType)martialType);
         }
         public static  bool IsSameAbiltyCounter(this UnitTB __instance, AttackInstance attInstance)
         {
@@ -2206,7 +2206,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             // 反击技能招式属性与守御技或（内）功相匹配
             var result = CollectionPool<List<EffectPart>, EffectPart>.Get();
             __instance.GetAbsoluteBuffEffectPartsUnitTile(result, _EffectPartType.CounterSoulRate, null);
-            bool c = false;
+            bool matched = false;
 
 
             foreach (EffectPart effectPart in result)
@@ -2215,13 +2215,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 // the part needs m_bPercent.
                 if (effectPart != null && effectPart.m_bPercent | sameWeapon)
                 {
-                    c = true;
+                    matched = true;
                     break;
                 }
             }
 
             CollectionPool<List<EffectPart>, EffectPart>.Release(result);
-            return c ;
+            return matched ;
         }
 
         public static void TriggerOnDamageEvent(this UnitTB __instance, float damage)

@@ -33,10 +33,10 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             }
             if (attInstance.type == _AttackType.Skill)
             {
-                float num = attInstance.animationLength - attInstance.lastEmitHitTime;
-                if (num < 0f)
+                float remainingAnimationTime = attInstance.animationLength - attInstance.lastEmitHitTime;
+                if (remainingAnimationTime < 0f)
                 {
-                    num = 0f;
+                    remainingAnimationTime = 0f;
                 }
                 UnitAbility toUseAbility;
                 List<Tile> targetTiles;
@@ -52,7 +52,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 }
                 else if (__instance.IsDestroyed() || __instance.bAttackPlus)
                 {
-                    CoroutineUtil.Start(UnitTBExtern.ActionComplete(__instance, num + 0.1f));
+                    CoroutineUtil.Start(UnitTBExtern.ActionComplete(__instance, remainingAnimationTime + 0.1f));
                 }
                 else
                 {
@@ -67,10 +67,10 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             }
             else if (attInstance.type == (_AttackType)EnumExtension.GetValue(_AttackTypeEx.Skill_RandomDoubleAttack))
             {
-                float num = attInstance.animationLength - attInstance.lastEmitHitTime;
-                if (num < 0f)
+                float remainingAnimationTime = attInstance.animationLength - attInstance.lastEmitHitTime;
+                if (remainingAnimationTime < 0f)
                 {
-                    num = 0f;
+                    remainingAnimationTime = 0f;
                 }
                 if (__instance.CheckDblAttack(attInstance.unitAbility) && !__instance.IsDestroyed())
                 {
@@ -78,7 +78,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 }
                 else if (__instance.IsDestroyed() || __instance.bAttackPlus)
                 {
-                    CoroutineUtil.Start(UnitTBExtern.ActionComplete(__instance, num + 0.1f));
+                    CoroutineUtil.Start(UnitTBExtern.ActionComplete(__instance, remainingAnimationTime + 0.1f));
                 }
                 else
                 {

@@ -106,8 +106,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                             {
                                 // If the hit-target talent effect triggers, stack-condition checks
                                 // are skipped for this hit.
-                                bool flag = __instance.EffectPartAfterSuccess(_EffectPartType.CreateOrGetTalent_WhenUnitHitTarget, attInstance.unitAbility, target, false);
-                                if (!flag)
+                                bool talentTriggered = __instance.EffectPartAfterSuccess(_EffectPartType.CreateOrGetTalent_WhenUnitHitTarget, attInstance.unitAbility, target, false);
+                                if (!talentTriggered)
                                 {
                                     traverse.Method("CheckStackCondition", new object[] { attInstance }).GetValue();
                                 }
@@ -118,31 +118,31 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                             // Percent sum from the ability and the occupied tile, scaled to a
                             // fraction and clamped to 0–1. Example: 30 + 20 = 50, giving 0.5; with
                             // 87 damage, RoundToInt(43.5) heals 44.
-                            float num = (float)__instance.GetEffectPartValuePercent(_EffectPartType.HealthRisesByDamage, attInstance.unitAbility, 0, false);
+                            float healRate = (float)__instance.GetEffectPartValuePercent(_EffectPartType.HealthRisesByDamage, attInstance.unitAbility, 0, false);
                             if (__instance.occupiedTile != null)
                             {
-                                num += (float)__instance.occupiedTile.GetEffectPartValuePercent(_EffectPartType.HealthRisesByDamage, __instance, 0, false);
+                                healRate += (float)__instance.occupiedTile.GetEffectPartValuePercent(_EffectPartType.HealthRisesByDamage, __instance, 0, false);
                             }
-                            num *= 0.01f;
-                            num = Mathf.Clamp(num, 0f, 1f);
-                            if (num > 0f && !attInstance.heal)
+                            healRate *= 0.01f;
+                            healRate = Mathf.Clamp(healRate, 0f, 1f);
+                            if (healRate > 0f && !attInstance.heal)
                             {
-                                int num2 = Mathf.RoundToInt(num * (float)attInstance.damageDone);
-                                __instance.ApplyHeal(num2);
+                                int heal = Mathf.RoundToInt(healRate * (float)attInstance.damageDone);
+                                __instance.ApplyHeal(heal);
                             }
                             // Same rule for energy: a 150 total clamps to 1.0, so all damage done
                             // is returned as internal force.
-                            float num3 = (float)__instance.GetEffectPartValuePercent(_EffectPartType.SPRisesByDamage, attInstance.unitAbility, 0, false);
+                            float spRate = (float)__instance.GetEffectPartValuePercent(_EffectPartType.SPRisesByDamage, attInstance.unitAbility, 0, false);
                             if (__instance.occupiedTile != null)
                             {
-                                num3 += (float)__instance.occupiedTile.GetEffectPartValuePercent(_EffectPartType.SPRisesByDamage, __instance, 0, false);
+                                spRate += (float)__instance.occupiedTile.GetEffectPartValuePercent(_EffectPartType.SPRisesByDamage, __instance, 0, false);
                             }
-                            num3 *= 0.01f;
-                            num3 = Mathf.Clamp(num3, 0f, 1f);
-                            if (num3 > 0f && !attInstance.heal)
+                            spRate *= 0.01f;
+                            spRate = Mathf.Clamp(spRate, 0f, 1f);
+                            if (spRate > 0f && !attInstance.heal)
                             {
-                                int num4 = Mathf.RoundToInt(num3 * (float)attInstance.damageDone);
-                                __instance.ApplyInternalForce(num4);
+                                int spGain = Mathf.RoundToInt(spRate * (float)attInstance.damageDone);
+                                __instance.ApplyInternalForce(spGain);
                             }
                         }
                         // Waits another frame before the counter check so the heal and energy
@@ -232,10 +232,10 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             {
                 // Remaining animation time after the last hit emission, floored at 0. Example: 1.2
                 // − 0.9 leaves 0.3, so a follow-up waits 0.45 s.
-                float num5 = attInstance.animationLength - attInstance.lastEmitHitTime;
-                if (num5 < 0f)
+                float remainingAnimationTime = attInstance.animationLength - attInstance.lastEmitHitTime;
+                if (remainingAnimationTime < 0f)
                 {
-                    num5 = 0f;
+                    remainingAnimationTime = 0f;
                 }
                 UnitAbility toUseAbility;
                 List<Tile> targetTiles;
@@ -244,17 +244,17 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 if (UnitTBExtern.CheckRandomDblAttack(__instance,attInstance.unitAbility,out toUseAbility,out targetTiles) && !__instance.IsDestroyed())
                 {
                     
-                    yield return new WaitForSeconds(num5 + 0.15f);
+                    yield return new WaitForSeconds(remainingAnimationTime + 0.15f);
                     UnitTBExtern.DoubleRandomAttack(__instance, toUseAbility, targetTiles);
                 }
                 else if (__instance.CheckDblAttack(attInstance.unitAbility) && !__instance.IsDestroyed())
                 {
-                    yield return new WaitForSeconds(num5 + 0.15f);
+                    yield return new WaitForSeconds(remainingAnimationTime + 0.15f);
                     __instance.DoubleAttack(attInstance.unitAbility, __instance.lastAttackTileList);
                 }
                 else if (__instance.IsDestroyed() || __instance.bAttackPlus)
                 {
-                    IEnumerator routine = traverse.Method("ActionComplete", new object[] { num5 + 0.1f }).GetValue<IEnumerator>();
+                    IEnumerator routine = traverse.Method("ActionComplete", new object[] { remainingAnimationTime + 0.1f }).GetValue<IEnumerator>();
                     __instance.StartCoroutine(routine);
                 }
                 else
@@ -283,19 +283,19 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             }
             else if(attInstance.type ==((_AttackType)EnumExtension.GetValue(_AttackTypeEx.Skill_RandomDoubleAttack)))
             {
-                float num5 = attInstance.animationLength - attInstance.lastEmitHitTime;
-                if (num5 < 0f)
+                float remainingAnimationTime = attInstance.animationLength - attInstance.lastEmitHitTime;
+                if (remainingAnimationTime < 0f)
                 {
-                    num5 = 0f;
+                    remainingAnimationTime = 0f;
                 }
                 if (__instance.CheckDblAttack(attInstance.unitAbility) && !__instance.IsDestroyed())
                 {
-                    yield return new WaitForSeconds(num5 + 0.15f);
+                    yield return new WaitForSeconds(remainingAnimationTime + 0.15f);
                     __instance.DoubleAttack(attInstance.unitAbility, __instance.lastAttackTileList);
                 }
                 else if (__instance.IsDestroyed() || __instance.bAttackPlus)
                 {
-                    IEnumerator routine = traverse.Method("ActionComplete", new object[] { num5 + 0.1f }).GetValue<IEnumerator>();
+                    IEnumerator routine = traverse.Method("ActionComplete", new object[] { remainingAnimationTime + 0.1f }).GetValue<IEnumerator>();
                     __instance.StartCoroutine(routine);
                 }
                 else
