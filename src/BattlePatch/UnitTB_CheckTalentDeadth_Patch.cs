@@ -114,13 +114,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             {
                 yield return null;
             }
-            var T = Traverse.Create(__instance);
+            var traverse = Traverse.Create(__instance);
 
             Transform unitTrans = __instance.thisT;
             UnityEngine.Debug.LogWarning(__instance.unitName + " MoveRoutine actionInProgress = true");
 
-            T.Field("beforeMoveRot").SetValue(unitTrans.rotation);
-            T.Field("moveOrigTile").SetValue(origin);
+            traverse.Field("beforeMoveRot").SetValue(unitTrans.rotation);
+            traverse.Field("moveOrigTile").SetValue(origin);
 
             origin.ClearUnit();
 
@@ -130,25 +130,25 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             __instance.animationTB.PlayMove();
 
 
-            float rotateSpeed = T.Field("rotateSpeed").GetValue<float>();
-            float moveSpeed = T.Field("moveSpeed").GetValue<float>();
+            float rotateSpeed = traverse.Field("rotateSpeed").GetValue<float>();
+            float moveSpeed = traverse.Field("moveSpeed").GetValue<float>();
             List<Tile> movingPathList = new List<Tile>();
             // The loop ends with one tile left, so the tiles passed through are counted but the
             // final tile is not: a three-tile path counts 2.
             while (path.Count > 1)
             {
                 Quaternion wantedRot = Quaternion.LookRotation(path[1].pos - path[0].pos);
-                float t3 = 0f;
+                float elapsed = 0f;
                 while (true)
                 {
-                    t3 += Time.deltaTime;
+                    elapsed += Time.deltaTime;
 
-                    float num2 = Time.deltaTime * rotateSpeed;
+                    float slerpFactor = Time.deltaTime * rotateSpeed;
                     // The step is clamped at 0.05 or more so slow frames still turn, and at 1 or
                     // less so Slerp does not overshoot.
-                    num2 = Mathf.Clamp(num2, 0.05f, 1f);
-                    unitTrans.rotation = Quaternion.Slerp(unitTrans.rotation, wantedRot, num2);
-                    if (Quaternion.Angle(unitTrans.rotation, wantedRot) < 2f || t3 > 0.5f)
+                    slerpFactor = Mathf.Clamp(slerpFactor, 0.05f, 1f);
+                    unitTrans.rotation = Quaternion.Slerp(unitTrans.rotation, wantedRot, slerpFactor);
+                    if (Quaternion.Angle(unitTrans.rotation, wantedRot) < 2f || elapsed > 0.5f)
                     {
                         break;
                     }
@@ -165,13 +165,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 {
                     path[0].unit.animationTB.PlayDodge();
                 }
-                t3 = 0f;
+                elapsed = 0f;
                 while (true)
                 {
-                    t3 += Time.deltaTime;
+                    elapsed += Time.deltaTime;
 
                     float distance = Vector3.Distance(unitTrans.position, path[0].pos);
-                    if (distance < Time.deltaTime * moveSpeed || distance < 0.1f || t3 > 0.5f)
+                    if (distance < Time.deltaTime * moveSpeed || distance < 0.1f || elapsed > 0.5f)
                     {
                         break;
                     }
@@ -189,16 +189,16 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     if (__instance.factionID == GameControlTB.GetPlayerFactionID())
                     {
                         var eventInfo = __instance.GetType().GetField("onNewPositionE", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.GetValue(null);
-                        var MI = eventInfo?.GetType().GetMethod("Invoke");
-                        if (MI == null)
+                        var eventRaiseMethod = eventInfo?.GetType().GetMethod("Invoke");
+                        if (eventRaiseMethod == null)
                         {
                             UnityEngine.Debug.LogError("eventRaiseMethod is null");
                         }
-                        MI?.Invoke(eventInfo, new object[] { __instance });
+                        eventRaiseMethod?.Invoke(eventInfo, new object[] { __instance });
                     }
                     else
                     {                        
-                        T.Method("AIUnitCheckFogOfWar").GetValue();
+                        traverse.Method("AIUnitCheckFogOfWar").GetValue();
                         UnityEngine.Debug.LogError("AIUnitCheckFogOfWar");
                     }
                 }                
@@ -208,14 +208,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             // clears it.
             UnitTBExtern.SetMoveTileCount(__instance, movingPathList.Count);
             Log.Info(__instance.name + " 移动格数 : " + movingPathList.Count);
-            T.Field("movingPathList").SetValue(movingPathList);
+            traverse.Field("movingPathList").SetValue(movingPathList);
 
             __instance.occupiedTile = target;
             __instance.occupiedTile.SetUnit(__instance);
-            Transform fx = unitTrans;
             Vector3 eulerAngles = unitTrans.rotation.eulerAngles;
             // Only the yaw is kept so the unit stands upright after the move.
-            fx.rotation = Quaternion.Euler(0f, eulerAngles.y, 0f);
+            unitTrans.rotation = Quaternion.Euler(0f, eulerAngles.y, 0f);
             yield return new WaitForSeconds(0.25f);
             __instance.actionQueued--;
             // Extra actions queued here keep the routine waiting until they have run down to the
@@ -237,7 +236,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             {
                 __instance.actionQueued = 0;
 
-                System.Collections.IEnumerator ActionCompleteEnumerator = T.Method("ActionComplete", new object[] { 0.05f }).GetValue<System.Collections.IEnumerator>();
+                System.Collections.IEnumerator ActionCompleteEnumerator = traverse.Method("ActionComplete", new object[] { 0.05f }).GetValue<System.Collections.IEnumerator>();
 
                 __instance.StartCoroutine(ActionCompleteEnumerator);
             }
@@ -249,8 +248,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 __instance.animationTB.StopMove();
                 __instance.bIsMoving = false;
                 __instance.ClearMovePath();
-                T.Field("moveOrigTile").SetValue(null);
-                T.Field("bTileEventCantReMove").SetValue(false);
+                traverse.Field("moveOrigTile").SetValue(null);
+                traverse.Field("bTileEventCantReMove").SetValue(false);
             }
             else
             {
@@ -281,11 +280,11 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             // for the next turn.
             var currentMoveTileCount = UnitTBExtern.GetMoveTileCount(__instance);
             UnitTBExtern.AddBattleActions(__instance, BattleActions.NumberOfMove, currentMoveTileCount);
-            var TB = __instance.GetTraverse();
+            var traverse = __instance.GetTraverse();
 
 
 
-            TB.Method("UpdateEffectCompare", new object[] { _EffectPartTypeEx.MoveTileCount.GetValue(), currentMoveTileCount,  1} ).GetValue();
+            traverse.Method("UpdateEffectCompare", new object[] { _EffectPartTypeEx.MoveTileCount.GetValue(), currentMoveTileCount,  1} ).GetValue();
 
             if (currentMoveTileCount == 0)
             {
@@ -308,22 +307,22 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             EffectPart effectPart = new EffectPart();
             effectPart.m_effectAccumulateType = _EffectAccumulateType.Integer;
             effectPart.m_bPercent = true;
-            float num = 0f;
-            float num2 = 1f + __instance.CheckTalentSelfAndTeamPlus(TalentEffect.RestPlusOwnHPBase, true, false);
+            float recoverPercent = 0f;
+            float talentScale = 1f + __instance.CheckTalentSelfAndTeamPlus(TalentEffect.RestPlusOwnHPBase, true, false);
             effectPart.m_effectPartType = _EffectPartType.HP;
             // HP recovers 10 percent divided by the divisor plus iBeStealCount, scaled by the
             // talent bonus: with divisor 1, one steal and a 0.5 bonus, 1.5 × 10 / 2 rounds to 8.
-            num = 10f;   //HP恢复的比例
-            num /= (float)(iDiv + __instance.iBeStealCount);
-            effectPart.m_iValueSum = Mathf.RoundToInt(num2 * num);
+            recoverPercent = 10f;   //HP恢复的比例
+            recoverPercent /= (float)(iDiv + __instance.iBeStealCount);
+            effectPart.m_iValueSum = Mathf.RoundToInt(talentScale * recoverPercent);
             __instance.DirectEffectPart("休息", effectPart, _ConditionType.Self, 10);
-            num2 = 1f + __instance.CheckTalentSelfAndTeamPlus(TalentEffect.RestPlusOwnMPBase, true, true);
+            talentScale = 1f + __instance.CheckTalentSelfAndTeamPlus(TalentEffect.RestPlusOwnMPBase, true, true);
             effectPart.m_effectPartType = _EffectPartType.MP;
             // MP recovers 40 percent divided by the divisor, not reduced by steals: with divisor 2
             // and no bonus, 20.
-            num = 40f;
-            num /= (float)iDiv;
-            effectPart.m_iValueSum = Mathf.RoundToInt(num2 * num);
+            recoverPercent = 40f;
+            recoverPercent /= (float)iDiv;
+            effectPart.m_iValueSum = Mathf.RoundToInt(talentScale * recoverPercent);
             __instance.DirectEffectPart("休息", effectPart, _ConditionType.Self, 10);
             __instance.GetTraverse().Method("CheckTalentStealth").GetValue();
             effectPart = null;
@@ -396,14 +395,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 var id = chainedAbilityIDList_s[i];
                 if (id != 0)
                 {
-                    ConditionNode ConditionNode = g_BattleControl.m_battleAbility.GetConditionNode(id);
-                    if (ConditionNode == null)
+                    ConditionNode conditionNode = g_BattleControl.m_battleAbility.GetConditionNode(id);
+                    if (conditionNode == null)
                     {
                         UnityEngine.Debug.LogError(id.ToString() + " 狀態找不到");
                     }
                     else
                     {
-                        if (CheckConditionEffectPartLsit(ConditionNode, typePart, __instance, targetUnit))
+                        if (CheckConditionEffectPartLsit(conditionNode, typePart, __instance, targetUnit))
                         {
                             updateTalentEffectDescription = true;
                         }
@@ -778,14 +777,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             // Types 10026 to 10028 apply around the source for all, friendly or enemy units in
             // turn; they must be tested before the wider 10000 to 19999 band below, which would
             // otherwise catch them.
-            if((int)effectPartType >= 10026 && (int)effectPartType <= 10028)
+            if((int)effectPartType >= (int)_EffectPartTypeEx.AfterDeath_Range_All && (int)effectPartType <= (int)_EffectPartTypeEx.AfterDeath_Range_Enemy)
             {
                 TargetType targetType = TargetType.All;
-                if((int)effectPartType == 10027)
+                if((int)effectPartType == (int)_EffectPartTypeEx.AfterDeath_Range_Friendly)
                 {
                     targetType = TargetType.Friendly;
                 }
-                else if((int)effectPartType == 10028)
+                else if((int)effectPartType == (int)_EffectPartTypeEx.AfterDeath_Range_Enemy)
                 {
                     targetType = TargetType.Enemy;
                 }
@@ -794,7 +793,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             }
             // Other types in this band go through the limited path, whose return says whether a
             // condition id was set; types outside it always report true.
-            if((int)effectPartType >= 10000 && (int)effectPartType <= 19999)
+            if((int)effectPartType >= (int)_EffectPartTypeEx.BeforeAttackFromBack && (int)effectPartType <= (int)_EffectPartTypeEx.TriggerEnd)
             {
                 return ApplyEffectPart_Source_Target_Limit(effectPart, __instance, targetUnit, conditionName);
             }

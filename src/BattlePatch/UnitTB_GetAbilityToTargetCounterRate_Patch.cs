@@ -68,36 +68,37 @@ internal class UnitTB_GetAbilityToTargetCounterRate_Patch
             return false;
         }
 
-        // num1 is the attacker's resistance to counters and num2 is the counterer's own rate. The
-        // direction is measured from the attacker's side toward the counterer's tile.
+        // defenceCounterRate is the attacker's resistance to counters and counterRate is the
+        // counterer's own rate. The direction is measured from the attacker's side toward the
+        // counterer's tile.
         int distance = GridManager.Distance(srcUnit.occupiedTile, __instance.occupiedTile);
-        var num1 = srcUnit.GetAbilityDefanceCounterRate(unitAbility, distance);
-        var num2 = __instance.GetCounterRate(unitAbility, distance);
+        var defenceCounterRate = srcUnit.GetAbilityDefanceCounterRate(unitAbility, distance);
+        var counterRate = __instance.GetCounterRate(unitAbility, distance);
         var damageDirection = srcUnit.ProcessTargetDirection(__instance.occupiedTile);
         if (damageDirection == DamageDirection.Back)
         {
-            num2 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400003) *
+            counterRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400003) *
                     0.01f;
-            num2 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400004) *
+            counterRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400004) *
                     0.01f;
         }
         else if (damageDirection == DamageDirection.Front)
         {
-            num2 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400001) *
+            counterRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400001) *
                     0.01f;
-            num2 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400002) *
+            counterRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400002) *
                     0.01f;
         }
         else
         {
-            num2 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400005) *
+            counterRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400005) *
                     0.01f;
-            num2 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400006) *
+            counterRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCounter, 400006) *
                     0.01f;
         }
 
         // Counter rate minus resistance, clamped to 0 through 1. For example, 0.5 - 0.2 gives 0.3.
-        __result = Mathf.Clamp(num2 - num1, 0.0f, 1f);
+        __result = Mathf.Clamp(counterRate - defenceCounterRate, 0.0f, 1f);
         Log.Info(StringUtility.Format("{0}->{1} 反击率 ： {2}", __instance.unitName, srcUnit.unitName, __result * 100));
         return false;
     }

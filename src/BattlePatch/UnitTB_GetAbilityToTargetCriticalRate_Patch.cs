@@ -68,38 +68,38 @@ internal class UnitTB_GetAbilityToTargetCriticalRate_Patch
         }
 
         int distance = GridManager.Distance(origTile, target.occupiedTile);
-        var num1 = __instance.GetAbilityCriticalRate(uab, distance, origTile);
+        var criticalRate = __instance.GetAbilityCriticalRate(uab, distance, origTile);
 
         // The bonus from attack direction is added before the target's critical defense is taken
         // away.
         var damageDirection = target.ProcessTargetDirection(origTile);
         if (damageDirection == DamageDirection.Back)
         {
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400003) * 0.01f;
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400004) * 0.01f;
+            criticalRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400003) * 0.01f;
+            criticalRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400004) * 0.01f;
         }
         else if (damageDirection == DamageDirection.Front)
         {
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400001) * 0.01f;
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400002) * 0.01f;
+            criticalRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400001) * 0.01f;
+            criticalRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400002) * 0.01f;
         }
         else
         {
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400005) * 0.01f;
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400006) * 0.01f;
+            criticalRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400005) * 0.01f;
+            criticalRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessCritical, 400006) * 0.01f;
         }
 
-        num1 -= target.GetDefanceCriticalRate(uab, distance);
+        criticalRate -= target.GetDefanceCriticalRate(uab, distance);
         // Doubling comes after the subtraction, so a doubled value only grows when it was already
         // positive. For example, (0.3-0.1)*2 = 0.4.
         if (target.GetEffectPartAbsoluteDebuff(_EffectPartType.DoubleBeCriticalDamage) ||
             target.occupiedTile != null && target.occupiedTile.GetEffectPartAbsoluteDebuff(_EffectPartType.DoubleBeCriticalDamage, target))
         {
-            num1 *= 2f;
+            criticalRate *= 2f;
         }
 
         // Clamped to a probability between 0 and 1.
-        __result = Mathf.Clamp(num1, 0f, 1f);
+        __result = Mathf.Clamp(criticalRate, 0f, 1f);
         Log.Info(StringUtility.Format("{0}->{1} 暴击率 ： {2}", __instance.unitName, target.unitName, __result * 100));
         return false;
     }

@@ -73,30 +73,30 @@ internal class UnitTB_GetAbilityToTargetHitRate_Patch
         }
         
         int distance = GridManager.Distance(origTile, target.occupiedTile);
-        var num1 = __instance.GetAbilityHitRate(uab, distance, origTile);
-        var num2 = target.GetDodgeRate(uab, distance);
+        var hitRate = __instance.GetAbilityHitRate(uab, distance, origTile);
+        var dodgeRate = target.GetDodgeRate(uab, distance);
 
         // Each attack direction reads its own pair of condition IDs for flat percent bonuses to
         // hit.
         var damageDirection = target.ProcessTargetDirection(origTile);
         if (damageDirection == DamageDirection.Back)
         {
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400003) * 0.01f;
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400004) * 0.01f;
+            hitRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400003) * 0.01f;
+            hitRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400004) * 0.01f;
         }
         else if (damageDirection == DamageDirection.Front)
         {
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400001) * 0.01f;
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400002) * 0.01f;
+            hitRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400001) * 0.01f;
+            hitRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400002) * 0.01f;
         }
         else
         {
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400005) * 0.01f;
-            num1 += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400006) * 0.01f;
+            hitRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400005) * 0.01f;
+            hitRate += __instance.GetConditionInstantValuePercent(_EffectPartType.ForceSuccessHit, 400006) * 0.01f;
         }
 
         // Hit minus dodge, clamped to 0 through 1. For example, 0.9 - 0.3 gives 0.6.
-        __result = Mathf.Clamp(num1 - num2, 0.0f, 1f);
+        __result = Mathf.Clamp(hitRate - dodgeRate, 0.0f, 1f);
         Log.Info(StringUtility.Format("{0}->{1} 命中率 ： {2}",__instance.unitName,target.unitName,__result * 100));
         return false;
     }
