@@ -22,7 +22,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// </summary>
         static void Postfix(UnitTB __instance, EffectPart part, int iRange)
         {
-            float var = 0;
+            float value = 0;
             AttackInstance currentAttackInstance = Singleton<BattleGlobalVariable>.Instance.CurrentAttackInstance;
             UnitTB currentAbilityUser;
             UnitTB targetUnit;
@@ -32,16 +32,16 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 // 300 of 1000 is 70% lost, and with m_iValue1 20 that gives 3 steps, times
                 // m_iValue2. A zero m_iValue1 throws.
                 case _EffectAccumulateType.HPReduction_AddSp:
-                    var = Mathf.Clamp(100 - 100 * __instance.HP / __instance.fullHP, 0, 100) / part.m_iValue1;
-                    part.m_iValueSum = (int)(var * part.m_iValue2);
+                    value = Mathf.Clamp(100 - 100 * __instance.HP / __instance.fullHP, 0, 100) / part.m_iValue1;
+                    part.m_iValueSum = (int)(value * part.m_iValue2);
                     if (part.m_iValueLimit > 0)
                     {
                         part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
                     }
                     return;
                 case _EffectAccumulateType.SPReduction_AddHp:
-                    var = Mathf.Clamp(100 - 100 * __instance.SP / __instance.fullSP, 0, 100) / part.m_iValue1;
-                    part.m_iValueSum = (int)(var * part.m_iValue2);
+                    value = Mathf.Clamp(100 - 100 * __instance.SP / __instance.fullSP, 0, 100) / part.m_iValue1;
+                    part.m_iValueSum = (int)(value * part.m_iValue2);
                     if (part.m_iValueLimit > 0)
                     {
                         part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
@@ -53,14 +53,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     // m_iValue2 100 gives 2 × m_iValue1.
                     if (part.m_iValue2 == 0)
                     {
-                        var = part.m_iValue1 / 100f;
-                        part.m_iValueSum = (int)(__instance.SP * var);
+                        value = part.m_iValue1 / 100f;
+                        part.m_iValueSum = (int)(__instance.SP * value);
                     }
                     else
                     {
                         // This is integer division, so partial steps are lost before the multiply.
-                        var = __instance.SP / part.m_iValue2;
-                        part.m_iValueSum = (int)(var * part.m_iValue1);
+                        value = __instance.SP / part.m_iValue2;
+                        part.m_iValueSum = (int)(value * part.m_iValue1);
                     }
                     if (part.m_iValueLimit > 0)
                     {
@@ -70,13 +70,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 case _EffectAccumulateType.SPPer_AddHp:
                     if (part.m_iValue2 == 0)
                     {
-                        var = part.m_iValue1 / 100f;
-                        part.m_iValueSum = (int)(__instance.HP * var);
+                        value = part.m_iValue1 / 100f;
+                        part.m_iValueSum = (int)(__instance.HP * value);
                     }
                     else
                     {
-                        var = __instance.HP / part.m_iValue2;
-                        part.m_iValueSum = (int)(var * part.m_iValue1);
+                        value = __instance.HP / part.m_iValue2;
+                        part.m_iValueSum = (int)(value * part.m_iValue1);
                     }
                     if (part.m_iValueLimit > 0)
                     {
@@ -84,16 +84,16 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     }
                     return;
                 case _EffectAccumulateType.AddSP_PerHpReduction:
-                    var = part.m_iValue1 / 100f;
-                    part.m_iValueSum = (int)((__instance.fullSP - __instance.SP) * var);
+                    value = part.m_iValue1 / 100f;
+                    part.m_iValueSum = (int)((__instance.fullSP - __instance.SP) * value);
                     if (part.m_iValueLimit > 0)
                     {
                         part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
                     }
                     return;
                 case _EffectAccumulateType.AddHP_PerSpReduction:
-                    var = part.m_iValue1 / 100f;
-                    part.m_iValueSum = (int)((__instance.fullHP - __instance.HP) * var);
+                    value = part.m_iValue1 / 100f;
+                    part.m_iValueSum = (int)((__instance.fullHP - __instance.HP) * value);
                     if (part.m_iValueLimit > 0)
                     {
                         part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
@@ -109,8 +109,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     else
                     {
                         targetUnit = GetTargetUnit(__instance, currentAttackInstance);
-                        var = part.m_iValue1 / 100f;
-                        part.m_iValueSum = (int)((targetUnit.fullSP - targetUnit.SP) * var);
+                        value = part.m_iValue1 / 100f;
+                        part.m_iValueSum = (int)((targetUnit.fullSP - targetUnit.SP) * value);
                         if (part.m_iValueLimit > 0)
                         {
                             part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
@@ -120,24 +120,24 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 case _EffectAccumulateType.TotalHPPer:
                     if (part.m_iValue2 == 0)
                     {
-                        var = part.m_iValue1 / 100f;
-                        part.m_iValueSum = (int)(var * __instance.GetFullHP());
+                        value = part.m_iValue1 / 100f;
+                        part.m_iValueSum = (int)(value * __instance.GetFullHP());
                         return;
                     }
                     // Integer division, so a full HP of 1999 with m_iValue2 1000 counts as a
                     // single step.
-                    var = __instance.GetFullHP() / part.m_iValue2;
-                    part.m_iValueSum = (int)(var * (float)part.m_iValue1);
+                    value = __instance.GetFullHP() / part.m_iValue2;
+                    part.m_iValueSum = (int)(value * (float)part.m_iValue1);
                     return;
                 case _EffectAccumulateType.TotalSPPer:
                     if (part.m_iValue2 == 0)
                     {
-                        var = part.m_iValue1 / 100f;
-                        part.m_iValueSum = (int)(var * __instance.GetFullSP());
+                        value = part.m_iValue1 / 100f;
+                        part.m_iValueSum = (int)(value * __instance.GetFullSP());
                         return;
                     }
-                    var = __instance.GetFullSP() / part.m_iValue2;
-                    part.m_iValueSum = (int)(var * (float)part.m_iValue1);
+                    value = __instance.GetFullSP() / part.m_iValue2;
+                    part.m_iValueSum = (int)(value * (float)part.m_iValue1);
                     return;
                 case _EffectAccumulateType.TargertSPPer:
                     if (currentAttackInstance == null)
@@ -186,8 +186,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     }
                     return;
                 case _EffectAccumulateType.AroundFriend:
-                    var = GridManagerExtend.GetAroundFriendCount(__instance, part.m_iValue2);
-                    part.m_iValueSum = (int)(var * part.m_iValue1);
+                    value = GridManagerExtend.GetAroundFriendCount(__instance, part.m_iValue2);
+                    part.m_iValueSum = (int)(value * part.m_iValue1);
                     if (part.m_iValueLimit > 0)
                     {
                         part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
@@ -201,39 +201,39 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     else
                     {
                         targetUnit = UnitTBExtern.GetTargetUnit(__instance, currentAttackInstance);
-                        var = GridManagerExtend.GetAroundFriendCount(targetUnit, part.m_iValue2);
-                        part.m_iValueSum = (int)(var * part.m_iValue1);
+                        value = GridManagerExtend.GetAroundFriendCount(targetUnit, part.m_iValue2);
+                        part.m_iValueSum = (int)(value * part.m_iValue1);
                         if (part.m_iValueLimit > 0)
                         {
                             part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
                         }
                         // Log text: the number of allies within m_iValue2 tiles of the target, and
                         // the final bonus.
-                        Log.Info(StringUtility.Format("{0}周围{1}格内友方数量 : {2}，最终加成值 : {3}", targetUnit.name, part.m_iValue2, var, part.m_iValueSum));
+                        Log.Info(StringUtility.Format("{0}周围{1}格内友方数量 : {2}，最终加成值 : {3}", targetUnit.name, part.m_iValue2, value, part.m_iValueSum));
                     }
                     return;
                 // The enemy, male and female counts have no m_iValueLimit cap, unlike the ally
                 // count.
                 case _EffectAccumulateType.AroundEnemy:
-                    var = GridManagerExtend.GetAroundEnemyCount(__instance, part.m_iValue2);
-                    part.m_iValueSum = (int)(var * part.m_iValue1);
+                    value = GridManagerExtend.GetAroundEnemyCount(__instance, part.m_iValue2);
+                    part.m_iValueSum = (int)(value * part.m_iValue1);
                     return;
                 case _EffectAccumulateType.AroundMale:
-                    var = GridManagerExtend.GetAroundMaleCount(__instance, part.m_iValue2);
-                    part.m_iValueSum = (int)(var * part.m_iValue1);
+                    value = GridManagerExtend.GetAroundMaleCount(__instance, part.m_iValue2);
+                    part.m_iValueSum = (int)(value * part.m_iValue1);
                     return;
                 case _EffectAccumulateType.AroundFemale:
-                    var = GridManagerExtend.GetAroundFeMaleCount(__instance, part.m_iValue2);
-                    part.m_iValueSum = (int)(var * part.m_iValue1);
+                    value = GridManagerExtend.GetAroundFeMaleCount(__instance, part.m_iValue2);
+                    part.m_iValueSum = (int)(value * part.m_iValue1);
                     return;
                 case _EffectAccumulateType.MoveTileCount:
-                    var = UnitTBPatch.GetMoveTileCount(__instance);
-                    part.m_iValueSum = (int)(var * part.m_iValue1);
+                    value = UnitTBPatch.GetMoveTileCount(__instance);
+                    part.m_iValueSum = (int)(value * part.m_iValue1);
                     return;
                 case _EffectAccumulateType.CharacterStatus:
-                    var = UnitTBExtern.GetBattleActions(__instance, BattleActions.NumberOfMove);
+                    value = UnitTBExtern.GetBattleActions(__instance, BattleActions.NumberOfMove);
                     // A zero m_iValue2 throws a divide-by-zero here.
-                    part.m_iValueSum = (int)(var * part.m_iValue1 / part.m_iValue2);
+                    part.m_iValueSum = (int)(value * part.m_iValue1 / part.m_iValue2);
                     if (part.m_iValueLimit > 0)
                     {
                         part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
@@ -247,8 +247,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     else
                     {
                         targetUnit = GetTargetUnit(__instance, currentAttackInstance);
-                        var = GridManager.Distance(__instance.occupiedTile, targetUnit.occupiedTile);
-                        part.m_iValueSum = (int)(var * (float)part.m_iValue1);
+                        value = GridManager.Distance(__instance.occupiedTile, targetUnit.occupiedTile);
+                        part.m_iValueSum = (int)(value * (float)part.m_iValue1);
                     }
                     return;
                 case _EffectAccumulateType.TargetConditionCount:
@@ -261,13 +261,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                         // is.
                         return;
                     }
-                    var = condition.m_iRemoveByAttack;
+                    value = condition.m_iRemoveByAttack;
                     Log.Info(condition.m_strName + " 堆疊层数 : " + condition.m_iRemoveByAttack);
                     // Stacks up to m_iValue2 give nothing. For example, 5 stacks with m_iValue2 2
                     // and m_iValue1 10 gives 30.
-                    if (var >= part.m_iValue2)
+                    if (value >= part.m_iValue2)
                     {
-                        part.m_iValueSum = (int)((var - part.m_iValue2) * part.m_iValue1);
+                        part.m_iValueSum = (int)((value - part.m_iValue2) * part.m_iValue1);
                     }
                     else
                     {
@@ -302,11 +302,11 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                         part.m_iValueSum = 0;
                         return;
                     }
-                    var = conditionNode.m_effectPartList[part.m_iValue1].m_iValueSum;
-                    Log.Info(" 参考堆疊Buff效果值 : " + var);
+                    value = conditionNode.m_effectPartList[part.m_iValue1].m_iValueSum;
+                    Log.Info(" 参考堆疊Buff效果值 : " + value);
                     // m_iValue2 is a percentage of the referenced part's value. For example, 40 at
                     // 50 gives 20.
-                    part.m_iValueSum = (int)(var * part.m_iValue2 / 100f);
+                    part.m_iValueSum = (int)(value * part.m_iValue2 / 100f);
                     Log.Info(conditionNode.m_strName + " 效果 " + part.m_effectPartType.ToString() + " " + part.m_iValueSum);
                     return;
                 case _EffectAccumulateType.HitRateDifference:
@@ -319,13 +319,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     // A protecting unit stands in for the target, and distance is measured to
                     // whoever takes the hit.
                     UnitTB unitTB = currentAttackInstance2.protect ? currentAttackInstance2.protectUnit : currentAttackInstance2.targetUnit;
-                    int num = GridManager.Distance(currentAttackInstance2.srcUnit.occupiedTile, unitTB.occupiedTile);
+                    int distance = GridManager.Distance(currentAttackInstance2.srcUnit.occupiedTile, unitTB.occupiedTile);
                     // Only the attacker or the defender gets a new value. The other branches keep
                     // the previous m_iValueSum when the sign conditions fail.
                     if (currentAttackInstance2.srcUnit == __instance)
                     {
-                        float dodgeRate = __instance.GetDodgeRate(currentAttackInstance2.unitAbility, num) * 100;
-                        float dodgeRate2 = unitTB.GetDodgeRate(null, num) * 100;
+                        float dodgeRate = __instance.GetDodgeRate(currentAttackInstance2.unitAbility, distance) * 100;
+                        float dodgeRate2 = unitTB.GetDodgeRate(null, distance) * 100;
                         if (part.m_iValue1 > 0 && dodgeRate > dodgeRate2)
                         {
                             // A positive m_iValue1 rewards a lead in rate. For example, 60 against
@@ -341,8 +341,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     }
                     else if (__instance == unitTB)
                     {
-                        float dodgeRate3 = unitTB.GetDodgeRate(null, num) * 100;
-                        float dodgeRate4 = currentAttackInstance2.srcUnit.GetDodgeRate(currentAttackInstance2.unitAbility, num) * 100;
+                        float dodgeRate3 = unitTB.GetDodgeRate(null, distance) * 100;
+                        float dodgeRate4 = currentAttackInstance2.srcUnit.GetDodgeRate(currentAttackInstance2.unitAbility, distance) * 100;
                         if (part.m_iValue1 > 0 && dodgeRate3 > dodgeRate4)
                         {
                             part.m_iValueSum = (int)((dodgeRate3 - dodgeRate4) / (float)part.m_iValue1 * part.m_iValue2);
@@ -360,9 +360,9 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 case (_EffectAccumulateType)_EffectAccumulateTypeEx.CompaeHpPer_SpPer:
                     // A zero fullHP or fullSP throws. m_iValue1 is used only when the HP percent
                     // is strictly higher, and ties go to m_iValue2.
-                    int percent = __instance.HP * 100 / __instance.fullHP;
-                    int num2 = __instance.SP * 100 / __instance.fullSP;
-                    if (percent > num2)
+                    int hpPercent = __instance.HP * 100 / __instance.fullHP;
+                    int spPercent = __instance.SP * 100 / __instance.fullSP;
+                    if (hpPercent > spPercent)
                     {
                         part.m_iValueSum = part.m_iValue1;
                     }
@@ -406,8 +406,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 case _EffectAccumulateType.DodgeRatePer:
                     // Passing distance 0 and no ability means the rate does not depend on any
                     // particular attack.
-                    float n = __instance.GetDodgeRate(null, 0) * 100;
-                    part.m_iValueSum = (int)(n / (float)part.m_iValue1 * part.m_iValue2);
+                    float dodgePercent = __instance.GetDodgeRate(null, 0) * 100;
+                    part.m_iValueSum = (int)(dodgePercent / (float)part.m_iValue1 * part.m_iValue2);
                     if (part.m_iValueLimit > 0)
                     {
                         part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
@@ -424,9 +424,9 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                         }
                         // m_iValue1 is a percentage of the SP cost of the ability currently in
                         // use.
-                        var num3 = currentAbilityUser.GetAbilityCost(abilityUseInstance.unitAbility, true);
-                        part.m_iValueSum = (int)(num3 * part.m_iValue1 / 100f);
-                        Log.Info("CurrentAbilityUserCostSp : " + num3 + " final : " + part.m_iValueSum);
+                        var abilityCost = currentAbilityUser.GetAbilityCost(abilityUseInstance.unitAbility, true);
+                        part.m_iValueSum = (int)(abilityCost * part.m_iValue1 / 100f);
+                        Log.Info("CurrentAbilityUserCostSp : " + abilityCost + " final : " + part.m_iValueSum);
                         if (part.m_iValueLimit > 0)
                         {
                             part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
@@ -435,13 +435,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     }
                 case _EffectAccumulateType.DebuffCount:
                     {
-                        var num3 = __instance.GetDebuffCount();
-                        part.m_iValueSum = (int)(num3 * part.m_iValue1);
+                        var debuffCount = __instance.GetDebuffCount();
+                        part.m_iValueSum = (int)(debuffCount * part.m_iValue1);
                         if (part.m_iValueLimit > 0)
                         {
                             part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
                         }
-                        Log.Info("DebuffCount : " + num3 + " final : " + part.m_iValueSum);
+                        Log.Info("DebuffCount : " + debuffCount + " final : " + part.m_iValueSum);
                         return;
                     }
                 case _EffectAccumulateType.TargetDebuffCount:
@@ -453,19 +453,19 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                         else
                         {
                             targetUnit = GetTargetUnit(__instance, currentAttackInstance);
-                            int num3 = targetUnit.GetDebuffCount();
-                            part.m_iValueSum = (int)(num3 * part.m_iValue1);
+                            int debuffCount = targetUnit.GetDebuffCount();
+                            part.m_iValueSum = (int)(debuffCount * part.m_iValue1);
                             if (part.m_iValueLimit > 0)
                             {
                                 part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
                             }
-                            Log.Info("TargetDebuffCount : " + num3 + " final : " + part.m_iValueSum);
+                            Log.Info("TargetDebuffCount : " + debuffCount + " final : " + part.m_iValueSum);
                         }
                         return;
                     }
                 case _EffectAccumulateType.WeaponFliedNum:
-                    var = UnitTBExtern.GetRoutineNumWithWeaponType(__instance, Heluo.Wulin.WeaponType.Arrow);
-                    part.m_iValueSum = (int)(var * part.m_iValue1);
+                    value = UnitTBExtern.GetRoutineNumWithWeaponType(__instance, Heluo.Wulin.WeaponType.Arrow);
+                    part.m_iValueSum = (int)(value * part.m_iValue1);
                     if (part.m_iValueLimit > 0)
                     {
                         part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
@@ -509,13 +509,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                                             return;
                                         }
                                     }
-                                    var = attackInstance.damageDone;
-                                    part.m_iValueSum = (int)(var * part.m_iValue1 / 100f);
+                                    value = attackInstance.damageDone;
+                                    part.m_iValueSum = (int)(value * part.m_iValue1 / 100f);
                                     if (part.m_iValueLimit > 0)
                                     {
                                         part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
                                     }
-                                    Log.Info("LastAttackDamage : " + var + " final : " + part.m_iValueSum);
+                                    Log.Info("LastAttackDamage : " + value + " final : " + part.m_iValueSum);
                                 }
                                 return;
                             }
@@ -563,80 +563,79 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                                             return;
                                         }
                                     }
-                                    var = attackInstance.damageDone;
-                                    part.m_iValueSum = (int)(var * part.m_iValue1 / 100f);
+                                    value = attackInstance.damageDone;
+                                    part.m_iValueSum = (int)(value * part.m_iValue1 / 100f);
                                     if (part.m_iValueLimit > 0)
                                     {
                                         part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
                                     }
-                                    Log.Info("反击目标的当前攻击伤害 : " + var + " 最终值 : " + part.m_iValueSum);
+                                    Log.Info("反击目标的当前攻击伤害 : " + value + " 最终值 : " + part.m_iValueSum);
                                 }
                                 return;
                             }
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.CurrentStatisticsSpReduce:
 							{
-                                var num3 = part.m_iValue1;
 								// m_iValue1 is a percentage of the battle-wide SP reduction total.
-								part.m_iValueSum = (int)(Singleton<BattleGlobalVariable>.Instance.SpReduceStatistics * num3 / 100f);
+								part.m_iValueSum = (int)(Singleton<BattleGlobalVariable>.Instance.SpReduceStatistics * part.m_iValue1 / 100f);
 								Log.Info("当前统计SP减少量 : " + Singleton<BattleGlobalVariable>.Instance.SpReduceStatistics + " 最终值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefSword:
 							{
-                                var num3 = __instance.GetMartialTypeDef(1);
+                                var martialDef = __instance.GetMartialTypeDef(1);
 								// The guard value is cast to int before the division, so values
 								// below m_iValue1 give 0; every guard type below does the same.
-								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
-								Log.Info("当前参照破剑值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
+								part.m_iValueSum = (int)martialDef / part.m_iValue1 * part.m_iValue2;
+								Log.Info("当前参照破剑值 : " + martialDef + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefBlade:
 							{
-                                var num3 = __instance.GetMartialTypeDef(2);
-								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
-								Log.Info("当前参照破刀值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
+                                var martialDef = __instance.GetMartialTypeDef(2);
+								part.m_iValueSum = (int)martialDef / part.m_iValue1 * part.m_iValue2;
+								Log.Info("当前参照破刀值 : " + martialDef + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefArrow:
 							{
-                                var num3 = __instance.GetMartialTypeDef(3);
-								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
-								Log.Info("当前参照破箭值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
+                                var martialDef = __instance.GetMartialTypeDef(3);
+								part.m_iValueSum = (int)martialDef / part.m_iValue1 * part.m_iValue2;
+								Log.Info("当前参照破箭值 : " + martialDef + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefFist:
 							{
-                                var num3 = __instance.GetMartialTypeDef(4);
-								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
-								Log.Info("当前参照破拳值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
+                                var martialDef = __instance.GetMartialTypeDef(4);
+								part.m_iValueSum = (int)martialDef / part.m_iValue1 * part.m_iValue2;
+								Log.Info("当前参照破拳值 : " + martialDef + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefGas:
 							{
-                                var num3 = __instance.GetMartialTypeDef(5);
-								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
-								Log.Info("当前参照破气值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
+                                var martialDef = __instance.GetMartialTypeDef(5);
+								part.m_iValueSum = (int)martialDef / part.m_iValue1 * part.m_iValue2;
+								Log.Info("当前参照破气值 : " + martialDef + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefRope:
 							{
-                                var num3 = __instance.GetMartialTypeDef(6);
-								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
-								Log.Info("当前参照破索值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
+                                var martialDef = __instance.GetMartialTypeDef(6);
+								part.m_iValueSum = (int)martialDef / part.m_iValue1 * part.m_iValue2;
+								Log.Info("当前参照破索值 : " + martialDef + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefWhip:
 							{
-                                var num3 = __instance.GetMartialTypeDef(7);
-								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
-								Log.Info("当前参照破鞭值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
+                                var martialDef = __instance.GetMartialTypeDef(7);
+								part.m_iValueSum = (int)martialDef / part.m_iValue1 * part.m_iValue2;
+								Log.Info("当前参照破鞭值 : " + martialDef + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
 						case (_EffectAccumulateType)_EffectAccumulateTypeEx.DefPike:
 							{
-                                var num3 = __instance.GetMartialTypeDef(8);
-								part.m_iValueSum = (int)num3 / part.m_iValue1 * part.m_iValue2;
-								Log.Info("当前参照破枪值 : " + num3 + " 最终加成值  : " + part.m_iValueSum);
+                                var martialDef = __instance.GetMartialTypeDef(8);
+								part.m_iValueSum = (int)martialDef / part.m_iValue1 * part.m_iValue2;
+								Log.Info("当前参照破枪值 : " + martialDef + " 最终加成值  : " + part.m_iValueSum);
 								return;
 							}
                         case _EffectAccumulateType.MitigationForcedDemolishedPer:
@@ -648,13 +647,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                             {
                                 // Pays m_iValue1 percent of the internal-force shield damage in
                                 // the current attack.
-                                var num3 = AttackInstancePatch.GetInternalForceShieldDamage(currentAttackInstance);
-                                part.m_iValueSum = (int)(num3 * part.m_iValue1 / 100f);
+                                var shieldDamage = AttackInstancePatch.GetInternalForceShieldDamage(currentAttackInstance);
+                                part.m_iValueSum = (int)(shieldDamage * part.m_iValue1 / 100f);
                                 if (part.m_iValueLimit > 0)
                                 {
                                     part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
                                 }
-                                Log.Info("卸劲伤害 : " + num3 + "  " + " final : " + part.m_iValueSum);
+                                Log.Info("卸劲伤害 : " + shieldDamage + "  " + " final : " + part.m_iValueSum);
                             }
                             return;
 						case _EffectAccumulateType.HPReductionPer:
@@ -667,13 +666,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 							{
                                 // Reads the unit's recorded HP loss. An attack must be in progress
                                 // even though the value itself does not come from the attack.
-                                var var2 = UnitTBExtern.GetBattleActions(__instance, BattleActions.RecordNumberOfHpReduced);
-								part.m_iValueSum = (int)(var2 * part.m_iValue1 / 100f);
+                                var hpReduced = UnitTBExtern.GetBattleActions(__instance, BattleActions.RecordNumberOfHpReduced);
+								part.m_iValueSum = (int)(hpReduced * part.m_iValue1 / 100f);
 								if (part.m_iValueLimit > 0)
 								{
 									part.m_iValueSum = Mathf.Min(part.m_iValueSum, part.m_iValueLimit);
 								}
-                                Log.Info("畜存伤害 : " + var2 + "  " + " final : " + part.m_iValueSum);
+                                Log.Info("畜存伤害 : " + hpReduced + "  " + " final : " + part.m_iValueSum);
 							}
 						}
 							return;
