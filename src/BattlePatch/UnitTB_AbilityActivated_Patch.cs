@@ -29,7 +29,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 			UnitTBExtern.AddBattleActions(__instance, BattleActions.TurnNumberOfSpCost, sp);
 			UnitTBExtern.UpdateInternalForceEffectCompare(__instance);
 			uAB.cooldown = uAB.cdDuration;
-			((Effect)uAB).countTillNextTurn = UnitControl.activeFactionCount;
+			uAB.countTillNextTurn = UnitControl.activeFactionCount;
 			uAB.useCount++;
 			if (reselect)
 			{

@@ -90,9 +90,9 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             if (__instance.Calculate4Measurements(CharacterData.PropertyType.ClearCD, ref __instance.iClearCDValue))
             {
                 new EffectOverlay(__instance.thisT.position + new Vector3(0f, 0.5f, 0f), string.Empty, _OverlayType.ClearCD, 0f);
-                for (int num = 0; num < __instance.unitAbilityList.Count; num++)
+                for (int i = 0; i < __instance.unitAbilityList.Count; i++)
                 {
-                    __instance.unitAbilityList[num].cooldown = 0;
+                    __instance.unitAbilityList[i].cooldown = 0;
                 }
             }
             if (__instance.Calculate4Measurements(CharacterData.PropertyType.Vibration, ref __instance.iShockValue))

@@ -12,8 +12,7 @@ internal class UnitTB_CalculateCondition_Patch
     /// </summary>
     private static bool Prefix(UnitTB __instance, ConditionNode condition)
     {
-        var condition2 = condition;
-        UnitTBExtern.TriggerCondition(__instance, condition2, 10, condition2.m_strName);
+        UnitTBExtern.TriggerCondition(__instance, condition, 10, condition.m_strName);
         return false;
     }
 }

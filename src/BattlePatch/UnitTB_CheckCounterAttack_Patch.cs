@@ -36,8 +36,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 }
                 // Support and item skills never counter. A unit's own counter ability that is on
                 // cooldown does not counter either.
-                if((!isSameAbility && counterAbility.cooldown>0) || ((Effect)counterAbility).effectType == 
-                    (_EffectType)EffectTypeEx.SupportSkill || ((Effect)counterAbility).effectType == (_EffectType)EffectTypeEx.ItemSkill)
+                if((!isSameAbility && counterAbility.cooldown>0) || counterAbility.effectType == 
+                    (_EffectType)EffectTypeEx.SupportSkill || counterAbility.effectType == (_EffectType)EffectTypeEx.ItemSkill)
                 {
                     __result = attInstance;
                     return false;

@@ -97,24 +97,24 @@ internal class UnitTB_DirectEffectPart_Patch
         if (part.m_effectPartType == _EffectPartTypeEx.AddBuff2LowestHpUnit.GetValue())
         {
             List<UnitTB> allFriend = UnitControl.GetAllFriend(__instance.factionID);
-            UnitTB unitTB = null;
-            var num1 = 2147483647f;
-            foreach (UnitTB unitTB1 in allFriend)
+            UnitTB lowestHpUnit = null;
+            var lowestHpRatio = 2147483647f;
+            foreach (UnitTB friend in allFriend)
             {
                 // A unit with fullHP of 0 gives NaN or infinity here. NaN never compares below
-                // num1, so that unit is never picked.
-                if (unitTB1.HP * 1f / unitTB1.fullHP < num1)
+                // lowestHpRatio, so that unit is never picked.
+                if (friend.HP * 1f / friend.fullHP < lowestHpRatio)
                 {
-                    num1 = unitTB1.HP * 1f / unitTB1.fullHP;
-                    unitTB = unitTB1;
+                    lowestHpRatio = friend.HP * 1f / friend.fullHP;
+                    lowestHpUnit = friend;
                 }
             }
 
             // If the friend list is empty, no unit is chosen. The original is still skipped.
-            if (unitTB != null)
+            if (lowestHpUnit != null)
             {
-                unitTB.ApplyConditionID(part.m_iValue1);
-                Log.Info($"AddBuff2LowestHpUnit : {unitTB.unitName} 效果  {part.m_iValue1}");
+                lowestHpUnit.ApplyConditionID(part.m_iValue1);
+                Log.Info($"AddBuff2LowestHpUnit : {lowestHpUnit.unitName} 效果  {part.m_iValue1}");
             }
 
             return false;
@@ -132,31 +132,31 @@ internal class UnitTB_DirectEffectPart_Patch
     {
         AttackInstance attackInstance = Singleton<BattleGlobalVariable>.Instance.CurrentAttackInstance;
         UnitTB targetUnit = null;
-        int num = 0;
+        int increase = 0;
         switch (part.m_effectPartType)
         {
             case _EffectPartType.AddMaxHp:
-                num = part.m_iValueSum;
+                increase = part.m_iValueSum;
                 // The percent form applies only to accumulate types below Normal. With fullHP 800
                 // and m_iValueSum 10, it adds 80.
                 if (part.m_effectAccumulateType < _EffectAccumulateType.Normal && part.m_bPercent)
                 {
-                    num = (int)(part.m_iValueSum * __instance.fullHP / 100f);
+                    increase = (int)(part.m_iValueSum * __instance.fullHP / 100f);
                 }
 
-                Log.Info($"{__instance.unitName} 因 {name} 最大气血提升 : {num}");
-                __instance.fullHP += num;
+                Log.Info($"{__instance.unitName} 因 {name} 最大气血提升 : {increase}");
+                __instance.fullHP += increase;
                 // Raising max HP also refills HP to full.
                 __instance.HP = __instance.fullHP;
                 break;
             case _EffectPartType.AddMaxSp:
-                num = part.m_iValueSum;
+                increase = part.m_iValueSum;
                 if (part.m_effectAccumulateType < _EffectAccumulateType.Normal && part.m_bPercent)
                 {
-                    num = (int)(part.m_iValueSum * __instance.fullSP / 100f);
+                    increase = (int)(part.m_iValueSum * __instance.fullSP / 100f);
                 }
 
-                __instance.fullSP += num;
+                __instance.fullSP += increase;
                 // Raising max SP also refills SP to full.
                 __instance.SP = __instance.fullSP;
                 break;

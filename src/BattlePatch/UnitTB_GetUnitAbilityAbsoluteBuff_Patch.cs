@@ -14,7 +14,7 @@ internal class UnitTB_GetUnitAbilityAbsoluteBuff_Patch
     /// </summary>
     private static bool Prefix(UnitTB __instance, _EffectPartType typePart, UnitAbility uAb, ref bool __result)
     {
-        var flag = false;
+        var found = false;
         var list = new List<int>();
         if (uAb != null && uAb.chainedAbilityIDList.Count > 0)
         {
@@ -44,16 +44,15 @@ internal class UnitTB_GetUnitAbilityAbsoluteBuff_Patch
                     continue;
                 }
 
-                var flag2 = conditionNode.CheckAbsoluteEffectParts(__instance, typePart);
-                if (flag2)
+                if (conditionNode.CheckAbsoluteEffectParts(__instance, typePart))
                 {
-                    flag = true;
+                    found = true;
                     break;
                 }
             }
         }
 
-        __result = flag;
+        __result = found;
         return false;
     }
 }

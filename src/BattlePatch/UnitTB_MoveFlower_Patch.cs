@@ -47,7 +47,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 __result = attInstance;
                 return false;
             }
-            if (unitAbility.effectType == (_EffectType)EffectTypeEx.SupportSkill || ((Effect)unitAbility).effectType == (_EffectType)EffectTypeEx.ItemSkill)
+            if (unitAbility.effectType == (_EffectType)EffectTypeEx.SupportSkill || unitAbility.effectType == (_EffectType)EffectTypeEx.ItemSkill)
             {
                 __result = attInstance;
                 return false;

@@ -60,7 +60,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 				for (int n = 0, partCount = conditionNode.m_effectPartList.Count; n < partCount; n++)
 				{
 					EffectPart effectPart = conditionNode.m_effectPartList[n];
-					if (effectPart.m_effectPartType == ((_EffectPartType)EnumExtension.GetValue(_EffectPartTypeEx.NeigongInitAddBuff)))
+					if (effectPart.m_effectPartType == EnumExtension.GetValue(_EffectPartTypeEx.NeigongInitAddBuff))
 					{
 						// m_iValue1 holds the ID of the condition to grant. An unknown ID returns
 						// null and is skipped.

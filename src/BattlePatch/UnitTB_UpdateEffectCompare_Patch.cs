@@ -29,9 +29,9 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             percent /= iMax;
             if (__instance.unitNeigong != null)
             {
-                for (int num = 0, count = __instance.unitNeigongConditionList.Count; num < count; num++)
+                for (int j = 0, count = __instance.unitNeigongConditionList.Count; j < count; j++)
                 {
-                    ConditionNode cn = __instance.unitNeigongConditionList[num];
+                    ConditionNode cn = __instance.unitNeigongConditionList[j];
                     for (int i = 0; i < cn.m_effectPartList.Count; i++)
                     {
                         EffectPart ep = cn.m_effectPartList[i];
