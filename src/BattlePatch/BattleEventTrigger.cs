@@ -372,12 +372,12 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// </summary>
         public void OnRemoveCondition(UnitTB unit, ConditionNode condition)
         {
-            UnitTB_EffectPartAfterSuccess_Patch.CheckConditionEffectPartLsit(condition, _EffectPartTypeEx.OnBuffRemove.GetValue(), unit, null);
+            UnitTB_EffectPartAfterSuccess_Patch.CheckConditionEffectPartList(condition, _EffectPartTypeEx.OnBuffRemove.GetValue(), unit, null);
         }
 
         public void OnAddCondition(UnitTB unit, ConditionNode condition)
         {
-            UnitTB_EffectPartAfterSuccess_Patch.CheckConditionEffectPartLsit(condition, _EffectPartTypeEx.OnBuffAdd.GetValue(), unit, null);
+            UnitTB_EffectPartAfterSuccess_Patch.CheckConditionEffectPartList(condition, _EffectPartTypeEx.OnBuffAdd.GetValue(), unit, null);
         }
 
         public void OnBattleEnd(UnitTB unit)

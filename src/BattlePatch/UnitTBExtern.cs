@@ -127,14 +127,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// <summary>
         /// c11Change ,(除血法外的)主动技能会导致反震技反弹给其他人 , 加上根据这个来判断是否已经反击过了的逻辑即可防止滥用
         /// </summary>
-        public static void RecordByCounterAttackUnit(this UnitTB unit, UnitTB byUnitID)
+        public static void RecordByCounterAttackUnit(this UnitTB unit, UnitTB byUnit)
         {
-            UnitTBPatch.RecordByCounterAttackUnit(unit, byUnitID);
+            UnitTBPatch.RecordByCounterAttackUnit(unit, byUnit);
         }
 
-        public static bool IsByCounterAttackUnit(this UnitTB unit, UnitTB byUnitID)
+        public static bool IsByCounterAttackUnit(this UnitTB unit, UnitTB byUnit)
         {
-            return UnitTBPatch.IsByCounterAttackUnit(unit, byUnitID);
+            return UnitTBPatch.IsByCounterAttackUnit(unit, byUnit);
         }
 
         public static void ClearByCounterAttackUnit(this UnitTB unit)
@@ -954,7 +954,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
                     // A node matches only when its first part is RandomTarget. Other after-use
                     // effects are not handled here.
-                    if (CheckEffectPartLsit(conditionNode.m_effectPartList, typePart, __instance, attackInstances, conditionNode.m_strName))
+                    if (CheckEffectPartList(conditionNode.m_effectPartList, typePart, __instance, attackInstances, conditionNode.m_strName))
                     {
                         isActive = true;
                         actived = true;
@@ -967,7 +967,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 var conditionNode = __instance.unitConditionList[i];
                 bool isActive = false;
 
-                if (CheckEffectPartLsit(conditionNode.m_effectPartList, typePart, __instance, attackInstances, conditionNode.m_strName))
+                if (CheckEffectPartList(conditionNode.m_effectPartList, typePart, __instance, attackInstances, conditionNode.m_strName))
                 {
                     isActive = true;
                     actived = true;
@@ -1004,7 +1004,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
           
 
                 bool isActive = false;
-                if (CheckEffectPartLsit(conditionNode.m_effectPartList, typePart, __instance, attackInstances, conditionNode.m_strName))
+                if (CheckEffectPartList(conditionNode.m_effectPartList, typePart, __instance, attackInstances, conditionNode.m_strName))
                 {
                     isActive = true;
                     actived = true;
@@ -1019,7 +1019,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// 根据目标类型  + 判断条件 确认是否随机目标打开
         /// </summary>
         /// <returns></returns>
-        private static bool CheckEffectPartLsit(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, List<AttackInstance> attackInstances, string conditionName)
+        private static bool CheckEffectPartList(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, List<AttackInstance> attackInstances, string conditionName)
         {
             bool isActive = false;
             if (m_effectPartList.IsNullOrEmpty())
@@ -1727,7 +1727,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
         }
 
-        public static int GetShuZhuPerTurn(this UnitTB __instance)
+        public static int GetShouZhuPerTurn(this UnitTB __instance)
         {
             // The per-turn count is a base of 1, plus the bonus from the tile, plus the bonus from
             // effects.

@@ -67,7 +67,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         {
             isClearMindEffect = false;
             moveTileCount = 0;
-            shouZhuRemain = Target.GetShuZhuPerTurn();
+            shouZhuRemain = Target.GetShouZhuPerTurn();
             assitCounterRemain = Target.GetAssitCounterPerTurn();
             //攻击情况相关
             for (int i = 1000; i < 1009; i++)
@@ -306,12 +306,12 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// 记录被反击的角色
         /// </summary>
         /// <param name="unit"></param>
-        /// <param name="byUnitID"></param>
-        public static void RecordByCounterAttackUnit(UnitTB unit, UnitTB byUnitID)
+        /// <param name="byUnit"></param>
+        public static void RecordByCounterAttackUnit(UnitTB unit, UnitTB byUnit)
         {
             if (TryGetUnitTBPatch(unit, out var unitTBPatch))
             {
-                unitTBPatch.curByCounterAttackUnits.Add(byUnitID);
+                unitTBPatch.curByCounterAttackUnits.Add(byUnit);
             }
         }
 
@@ -327,11 +327,11 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             }
         }
 
-        public static bool IsByCounterAttackUnit(UnitTB unit, UnitTB byUnitID)
+        public static bool IsByCounterAttackUnit(UnitTB unit, UnitTB byUnit)
         {
             if (TryGetUnitTBPatch(unit, out var unitTBPatch))
             {
-                return unitTBPatch.curByCounterAttackUnits.Contains(byUnitID);
+                return unitTBPatch.curByCounterAttackUnits.Contains(byUnit);
             }
             return false;
         }

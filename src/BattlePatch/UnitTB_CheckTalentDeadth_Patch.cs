@@ -368,7 +368,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             if(UnitTBExtern.IsNeigongRunning(__instance, currentAbility)){
                 for (int i = 0; i < __instance.unitNeigongConditionList.Count; i++)
                 {
-                    if (CheckConditionEffectPartLsit(__instance.unitNeigongConditionList[i], typePart, __instance, targetUnit))
+                    if (CheckConditionEffectPartList(__instance.unitNeigongConditionList[i], typePart, __instance, targetUnit))
                     {
                         updateTalentEffectDescription = true;
                     }
@@ -376,7 +376,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             }
             for (int i = 0; i < __instance.unitConditionList.Count; i++)
             {
-                if (CheckConditionEffectPartLsit(__instance.unitConditionList[i], typePart, __instance, targetUnit))
+                if (CheckConditionEffectPartList(__instance.unitConditionList[i], typePart, __instance, targetUnit))
                 {
                     updateTalentEffectDescription = true;
                 }
@@ -402,7 +402,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     }
                     else
                     {
-                        if (CheckConditionEffectPartLsit(conditionNode, typePart, __instance, targetUnit))
+                        if (CheckConditionEffectPartList(conditionNode, typePart, __instance, targetUnit))
                         {
                             updateTalentEffectDescription = true;
                         }
@@ -420,11 +420,11 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             Enemy,
             All
         }
-        public static bool CheckConditionEffectPartLsit(ConditionNode conditionNode, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit)
+        public static bool CheckConditionEffectPartList(ConditionNode conditionNode, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit)
         {
             bool updateTalentEffectDescription = false;
             bool effected = false;
-            if (CheckEffectPartLsit(conditionNode.m_effectPartList, typePart, __instance, targetUnit, conditionNode.m_strName))
+            if (CheckEffectPartList(conditionNode.m_effectPartList, typePart, __instance, targetUnit, conditionNode.m_strName))
             {
                 updateTalentEffectDescription = true;
                 effected = true;
@@ -432,7 +432,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             return effected;
         }
 
-        static bool CheckEffectPartLsit(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit, string conditionName, int startIndex = 0)
+        static bool CheckEffectPartList(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit, string conditionName, int startIndex = 0)
         {
 
             bool updateTalentEffectDescription = false;
@@ -443,21 +443,21 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             // answers the requested typePart.
             if (m_effectPartList[startIndex].m_effectPartType == _EffectPartTypeEx.RangeTrigger_FixRangeRandomTarget.GetValue() && m_effectPartList[startIndex + 3].m_effectPartType == typePart)
             {
-                return CheckEffectPartLsit_RangeTrigger_FixRangeRandomTarget(m_effectPartList, typePart, __instance, targetUnit, conditionName, startIndex);
+                return CheckEffectPartList_RangeTrigger_FixRangeRandomTarget(m_effectPartList, typePart, __instance, targetUnit, conditionName, startIndex);
             }
 
             else if (m_effectPartList[startIndex].m_effectPartType == _EffectPartTypeEx.RangeTrigger_DiffRangeDiffEffect_Cover.GetValue() && m_effectPartList[startIndex + 3].m_effectPartType == typePart)
             {
-                return CheckEffectPartLsit_RangeTrigger_DiffRangeDiffEffect_Cover(m_effectPartList, typePart, __instance, targetUnit, conditionName, startIndex);
+                return CheckEffectPartList_RangeTrigger_DiffRangeDiffEffect_Cover(m_effectPartList, typePart, __instance, targetUnit, conditionName, startIndex);
             }
 
             else if (m_effectPartList[startIndex].m_effectPartType == _EffectPartTypeEx.RangeTrigger_DiffRangeDiffEffect_Add.GetValue() && m_effectPartList[startIndex + 3].m_effectPartType == typePart)
             {
-                return CheckEffectPartLsit_RangeTrigger_DiffRangeDiffEffect_Add(m_effectPartList, typePart, __instance, targetUnit, conditionName, startIndex);
+                return CheckEffectPartList_RangeTrigger_DiffRangeDiffEffect_Add(m_effectPartList, typePart, __instance, targetUnit, conditionName, startIndex);
             }
             else if (m_effectPartList[startIndex].m_effectPartType == _EffectPartTypeEx.ConditionTrigger.GetValue())
             {
-                return CheckEffectPartLsit_ConditionTrigger(m_effectPartList, typePart, __instance, targetUnit, conditionName, startIndex);
+                return CheckEffectPartList_ConditionTrigger(m_effectPartList, typePart, __instance, targetUnit, conditionName, startIndex);
             }
             for (int i = startIndex; i < m_effectPartList.Count; i++)
             {
@@ -473,7 +473,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             return updateTalentEffectDescription;
         }
 
-        static bool CheckEffectPartLsit_RangeTrigger_FixRangeRandomTarget(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit, string conditionName, int startIndex = 0)
+        static bool CheckEffectPartList_RangeTrigger_FixRangeRandomTarget(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit, string conditionName, int startIndex = 0)
         {
             bool updateTalentEffectDescription = false;
             EffectPart effectPart_RangeTrigger_FixRangeRandomTarget = m_effectPartList[startIndex];
@@ -553,7 +553,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             return updateTalentEffectDescription;
         }
 
-        static bool CheckEffectPartLsit_RangeTrigger_DiffRangeDiffEffect_Add(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit, string conditionName, int startIndex = 0)
+        static bool CheckEffectPartList_RangeTrigger_DiffRangeDiffEffect_Add(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit, string conditionName, int startIndex = 0)
         {
             bool updateTalentEffectDescription = false;
             EffectPart effectPart_RangeTrigger_DiffRangeDiffEffect_Add = m_effectPartList[startIndex];
@@ -630,7 +630,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             return updateTalentEffectDescription;
         }
 
-        static bool CheckEffectPartLsit_RangeTrigger_DiffRangeDiffEffect_Cover(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit, string conditionName, int startIndex = 0)
+        static bool CheckEffectPartList_RangeTrigger_DiffRangeDiffEffect_Cover(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit, string conditionName, int startIndex = 0)
         {
             bool updateTalentEffectDescription = false;
             EffectPart effectPart_RangeTrigger_DiffRangeDiffEffect_Cover = m_effectPartList[startIndex];
@@ -706,7 +706,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             return updateTalentEffectDescription;
         }
 
-        static bool CheckEffectPartLsit_ConditionTrigger(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit, string conditionName, int startIndex = 0)
+        static bool CheckEffectPartList_ConditionTrigger(List<EffectPart> m_effectPartList, _EffectPartType typePart, UnitTB __instance, UnitTB targetUnit, string conditionName, int startIndex = 0)
         {
             // This only checks that typePart appears somewhere from startIndex on, not that it
             // sits after the conditions, so it is a cheap early exit rather than an exact test.
@@ -768,7 +768,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             // Recursion lets a condition trigger wrap another trigger kind, as the nested call
             // checks the entry at index against all the branches again.
             return conditionCheckPass &&
-                        CheckEffectPartLsit(m_effectPartList, typePart, __instance, targetUnit, conditionName, index);
+                        CheckEffectPartList(m_effectPartList, typePart, __instance, targetUnit, conditionName, index);
         }
 
         static bool ApplyEffectPart(EffectPart effectPart, UnitTB __instance, UnitTB targetUnit, string conditionName)
