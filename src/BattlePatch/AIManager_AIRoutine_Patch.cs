@@ -145,11 +145,11 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 
                 unit = nodeList[0].unitAI;
                
-                // Set before the plan starts. _MoveUnit3 clears it on every path it ends through,
+                // Set before the plan starts. _MoveUnit clears it on every path it ends through,
                 // and the wait below depends on that.
                 AIManager.instance.unitInAction = true;
                 Debug.Log("计算AI行为用时 ：  " + (Time.realtimeSinceStartup - timeTest));
-                AIManager.instance.StartCoroutine(_MoveUnit3(nodeList[0]));
+                AIManager.instance.StartCoroutine(_MoveUnit(nodeList[0]));
 
 
                 
@@ -174,7 +174,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             AIManager.instance.EndTurn();
         }
 
-        static IEnumerator _MoveUnit3(AINode node)
+        static IEnumerator _MoveUnit(AINode node)
         {
             while (GameControlTB.IsActionInProgress())
                 yield return null;
@@ -210,7 +210,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
                 // A skill plan moves first and then attacks from the new tile. An item that
                 // carries a skill is consumed and then cast through a clone flagged bItemSkill,
-                // which is the flag the condition patch above checks.
+                // which is the flag the hit condition patch checks.
                 if (node.iAbilityTargetCount > 0)
                 {
                     if (node.idn == null)
@@ -377,7 +377,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                                     var s = state as AnalyseItemNode;
                                     try
                                     {
-                                        AnalyseItemFormTile(s.unit, s.tile, s.itemData);
+                                        AnalyseItemFromTile(s.unit, s.tile, s.itemData);
                                     }
                                     finally
                                     {
@@ -388,7 +388,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                             }
                             else
                             {
-                                AnalyseItemFormTile(unit, tile, idn);
+                                AnalyseItemFromTile(unit, tile, idn);
                             }
                             
                         }
@@ -409,7 +409,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                                 var ss = state as AnalyseAbilityNode;
                                 try
                                 {
-                                    AnalyseAbilityFormTile(ss.unit, ss.tile, ss.unitAbility);
+                                    AnalyseAbilityFromTile(ss.unit, ss.tile, ss.unitAbility);
                                 }
                                 finally
                                 {
@@ -420,7 +420,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                         }
                         else
                         {
-                            AnalyseAbilityFormTile(unit, tile, unit.unitAbilityList[j]);
+                            AnalyseAbilityFromTile(unit, tile, unit.unitAbilityList[j]);
                         }
                     }
                 }
@@ -465,7 +465,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             try
             {
                 
-                AnalyseAbilityFormTile(ss.unit, ss.tile, ss.unitAbility);
+                AnalyseAbilityFromTile(ss.unit, ss.tile, ss.unitAbility);
             }
             catch(Exception ex)
             {
@@ -499,7 +499,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// and scored by AIUseItemSelfScore. Otherwise its skill is expanded into candidate target
         /// areas, the same way as skills.
         /// </summary>
-        static void AnalyseItemFormTile(UnitTB unit, Tile tile, ItemDataNode idn)
+        static void AnalyseItemFromTile(UnitTB unit, Tile tile, ItemDataNode idn)
         {
             List<Tile> tileList = new List<Tile>();
             int skillID = idn.GetSkillID();
@@ -566,15 +566,15 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 tileList.Clear();
                 if (uAb.targetArea == _TargetArea.Line)
                 {
-                    tileList.AddRange(GridManager.GetTileInLine(tile, tile2, (int)uAb.range));
+                    tileList.AddRange(GridManager.GetTileInLine(tile, tile2, uAb.range));
                 }
                 else if (uAb.targetArea == _TargetArea.Cone)
                 {
-                    tileList.AddRange(GridManager.GetTileInCone60(tile, tile2, (int)uAb.range));
+                    tileList.AddRange(GridManager.GetTileInCone60(tile, tile2, uAb.range));
                 }
                 else if (uAb.targetArea == _TargetArea.Fan)
                 {
-                    tileList.AddRange(GridManager.GetTileInFan1(tile, tile2, (int)uAb.range));
+                    tileList.AddRange(GridManager.GetTileInFan1(tile, tile2, uAb.range));
                 }
                 AnalyseAddAINode(unit, tile, tileList, uAb, idn);
             }
@@ -584,7 +584,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// Same area expansion as for items. Under BindFriend, only areas that contain the bound
         /// friend's tile are kept.
         /// </summary>
-        static void AnalyseAbilityFormTile(UnitTB unit, Tile tile, UnitAbility uab)
+        static void AnalyseAbilityFromTile(UnitTB unit, Tile tile, UnitAbility uab)
         {
             List<Tile> tileList = new List<Tile>();
 
