@@ -163,23 +163,23 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             {
                 isDamage = true;
             }
-            float abilityPercenrDmgBonus = srcUnit.GetEffectPartValuePercent(_EffectPartType.DamageModify, ability, distance);
-            abilityPercenrDmgBonus += (float)srcUnit.occupiedTile.GetEffectPartValuePercent(_EffectPartType.DamageModify, srcUnit);
-            abilityPercenrDmgBonus *= 0.01f;
+            float abilityPercentDmgBonus = srcUnit.GetEffectPartValuePercent(_EffectPartType.DamageModify, ability, distance);
+            abilityPercentDmgBonus += srcUnit.occupiedTile.GetEffectPartValuePercent(_EffectPartType.DamageModify, srcUnit);
+            abilityPercentDmgBonus *= 0.01f;
             // Percent parts become a multiplier. Example: +20% from effect parts with routine
             // level 3 outside DLC mode gives 1 + 0.2 + 0.3 = 1.5.
-            abilityPercenrDmgBonus += 1f;
+            abilityPercentDmgBonus += 1f;
             if (!GameGlobal.m_bDLCMode)
             {
-                abilityPercenrDmgBonus += 0.1f * routineLv;
+                abilityPercentDmgBonus += 0.1f * routineLv;
             }
-            abilityPercenrDmgBonus += srcUnit.GetTalentDamage(ability) + srcUnit.occupiedTile.GetTalentDamagePercent(srcUnit);
-            abilityPercenrDmgBonus += __instance.fTalentSkillRate;
-            if (abilityPercenrDmgBonus != 1f)
+            abilityPercentDmgBonus += srcUnit.GetTalentDamage(ability) + srcUnit.occupiedTile.GetTalentDamagePercent(srcUnit);
+            abilityPercentDmgBonus += __instance.fTalentSkillRate;
+            if (abilityPercentDmgBonus != 1f)
             {
                 // Floor by difficulty: above 8 it is 0.75, 6 to 8 it is 0.5, otherwise 0.1. The
                 // cap is always 32, and an exact 1 skips the clamp.
-                abilityPercenrDmgBonus = (GameGlobal.m_iBattleDifficulty > 8) ? Mathf.Clamp(abilityPercenrDmgBonus, 0.75f, 32f) : ((GameGlobal.m_iBattleDifficulty > 5) ? Mathf.Clamp(abilityPercenrDmgBonus, 0.5f, 32f) : Mathf.Clamp(abilityPercenrDmgBonus, 0.1f, 32f));
+                abilityPercentDmgBonus = (GameGlobal.m_iBattleDifficulty > 8) ? Mathf.Clamp(abilityPercentDmgBonus, 0.75f, 32f) : ((GameGlobal.m_iBattleDifficulty > 5) ? Mathf.Clamp(abilityPercentDmgBonus, 0.5f, 32f) : Mathf.Clamp(abilityPercentDmgBonus, 0.1f, 32f));
                 isDamage = true;
             }
             float abilityDamage = baseDamage * srcUnit.GetAbilityCost(ability, true);
@@ -187,17 +187,17 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             {
                 abilityDamage *= 0.1f;
             }
-            abilityDamage *= abilityPercenrDmgBonus;
-            // Share of damage coming from the bonus. Example: 600 × 1.5 = 900, so bouns = 900 ×
+            abilityDamage *= abilityPercentDmgBonus;
+            // Share of damage coming from the bonus. Example: 600 × 1.5 = 900, so bonus = 900 ×
             // 0.5 = 450.
-            float bouns = abilityDamage * (abilityPercenrDmgBonus - 1f);
+            float bonus = abilityDamage * (abilityPercentDmgBonus - 1f);
             float attackValue = srcUnit.GetRoutineMartialAttack(ability.ID);
             // Attack values of 500 or more lose 500, so 620 becomes 120.
             if (attackValue >= 500f)
             {
                 attackValue -= 500f;
             }
-            float defenseValue = defendUnit.GetDamageReduc((float)defendUnit.GetRoutineMartialDef(ability.ID));
+            float defenseValue = defendUnit.GetDamageReduc(defendUnit.GetRoutineMartialDef(ability.ID));
             if (srcUnit.GetUnitTileAbsoluteDebuff(_EffectPartType.Blind, ability))
             {
                 // In DLC mode blindness only removes positive defence and leaves a negative one in
@@ -229,27 +229,27 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             float basicDmg;
             float damageDone = abilityDamage* k;
 
-            int blayerweaponDmg = srcUnit.characterData._TotalProperty.Get(CharacterData.PropertyType.WeaponDmg);
+            int weaponDmg = srcUnit.characterData._TotalProperty.Get(CharacterData.PropertyType.WeaponDmg);
             // Weapon damage and the flat bonus are added after k, so attack against defence never
             // scales them.
-            damageDone += blayerweaponDmg + abilityflatDmgBonus;
-            basicDmg = blayerweaponDmg + abilityflatDmgBonus;
+            damageDone += weaponDmg + abilityflatDmgBonus;
+            basicDmg = weaponDmg + abilityflatDmgBonus;
             if (__instance.critical)
             {
                 float critBonus = 1.5f;
                 damageDone *= critBonus;
                 basicDmg *= critBonus;
-                bouns *= critBonus;
+                bonus *= critBonus;
             }
 
 
             // Example: fDamageReduc 0.8 with 15% plus 5% tile reduction gives 0.8 × 0.8 = 0.64.
             // Both factors are clamped to 0..1 first.
             float damageReduc = defendUnit.fDamageReduc;
-            float reductPercent = 1f - (float)defendUnit.GetEffectPartValuePercent(_EffectPartType.DamageReductPercent) * 0.01f;
+            float reductPercent = 1f - defendUnit.GetEffectPartValuePercent(_EffectPartType.DamageReductPercent) * 0.01f;
             if (defendUnit.occupiedTile != null)
             {
-                reductPercent -= 0.01f * (float)defendUnit.occupiedTile.GetEffectPartValuePercent(_EffectPartType.DamageReductPercent, defendUnit);
+                reductPercent -= 0.01f * defendUnit.occupiedTile.GetEffectPartValuePercent(_EffectPartType.DamageReductPercent, defendUnit);
             }
             damageReduc = Mathf.Clamp01(damageReduc);
             reductPercent = Mathf.Clamp01(reductPercent);
@@ -257,12 +257,12 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
             damageDone *= damageReduc;
             basicDmg *= damageReduc;
-            bouns *= damageReduc;
-            float internalForceShield = (float)srcUnit.GetUnitAbilityValue(_EffectPartType.InternalForceShield, ability, distance);
+            bonus *= damageReduc;
+            float internalForceShield = srcUnit.GetUnitAbilityValue(_EffectPartType.InternalForceShield, ability, distance);
             damageDone -= internalForceShield;
             // The second shield is a percent of the defender's full HP. Example: 1000 HP at 5
             // removes 50.
-            internalForceShield = 0.01f * (float)defendUnit.fullHP * (float)srcUnit.GetUnitAbilityValuePercent(_EffectPartType.InternalForceShield, ability, distance);
+            internalForceShield = 0.01f * defendUnit.fullHP * srcUnit.GetUnitAbilityValuePercent(_EffectPartType.InternalForceShield, ability, distance);
             damageDone -=internalForceShield;
             damageDone = Mathf.Max(0f, damageDone);
             if (ability.bItemSkill)
@@ -270,14 +270,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 float itemDamageRate = 1f + srcUnit.CheckTalentSelfAndTeamPlus(TalentEffect.AddItemDamage, true, true);
                 damageDone *= itemDamageRate;
                 basicDmg *= itemDamageRate;
-                bouns *= itemDamageRate;
+                bonus *= itemDamageRate;
             }
             // plusDamage is rounded separately from its own parts, so it need not match the final
             // damage.
             int finalDamage = Mathf.RoundToInt(damageDone);
             if (isDamage)
             {
-                __instance.plusDamage = Mathf.RoundToInt(basicDmg + bouns);
+                __instance.plusDamage = Mathf.RoundToInt(basicDmg + bonus);
             }
             
             __instance.damageDone = finalDamage;
@@ -289,17 +289,17 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 if (attackValue >= defenseValue)
                 {
                     // Example: attack 100 and damage 400 give 100 × (1 + 0.1 × 20) = 300.
-                    plusexp = 0.1f * Mathf.Sqrt((float)__instance.damageDone);
+                    plusexp = 0.1f * Mathf.Sqrt(__instance.damageDone);
                     plusexp = 1f + plusexp;
-                    plusexp *= (float)attackValue;
+                    plusexp *= attackValue;
                 }
                 else
                 {
                     // Example: attack 50 against defence 80 gives a gap of 30, clamped to 10, so
                     // 50 / 10 = 5.
-                    plusexp = (float)defenseValue - (float)attackValue;
+                    plusexp = defenseValue - attackValue;
                     plusexp = Mathf.Clamp(plusexp, 1, 10);
-                    plusexp = (float)attackValue / plusexp;
+                    plusexp = attackValue / plusexp;
                 }
                 __instance.iAbilityType = srcUnit.GetRoutineMartialType(ability.ID);
                 __instance.iDefPlusLv = defendUnit.characterData._MartialDef.PlusExp((CharacterData.PropertyType)(__instance.iAbilityType + 40), Mathf.RoundToInt(plusexp));
