@@ -17,13 +17,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// </summary>
         static void Postfix(AttackInstance __instance, UnitTB unit)
         {
-            UnitTB p = __instance.srcUnit;
-            int distance = GridManager.Distance(p.occupiedTile, __instance.targetUnit.occupiedTile);
-            float healRate = p.GetEffectPartValuePercent(_EffectPartTypeEx.Treatment.GetValue(), __instance.unitAbility, distance);
-            healRate += p.occupiedTile.GetEffectPartValuePercent(_EffectPartTypeEx.Treatment.GetValue(), p);
+            UnitTB healer = __instance.srcUnit;
+            int distance = GridManager.Distance(healer.occupiedTile, __instance.targetUnit.occupiedTile);
+            float healRate = healer.GetEffectPartValuePercent(_EffectPartTypeEx.Treatment.GetValue(), __instance.unitAbility, distance);
+            healRate += healer.occupiedTile.GetEffectPartValuePercent(_EffectPartTypeEx.Treatment.GetValue(), healer);
             healRate *= 0.01f;
             healRate += 1f;
-            __instance.damageDone = (int)((float)__instance.damageDone * healRate);
+            __instance.damageDone = (int)(__instance.damageDone * healRate);
         }
     }
 }
