@@ -243,7 +243,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             defender.EffectPartAfterSuccess(effectPartTypeEx, null, attacker);
             // Looks up the defender's routine martial type for the attacking ability's ID. The
             // result is cast to WeaponType and checked against the defender's character data.
-            var weaponType = defender.GetRoutineMartialType((int)attackInstance.unitAbility.ID);
+            var weaponType = defender.GetRoutineMartialType(attackInstance.unitAbility.ID);
             if (defender.characterData.CheckWeaponType((WeaponType)weaponType))
             {
                 defender.EffectPartAfterSuccess(_EffectPartType.UseWeaponDefend_41, null, attacker);

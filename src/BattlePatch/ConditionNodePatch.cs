@@ -3,7 +3,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
     public class ConditionNodePatch
     {
         [HarmonyLib.HarmonyPatch(typeof(ConditionNode), nameof(ConditionNode.InitEffectPart))]
-        private class UnitTB_CounterAttack_Patch
+        private class ConditionNode_InitEffectPart_Patch
         {
             
             /// <summary>
