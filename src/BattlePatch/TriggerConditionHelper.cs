@@ -98,8 +98,8 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 case TriggerConditionType.AccHpReduce_Per:
                     result = CheckCondition_AccHpReduce_Per(effectPart, unit);
                     return result;
-                case TriggerConditionType.NoramlAttack_Per:
-                    result = CheckCondition_NoramlAttack_Per(effectPart, unit);
+                case TriggerConditionType.NormalAttack_Per:
+                    result = CheckCondition_NormalAttack_Per(effectPart, unit);
                     return result;
                 case TriggerConditionType.Attack_Per:
                 default:
@@ -234,11 +234,11 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         {
             int param1 = effectPart.m_iValue1;
             int logValue = __instance.GetBattleActions(BattleActions.NumberOfAttack);
-            int m_iValueBase = logValue / param1;
+            int valueBase = logValue / param1;
             bool result = false;
-            if (m_iValueBase != effectPart.m_iValueBase)
+            if (valueBase != effectPart.m_iValueBase)
             {
-                effectPart.m_iValueBase = m_iValueBase;
+                effectPart.m_iValueBase = valueBase;
                 result = true;
             }
             Log.Info($"攻击每{param1}次触发,当前值 = {logValue},是否触发 = {result}");
@@ -249,26 +249,26 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         {
             int param1 = effectPart.m_iValue1;
             int logValue = __instance.GetBattleActions(BattleActions.NumberOfDefend);
-            int m_iValueBase = logValue / param1;
+            int valueBase = logValue / param1;
             bool result = false;
-            if (m_iValueBase != effectPart.m_iValueBase)
+            if (valueBase != effectPart.m_iValueBase)
             {
-                effectPart.m_iValueBase = m_iValueBase;
+                effectPart.m_iValueBase = valueBase;
                 result = true;
             }
             Log.Info($"受击每{param1}次触发,当前值 = {logValue},是否触发 = {result}");
             return result;
         }
 
-        static bool CheckCondition_NoramlAttack_Per(EffectPart effectPart, UnitTB __instance)
+        static bool CheckCondition_NormalAttack_Per(EffectPart effectPart, UnitTB __instance)
         {
             int param1 = effectPart.m_iValue1;
             int logValue = __instance.GetBattleActions(BattleActions.NumberOfNormalAttack);
-            int m_iValueBase = logValue / param1;
+            int valueBase = logValue / param1;
             bool result = false;
-            if (m_iValueBase != effectPart.m_iValueBase)
+            if (valueBase != effectPart.m_iValueBase)
             {
-                effectPart.m_iValueBase = m_iValueBase;
+                effectPart.m_iValueBase = valueBase;
                 result = true;
             }
             Log.Info($"普通攻击每{param1}次触发,当前值 = {logValue},是否触发 = {result}");
@@ -279,11 +279,11 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         {
             int param1 = effectPart.m_iValue1;
             float logValue = __instance.GetBattleActions(BattleActions.NumberOfHpReduced) * 100f / __instance.fullHP;
-            int m_iValueBase = (int)logValue / param1;
+            int valueBase = (int)logValue / param1;
             bool result = false;
-            if (m_iValueBase != effectPart.m_iValueBase)
+            if (valueBase != effectPart.m_iValueBase)
             {
-                effectPart.m_iValueBase = m_iValueBase;
+                effectPart.m_iValueBase = valueBase;
                 result = true;
             }
             Log.Info($"血量每减少{param1}%触发,当前值 = {logValue},是否触发 = {result}");

@@ -12,7 +12,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         SameTarget_LastAttack, // 与上一次目标相同
         MoveTileCount, // 移动格数触发
         AccHpReduce_Per, // 累计减少生命百分比
-        NoramlAttack_Per, // 发动普通攻击
+        NormalAttack_Per, // 发动普通攻击
         Attack_Per, // 发动攻击
         Defend_Per, // 发动防御
         Hp_Low, // 血量小于
