@@ -80,18 +80,18 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 return 0;
             }
             List<Tile> tilesWithinRange = GridManager.GetTilesWithinRange(unit.occupiedTile, range);
-            int num = 0;
+            int friendCount = 0;
             foreach (Tile tile in tilesWithinRange)
             {
                 if (tile.unit != null)
                 {
                     if (unit.CheckFriendFaction(tile.unit.factionID))
                     {
-                        num++;
+                        friendCount++;
                     }
                 }
             }
-            return num;
+            return friendCount;
         }
 
         /// <summary>
@@ -100,18 +100,18 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         public static int GetAroundEnemyCount(UnitTB unit, int range)
         {
             List<Tile> tilesWithinRange = GridManager.GetTilesWithinRange(unit.occupiedTile, range);
-            int num = 0;
+            int enemyCount = 0;
             foreach (Tile tile in tilesWithinRange)
             {
                 if (tile.unit != null)
                 {
                     if (unit.CheckFriendFaction(tile.unit.factionID) == false)
                     {
-                        num++;
+                        enemyCount++;
                     }
                 }
             }
-            return num;
+            return enemyCount;
         }
 
         /// <summary>
@@ -197,18 +197,18 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 return 0;
             }
             List<Tile> tilesWithinRange = GridManager.GetTilesWithinRange(unit.occupiedTile, range);
-            int num = 0;
+            int maleCount = 0;
             foreach (Tile tile in tilesWithinRange)
             {
                 if (tile.unit != null)
                 {
                     if (tile.unit.characterData._NpcDataNode.m_Gender == GenderType.Male)
                     {
-                        num++;
+                        maleCount++;
                     }
                 }
             }
-            return num;
+            return maleCount;
         }
         /// <summary>
         /// Returns 0 when the unit stands on no tile. It counts only occupants whose gender is
@@ -221,18 +221,18 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 return 0;
             }
             List<Tile> tilesWithinRange = GridManager.GetTilesWithinRange(unit.occupiedTile, range);
-            int num = 0;
+            int femaleCount = 0;
             foreach (Tile tile in tilesWithinRange)
             {
                 if (tile.unit != null)
                 {
                     if (tile.unit.characterData._NpcDataNode.m_Gender == GenderType.Fmale)
                     {
-                        num++;
+                        femaleCount++;
                     }
                 }
             }
-            return num;
+            return femaleCount;
         }
     }
 
