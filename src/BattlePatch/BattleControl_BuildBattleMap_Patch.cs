@@ -93,8 +93,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             GridManager _gridManager = GridManager.instance;
             foreach (var item in m_AddEnemyList)
             {
-                UnitTB unitTB = null;
-                unitTB = __instance.GenerateBattleUnit(item.m_iCharID);
+                UnitTB unitTB = __instance.GenerateBattleUnit(item.m_iCharID);
                 if (unitTB == null)
                 {
                     Debug.LogError($"戰鬥角色產生失敗 ID = {item.m_iCharID}");
