@@ -96,12 +96,12 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// There is no destroyed check because the unit is expected to be dead. All four triggers
         /// fire on it in this order, with src as the target.
         /// </summary>
-        public void OnAfterDeath(UnitTB death, UnitTB src)
+        public void OnAfterDeath(UnitTB dead, UnitTB src)
         {
-            death.EffectPartAfterSuccess(_EffectPartType.Death, null, src);
-            death.EffectPartAfterSuccess(_EffectPartType.Wait_DeadOrLeave_Remains_12, null, src);
-            death.EffectPartAfterSuccess(_EffectPartType.DeadOrLeave_Remains_13, null, src);
-            death.EffectPartAfterSuccess(_EffectPartType.Leave, null, src);
+            dead.EffectPartAfterSuccess(_EffectPartType.Death, null, src);
+            dead.EffectPartAfterSuccess(_EffectPartType.Wait_DeadOrLeave_Remains_12, null, src);
+            dead.EffectPartAfterSuccess(_EffectPartType.DeadOrLeave_Remains_13, null, src);
+            dead.EffectPartAfterSuccess(_EffectPartType.Leave, null, src);
         }
 
         /// <summary>

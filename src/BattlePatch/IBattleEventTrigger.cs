@@ -46,7 +46,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
         void OnAfterCounterAttack(UnitTB attacker, UnitTB defender, AttackInstance attackInstance);
 
-        void OnAfterDeath(UnitTB death, UnitTB src);
+        void OnAfterDeath(UnitTB dead, UnitTB src);
 
         void OnBeforeHeal(UnitTB source, UnitTB target, AttackInstance attackInstance);
 
