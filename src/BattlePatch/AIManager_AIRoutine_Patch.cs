@@ -16,144 +16,6 @@ using Z_XiakePre_Pllugin.BattlePatch;
 
 namespace Z_XiakePre_Pllugin.BattlePatch
 {
-    [HarmonyPatch(typeof(AnimationEventTrigger), "_HitTargetApplyCondition")]
-    class AnimationEventTrigger__HitTargetApplyCondition_Patch
-    {
-        /// <summary>
-        /// Returning false replaces the game's own method completely, so this copy must cover every
-        /// case the game handled.
-        /// </summary>
-        public static bool Prefix(AnimationEventTrigger __instance, AttackInstance aInst, string strName, List<int> conditionIDList)
-        {
-            _HitTargetApplyCondition(aInst, strName, conditionIDList);
-            return false;
-        }
-        private static void _HitTargetApplyCondition(AttackInstance aInst, string strName, List<int> conditionIDList)
-        {
-            for (int i = 0; i < conditionIDList.Count; i++)
-            {
-                int condID = conditionIDList[i];
-                ConditionNode cond = Game.g_BattleControl.m_battleAbility.GetConditionNode(condID);
-                if (cond == null)
-                {
-                    continue;
-                }
-                // Only state, item and the two stacking buff and debuff types are handled here;
-                // other condition types are skipped.
-                if (cond.m_iCondType != _ConditionType.State && cond.m_iCondType != _ConditionType.Item
-                    && cond.m_iCondType != _ConditionTypeEx.StackStateBuff.GetValue()
-                    && cond.m_iCondType != _ConditionTypeEx.StackStateDeBuff.GetValue())
-                {
-                    continue;
-                }
-                // Works on a clone because the base value is overwritten with this hit's damage
-                // below; changing the shared node from the ability table would leak that value
-                // into every later use of the condition.
-                ConditionNode _condCtrl = cond.Clone();
-                foreach (EffectPart effectPart in _condCtrl.m_effectPartList)
-                {
-                    effectPart.m_iValueBase = aInst.damageDone;
-                    
-                }
-
-                // Bind-type debuffs record the attacker's unit ID, so the holder stays tied to
-                // whoever applied it.
-                if (_condCtrl.GetEffectPartAbsoluteDebuff(_EffectPartType.BindFriend)
-                    || _condCtrl.GetEffectPartAbsoluteDebuff(_EffectPartType.BindTarget))
-                {
-                    _condCtrl.m_iTargetUnitID = aInst.srcUnit.iUnitID;
-                }
-                
-                // m_iCondTarget 0 applies only to the attacker, 1 only to the one hit, and any
-                // other value to both. When a protector stepped in, it takes the condition instead
-                // of the original target.
-                if (_condCtrl.m_iCondTarget == 0)
-                {
-                    if (aInst.srcUnit.HP > 0)
-                    {
-                        // Conditions from item skills are always applied. From ordinary skills,
-                        // the attacker only receives State conditions.
-                        if (aInst.unitAbility.bItemSkill)
-                        {
-                            aInst.srcUnit.ApplyCondition(_condCtrl, false);
-                        }
-                        else if(cond.m_iCondType == _ConditionType.State)
-                        {
-                            aInst.srcUnit.ApplyCondition(_condCtrl, false);
-                        }
-                    }
-                }
-                else if (_condCtrl.m_iCondTarget == 1)
-                {
-                    if (aInst.protect)
-                    {
-                        if (aInst.protectUnit.HP > 0)
-                        {
-                            if (aInst.unitAbility.bItemSkill)
-                            {
-                                aInst.protectUnit.ApplyCondition(_condCtrl, false);
-                            }
-                            else if (cond.m_iCondType != _ConditionType.Item || !aInst.srcUnit.CheckFriendFaction(aInst.protectUnit.factionID))
-                            {
-                                aInst.protectUnit.ApplyCondition(_condCtrl, false);
-                            }
-                        }
-                    }
-                    else if (aInst.targetUnit.HP > 0)
-                    {
-                        if (aInst.unitAbility.bItemSkill)
-                        {
-                            aInst.targetUnit.ApplyCondition(_condCtrl, false);
-                        }
-                        else if (cond.m_iCondType != _ConditionType.Item || !aInst.srcUnit.CheckFriendFaction(aInst.targetUnit.factionID))
-                        {
-                            aInst.targetUnit.ApplyCondition(_condCtrl, false);
-                        }
-                    }
-                }
-                else
-                {
-                    if (aInst.srcUnit.HP > 0)
-                    {
-                        if (aInst.unitAbility.bItemSkill)
-                        {
-                            aInst.srcUnit.ApplyCondition(_condCtrl, false);
-                        }
-                        else if (cond.m_iCondType == _ConditionType.State)
-                        {
-                            aInst.srcUnit.ApplyCondition(_condCtrl, false);
-                        }
-                    }
-                    if (aInst.protect)
-                    {
-                        if (aInst.protectUnit.HP > 0)
-                        {
-                            if (aInst.unitAbility.bItemSkill)
-                            {
-                                aInst.protectUnit.ApplyCondition(_condCtrl, false);
-                            }
-                            else if (cond.m_iCondType != _ConditionType.Item || !aInst.srcUnit.CheckFriendFaction(aInst.protectUnit.factionID))
-                            {
-                                aInst.protectUnit.ApplyCondition(_condCtrl, false);
-                            }
-                        }
-                    }
-                    else if (aInst.targetUnit.HP > 0)
-                    {
-                        if (aInst.unitAbility.bItemSkill)
-                        {
-                            aInst.targetUnit.ApplyCondition(_condCtrl, false);
-                        }
-                        else if (cond.m_iCondType != _ConditionType.Item || !aInst.srcUnit.CheckFriendFaction(aInst.targetUnit.factionID))
-                        {
-                            aInst.targetUnit.ApplyCondition(_condCtrl, false);
-                        }
-                    }
-                }
-            }
-        }
-    }
-
     [HarmonyPatch(typeof(AIManager), "AIRoutine")]
     class AIManager_AIRoutine_Patch
     {
@@ -283,11 +145,11 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 
                 unit = nodeList[0].unitAI;
                
-                // Set before the plan starts. _MoveUnit3 clears it on every path it ends through,
+                // Set before the plan starts. _MoveUnit clears it on every path it ends through,
                 // and the wait below depends on that.
                 AIManager.instance.unitInAction = true;
                 Debug.Log("计算AI行为用时 ：  " + (Time.realtimeSinceStartup - timeTest));
-                AIManager.instance.StartCoroutine(_MoveUnit3(nodeList[0]));
+                AIManager.instance.StartCoroutine(_MoveUnit(nodeList[0]));
 
 
                 
@@ -312,7 +174,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             AIManager.instance.EndTurn();
         }
 
-        static IEnumerator _MoveUnit3(AINode node)
+        static IEnumerator _MoveUnit(AINode node)
         {
             while (GameControlTB.IsActionInProgress())
                 yield return null;
@@ -348,7 +210,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
                 // A skill plan moves first and then attacks from the new tile. An item that
                 // carries a skill is consumed and then cast through a clone flagged bItemSkill,
-                // which is the flag the condition patch above checks.
+                // which is the flag the hit condition patch checks.
                 if (node.iAbilityTargetCount > 0)
                 {
                     if (node.idn == null)
@@ -515,7 +377,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                                     var s = state as AnalyseItemNode;
                                     try
                                     {
-                                        AnalyseItemFormTile(s.unit, s.tile, s.itemData);
+                                        AnalyseItemFromTile(s.unit, s.tile, s.itemData);
                                     }
                                     finally
                                     {
@@ -526,7 +388,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                             }
                             else
                             {
-                                AnalyseItemFormTile(unit, tile, idn);
+                                AnalyseItemFromTile(unit, tile, idn);
                             }
                             
                         }
@@ -547,7 +409,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                                 var ss = state as AnalyseAbilityNode;
                                 try
                                 {
-                                    AnalyseAbilityFormTile(ss.unit, ss.tile, ss.unitAbility);
+                                    AnalyseAbilityFromTile(ss.unit, ss.tile, ss.unitAbility);
                                 }
                                 finally
                                 {
@@ -558,7 +420,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                         }
                         else
                         {
-                            AnalyseAbilityFormTile(unit, tile, unit.unitAbilityList[j]);
+                            AnalyseAbilityFromTile(unit, tile, unit.unitAbilityList[j]);
                         }
                     }
                 }
@@ -603,7 +465,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             try
             {
                 
-                AnalyseAbilityFormTile(ss.unit, ss.tile, ss.unitAbility);
+                AnalyseAbilityFromTile(ss.unit, ss.tile, ss.unitAbility);
             }
             catch(Exception ex)
             {
@@ -637,7 +499,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// and scored by AIUseItemSelfScore. Otherwise its skill is expanded into candidate target
         /// areas, the same way as skills.
         /// </summary>
-        static void AnalyseItemFormTile(UnitTB unit, Tile tile, ItemDataNode idn)
+        static void AnalyseItemFromTile(UnitTB unit, Tile tile, ItemDataNode idn)
         {
             List<Tile> tileList = new List<Tile>();
             int skillID = idn.GetSkillID();
@@ -704,15 +566,15 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 tileList.Clear();
                 if (uAb.targetArea == _TargetArea.Line)
                 {
-                    tileList.AddRange(GridManager.GetTileInLine(tile, tile2, (int)uAb.range));
+                    tileList.AddRange(GridManager.GetTileInLine(tile, tile2, uAb.range));
                 }
                 else if (uAb.targetArea == _TargetArea.Cone)
                 {
-                    tileList.AddRange(GridManager.GetTileInCone60(tile, tile2, (int)uAb.range));
+                    tileList.AddRange(GridManager.GetTileInCone60(tile, tile2, uAb.range));
                 }
                 else if (uAb.targetArea == _TargetArea.Fan)
                 {
-                    tileList.AddRange(GridManager.GetTileInFan1(tile, tile2, (int)uAb.range));
+                    tileList.AddRange(GridManager.GetTileInFan1(tile, tile2, uAb.range));
                 }
                 AnalyseAddAINode(unit, tile, tileList, uAb, idn);
             }
@@ -722,7 +584,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// Same area expansion as for items. Under BindFriend, only areas that contain the bound
         /// friend's tile are kept.
         /// </summary>
-        static void AnalyseAbilityFormTile(UnitTB unit, Tile tile, UnitAbility uab)
+        static void AnalyseAbilityFromTile(UnitTB unit, Tile tile, UnitAbility uab)
         {
             List<Tile> tileList = new List<Tile>();
 
