@@ -20,18 +20,18 @@ namespace Z_XiakePre_Pllugin.UI
 			__instance.Obj.SetActive(value: true);
 			var nodeData = Roguelike.RoguelikeManager.Instance.GetNodeData(skillTreeID);
 			var levelUpPassiveNode = LevelUpPassiveData.GetLevelUpPassiveNode(nodeData.Id);
-			Control control = traverse.Field("m_SkillInfoExplain").GetValue<Control>();
-			control.GameObject.SetActive(value: false);
-			Control control2 = traverse.Field("m_SkillInfoTitle").GetValue<Control>();
+			Control explainLabel = traverse.Field("m_SkillInfoExplain").GetValue<Control>();
+			explainLabel.GameObject.SetActive(value: false);
+			Control titleLabel = traverse.Field("m_SkillInfoTitle").GetValue<Control>();
 			LevelUpPassiveNode_Extenstion.GetTitle_Desc(levelUpPassiveNode, out var title, out var desc);
 			PassiveNode passiveNode = levelUpPassiveNode.m_PassiveNodeList[0];
 			// Stat-gain and poison-move nodes have no skill or neigong behind them, so only the
 			// title and text are shown.
 			if (passiveNode.pNodeType == PassiveNodeType.AllAbilityAdd || passiveNode.pNodeType == PassiveNodeType.SkillAbilityAdd || passiveNode.pNodeType == PassiveNodeType.上毒招)
 			{
-				control2.Text = title;
-				control.Text = desc;
-				control.GameObject.SetActive(value: true);
+				titleLabel.Text = title;
+				explainLabel.Text = desc;
+				explainLabel.GameObject.SetActive(value: true);
 			}
 			else
 			{
