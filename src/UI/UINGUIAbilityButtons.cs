@@ -50,14 +50,14 @@ namespace Z_XiakePre_Pllugin.UI
                 }
 
                 // 获取按钮在列表中的索引
-                int num = tr.Method("GetButtonID", butObj).GetValue<int>();
+                int buttonIndex = tr.Method("GetButtonID", butObj).GetValue<int>();
                 // The ability bar can have more buttons than the unit has abilities, for example
                 // the extra button added in Awake. Hovering an empty slot shows nothing.
-                if (num >= selectedUnit.unitAbilityList.Count)
+                if (buttonIndex >= selectedUnit.unitAbilityList.Count)
                 {
                     return false;
                 }
-                UnitAbility unitAbility = selectedUnit.unitAbilityList[num];
+                UnitAbility unitAbility = selectedUnit.unitAbilityList[buttonIndex];
                 __instance.lbAbilityName.text = unitAbility.name;
                 __instance.lbAbilityDamage.text = selectedUnit.GetAbilityDamage(unitAbility).ToString();
                 if (unitAbility.chainedAbilityIDList.Count <= 0)
@@ -107,28 +107,28 @@ namespace Z_XiakePre_Pllugin.UI
                     }
                     __instance.lbAbilityStatus.text = StringUtility.StringBuilder.ToString();
                 }
-                string text = string.Empty;
+                string targetTypeText = string.Empty;
                 if (unitAbility.targetType == _AbilityTargetType.ENEMY)
                 {
-                    text = Game.StringTable.GetString(263030);
+                    targetTypeText = Game.StringTable.GetString(263030);
                 }
                 if (unitAbility.targetType == _AbilityTargetType.ALLY)
                 {
-                    text = Game.StringTable.GetString(263031);
+                    targetTypeText = Game.StringTable.GetString(263031);
                 }
                 if (unitAbility.targetType == _AbilityTargetType.BOTH)
                 {
-                    text = Game.StringTable.GetString(263032);
+                    targetTypeText = Game.StringTable.GetString(263032);
                 }
                 if (unitAbility.targetType == _AbilityTargetType.WALL)
                 {
-                    text = Game.StringTable.GetString(263033);
+                    targetTypeText = Game.StringTable.GetString(263033);
                 }
                 if (unitAbility.targetType == _AbilityTargetType.TILE)
                 {
-                    text = Game.StringTable.GetString(263034);
+                    targetTypeText = Game.StringTable.GetString(263034);
                 }
-                string text2 = string.Empty;
+                string areaText = string.Empty;
                 string rangeText = "";
 
                 var config = UnitAbilityExtensions.GetAbilityConfig(unitAbility.ID);
@@ -154,22 +154,22 @@ namespace Z_XiakePre_Pllugin.UI
                     // A circle that needs no target selection shows only the AoE size. A targeted
                     // circle with an AoE of 0 shows the range only, and otherwise it shows both
                     // the range and the AoE.
-                    text2 = ((!unitAbility.requireTargetSelection) ? string.Format(Game.StringTable.GetString(263037), unitAbility.aoeRange, text) : ((unitAbility.aoeRange == 0) ? string.Format(Game.StringTable.GetString(263035), rangeText, text) : string.Format(Game.StringTable.GetString(263036), rangeText, unitAbility.aoeRange, text)));
+                    areaText = ((!unitAbility.requireTargetSelection) ? string.Format(Game.StringTable.GetString(263037), unitAbility.aoeRange, targetTypeText) : ((unitAbility.aoeRange == 0) ? string.Format(Game.StringTable.GetString(263035), rangeText, targetTypeText) : string.Format(Game.StringTable.GetString(263036), rangeText, unitAbility.aoeRange, targetTypeText)));
                 }
                 else if (unitAbility.targetArea == _TargetArea.LINE)
                 {
-                    text2 = string.Format(Game.StringTable.GetString(263038), rangeText, text);
+                    areaText = string.Format(Game.StringTable.GetString(263038), rangeText, targetTypeText);
                 }
                 else if (unitAbility.targetArea == _TargetArea.CROSS)
                 {
-                    text2 = string.Format(Game.StringTable.GetString(263039), rangeText, text);
+                    areaText = string.Format(Game.StringTable.GetString(263039), rangeText, targetTypeText);
                 }
                 else if (unitAbility.targetArea == _TargetArea.RANGE)
                 {
-                    text2 = string.Format(Game.StringTable.GetString(263040), rangeText, text);
+                    areaText = string.Format(Game.StringTable.GetString(263040), rangeText, targetTypeText);
                 }
-                text2 = text2.Replace("<br>", "\n");
-                __instance.lbAbilityDesp.text = text2;
+                areaText = areaText.Replace("<br>", "\n");
+                __instance.lbAbilityDesp.text = areaText;
                 __instance.lbAbilityCost.text = selectedUnit.GetAbilityCost(unitAbility, true) + Game.StringTable.GetString(263042);
                 Utility.SetActive(__instance.InfoBoxObj, true);
             }
