@@ -32,56 +32,56 @@ namespace Z_XiakePre_Pllugin.UI
 				// leak it from the pool.
 				List<RoguelikeManager.NodeData> tmpData = CollectionPool<List<RoguelikeManager.NodeData>, RoguelikeManager.NodeData>.Get();
 				RoguelikeManager.Instance.GetAllNodesWithoutCharacter(tmpData,data.iNpcID);
-				int i = 0;
-				int index = 0;
-				bool flag = false;
+				int column = 0;
+				int row = 0;
+				bool rowStarted = false;
 				// Node types 1–9 are laid out in their own row bands, 50 px apart across and 110
 				// px apart down, with a new band begun only if the previous type placed at least
 				// one node.
 				for (int iType = 1; iType < 10; iType++)
 				{
-					if (flag)
+					if (rowStarted)
 					{
-						index++;
+						row++;
 					}
-					i = 0;
-					flag = false;
+					column = 0;
+					rowStarted = false;
 					
-					for (int num = 0, count = tmpData.Count; num < count; num++)
+					for (int nodeIndex = 0, count = tmpData.Count; nodeIndex < count; nodeIndex++)
 					{
-						var nodeData = tmpData[num];
+						var nodeData = tmpData[nodeIndex];
 						if (nodeData == null) continue;
 						LevelUpPassiveNode levelUpPassiveNode = LevelUpPassiveData.GetLevelUpPassiveNode(nodeData.Id);
 						if ((int)levelUpPassiveNode.m_PassiveNodeList[0].pNodeType != iType) continue;
 						GameObject gameObject = traverse.Method("GetNode").GetValue<GameObject>();
 						gameObject.name = nodeData.GUID.ToString();
 						gameObject.transform.parent = traverse.Field("m_Talent").GetValue<Transform>();
-						gameObject.transform.localPosition = new Vector3(-475 + i * 50, 250 - index * 110, 0f);
+						gameObject.transform.localPosition = new Vector3(-475 + column * 50, 250 - row * 110, 0f);
 						gameObject.transform.localScale = Vector3.one;
-						Control control2 = (Control)gameObject.transform;
-						control2.GameObject.SetActive(value: true);
+						Control nodeControl = gameObject.transform;
+						nodeControl.GameObject.SetActive(value: true);
 						var userid = nodeData.UserID;
 						// Nodes owned by this character are shown white; all others are grayed.
 						if (userid == data.iNpcID)
 						{
-							control2.UISprite.color = Color.white;
+							nodeControl.UISprite.color = Color.white;
 						}
 						else
 						{
-							control2.UISprite.color = Color.gray;
+							nodeControl.UISprite.color = Color.gray;
 						}
 						string spriteName = (string.IsNullOrEmpty(levelUpPassiveNode.strIcon) || levelUpPassiveNode.strIcon == "0") ? ("TalentIcon01") : levelUpPassiveNode.strIcon;
-						control2.SpriteName = spriteName;
-						i++;
+						nodeControl.SpriteName = spriteName;
+						column++;
 						// A row wraps after 20 icons. The wrap is skipped when the node is last in
-						// the whole list; a type that ends on a wrap leaves flag unset, so the next
-						// type starts on that new row.
-						if (num != count - 1 && i >= 20)
+						// the whole list; a type that ends on a wrap leaves rowStarted unset, so the
+						// next type starts on that new row.
+						if (nodeIndex != count - 1 && column >= 20)
 						{
-							index++;
-							i = 0;
+							row++;
+							column = 0;
 						}
-						flag = i > 0;
+						rowStarted = column > 0;
 					}
 				}
 				CollectionPool<List<RoguelikeManager.NodeData>, RoguelikeManager.NodeData>.Release(tmpData);
@@ -123,9 +123,9 @@ namespace Z_XiakePre_Pllugin.UI
 		{
 			private static bool Prefix(WgTalentTwoForm __instance, GameObject obj)
 			{
-				int num = int.Parse(obj.name);
+				int nodeGUID = int.Parse(obj.name);
 
-				RoguelikeManager.NodeData nodeData = RoguelikeManager.Instance.GetNodeData(num);
+				RoguelikeManager.NodeData nodeData = RoguelikeManager.Instance.GetNodeData(nodeGUID);
 				// Any node with a positive user ID is already taken, so clicking it does nothing.
 				if (nodeData.UserID > 0)
 				{
@@ -146,9 +146,9 @@ namespace Z_XiakePre_Pllugin.UI
 						default:
 							if (weaponType != WeaponType.陷阱 && !data.CheckWeaponType(weaponType))
 							{
-								UIMapMessage uimapMessage2 = Heluo.Wulin.Game.UI.Get<UIMapMessage>();
-								string @string = StringTable.GetString(600002);
-								uimapMessage2.SetMsg(@string);
+								UIMapMessage uimapMessage = Heluo.Wulin.Game.UI.Get<UIMapMessage>();
+								string message = StringTable.GetString(600002);
+								uimapMessage.SetMsg(message);
 								return false;
 							}
 							break;
@@ -161,7 +161,7 @@ namespace Z_XiakePre_Pllugin.UI
 					!data.passiveNodeList.Contains(id))
                 {
 					LevelUpPassiveNode levelUpPassiveNode = LevelUpPassiveData.GetLevelUpPassiveNode(id);
-					__instance.ShowUpgradeTalent(num, levelUpPassiveNode);
+					__instance.ShowUpgradeTalent(nodeGUID, levelUpPassiveNode);
 				}
 
 				return false;
