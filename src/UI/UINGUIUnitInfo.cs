@@ -51,7 +51,7 @@ namespace Z_XiakePre_Pllugin.UI
 			// Child 0 of the clone is the value label. Its Hover epType is retargeted, so hovering
 			// describes damage reduction instead of the copied armor type.
 			lbDamageReduce = reduceGo.transform.GetChild(0).GetComponent<UILabel>();
-			lbDamageReduce.transform.transform.GetComponent<Hover>().epType = _EffectPartType.DAMAGE_REDUCE; // 设置显示减伤
+			lbDamageReduce.transform.GetComponent<Hover>().epType = _EffectPartType.DAMAGE_REDUCE; // 设置显示减伤
 
 			UIEventListener.Get(lbDamageReduce.gameObject).onHover = new UIEventListener.BoolDelegate(__instance.OnHoverStateItem);
 
@@ -97,11 +97,11 @@ namespace Z_XiakePre_Pllugin.UI
 			UINGUIUnitInfo_Patch.lbDamageReduceTitle.text = "减伤";
 
 			// 设置显示减伤
-			UINGUIUnitInfo_Patch.lbDamageReduce.transform.transform.GetComponent<Hover>().epType = _EffectPartType.DAMAGE_REDUCE;
+			UINGUIUnitInfo_Patch.lbDamageReduce.transform.GetComponent<Hover>().epType = _EffectPartType.DAMAGE_REDUCE;
 			// The value uses the DEFENSE colour prefix. "[-]" closes the NGUI colour tag, and "f0"
 			// rounds to a whole number, so 12.6 shows as "13".
-			string tempstr = Traverse.Create(__instance).Method("GetColorString", _EffectPartType.DEFENSE).GetValue<string>();
-			UINGUIUnitInfo_Patch.lbDamageReduce.text = tempstr + unit.GetEffectPartValuePercent(_EffectPartType.DAMAGE_REDUCE).ToString("f0") + "[-]";
+			string colorPrefix = Traverse.Create(__instance).Method("GetColorString", _EffectPartType.DEFENSE).GetValue<string>();
+			UINGUIUnitInfo_Patch.lbDamageReduce.text = colorPrefix + unit.GetEffectPartValuePercent(_EffectPartType.DAMAGE_REDUCE).ToString("f0") + "[-]";
 
 
 			// 这个隔帧刷新防止被其他补丁覆盖
@@ -146,20 +146,20 @@ namespace Z_XiakePre_Pllugin.UI
 		{
 			if (state)
 			{
-				int num = 0;
-				// If butObj matches no slot, num stays 0 and the first condition is shown.
+				int itemIndex = 0;
+				// If butObj matches no slot, itemIndex stays 0 and the first condition is shown.
 				for (int i = 0; i < __instance.effectItems.Count; i++)
 				{
 					if (__instance.effectItems[i].rootObj == butObj)
 					{
-						num = i;
+						itemIndex = i;
 					}
 				}
 
 				List<ConditionNode> allCondition = Traverse.Create(__instance).Field("currentUnit").GetValue<UnitTB>().GetAllCondition();
-				if (num < allCondition.Count)
+				if (itemIndex < allCondition.Count)
 				{
-					ConditionNode conditionNode = allCondition[num];
+					ConditionNode conditionNode = allCondition[itemIndex];
 					__instance.lbTooltip.text = UnitTBPatchHelper.GetConditionShowStr(conditionNode, false);
 					__instance.lbTooltipDesc.text = conditionNode.m_strDesp;
 					Utility.SetActive(__instance.tooltipObj, true);
@@ -200,20 +200,20 @@ namespace Z_XiakePre_Pllugin.UI
 					return false;
 				}
 				// If the button matches no slot, the index falls back to 0, the first ability.
-				int num = 0;
+				int abilityIndex = 0;
 				for (int i = 0; i < __instance.abilityItems.Count; i++)
 				{
 					if (__instance.abilityItems[i].rootObj == butObj)
 					{
-						num = i;
+						abilityIndex = i;
 					}
 				}
-				if (num >= unitTB.unitAbilityList.Count)
+				if (abilityIndex >= unitTB.unitAbilityList.Count)
 				{
 					Utility.SetActive(infoBoxObj, false);
 					return false;
 				}
-				UnitAbility unitAbility = unitTB.unitAbilityList[num];
+				UnitAbility unitAbility = unitTB.unitAbilityList[abilityIndex];
 				string str = StringUtility.Format("CD:{0}[-]/{1}[-]", unitAbility.cooldown, unitAbility.cdDuration);
 				__instance.lbAbilityName.text = unitAbility.name + " " + str;
 				__instance.lbAbilityDamage.text = unitTB.GetAbilityDamage(unitAbility).ToString();
