@@ -88,9 +88,9 @@ namespace Z_XiakePre_Pllugin.UI
         /// This must be called before any hover happens, because OnHover dereferences m_Tips
         /// without checking it.
         /// </summary>
-        public void Init(UILevelUpSelectItemTips m_Tips)
+        public void Init(UILevelUpSelectItemTips tips)
         {
-            this.m_Tips = m_Tips;
+            this.m_Tips = tips;
         }
 
         /// <summary>
@@ -126,14 +126,14 @@ namespace Z_XiakePre_Pllugin.UI
         /// <summary>
         /// Picking a card unlocks its node and uses up one pick. When the last pick is used, the
         /// screen closes and the battle is ended with the stored winning faction; otherwise all
-        /// cards are re-rolled. SlectNum has to be set before the screen opens, otherwise the count
+        /// cards are re-rolled. SelectNum has to be set before the screen opens, otherwise the count
         /// never reaches exactly zero.
         /// </summary>
         void OnClick(GameObject go)
         {
             RoguelikeManager.Instance.AddAvailableNode(m_NodeData.iID);
-            UINGUIGameOverMenuPatch.UINGUIGameOverMenuDecorator.SlectNum--;
-            if (UINGUIGameOverMenuPatch.UINGUIGameOverMenuDecorator.SlectNum == 0)
+            UINGUIGameOverMenuPatch.UINGUIGameOverMenuDecorator.SelectNum--;
+            if (UINGUIGameOverMenuPatch.UINGUIGameOverMenuDecorator.SelectNum == 0)
             {
                 UINGUIGameOverMenuPatch.UINGUIGameOverMenuDecorator.LevelUpSelectUI.SetActive(false);
                 Game.g_BattleControl.EndBattle(UINGUIGameOverMenuPatch.UINGUIGameOverMenuDecorator.VictoryFactionID);

@@ -44,7 +44,7 @@ namespace Z_XiakePre_Pllugin.UI
             /// This counts how many picks remain on the level-up screen. It is set to 2 on victory
             /// and decreased by each card click.
             /// </summary>
-            public static int SlectNum;
+            public static int SelectNum;
 
             public static void CreateLevelUpSelectUI(UINGUIGameOverMenu _target)
             {
@@ -108,7 +108,7 @@ namespace Z_XiakePre_Pllugin.UI
                 m_BtnPracticeObjLocal.name = "BtnPractice";
                 m_BtnPracticeObjLocal.transform.SetParent(parent_LevelUpSelectUI, false);
 
-                GameObject tipsObj = UnityEngine.Object.Instantiate(UINGUI.instance.uiItem.m_ExplainArea.gameObject.gameObject) as GameObject;
+                GameObject tipsObj = UnityEngine.Object.Instantiate(UINGUI.instance.uiItem.m_ExplainArea.gameObject) as GameObject;
                 tipsObj.transform.SetParent(parent_LevelUpSelectUI, false);
                 tipsObj.transform.localPosition = Vector3.zero ;
                 tipsObj.transform.localScale = Vector3.one;
@@ -150,7 +150,7 @@ namespace Z_XiakePre_Pllugin.UI
                 // 战斗获得的经验加上战术类的百分比
                 float fightGetExpP = 1f + TeamStatus.m_Instance.GetTeamTalentPercentValue(TalentEffect.INCREASING_FIGHT_EXP, true);
                 var battleControl = BattleControl.instance;
-                int num = 0;
+                int allyIndex = 0;
 
                 // 胜利者可以获得战斗经验,失败者不获取
                 float exp = 1f * missionLevelNode.iExp;
@@ -172,13 +172,13 @@ namespace Z_XiakePre_Pllugin.UI
                     {
                         // Allies that get a slot in tmGroup are skipped. Only allies beyond the
                         // number of display slots have their experience set here.
-                        if (num >= __instance.tmGroup.Length)
+                        if (allyIndex >= __instance.tmGroup.Length)
                         {
                             var levelExp = Mathf.RoundToInt(exp);
                             Debug.Log(characterData._NpcDataNode.m_strNpcName + " 戰鬥經驗上升 " + levelExp);
                             characterData.SetNowPracticeExp(levelExp);
                         }
-                        num++;
+                        allyIndex++;
 
                     }
                 }
@@ -209,7 +209,7 @@ namespace Z_XiakePre_Pllugin.UI
                     UINGUIGameOverMenuDecorator.VictoryFactionID = Traverse.Create(__instance).Field("iVictoryFactionID").GetValue<int>();
                     if (UINGUIGameOverMenuDecorator.VictoryFactionID == 0)
                     {
-                        UINGUIGameOverMenuDecorator.SlectNum = 2;
+                        UINGUIGameOverMenuDecorator.SelectNum = 2;
                         // 胜利显示界面
                         __instance.StartCoroutine(RefreshCoroutine());
                     }
