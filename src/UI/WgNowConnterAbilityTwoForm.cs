@@ -96,10 +96,10 @@ namespace Z_XiakePre_Pllugin.UI
 			CoroutineUtil.Start(this.SetTitle());
 			// Every row is hidden first and only the first routineList.Count are shown again, so
 			// surplus pooled rows stay hidden.
-			int num = m_iMaxCount = routineList.Count;
-			if (m_WgPracticeNode.Count < num)
+			int rowCount = m_iMaxCount = routineList.Count;
+			if (m_WgPracticeNode.Count < rowCount)
 			{
-				CreatPractice(num - m_WgPracticeNode.Count);
+				CreatPractice(rowCount - m_WgPracticeNode.Count);
 			}
 			for (int i = 0; i < m_WgPracticeNode.Count; i++)
 			{
@@ -148,18 +148,18 @@ namespace Z_XiakePre_Pllugin.UI
 		/// </summary>
 		public void SetScrollBar(GameObject go)
 		{
-			int num = m_WgPracticeNode.FindIndex((WgCounterAbilityNode x) => x.Obj == go);
-			if (num > m_iLastSelect)
+			int index = m_WgPracticeNode.FindIndex((WgCounterAbilityNode x) => x.Obj == go);
+			if (index > m_iLastSelect)
 			{
 				// Seven rows fit in view; the scroll bar range is based on m_iMaxCount, not on the
 				// pooled row count.
-				SetScrollBar(num, m_iTwoFormMaxAmount, m_iMaxCount, down: false, m_PracticeScrollBar);
+				SetScrollBar(index, m_iTwoFormMaxAmount, m_iMaxCount, down: false, m_PracticeScrollBar);
 			}
 			else
 			{
-				SetScrollBar(num, m_iTwoFormMaxAmount, m_iMaxCount, down: true, m_PracticeScrollBar);
+				SetScrollBar(index, m_iTwoFormMaxAmount, m_iMaxCount, down: true, m_PracticeScrollBar);
 			}
-			m_iLastSelect = num;
+			m_iLastSelect = index;
 		}
 
 		private void Update()

@@ -46,7 +46,6 @@ namespace Z_XiakePre_Pllugin.UI
 			case "IconPracticeOpen":
 				break;
 			}
-			control = (Control)sender;
 			control.OnClick += IconPracticeOpenOnClick;
 			control.OnHover += IconPracticeOpenOnHover;
 			control.OnKeySelect += IconPracticeOpenOnKeySelect;
