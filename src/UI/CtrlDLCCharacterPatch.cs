@@ -77,7 +77,7 @@ namespace Z_XiakePre_Pllugin.UI
                             break;
                         }
                     }
-                    __instance.m_UICharacter.UpdateSkillTowForm(npcNeigong, (int)__instance.m_CurCaraData._TotalProperty.Get(CharacterData.PropertyType.INT));
+                    __instance.m_UICharacter.UpdateSkillTowForm(npcNeigong, __instance.m_CurCaraData._TotalProperty.Get(CharacterData.PropertyType.INT));
                 }
                 return false;
             }

@@ -53,20 +53,20 @@ namespace Z_XiakePre_Pllugin.UI
             private static void ChangePracticeNeigong(CtrlDLCCharacter ctrlDLCCharacter, bool left)
             {
                 int index = 0;
-                for (int index1 = 0; index1 < ((CharacterDataBase)ctrlDLCCharacter.m_CurCaraData).NeigongList.Count; ++index1)
+                for (int i = 0; i < ctrlDLCCharacter.m_CurCaraData.NeigongList.Count; ++i)
                 {
-                    if (((CharacterDataBase)ctrlDLCCharacter.m_CurCaraData).NeigongList[index1].m_Neigong.m_iNeigongID == ctrlDLCCharacter.m_CurCaraData.NowPractice)
+                    if (ctrlDLCCharacter.m_CurCaraData.NeigongList[i].m_Neigong.m_iNeigongID == ctrlDLCCharacter.m_CurCaraData.NowPractice)
                     {
-                        index = index1;
+                        index = i;
                         break;
                     }
                 }
                 index = !left ? index + 1 : index - 1;
                 if (index < 0)
-                    index = ((CharacterDataBase)ctrlDLCCharacter.m_CurCaraData).NeigongList.Count - 1;
-                if (index >= ((CharacterDataBase)ctrlDLCCharacter.m_CurCaraData).NeigongList.Count)
+                    index = ctrlDLCCharacter.m_CurCaraData.NeigongList.Count - 1;
+                if (index >= ctrlDLCCharacter.m_CurCaraData.NeigongList.Count)
                     index = 0;
-                ctrlDLCCharacter.m_CurCaraData.NowPractice = ((CharacterDataBase)ctrlDLCCharacter.m_CurCaraData).NeigongList[index].m_Neigong.m_iNeigongID;
+                ctrlDLCCharacter.m_CurCaraData.NowPractice = ctrlDLCCharacter.m_CurCaraData.NeigongList[index].m_Neigong.m_iNeigongID;
 
                 // After NowPractice changes, this applies the new art through the CtrlDLCCharacter
                 // patch.
