@@ -17,9 +17,9 @@ namespace Z_XiakePre_Pllugin.UI
             {
                 Traverse traverse = Traverse.Create(__instance);
                 var egoObj = traverse.Field("m_MemberList").GetValue<System.Collections.Generic.List<Control>>()[0].GameObject;
-                GameObject obj = Object.Instantiate(egoObj) as GameObject;
-                Transform t = obj.transform;
-                obj.name = "Member";
+                GameObject memberObj = Object.Instantiate(egoObj) as GameObject;
+                Transform t = memberObj.transform;
+                memberObj.name = "Member";
                 t.parent = egoObj.transform.parent;
                 t.localPosition = new Vector3(0, -918, 0);
                 Transform pParent = t.parent;

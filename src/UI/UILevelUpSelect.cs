@@ -38,25 +38,25 @@ namespace Z_XiakePre_Pllugin.UI
             m_LblTips.Text = "点击选择一个能力获得";
             for (int i = 0; i <= 2; i++)
             {
-                UILevelUpSelectItem UILevelUpSelectItem = transform.Find("LevelUpSelectItem" + i).gameObject.AddComponent<UILevelUpSelectItem>();
+                UILevelUpSelectItem item = transform.Find("LevelUpSelectItem" + i).gameObject.AddComponent<UILevelUpSelectItem>();
                 // Rows are placed top to bottom 200 apart, each sliding 150 right and fading in
                 // with a 0.2 s stagger.
-                UILevelUpSelectItem.transform.localPosition = new Vector3(-562, (2 - i) * 200, 0);
-                TweenPosition tweenPosition = UILevelUpSelectItem.transform.GetComponent<TweenPosition>();
+                item.transform.localPosition = new Vector3(-562, (2 - i) * 200, 0);
+                TweenPosition tweenPosition = item.transform.GetComponent<TweenPosition>();
                 tweenPosition.from = new Vector3(-562, (2 - i) * 200, 0);
                 tweenPosition.to = new Vector3(-412, (2 - i) * 200, 0);
                 tweenPosition.duration = 0.5f;
                 tweenPosition.delay = 0.2f * i;
                 tweenPosition.enabled = false;
-                TweenAlpha tweenAlpha = UILevelUpSelectItem.gameObject.AddComponent<TweenAlpha>();
+                TweenAlpha tweenAlpha = item.gameObject.AddComponent<TweenAlpha>();
                 tweenAlpha.from = 0;
                 tweenAlpha.to = 1;
                 tweenAlpha.duration = 0.5f;
                 tweenAlpha.delay = 0.2f * i;
                 tweenAlpha.enabled = false;
-                UILevelUpSelectItem.gameObject.SetActive(true);
-                UILevelUpSelectItem.Init(tips);
-                m_LevelUpSelectItems.Add(UILevelUpSelectItem);
+                item.gameObject.SetActive(true);
+                item.Init(tips);
+                m_LevelUpSelectItems.Add(item);
             }
             t = transform.Find("BtnPractice");
             t.localPosition = new Vector3(0, -400, 0);
@@ -111,8 +111,8 @@ namespace Z_XiakePre_Pllugin.UI
             // whenever ShowRefresh is set; e.g. with an interval of 5, rounds 5, 10 and so on, and
             // an interval of 0 throws.
             int interval = Z_XiaPre_Plugin.DataManager.Get<GlobalData>(1001).Value;
-            var Round = YoungHeroTime.m_instance.GetNowRound();
-            m_BtnReRandom.GameObject.SetActive(ShowRefresh || Round > 0 && Round % interval == 0);
+            var round = YoungHeroTime.m_instance.GetNowRound();
+            m_BtnReRandom.GameObject.SetActive(ShowRefresh || round > 0 && round % interval == 0);
         }
     }
 }
