@@ -12,19 +12,17 @@ namespace Z_XiakePre_Pllugin.UI
         private class WgDLCNeigong_InitWidget_Patch
         {
             /// <summary>
-            /// Holds the two cloned arrows, overwritten on each InitWidget. The local declared
-            /// inside Postfix shadows this name, so the field is reached only through the class
-            /// prefix.
+            /// Holds the two cloned arrows, overwritten on each InitWidget.
             /// </summary>
             private static UIEventListener[] m_ChangeMemberList = new UIEventListener[2];
             private static void Postfix(WgDLCNeigong __instance, UILayer layer)
             {
                 Traverse traverse = Traverse.Create(__instance);
-                CtrlDLCCharacter m_CtrlCharacter = traverse.Field("m_CtrlCharacter").GetValue<CtrlDLCCharacter>();
-                var m_ChangeMemberList = Traverse.Create(Heluo.Wulin.Game.UI.Get<UICharacter>()).Field("m_ChangeMemberList").GetValue<UIEventListener[]>();
+                CtrlDLCCharacter ctrlCharacter = traverse.Field("m_CtrlCharacter").GetValue<CtrlDLCCharacter>();
+                var sourceArrows = Traverse.Create(Heluo.Wulin.Game.UI.Get<UICharacter>()).Field("m_ChangeMemberList").GetValue<UIEventListener[]>();
                 // Clones UICharacter's member-switch arrows. Clone [0] sits at -150 and steps
                 // left; clone [1] sits at +150 and steps right.
-                Transform transform = (Object.Instantiate(m_ChangeMemberList[0].gameObject) as GameObject).transform;
+                Transform transform = (Object.Instantiate(sourceArrows[0].gameObject) as GameObject).transform;
                 transform.SetParent(__instance.gameObject.transform, false);
                 transform.localPosition = new Vector3(-150f, 0f, 0f);
                 // Resets scale so the clone does not keep the source's scale under its new parent.
@@ -32,16 +30,16 @@ namespace Z_XiakePre_Pllugin.UI
                 WgDLCNeigong_InitWidget_Patch.m_ChangeMemberList[0] = transform.GetComponent<UIEventListener>();
                 WgDLCNeigong_InitWidget_Patch.m_ChangeMemberList[0].onClick = (go) =>
                 {
-                    ChangePracticeNeigong(m_CtrlCharacter, true);
+                    ChangePracticeNeigong(ctrlCharacter, true);
                 };
-                transform = (Object.Instantiate(m_ChangeMemberList[1].gameObject) as GameObject).transform;
+                transform = (Object.Instantiate(sourceArrows[1].gameObject) as GameObject).transform;
                 transform.SetParent(__instance.gameObject.transform, false);
                 transform.localPosition = new Vector3(150f, 0f, 0f);
                 transform.localScale = Vector3.one;
                 WgDLCNeigong_InitWidget_Patch.m_ChangeMemberList[1] = transform.GetComponent<UIEventListener>();
                 WgDLCNeigong_InitWidget_Patch.m_ChangeMemberList[1].onClick = (go) =>
                 {
-                    ChangePracticeNeigong(m_CtrlCharacter, false);
+                    ChangePracticeNeigong(ctrlCharacter, false);
                 };
             }
 
