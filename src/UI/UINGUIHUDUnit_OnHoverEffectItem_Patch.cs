@@ -22,21 +22,21 @@ namespace Z_XiakePre_Pllugin.UI
 
             if (state && m_currentUnit != null)
             {
-                int n = 0;
+                int itemIndex = 0;
                 for (int i = 0; i < __instance.conditionItems.Count; i++)
                 {
-                    // If no icon matches, n stays 0, so the first condition is shown.
+                    // If no icon matches, itemIndex stays 0, so the first condition is shown.
                     if (__instance.conditionItems[i].rootObj == butObj)
                     {
-                        n = i;
+                        itemIndex = i;
                     }
                 }
                 var list = m_currentUnit.GetAllCondition();
                 // Icons beyond the unit's current number of conditions show nothing, and the
                 // tooltip is left as it was.
-                if (n < list.Count)
+                if (itemIndex < list.Count)
                 {
-                    __instance.m_lbTooltip.text = UnitTBPatchHelper.GetConditionShowStr(list[n], true);
+                    __instance.m_lbTooltip.text = UnitTBPatchHelper.GetConditionShowStr(list[itemIndex], true);
                     Utility.SetActive(__instance.m_tooltipObj, true);
                 }
             }
