@@ -226,7 +226,7 @@ namespace Z_XiakePre_Pllugin.UI
                 pTalent.transform.localScale = Vector3.one;
             }
 
-            public static void UpdateNowCounterAbilityTowForm()
+            public static void UpdateNowCounterAbilityTwoForm()
             {
                 // The pooled list is passed to the form and is never given back to the pool.
                 var list = UnityEngine.Pool.CollectionPool<List<NpcRoutine>, NpcRoutine>.Get();

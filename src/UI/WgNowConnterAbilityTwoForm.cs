@@ -99,7 +99,7 @@ namespace Z_XiakePre_Pllugin.UI
 			int rowCount = m_iMaxCount = routineList.Count;
 			if (m_WgPracticeNode.Count < rowCount)
 			{
-				CreatPractice(rowCount - m_WgPracticeNode.Count);
+				CreatePractice(rowCount - m_WgPracticeNode.Count);
 			}
 			for (int i = 0; i < m_WgPracticeNode.Count; i++)
 			{
@@ -135,7 +135,7 @@ namespace Z_XiakePre_Pllugin.UI
 			m_LblTitle.Text = "选择反击招式";
 		}
 
-		private void CreatPractice(int max)
+		private void CreatePractice(int max)
 		{
 			base.ParentLayer.CreateUIWidget<WgCounterAbilityNode>("PracticeNode", m_GridPractice.GameObject, m_PracticeNode, m_WgPracticeNode, max);
 			m_GridPractice.GetComponent<UIGrid>().Reposition();

@@ -106,7 +106,7 @@ namespace Z_XiakePre_Pllugin.UI
 		private void IconPracticeOpenOnClick(UnityEngine.GameObject go)
 		{
 			SetIconPracticeOpen("cdata_040");
-			UIDLCCharacterPatch.UIDLCCharacterDecorator.UpdateNowCounterAbilityTowForm();
+			UIDLCCharacterPatch.UIDLCCharacterDecorator.UpdateNowCounterAbilityTwoForm();
 		}
 	}
 }
