@@ -46,7 +46,6 @@ namespace Z_XiakePre_Pllugin.UI
 			case "IconPracticeOpen":
 				break;
 			}
-			control = (Control)sender;
 			control.OnClick += IconPracticeOpenOnClick;
 			control.OnHover += IconPracticeOpenOnHover;
 			control.OnKeySelect += IconPracticeOpenOnKeySelect;
@@ -107,7 +106,7 @@ namespace Z_XiakePre_Pllugin.UI
 		private void IconPracticeOpenOnClick(UnityEngine.GameObject go)
 		{
 			SetIconPracticeOpen("cdata_040");
-			UIDLCCharacterPatch.UIDLCCharacterDecorator.UpdateNowCounterAbilityTowForm();
+			UIDLCCharacterPatch.UIDLCCharacterDecorator.UpdateNowCounterAbilityTwoForm();
 		}
 	}
 }
