@@ -107,7 +107,7 @@ namespace Z_XiakePre_Pllugin.Data
                         if (!Heluo.Wulin.TeamStatus.m_Instance.CheckTeamMember(NpcId))
                         {
                             var neigongList = UnityEngine.Pool.CollectionPool<List<NpcNeigong>, NpcNeigong>.Get();
-                            var neigongList2 = UnityEngine.Pool.CollectionPool<List<NpcNeigong>, NpcNeigong>.Get();
+                            var randomNeigongList = UnityEngine.Pool.CollectionPool<List<NpcNeigong>, NpcNeigong>.Get();
                             var npcRoutines = UnityEngine.Pool.CollectionPool<List<NpcRoutine>, NpcRoutine>.Get();
                             var dlc = Z_XiaPre_Plugin.DataManager.Get<DLC_CharacterDataExtension>(NpcId);
 
@@ -118,10 +118,10 @@ namespace Z_XiakePre_Pllugin.Data
                             // keeps every raw inner art; otherwise only that many are drawn at
                             // random from the raw list.
                             var count = dlc == null || dlc.NeigongRandomNum == -1 ? raw.NeigongList.Count : dlc.NeigongRandomNum;
-                            raw.NeigongList.GetRandomElements(ref neigongList2, count);
+                            raw.NeigongList.GetRandomElements(ref randomNeigongList, count);
 
-                            int num = 0;
-                            foreach (NpcNeigong npcNeigong in neigongList2)
+                            int activeNeigongCount = 0;
+                            foreach (NpcNeigong npcNeigong in randomNeigongList)
                             {
                                 // At most 12 inner arts are kept; any further picks are dropped
                                 // without a log.
@@ -133,13 +133,13 @@ namespace Z_XiakePre_Pllugin.Data
                                         npcNeigong.SetLv(npcNeigong.iLevel);
                                         // Once two inner arts are already in use, every later one
                                         // is switched off, so no more than two are ever active.
-                                        if (num > 1)
+                                        if (activeNeigongCount > 1)
                                         {
                                             npcNeigong.bUse = false;
                                         }
                                         if (npcNeigong.bUse)
                                         {
-                                            ++num;
+                                            ++activeNeigongCount;
                                         }
                                     }
                                     else
@@ -159,7 +159,7 @@ namespace Z_XiakePre_Pllugin.Data
                                 // When no inner art is active, the first entry is forced on. The
                                 // loop does the same check on every pass, so its body runs at most
                                 // once in effect.
-                                if (num == 0 && item.NeigongList.Count > 0)
+                                if (activeNeigongCount == 0 && item.NeigongList.Count > 0)
                                 {
                                     item.NeigongList[0].bUse = true;
                                 }
@@ -170,17 +170,17 @@ namespace Z_XiakePre_Pllugin.Data
                             item.RoutineList.Clear();
                             item.RoutineList.AddRange(npcRoutines);
                             // Only the first six routines that load fine stay in use; a seventh
-                            // good one makes num3 reach 7 and from then on everything is off.
+                            // good one makes loadedRoutineCount reach 7 and from then on everything is off.
                             // Routines that fail to load do not count but are still marked in use
                             // while the count is six or less.
-                            int num2 = 6;
-                            int num3 = 0;
+                            int maxActiveRoutines = 6;
+                            int loadedRoutineCount = 0;
                             foreach (NpcRoutine npcRoutine in item.RoutineList)
                             {
                                 if (npcRoutine.SetRoutine())
                                 {
                                     npcRoutine.SetLv(npcRoutine.iLevel);
-                                    ++num3;
+                                    ++loadedRoutineCount;
 
                                 }
                                 else
@@ -188,7 +188,7 @@ namespace Z_XiakePre_Pllugin.Data
                                     UnityEngine.Debug.LogError("請確認 CharacterData " + NpcId + " 的套路欄位 " + npcRoutine.iSkillID);
                                 }
 
-                                if (num3 > num2)
+                                if (loadedRoutineCount > maxActiveRoutines)
                                 {
                                     npcRoutine.bUse = false;
                                 }
@@ -235,7 +235,7 @@ namespace Z_XiakePre_Pllugin.Data
                             // pooled lists.
                             UnityEngine.Pool.CollectionPool<List<NpcNeigong>, NpcNeigong>.Release(neigongList);
 
-                            UnityEngine.Pool.CollectionPool<List<NpcNeigong>, NpcNeigong>.Release(neigongList2);
+                            UnityEngine.Pool.CollectionPool<List<NpcNeigong>, NpcNeigong>.Release(randomNeigongList);
 
                             UnityEngine.Pool.CollectionPool<List<NpcRoutine>, NpcRoutine>.Release(npcRoutines);
                         }
@@ -352,13 +352,13 @@ namespace Z_XiakePre_Pllugin.Config
             }
             else if (Type == ConditionType.Npc)
             {
-                bool flag = true;
+                bool npcMatches = true;
                 if (Value1 != 0)
                 {
-                    flag = npcID == Value1;
+                    npcMatches = npcID == Value1;
                 }
                 // Value1 of 0 matches any NPC; either way the NPC must not be in the party.
-                result = !Heluo.Wulin.TeamStatus.m_Instance.CheckTeamMember(npcID) && flag;
+                result = !Heluo.Wulin.TeamStatus.m_Instance.CheckTeamMember(npcID) && npcMatches;
             }
             else if (Type == ConditionType.Level)
             {
@@ -600,17 +600,17 @@ namespace Z_XiakePre_Pllugin.Config
                         routineNewDataNode.m_strRoutineTip = array[2].Replace("<br>", "\n");
                         routineNewDataNode.m_strUpgradeNotes = array[3];
                         routineNewDataNode.m_strSkillIconName = array[4];
-                        int num = 0;
-                        if (int.TryParse(array[5], out num))
+                        int routineType = 0;
+                        if (int.TryParse(array[5], out routineType))
                         {
-                            routineNewDataNode.m_RoutineType = (Heluo.Wulin.WeaponType)num;
+                            routineNewDataNode.m_RoutineType = (Heluo.Wulin.WeaponType)routineType;
                         }
-                        int num2 = 0;
-                        if (int.TryParse(array[6], out num2))
+                        int additionType = 0;
+                        if (int.TryParse(array[6], out additionType))
                         {
                             // The column holds a value offset by 11 from the property type, so 3
                             // in the file becomes property type 14.
-                            routineNewDataNode.m_AdditonType = (CharacterData.PropertyType)(num2 + 11);
+                            routineNewDataNode.m_AdditonType = (CharacterData.PropertyType)(additionType + 11);
                         }
                         routineNewDataNode.m_iExpType = int.Parse(array[7]);
                         // A column of one character or less is treated as empty and leaves the
@@ -636,29 +636,29 @@ namespace Z_XiakePre_Pllugin.Config
                         routineNewDataNode.m_iDamage = int.Parse(array[16]);
                         routineNewDataNode.m_iRequestSP = int.Parse(array[17]);
                         routineNewDataNode.m_iCD = int.Parse(array[18]);
-                        string[] array2 = array[19].Split(new char[]
+                        string[] ids = array[19].Split(new char[]
                         {
                         ','
                         });
-                        for (int j = 0; j < array2.Length; j++)
+                        for (int j = 0; j < ids.Length; j++)
                         {
-                            int num3 = int.Parse(array2[j]);
+                            int conditionID = int.Parse(ids[j]);
                             // Zero entries are skipped for condition ids, but the skill effect
                             // column below keeps zeros.
-                            if (num3 != 0)
+                            if (conditionID != 0)
                             {
-                                routineNewDataNode.m_iConditionIDList.Add(num3);
+                                routineNewDataNode.m_iConditionIDList.Add(conditionID);
                             }
                         }
                         // The carriage return is stripped from the last column because lines are
                         // split on tabs only.
-                        array2 = array[20].Replace("\r", string.Empty).Split(new char[]
+                        ids = array[20].Replace("\r", string.Empty).Split(new char[]
                         {
                         ','
                         });
-                        for (int j = 0; j < array2.Length; j++)
+                        for (int j = 0; j < ids.Length; j++)
                         {
-                            routineNewDataNode.m_iSkillEffectIDList.Add(int.Parse(array2[j]));
+                            routineNewDataNode.m_iSkillEffectIDList.Add(int.Parse(ids[j]));
                         }
                         m_RoutineDataNodeList.Add(routineNewDataNode);
                     }
