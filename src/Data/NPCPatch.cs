@@ -19,7 +19,7 @@ namespace Z_XiakePre_Pllugin.Data
         class NPC_setNpcList_Patch
         {
             /// <summary>
-            /// LoadList holds saved characters; a match keeps its saved data (result true) instead
+            /// LoadList holds saved characters; a match keeps its saved data (fromSave true) instead
             /// of being re-randomised.
             /// </summary>
             static bool Prefix(NPC __instance, List<CharacterData> LoadList = null)
@@ -30,11 +30,11 @@ namespace Z_XiakePre_Pllugin.Data
                 }
                 List<CharacterData> NpcList = __instance.NpcList;
                 List<NpcNeigong> tempNeigongList = CollectionPool<List<NpcNeigong>, NpcNeigong>.Get();
-                List<NpcNeigong> list = CollectionPool<List<NpcNeigong>, NpcNeigong>.Get();
-                List<NpcRoutine> list3 = CollectionPool<List<NpcRoutine>, NpcRoutine>.Get();
+                List<NpcNeigong> randomNeigongList = CollectionPool<List<NpcNeigong>, NpcNeigong>.Get();
+                List<NpcRoutine> randomRoutineList = CollectionPool<List<NpcRoutine>, NpcRoutine>.Get();
                 for (int i = 0; i < NpcList.Count; i++)
                 {
-                    var result = false;
+                    var fromSave = false;
                     var npc = NpcList[i];
                     DLC_CharacterDataExtension extension = DataManager.Instance.CharacterDataExtensionDic.Get(npc.iNpcID);
                     if (LoadList.IsNotNullAndEmpty())
@@ -58,7 +58,7 @@ namespace Z_XiakePre_Pllugin.Data
                             characterData.iMoveStep = npc.iMoveStep;
                             NpcList[i] = characterData;
                             npc = characterData;       
-                            result = true;
+                            fromSave = true;
                         }
                     }
                     // A substitute NPC id, when set, decides which data node is used.
@@ -69,44 +69,44 @@ namespace Z_XiakePre_Pllugin.Data
                         continue;
                     }
                     NpcList[i]._NpcDataNode = npcData;
-                    if (!result)
+                    if (!fromSave)
                     {
                         npc.NpcType = eNPCType.Normal;
                     }
-                    int num = 0;
+                    int activeNeigongCount = 0;
                     NpcList[i].iAttack = extension == null ? npc.iAttack : extension.Attack;
                     tempNeigongList.Clear();
-                    list.Clear();
-                    if (!result)
+                    randomNeigongList.Clear();
+                    if (!fromSave)
                     {
                         // A random count of -1 or no extension keeps every inner art, only
                         // reshuffled.
                         int count = extension == null || extension.NeigongRandomNum == -1 ? npc.NeigongList.Count : extension.NeigongRandomNum;
-                        npc.NeigongList.GetRandomElements(ref list, count);
+                        npc.NeigongList.GetRandomElements(ref randomNeigongList, count);
                     }
                     else
                     {
-                        list.AddRange(npc.NeigongList);
+                        randomNeigongList.AddRange(npc.NeigongList);
                     }
-                    foreach (NpcNeigong item in list)
+                    foreach (NpcNeigong item in randomNeigongList)
                     {
                         // At most 12 inner arts are kept; extras are dropped.
                         if (tempNeigongList.Count < 12)
                         {
                             if (item.SetNeigongData(npc.iNpcID))
                             {
-                                if (!result)
+                                if (!fromSave)
                                 {
                                     item.SetLv(item.iLevel);
                                     // Caps active inner arts: once two are active, later ones are
                                     // switched off.
-                                    if (num > 1)
+                                    if (activeNeigongCount > 1)
                                     {
                                         item.bUse = false;
                                     }
                                     if (item.bUse)
                                     {
-                                        num++;
+                                        activeNeigongCount++;
                                     }
                                 }
                                 else
@@ -124,25 +124,25 @@ namespace Z_XiakePre_Pllugin.Data
                     npc.NeigongList.Clear();
                     npc.NeigongList.AddRange(tempNeigongList);
                     // When none is active, the first is forced on.
-                    if (num == 0 && !result && npc.NeigongList.Count > 0)
+                    if (activeNeigongCount == 0 && !fromSave && npc.NeigongList.Count > 0)
                     {
                         npc.NeigongList[0].bUse = true;
                     }
-                    if (!result)
+                    if (!fromSave)
                     {
                         int count2 = extension == null || extension.RoutineRandomNum == -1 ? npc.RoutineList.Count : extension.RoutineRandomNum;
-                        npc.RoutineList.GetRandomElements(ref list3, count2);
+                        npc.RoutineList.GetRandomElements(ref randomRoutineList, count2);
                         npc.RoutineList.Clear();
-                        npc.RoutineList.AddRange(list3);
+                        npc.RoutineList.AddRange(randomRoutineList);
                     }
                     // Up to six fighting styles stay active; later valid ones are switched off.
-                    int num2 = 6;
-                    int num3 = 0;
+                    int maxActiveRoutines = 6;
+                    int loadedRoutineCount = 0;
                     foreach (NpcRoutine item2 in npc.RoutineList)
                     {
                         if (item2.SetRoutine())
                         {
-                            if (!result)
+                            if (!fromSave)
                             {
                                 item2.SetLv(item2.iLevel);
                             }
@@ -150,7 +150,7 @@ namespace Z_XiakePre_Pllugin.Data
                             {
                                 item2.SetExp(0);
                             }
-                            num3++;
+                            loadedRoutineCount++;
                         }
                         else
                         {
@@ -158,9 +158,9 @@ namespace Z_XiakePre_Pllugin.Data
                         }
                         // Also applies to styles that failed to load, which still count against
                         // none of the six.
-                        if (!result)
+                        if (!fromSave)
                         {
-                            if (num3 > num2)
+                            if (loadedRoutineCount > maxActiveRoutines)
                             {
                                 item2.bUse = false;
                             }
@@ -170,7 +170,7 @@ namespace Z_XiakePre_Pllugin.Data
                             }
                         }
                     }
-                    if (!result)
+                    if (!fromSave)
                     {
                         if (npc.RoutineList.Count > 0 && npc.RoutineList[0].m_Routine != null)
                         {
@@ -183,11 +183,11 @@ namespace Z_XiakePre_Pllugin.Data
                             NpcList[i].NowPractice = npc.NeigongList[0].m_Neigong.m_iNeigongID;
                         }
                         int count3 = extension == null || extension.TalentRandomNum == -1 ? npc.TalentList.Count : extension.TalentRandomNum;
-                        List<int> list2 = CollectionPool<List<int>, int>.Get();
-                        npc.TalentList.GetRandomElements(ref list2, count3);
+                        List<int> randomTalentList = CollectionPool<List<int>, int>.Get();
+                        npc.TalentList.GetRandomElements(ref randomTalentList, count3);
                         npc.TalentList.Clear();
-                        npc.TalentList.AddRange(list2);
-                        CollectionPool<List<int>, int>.Release(list2);
+                        npc.TalentList.AddRange(randomTalentList);
+                        CollectionPool<List<int>, int>.Release(randomTalentList);
                     }
                     // Equipment holders must exist before SetEquip fills them.
                     if (NpcList[i]._EquipArror == null)
@@ -218,8 +218,8 @@ namespace Z_XiakePre_Pllugin.Data
                 // Pooled lists go back only after the loop; an exception earlier leaves them
                 // unreturned.
                 CollectionPool<List<NpcNeigong>, NpcNeigong>.Release(tempNeigongList);
-                CollectionPool<List<NpcNeigong>, NpcNeigong>.Release(list);
-                CollectionPool<List<NpcRoutine>, NpcRoutine>.Release(list3);
+                CollectionPool<List<NpcNeigong>, NpcNeigong>.Release(randomNeigongList);
+                CollectionPool<List<NpcRoutine>, NpcRoutine>.Release(randomRoutineList);
                 return false;
             }
         }
