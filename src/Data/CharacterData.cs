@@ -33,7 +33,7 @@ namespace Z_XiakePre_Pllugin.Data
             __instance.passiveNodeList.Add(id);
             Traverse traverse = Traverse.Create(__instance);
             // Property recalculation is only needed when a basic-value entry changed stats.
-            var _set = false;
+            var propertyChanged = false;
             for (int j = 0; j < levelUpPassiveNode.m_PassiveNodeList.Count; j++)
             {
                 PassiveNode passiveNode = levelUpPassiveNode.m_PassiveNodeList[j];
@@ -41,7 +41,7 @@ namespace Z_XiakePre_Pllugin.Data
                 {
                     case PassiveNodeType.BasicValue:
                         traverse.Method("DLC_Property", passiveNode.iValue1, passiveNode.iValue2).GetValue();
-                        _set = true;
+                        propertyChanged = true;
                         break;
                     case PassiveNodeType.Routine:
                         traverse.Method("DLC_AddRoutine", passiveNode.iValue1, passiveNode.iValue2).GetValue();
@@ -61,7 +61,7 @@ namespace Z_XiakePre_Pllugin.Data
                         break;
                 }
             }
-            if (_set)
+            if (propertyChanged)
             {
                 __instance.setTotalProperty();
             }
@@ -106,12 +106,12 @@ namespace Z_XiakePre_Pllugin.Data
                 item.m_Neigong.CheckConditionEffectOpen();
                 // Example: level 7 multiplies each gain by 7; levels 10 and up multiply by 9 and
                 // add the max-level bonus.
-                int num = ((item.iLevel < 10) ? item.iLevel : 9);
+                int levelMultiplier = ((item.iLevel < 10) ? item.iLevel : 9);
                 foreach (LevelUp item2 in item.m_Neigong.m_LevelUP)
                 {
                     CharacterData.PropertyType m_Type = item2.m_Type;
-                    int num2 = equipProperty.Get(m_Type);
-                    equipProperty.Set(m_Type, num2 + item2.m_iValue * num);
+                    int currentValue = equipProperty.Get(m_Type);
+                    equipProperty.Set(m_Type, currentValue + item2.m_iValue * levelMultiplier);
                 }
                 if (item.iLevel < 10)
                     continue;
@@ -120,10 +120,10 @@ namespace Z_XiakePre_Pllugin.Data
                     if (item3.m_Type != default(CharacterData.PropertyType) && item3.m_Type != default(CharacterData.PropertyType))
                     {
                         CharacterData.PropertyType m_Type2 = item3.m_Type;
-                        int num4 = equipProperty.Get(m_Type2);
+                        int currentValue = equipProperty.Get(m_Type2);
                         // Set returns false for a property type it cannot store; this is logged
                         // and the value dropped.
-                        if (!equipProperty.Set(m_Type2, num4 + item3.m_iValue))
+                        if (!equipProperty.Set(m_Type2, currentValue + item3.m_iValue))
                         {
                             Log.Info("NeigongData 確認 屬性參數  :" + ((int)item3.m_Type));
                         }
@@ -151,8 +151,8 @@ namespace Z_XiakePre_Pllugin.Data
                 foreach (LevelUp item2 in item.m_Routine.m_iLevelUP)
                 {
                     CharacterData.PropertyType m_Type = item2.m_Type;
-                    int num = equipProperty._MartialArts.Get(m_Type);
-                    equipProperty._MartialArts.Set(m_Type, num + item2.m_iValue * (GameGlobal.m_bDLCMode ? 10 : item.iLevel));
+                    int currentValue = equipProperty._MartialArts.Get(m_Type);
+                    equipProperty._MartialArts.Set(m_Type, currentValue + item2.m_iValue * (GameGlobal.m_bDLCMode ? 10 : item.iLevel));
                 }
             }
             __result = equipProperty;
@@ -168,8 +168,8 @@ namespace Z_XiakePre_Pllugin.Data
         /// </summary>
         static void Postfix(CharacterData __instance, int _EquipItemID, ref EquipProperty __result)
         {
-            float num = 1f;
-            int num2 = 0;
+            float scale = 1f;
+            int flatValue = 0;
             var itemDataNode = Game.ItemData.GetItemDataNode(_EquipItemID);
             if (itemDataNode == null)
             {
@@ -184,21 +184,21 @@ namespace Z_XiakePre_Pllugin.Data
                     {
                         if (i - 60 == (int)itemDataNode.m_AmsType)
                         {
-                            num += __instance.GetNpcTalentPercentValue((TalentEffect)i);
-                            num2 = __instance.GetTalentValue((TalentEffect)i);
+                            scale += __instance.GetNpcTalentPercentValue((TalentEffect)i);
+                            flatValue = __instance.GetTalentValue((TalentEffect)i);
                             break;
                         }
                     }
                 }
-                num += __instance.GetNpcTalentPercentValue(TalentEffect.AmsWeapon);
+                scale += __instance.GetNpcTalentPercentValue(TalentEffect.AmsWeapon);
                 // The generic weapon talent overwrites the flat value found by the type-specific
                 // loop, while percentages add up.
-                num2 = __instance.GetTalentValue(TalentEffect.AmsWeapon);
+                flatValue = __instance.GetTalentValue(TalentEffect.AmsWeapon);
             }
-            int num3 = __result.Get(CharacterData.PropertyType.AmsArmor);
-            // Example: armour 110, flat 10, num 1.5 gives floor(100 / 2.5 * 1.5) = 60.
-            num3 = Mathf.FloorToInt((float)(num3 - num2) / (num + 1f) * num);
-            __result.Set(CharacterData.PropertyType.AmsArmor, num3);
+            int armor = __result.Get(CharacterData.PropertyType.AmsArmor);
+            // Example: armour 110, flat 10, scale 1.5 gives floor(100 / 2.5 * 1.5) = 60.
+            armor = Mathf.FloorToInt((armor - flatValue) / (scale + 1f) * scale);
+            __result.Set(CharacterData.PropertyType.AmsArmor, armor);
         }
 
     }
