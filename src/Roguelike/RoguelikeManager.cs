@@ -167,7 +167,7 @@ namespace Z_XiakePre_Pllugin.Roguelike
         {
             // The GUID is pre-incremented, so the first GUID is 1 and GUID 0 never names a real
             // node.
-            var n = new NodeData { Id = id, GUID = ++m_GUIDCreator };
+            var node = new NodeData { Id = id, GUID = ++m_GUIDCreator };
             var levelUpPassiveConfig = Heluo.Wulin.Game.LevelUpPassiveData.GetLevelUpPassiveNode(id);
             if (DataManager.Get<LevelUpPassiveNodeExtension>(id).MainType == 9)
             {
@@ -180,10 +180,10 @@ namespace Z_XiakePre_Pllugin.Roguelike
                 characterData.SetNowPracticeExp(missionLevelNode.iExp * m_Nodes.Count);
                 // A UserID of 999 marks the node as taken, so GetAvailableNodes leaves out
                 // companion nodes.
-                n.UserID = 999;
+                node.UserID = 999;
             }
-            m_Nodes.Add(n.GUID, n);
-            LastSelectedNodeGUID = n.GUID;
+            m_Nodes.Add(node.GUID, node);
+            LastSelectedNodeGUID = node.GUID;
         }
 
         public void UseNode(int guid, int userId)
@@ -224,34 +224,33 @@ namespace Z_XiakePre_Pllugin.Roguelike
             var subIds = CollectionPool<List<int>, int>.Get();
             var subWeights = CollectionPool<List<int>, int>.Get();
 
-            var limitSum = 0;
+            var mainTypeBonus = 0;
 
-            var characterMainType = -1;
-            var characterSubType = -1;
-            var backupLimit = 0;
-            var backupWeight = 0;
+            var lastMainType = -1;
+            var lastSubType = -1;
+            var subTypeBonus = 0;
             // When no node has been chosen yet, or the saved GUID is unknown, this returns the
             // shared empty node with Id 0. No bias is then applied and both types stay -1.
             var currentNode = GetNodeData(LastSelectedNodeGUID);
             if (currentNode.Id != 0)
             {
                 var thisData = DataManager.Get<LevelUpPassiveNodeExtension>(currentNode.Id);
-                limitSum = DataManager.Get<GlobalData>(1002).Value;
-                backupWeight = DataManager.Get<GlobalData>(1003).Value;
-                characterMainType = thisData.MainType;
-                characterSubType = thisData.SubType;
+                mainTypeBonus = DataManager.Get<GlobalData>(1002).Value;
+                subTypeBonus = DataManager.Get<GlobalData>(1003).Value;
+                lastMainType = thisData.MainType;
+                lastSubType = thisData.SubType;
             }
 
-            foreach (var i in m_TypeWeightList)
+            foreach (var typeWeight in m_TypeWeightList)
             {
-                if (IsTypeValid(i.Id))
+                if (IsTypeValid(typeWeight.Id))
                 {
-                    ids.Add(i.Id);
+                    ids.Add(typeWeight.Id);
 
                     // The main category of the last chosen node gets GlobalData 1002 added to its
                     // table weight. For example, weight 10 plus 1002's value of 5 gives 15.
-                    var limit = i.Id == characterMainType ? limitSum : 0;
-                    weights.Add(i.Weight + limit);
+                    var bonus = typeWeight.Id == lastMainType ? mainTypeBonus : 0;
+                    weights.Add(typeWeight.Weight + bonus);
                 }
             }
 
@@ -260,22 +259,22 @@ namespace Z_XiakePre_Pllugin.Roguelike
 
             Log.Info(StringUtility.Format("当前随到的大类型: {0}", string.Join(",", types)));
 
-            foreach (var item in types)
+            foreach (var mainType in types)
             {
                 subIds.Clear();
                 subWeights.Clear();
                 // 根据小类权重随到,但实际数量不够时,需要再循环一次
-                foreach (var node in m_MainType2Nodes[item])
+                foreach (var node in m_MainType2Nodes[mainType])
                 {
                     // Favours the sub-category of the last chosen node, but only inside that
                     // node's own main category.
-                    var backup = item == characterMainType && node.SubType == characterSubType ? backupWeight : 0;
+                    var bonus = mainType == lastMainType && node.SubType == lastSubType ? subTypeBonus : 0;
 
                     var index = subIds.IndexOf(node.SubType);
                     if (index == -1)
                     {
                         subIds.Add(node.SubType);
-                        subWeights.Add(node.SubTypeWeight + backup);
+                        subWeights.Add(node.SubTypeWeight + bonus);
                     }
                     else
                     {
@@ -296,7 +295,7 @@ namespace Z_XiakePre_Pllugin.Roguelike
 
                     // Uses the same main * 10000 + sub key built in Init, so the pair must match
                     // how m_SubType2Nodes was filled.
-                    foreach (var node in m_SubType2Nodes[item * 10000 + subTypes[0]])
+                    foreach (var node in m_SubType2Nodes[mainType * 10000 + subTypes[0]])
                     {
                         if (!CheckMaxTimes(node.Id))
                         {
@@ -307,7 +306,7 @@ namespace Z_XiakePre_Pllugin.Roguelike
 
                     if (ids.IsNullOrEmpty())
                     {
-                        Log.Error(StringUtility.Format("大类型: {0}的小类型{1},没有可随到的,再随一次小类型", item, subTypes[0]));
+                        Log.Error(StringUtility.Format("大类型: {0}的小类型{1},没有可随到的,再随一次小类型", mainType, subTypes[0]));
                         subTypes = Utility.WeightedRandomPick(subIds, subWeights, 1);
                     }
                     else
@@ -323,17 +322,17 @@ namespace Z_XiakePre_Pllugin.Roguelike
                     }
                 }
 
-                Log.Info(StringUtility.Format("大类型: {0},随到: {1}", item, selectedId));
+                Log.Info(StringUtility.Format("大类型: {0},随到: {1}", mainType, selectedId));
 
-                var node1 = Heluo.Wulin.Game.LevelUpPassiveData.GetLevelUpPassiveNode(selectedId);
-                if (node1 == null)
+                var passiveNode = Heluo.Wulin.Game.LevelUpPassiveData.GetLevelUpPassiveNode(selectedId);
+                if (passiveNode == null)
                 {
                     Log.Error(StringUtility.Format("找不到配置: {0}", selectedId));
                 }
 
                 // A null entry is still added when the config is missing, so callers always get
                 // one entry per drawn main type.
-                values.Add(node1);
+                values.Add(passiveNode);
             }
 
             CollectionPool<List<int>, int>.Release(ids);
@@ -351,17 +350,17 @@ namespace Z_XiakePre_Pllugin.Roguelike
         {
             // 当前类型已达上限
             int count = GetNodesOfMainType(type);
-            TypeWeightData t = DataManager.Get<TypeWeightData>(type);
-            if (count >= t.LimitTimes)
+            TypeWeightData typeWeight = DataManager.Get<TypeWeightData>(type);
+            if (count >= typeWeight.LimitTimes)
             {
                 return false;
             }
 
             // 当前大类下所有能用的小类型都达上限了
-            List<LevelUpPassiveNodeExtension> list1 = m_MainType2Nodes[type];
-            for (int i = 0, size = list1.Count; i < size; ++i)
+            List<LevelUpPassiveNodeExtension> nodes = m_MainType2Nodes[type];
+            for (int i = 0, size = nodes.Count; i < size; ++i)
             {
-                if (!CheckMaxTimes(list1[i].Id))
+                if (!CheckMaxTimes(nodes[i].Id))
                 {
                     return true;
                 }
