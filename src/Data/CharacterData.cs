@@ -101,31 +101,31 @@ namespace Z_XiakePre_Pllugin.Data
         {
             var equipProperty = new EquipProperty();
             equipProperty.Reset();
-            foreach (var item in __instance.NeigongList)
+            foreach (var neigong in __instance.NeigongList)
             {
-                item.m_Neigong.CheckConditionEffectOpen();
+                neigong.m_Neigong.CheckConditionEffectOpen();
                 // Example: level 7 multiplies each gain by 7; levels 10 and up multiply by 9 and
                 // add the max-level bonus.
-                int levelMultiplier = ((item.iLevel < 10) ? item.iLevel : 9);
-                foreach (LevelUp item2 in item.m_Neigong.m_LevelUP)
+                int levelMultiplier = ((neigong.iLevel < 10) ? neigong.iLevel : 9);
+                foreach (LevelUp levelUp in neigong.m_Neigong.m_LevelUP)
                 {
-                    CharacterData.PropertyType m_Type = item2.m_Type;
-                    int currentValue = equipProperty.Get(m_Type);
-                    equipProperty.Set(m_Type, currentValue + item2.m_iValue * levelMultiplier);
+                    CharacterData.PropertyType propertyType = levelUp.m_Type;
+                    int currentValue = equipProperty.Get(propertyType);
+                    equipProperty.Set(propertyType, currentValue + levelUp.m_iValue * levelMultiplier);
                 }
-                if (item.iLevel < 10)
+                if (neigong.iLevel < 10)
                     continue;
-                foreach (LevelUp item3 in item.m_Neigong.m_MaxLevelUP)
+                foreach (LevelUp maxLevelUp in neigong.m_Neigong.m_MaxLevelUP)
                 {
-                    if (item3.m_Type != default(CharacterData.PropertyType) && item3.m_Type != default(CharacterData.PropertyType))
+                    if (maxLevelUp.m_Type != default(CharacterData.PropertyType))
                     {
-                        CharacterData.PropertyType m_Type2 = item3.m_Type;
-                        int currentValue = equipProperty.Get(m_Type2);
+                        CharacterData.PropertyType propertyType = maxLevelUp.m_Type;
+                        int currentValue = equipProperty.Get(propertyType);
                         // Set returns false for a property type it cannot store; this is logged
                         // and the value dropped.
-                        if (!equipProperty.Set(m_Type2, currentValue + item3.m_iValue))
+                        if (!equipProperty.Set(propertyType, currentValue + maxLevelUp.m_iValue))
                         {
-                            Log.Info("NeigongData 確認 屬性參數  :" + ((int)item3.m_Type));
+                            Log.Info("NeigongData 確認 屬性參數  :" + ((int)maxLevelUp.m_Type));
                         }
                     }
                 }
@@ -146,13 +146,13 @@ namespace Z_XiakePre_Pllugin.Data
         {
             var equipProperty = new EquipProperty();
             equipProperty.Reset();
-            foreach (var item in __instance.RoutineList)
+            foreach (var routine in __instance.RoutineList)
             {
-                foreach (LevelUp item2 in item.m_Routine.m_iLevelUP)
+                foreach (LevelUp levelUp in routine.m_Routine.m_iLevelUP)
                 {
-                    CharacterData.PropertyType m_Type = item2.m_Type;
-                    int currentValue = equipProperty._MartialArts.Get(m_Type);
-                    equipProperty._MartialArts.Set(m_Type, currentValue + item2.m_iValue * (GameGlobal.m_bDLCMode ? 10 : item.iLevel));
+                    CharacterData.PropertyType propertyType = levelUp.m_Type;
+                    int currentValue = equipProperty._MartialArts.Get(propertyType);
+                    equipProperty._MartialArts.Set(propertyType, currentValue + levelUp.m_iValue * (GameGlobal.m_bDLCMode ? 10 : routine.iLevel));
                 }
             }
             __result = equipProperty;
