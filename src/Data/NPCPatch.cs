@@ -130,8 +130,8 @@ namespace Z_XiakePre_Pllugin.Data
                     }
                     if (!fromSave)
                     {
-                        int count2 = extension == null || extension.RoutineRandomNum == -1 ? npc.RoutineList.Count : extension.RoutineRandomNum;
-                        npc.RoutineList.GetRandomElements(ref randomRoutineList, count2);
+                        int routineCount = extension == null || extension.RoutineRandomNum == -1 ? npc.RoutineList.Count : extension.RoutineRandomNum;
+                        npc.RoutineList.GetRandomElements(ref randomRoutineList, routineCount);
                         npc.RoutineList.Clear();
                         npc.RoutineList.AddRange(randomRoutineList);
                     }
@@ -182,9 +182,9 @@ namespace Z_XiakePre_Pllugin.Data
                         {
                             NpcList[i].NowPractice = npc.NeigongList[0].m_Neigong.m_iNeigongID;
                         }
-                        int count3 = extension == null || extension.TalentRandomNum == -1 ? npc.TalentList.Count : extension.TalentRandomNum;
+                        int talentCount = extension == null || extension.TalentRandomNum == -1 ? npc.TalentList.Count : extension.TalentRandomNum;
                         List<int> randomTalentList = CollectionPool<List<int>, int>.Get();
-                        npc.TalentList.GetRandomElements(ref randomTalentList, count3);
+                        npc.TalentList.GetRandomElements(ref randomTalentList, talentCount);
                         npc.TalentList.Clear();
                         npc.TalentList.AddRange(randomTalentList);
                         CollectionPool<List<int>, int>.Release(randomTalentList);

@@ -209,12 +209,12 @@ namespace Z_XiakePre_Pllugin.Data
                             }
 
                             count = dlc == null || dlc.TalentRandomNum == -1 ? raw.TalentList.Count : dlc.TalentRandomNum;
-                            var list = UnityEngine.Pool.CollectionPool<List<int>, int>.Get();
-                            raw.TalentList.GetRandomElements(ref list, count);
+                            var randomTalentList = UnityEngine.Pool.CollectionPool<List<int>, int>.Get();
+                            raw.TalentList.GetRandomElements(ref randomTalentList, count);
 
                             item.TalentList.Clear();
-                            item.TalentList.AddRange(list);
-                            UnityEngine.Pool.CollectionPool<List<int>, int>.Release(list);
+                            item.TalentList.AddRange(randomTalentList);
+                            UnityEngine.Pool.CollectionPool<List<int>, int>.Release(randomTalentList);
                             // The flag is set only around the equip and total property steps and
                             // cleared right after, so those calls see the character as being set
                             // up.
