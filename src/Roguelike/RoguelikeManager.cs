@@ -64,12 +64,12 @@ namespace Z_XiakePre_Pllugin.Roguelike
 
                 // Sub-category lookup key packs both types into one int, e.g. main 3, sub 12 gives
                 // 30012. It only stays unique while SubType is below 10000.
-                var type = temp.MainType * 10000 + temp.SubType;
+                var subTypeKey = temp.MainType * 10000 + temp.SubType;
 
-                if (!m_SubType2Nodes.TryGetValue(type, out list))
+                if (!m_SubType2Nodes.TryGetValue(subTypeKey, out list))
                 {
                     list = new List<LevelUpPassiveNodeExtension>();
-                    m_SubType2Nodes.Add(type, list);
+                    m_SubType2Nodes.Add(subTypeKey, list);
                 }
                 list.Add(temp);
             }
@@ -204,8 +204,8 @@ namespace Z_XiakePre_Pllugin.Roguelike
 
             foreach (var node in m_Nodes.Values)
             {
-                var e = DataManager.Get<LevelUpPassiveNodeExtension>(node.Id);
-                if (e.MainType == mainType)
+                var extension = DataManager.Get<LevelUpPassiveNodeExtension>(node.Id);
+                if (extension.MainType == mainType)
                 {
                     ++result;
                 }
@@ -396,13 +396,13 @@ namespace Z_XiakePre_Pllugin.Roguelike
                 }
             }
 
-            var e = DataManager.Get<LevelUpPassiveNodeExtension>(nodeId);
-            if (e == null)
+            var extension = DataManager.Get<LevelUpPassiveNodeExtension>(nodeId);
+            if (extension == null)
             {
                 return true;
             }
 
-            return count >= e.MaxTimes;
+            return count >= extension.MaxTimes;
         }
 
         public void Save(SaveGameDataNodeDecorator decorator)
