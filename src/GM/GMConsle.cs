@@ -176,12 +176,10 @@ namespace Z_XiakePre_Pllugin.GM
                     windowRect = UnityEngine.GUI.Window(0, windowRect, WindowFunction, "GM窗口");
                 }
             }
-            int width = UnityEngine.Screen.width, height = UnityEngine.Screen.height;
+            int width = UnityEngine.Screen.width;
             // The area is 190 px wide and sits 10 px from the top and right edges, since it starts
             // at width - 200.
             UnityEngine.GUILayout.BeginArea(new UnityEngine.Rect(width - 200, 10, 190, 100));
-
-            float fps = m_fps;
 
             // Each byte count is divided by 1024 twice to get MB. For example, 52428800 bytes
             // shows as 50.0 MB. OnGUI can run more than once per frame, so these queries repeat
@@ -200,7 +198,7 @@ namespace Z_XiakePre_Pllugin.GM
                                                         "Total Alloc: {2:0.0} MB\n" +
                                                         "Total Reserved: {3:0.0} MB\n" +
                                                         "Unused Reserved: {4:0.0} MB",
-                                            fps, monoUsed, totalAllocated, totalReserved, unusedReserved).ToString(), style);
+                                            m_fps, monoUsed, totalAllocated, totalReserved, unusedReserved).ToString(), style);
             sb.Remove(0, sb.Length);
 
             UnityEngine.GUILayout.EndArea();
@@ -558,8 +556,7 @@ namespace Z_XiakePre_Pllugin.GM
                         ConditionNode conditionNode = unit.unitNeigongConditionList[i];
                         UnityEngine.GUILayout.BeginHorizontal();
                         UnityEngine.GUILayout.Box($"状态{i + 1}: {conditionNode.m_strName}({conditionNode.m_iConditionID})", UnityEngine.GUILayout.Width(300));
-                        bool pBtnRemoveAll = UnityEngine.GUILayout.Button("移除");
-                        if (pBtnRemoveAll)
+                        if (UnityEngine.GUILayout.Button("移除"))
                         {
                             unit.unitNeigongConditionList.Remove(conditionNode);
                             // If the removal shrinks the list, this decrement makes the next pass
@@ -587,8 +584,7 @@ namespace Z_XiakePre_Pllugin.GM
                     var condition = unit.unitConditionList[i];
                     UnityEngine.GUILayout.BeginHorizontal();
                     UnityEngine.GUILayout.Box($"状态{i + 1}: {condition.m_strName}({condition.m_iConditionID})", UnityEngine.GUILayout.Width(300));
-                    bool pBtnRemoveAll = UnityEngine.GUILayout.Button("移除");
-                    if (pBtnRemoveAll)
+                    if (UnityEngine.GUILayout.Button("移除"))
                     {
                         unit.RemoveCondition(condition);
                         // If the removal shrinks the list, this decrement makes the next pass
