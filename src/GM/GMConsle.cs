@@ -450,10 +450,10 @@ namespace Z_XiakePre_Pllugin.GM
                     clip.m_iTriggerValue3 = addUnitTileID;
                     clip.m_iNextID = 0;
 
-                    var addBattleCoroutine = traverse.Method("_AddBackupUnit", clip).GetValue<IEnumerator>();
+                    var addUnitCoroutine = traverse.Method("_AddBackupUnit", clip).GetValue<IEnumerator>();
                     // The coroutine runs on this component, so Unity stops it if this GameObject
                     // is disabled or destroyed.
-                    StartCoroutine(addBattleCoroutine);
+                    StartCoroutine(addUnitCoroutine);
                 }
             }
             UnityEngine.GUILayout.EndHorizontal();
@@ -614,13 +614,13 @@ namespace Z_XiakePre_Pllugin.GM
             {
                 if (int.TryParse(sAddConditionID, out iAddConditionID))
                 {
-                    foreach (UnitTB allUnit in allUnits)
+                    foreach (UnitTB battleUnit in allUnits)
                     {
                         // Faction 0 counts as the player's side here. Every other faction id is
                         // treated as an enemy.
-                        if (allUnit.factionID != 0)
+                        if (battleUnit.factionID != 0)
                         {
-                            allUnit.ApplyConditionID(iAddConditionID, "GM", false);
+                            battleUnit.ApplyConditionID(iAddConditionID, "GM", false);
                         }
                     }
                 }
@@ -629,11 +629,11 @@ namespace Z_XiakePre_Pllugin.GM
             {
                 if (int.TryParse(sAddConditionID, out iAddConditionID))
                 {
-                    foreach (UnitTB allUnit in allUnits)
+                    foreach (UnitTB battleUnit in allUnits)
                     {
-                        if (allUnit.factionID == 0)
+                        if (battleUnit.factionID == 0)
                         {
-                            allUnit.ApplyConditionID(iAddConditionID, "GM", false);
+                            battleUnit.ApplyConditionID(iAddConditionID, "GM", false);
                         }
                     }
                 }
@@ -642,9 +642,9 @@ namespace Z_XiakePre_Pllugin.GM
             {
                 if (int.TryParse(sAddConditionID, out iAddConditionID))
                 {
-                    foreach (UnitTB allUnit in allUnits)
+                    foreach (UnitTB battleUnit in allUnits)
                     {
-                        allUnit.ApplyConditionID(iAddConditionID, "GM", false);
+                        battleUnit.ApplyConditionID(iAddConditionID, "GM", false);
                     }
                 }
             }
@@ -663,9 +663,9 @@ namespace Z_XiakePre_Pllugin.GM
             UnityEngine.GUILayout.BeginHorizontal();
             // Keep the old value so the refresh hook runs only on the pass where the toggle
             // actually flips, not on every frame.
-            bool tempShowRefresh = UILevelUpSelect.ShowRefresh;
+            bool oldShowRefresh = UILevelUpSelect.ShowRefresh;
             UILevelUpSelect.ShowRefresh = UnityEngine.GUILayout.Toggle(UILevelUpSelect.ShowRefresh, "显示刷新按钮");
-            if (tempShowRefresh != UILevelUpSelect.ShowRefresh)
+            if (oldShowRefresh != UILevelUpSelect.ShowRefresh)
             {
                 UINGUIGameOverMenuPatch.UINGUIGameOverMenuDecorator.UILevelUpSelect.RefreshBtnReRandom();
             }
