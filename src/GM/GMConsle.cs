@@ -66,7 +66,6 @@ namespace Z_XiakePre_Pllugin.GM
 
         private bool bShowNeigongConditions = true;
         private bool bShowConditions = true;
-        private string usedWeapons = "";
 
         private UnityEngine.GUIStyle customStyle;
 
@@ -76,9 +75,6 @@ namespace Z_XiakePre_Pllugin.GM
         private float m_lastTime;
         private float m_frames;
         private float m_fps;
-
-        private float x;
-        private float y;
 
         /// <summary>
         /// Field initializers run before Awake, so style already exists here. It right-aligns the
@@ -468,7 +464,6 @@ namespace Z_XiakePre_Pllugin.GM
 
 
             UnitTB unit = allUnits[unitIdx];
-            usedWeapons = "";
             sb.Remove(0, sb.Length);
             for (int i = 0, length = unit.characterData.WeaponTypeList.Count; i < length; i++)
             {
@@ -743,16 +738,9 @@ namespace Z_XiakePre_Pllugin.GM
             }
             return value;
         }
-        private string value1 = "220000";
-        private string value2 = "0";
-
-        private string pNodeType = "9";
 
 
         UnityEngine.GUIStyle style = new UnityEngine.GUIStyle();
-        UnityEngine.Rect rect = new UnityEngine.Rect(0f, 0.0f, 0f, 0f);
-
-        private float startPoint = 640f;
 
         private StringBuilder sb = new StringBuilder(1024);
     }
