@@ -66,7 +66,6 @@ namespace Z_XiakePre_Pllugin.GM
 
         private bool bShowNeigongConditions = true;
         private bool bShowConditions = true;
-        private string usedWeapons = "";
 
         private UnityEngine.GUIStyle customStyle;
 
@@ -76,9 +75,6 @@ namespace Z_XiakePre_Pllugin.GM
         private float m_lastTime;
         private float m_frames;
         private float m_fps;
-
-        private float x;
-        private float y;
 
         /// <summary>
         /// Field initializers run before Awake, so style already exists here. It right-aligns the
@@ -176,12 +172,10 @@ namespace Z_XiakePre_Pllugin.GM
                     windowRect = UnityEngine.GUI.Window(0, windowRect, WindowFunction, "GM窗口");
                 }
             }
-            int width = UnityEngine.Screen.width, height = UnityEngine.Screen.height;
+            int width = UnityEngine.Screen.width;
             // The area is 190 px wide and sits 10 px from the top and right edges, since it starts
             // at width - 200.
             UnityEngine.GUILayout.BeginArea(new UnityEngine.Rect(width - 200, 10, 190, 100));
-
-            float fps = m_fps;
 
             // Each byte count is divided by 1024 twice to get MB. For example, 52428800 bytes
             // shows as 50.0 MB. OnGUI can run more than once per frame, so these queries repeat
@@ -200,7 +194,7 @@ namespace Z_XiakePre_Pllugin.GM
                                                         "Total Alloc: {2:0.0} MB\n" +
                                                         "Total Reserved: {3:0.0} MB\n" +
                                                         "Unused Reserved: {4:0.0} MB",
-                                            fps, monoUsed, totalAllocated, totalReserved, unusedReserved).ToString(), style);
+                                            m_fps, monoUsed, totalAllocated, totalReserved, unusedReserved).ToString(), style);
             sb.Remove(0, sb.Length);
 
             UnityEngine.GUILayout.EndArea();
@@ -452,10 +446,10 @@ namespace Z_XiakePre_Pllugin.GM
                     clip.m_iTriggerValue3 = addUnitTileID;
                     clip.m_iNextID = 0;
 
-                    var addBattleCoroutine = traverse.Method("_AddBackupUnit", clip).GetValue<IEnumerator>();
+                    var addUnitCoroutine = traverse.Method("_AddBackupUnit", clip).GetValue<IEnumerator>();
                     // The coroutine runs on this component, so Unity stops it if this GameObject
                     // is disabled or destroyed.
-                    StartCoroutine(addBattleCoroutine);
+                    StartCoroutine(addUnitCoroutine);
                 }
             }
             UnityEngine.GUILayout.EndHorizontal();
@@ -470,7 +464,6 @@ namespace Z_XiakePre_Pllugin.GM
 
 
             UnitTB unit = allUnits[unitIdx];
-            usedWeapons = "";
             sb.Remove(0, sb.Length);
             for (int i = 0, length = unit.characterData.WeaponTypeList.Count; i < length; i++)
             {
@@ -558,8 +551,7 @@ namespace Z_XiakePre_Pllugin.GM
                         ConditionNode conditionNode = unit.unitNeigongConditionList[i];
                         UnityEngine.GUILayout.BeginHorizontal();
                         UnityEngine.GUILayout.Box($"状态{i + 1}: {conditionNode.m_strName}({conditionNode.m_iConditionID})", UnityEngine.GUILayout.Width(300));
-                        bool pBtnRemoveAll = UnityEngine.GUILayout.Button("移除");
-                        if (pBtnRemoveAll)
+                        if (UnityEngine.GUILayout.Button("移除"))
                         {
                             unit.unitNeigongConditionList.Remove(conditionNode);
                             // If the removal shrinks the list, this decrement makes the next pass
@@ -587,8 +579,7 @@ namespace Z_XiakePre_Pllugin.GM
                     var condition = unit.unitConditionList[i];
                     UnityEngine.GUILayout.BeginHorizontal();
                     UnityEngine.GUILayout.Box($"状态{i + 1}: {condition.m_strName}({condition.m_iConditionID})", UnityEngine.GUILayout.Width(300));
-                    bool pBtnRemoveAll = UnityEngine.GUILayout.Button("移除");
-                    if (pBtnRemoveAll)
+                    if (UnityEngine.GUILayout.Button("移除"))
                     {
                         unit.RemoveCondition(condition);
                         // If the removal shrinks the list, this decrement makes the next pass
@@ -618,13 +609,13 @@ namespace Z_XiakePre_Pllugin.GM
             {
                 if (int.TryParse(sAddConditionID, out iAddConditionID))
                 {
-                    foreach (UnitTB allUnit in allUnits)
+                    foreach (UnitTB battleUnit in allUnits)
                     {
                         // Faction 0 counts as the player's side here. Every other faction id is
                         // treated as an enemy.
-                        if (allUnit.factionID != 0)
+                        if (battleUnit.factionID != 0)
                         {
-                            allUnit.ApplyConditionID(iAddConditionID, "GM", false);
+                            battleUnit.ApplyConditionID(iAddConditionID, "GM", false);
                         }
                     }
                 }
@@ -633,11 +624,11 @@ namespace Z_XiakePre_Pllugin.GM
             {
                 if (int.TryParse(sAddConditionID, out iAddConditionID))
                 {
-                    foreach (UnitTB allUnit in allUnits)
+                    foreach (UnitTB battleUnit in allUnits)
                     {
-                        if (allUnit.factionID == 0)
+                        if (battleUnit.factionID == 0)
                         {
-                            allUnit.ApplyConditionID(iAddConditionID, "GM", false);
+                            battleUnit.ApplyConditionID(iAddConditionID, "GM", false);
                         }
                     }
                 }
@@ -646,9 +637,9 @@ namespace Z_XiakePre_Pllugin.GM
             {
                 if (int.TryParse(sAddConditionID, out iAddConditionID))
                 {
-                    foreach (UnitTB allUnit in allUnits)
+                    foreach (UnitTB battleUnit in allUnits)
                     {
-                        allUnit.ApplyConditionID(iAddConditionID, "GM", false);
+                        battleUnit.ApplyConditionID(iAddConditionID, "GM", false);
                     }
                 }
             }
@@ -667,9 +658,9 @@ namespace Z_XiakePre_Pllugin.GM
             UnityEngine.GUILayout.BeginHorizontal();
             // Keep the old value so the refresh hook runs only on the pass where the toggle
             // actually flips, not on every frame.
-            bool tempShowRefresh = UILevelUpSelect.ShowRefresh;
+            bool oldShowRefresh = UILevelUpSelect.ShowRefresh;
             UILevelUpSelect.ShowRefresh = UnityEngine.GUILayout.Toggle(UILevelUpSelect.ShowRefresh, "显示刷新按钮");
-            if (tempShowRefresh != UILevelUpSelect.ShowRefresh)
+            if (oldShowRefresh != UILevelUpSelect.ShowRefresh)
             {
                 UINGUIGameOverMenuPatch.UINGUIGameOverMenuDecorator.UILevelUpSelect.RefreshBtnReRandom();
             }
@@ -747,16 +738,9 @@ namespace Z_XiakePre_Pllugin.GM
             }
             return value;
         }
-        private string value1 = "220000";
-        private string value2 = "0";
-
-        private string pNodeType = "9";
 
 
         UnityEngine.GUIStyle style = new UnityEngine.GUIStyle();
-        UnityEngine.Rect rect = new UnityEngine.Rect(0f, 0.0f, 0f, 0f);
-
-        private float startPoint = 640f;
 
         private StringBuilder sb = new StringBuilder(1024);
     }
