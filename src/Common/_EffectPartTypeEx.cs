@@ -10,16 +10,16 @@ namespace Z_XiakePre_Pllugin.Common
     /// </summary>
     public enum _EffectPartTypeEx
     {
-        MaxHP = 0x32,
+        MaxHP = 50,
         MaxSP,
-        ShouZhu = 0x3e8,
+        ShouZhu = 1000,
         XianZhi,
         BuPo,
         XinYan,
         /// <summary>
         /// Set explicitly to 1004, so this band runs 1004 to 1021 after the four members above.
         /// </summary>
-        AssistCounter = 0x3ec,
+        AssistCounter = 1004,
         Simulate,
         AbsorbEffect,
         ReduceSkillCD,
@@ -37,22 +37,22 @@ namespace Z_XiakePre_Pllugin.Common
         Transform,
         ImmunitySpDebuff,
         PreemptiveAttack,
-        ShouZhuPerTurn = 0x7d0,
+        ShouZhuPerTurn = 2000,
         XianZhiPerTurn,
         /// <summary>
         /// Pinned to 2004 to line up with AssistCounter at 1004, leaving 2002 and 2003 unused.
         /// </summary>
-        AssistCounterPerTurn = 0x7d4,
-        ShouZhuChance = 0xbb8,
-        Drunk = 0xfa0,
-        StateBuffStack = 0x1388,
+        AssistCounterPerTurn = 2004,
+        ShouZhuChance = 3000,
+        Drunk = 4000,
+        StateBuffStack = 5000,
         MoveTileCount,
         RemoveOnHitBuffTimes,
         /// <summary>
         /// Battle triggers run from 10000 upward; inserting a member here shifts every later
         /// trigger's value.
         /// </summary>
-        BeforeAttackFromBack = 0x2710,
+        BeforeAttackFromBack = 10000,
         BeforeAttackFromSide,
         BeforeAttackFromFace,
         BeforeAttack,
@@ -127,12 +127,12 @@ namespace Z_XiakePre_Pllugin.Common
         /// <summary>
         /// Set to 19999 as the upper bound of the trigger band.
         /// </summary>
-        TriggerEnd = 0x4e1f,
-        AddBuff2LowestHpUnit = 0x4e20,
+        TriggerEnd = 19999,
+        AddBuff2LowestHpUnit = 20000,
         RefreshAbilityRange,
         BeginStatisticsSpReduce,
         NeigongInitAddBuff,
         ClearBeAttackDamage,
-        CompaeHpPer_SpPer = 0x7530,
+        CompaeHpPer_SpPer = 30000,
     }
 }
