@@ -33,14 +33,14 @@ namespace Z_XiakePre_Pllugin.Design
                 return _root;
             }
         }
-        public static void Retain(ISingleton go)
+        public static void Retain(ISingleton singleton)
         {
             if (_singletons == null)
                 _singletons = new List<ISingleton>();
 
             // No duplicate check; each Singleton<T> registers once per creation because Instance
             // only retains on first build.
-            _singletons.Add(go);
+            _singletons.Add(singleton);
         }
         public static void Retain(GameObject go)
         {
@@ -69,10 +69,10 @@ namespace Z_XiakePre_Pllugin.Design
             }
         }
 
-        public static void Release(ISingleton go)
+        public static void Release(ISingleton singleton)
         {
-            if (_singletons != null && _singletons.Contains(go))
-                _singletons.Remove(go);
+            if (_singletons != null && _singletons.Contains(singleton))
+                _singletons.Remove(singleton);
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace Z_XiakePre_Pllugin.Design
                 // Matches on ToString, which by default is the type's full name unless a singleton
                 // overrides it.
                 if (_singletons[i].ToString() == name)
-                    return _singletons[i]; ;
+                    return _singletons[i];
             }
             return null;
         }
