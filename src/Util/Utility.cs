@@ -187,16 +187,16 @@ namespace Z_XiakePre_Pllugin.Util
         }
 
         /// <summary>
-        /// Returns default(T) for a null or empty list; beginIndx must be below list.Count, or Next
+        /// Returns default(T) for a null or empty list; beginIndex must be below list.Count, or Next
         /// throws.
         /// </summary>
-        public static T GetRandomElement<T>(this List<T> list, int beginIndx = 0)
+        public static T GetRandomElement<T>(this List<T> list, int beginIndex = 0)
         {
-            if (SystemCollectionsExtension.IsNullOrEmpty<T>(list))
+            if (list.IsNullOrEmpty())
             {
                 return default(T);
             }
-            return list[random.Next(beginIndx, list.Count)];
+            return list[random.Next(beginIndex, list.Count)];
         }
 
         /// <summary>
