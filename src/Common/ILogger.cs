@@ -11,6 +11,6 @@ namespace Z_XiakePre_Pllugin.Common
         void Warning(string message);
         void Error(string message);
         void Exception(Exception exception);
-        void Assert(bool condition, string retStr);
+        void Assert(bool condition, string message);
     }
 }

@@ -937,9 +937,9 @@ namespace Z_XiakePre_Pllugin
         public void Error(string message) => m_Source.LogError(message);
         public void Exception(Exception exception) => m_Source.LogError(exception);
 
-        public void Assert(bool condition, string retStr)
+        public void Assert(bool condition, string message)
         {
-            if (!condition) m_Source.LogError(retStr);
+            if (!condition) m_Source.LogError(message);
         }
     }
 }
