@@ -716,7 +716,7 @@ namespace Z_XiakePre_Pllugin.Common
     {
         private static CoroutineUtil _instance;
 
-        public static Coroutine Start(IEnumerator routune)
+        public static Coroutine Start(IEnumerator routine)
         {
             // The host object is made on first use, hidden and kept across scene loads, so started
             // coroutines keep running when scenes change.
@@ -727,15 +727,15 @@ namespace Z_XiakePre_Pllugin.Common
                 go.hideFlags = HideFlags.HideInHierarchy;
                 GameObject.DontDestroyOnLoad(go);
             }
-            return _instance.StartCoroutine(routune);
+            return _instance.StartCoroutine(routine);
         }
     }
 
     public static class EnumExtension
     {
-        public static _EffectPartType GetValue(this _EffectPartTypeEx _EffectAccumulateTypeEx)
+        public static _EffectPartType GetValue(this _EffectPartTypeEx _EffectPartTypeEx)
         {
-            return (_EffectPartType)_EffectAccumulateTypeEx;    
+            return (_EffectPartType)_EffectPartTypeEx;    
         }
         public static _EffectAccumulateType GetValue(this _EffectAccumulateTypeEx _EffectAccumulateTypeEx)
         {
