@@ -863,14 +863,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
         public static string GetWeaponTypeString(Heluo.Wulin.WeaponType weaponType)
         {
-            int num = (int)weaponType;
+            int typeValue = (int)weaponType;
             // Types above 8 read from a second string range: type 9 gives string 600001, type 3
             // gives 110123.
-            if ((int)weaponType > 8)
+            if (typeValue > 8)
             {
-                return Heluo.Wulin.Game.StringTable.GetString(600000 + (num - 8));
+                return Heluo.Wulin.Game.StringTable.GetString(600000 + (typeValue - 8));
             }
-            return Heluo.Wulin.Game.StringTable.GetString(110120 + num);
+            return Heluo.Wulin.Game.StringTable.GetString(110120 + typeValue);
         }
 
         /// <summary>
@@ -878,8 +878,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// </summary>
         public static UnitAbility GetAbilityConfig(int id)
         {
-            var list = AbilityManagerTB.unitAbilityList;
-            foreach (var item in list)
+            foreach (var item in AbilityManagerTB.unitAbilityList)
             {
                 if (item.ID == id)
                 {
