@@ -716,7 +716,7 @@ namespace Z_XiakePre_Pllugin.Common
     {
         private static CoroutineUtil _instance;
 
-        public static Coroutine Start(IEnumerator routune)
+        public static Coroutine Start(IEnumerator routine)
         {
             // The host object is made on first use, hidden and kept across scene loads, so started
             // coroutines keep running when scenes change.
@@ -727,15 +727,15 @@ namespace Z_XiakePre_Pllugin.Common
                 go.hideFlags = HideFlags.HideInHierarchy;
                 GameObject.DontDestroyOnLoad(go);
             }
-            return _instance.StartCoroutine(routune);
+            return _instance.StartCoroutine(routine);
         }
     }
 
     public static class EnumExtension
     {
-        public static _EffectPartType GetValue(this _EffectPartTypeEx _EffectAccumulateTypeEx)
+        public static _EffectPartType GetValue(this _EffectPartTypeEx _EffectPartTypeEx)
         {
-            return (_EffectPartType)_EffectAccumulateTypeEx;    
+            return (_EffectPartType)_EffectPartTypeEx;    
         }
         public static _EffectAccumulateType GetValue(this _EffectAccumulateTypeEx _EffectAccumulateTypeEx)
         {
@@ -863,14 +863,14 @@ namespace Z_XiakePre_Pllugin.BattlePatch
 
         public static string GetWeaponTypeString(Heluo.Wulin.WeaponType weaponType)
         {
-            int num = (int)weaponType;
+            int typeValue = (int)weaponType;
             // Types above 8 read from a second string range: type 9 gives string 600001, type 3
             // gives 110123.
-            if ((int)weaponType > 8)
+            if (typeValue > 8)
             {
-                return Heluo.Wulin.Game.StringTable.GetString(600000 + (num - 8));
+                return Heluo.Wulin.Game.StringTable.GetString(600000 + (typeValue - 8));
             }
-            return Heluo.Wulin.Game.StringTable.GetString(110120 + num);
+            return Heluo.Wulin.Game.StringTable.GetString(110120 + typeValue);
         }
 
         /// <summary>
@@ -878,8 +878,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         /// </summary>
         public static UnitAbility GetAbilityConfig(int id)
         {
-            var list = AbilityManagerTB.unitAbilityList;
-            foreach (var item in list)
+            foreach (var item in AbilityManagerTB.unitAbilityList)
             {
                 if (item.ID == id)
                 {
@@ -937,9 +936,9 @@ namespace Z_XiakePre_Pllugin
         public void Error(string message) => m_Source.LogError(message);
         public void Exception(Exception exception) => m_Source.LogError(exception);
 
-        public void Assert(bool condition, string retStr)
+        public void Assert(bool condition, string message)
         {
-            if (!condition) m_Source.LogError(retStr);
+            if (!condition) m_Source.LogError(message);
         }
     }
 }
