@@ -23,7 +23,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             {
                 if (showEffectOverlay)
                 {
-                    new EffectOverlay(target.thisT.position + new Vector3(0f, 1.5f, 0f), "无懈可击", _OverlayType.ParentedUI);
+                    new EffectOverlay(target.thisT.position + new Vector3(0f, 1.5f, 0f), "无懈可击", (_OverlayType)18);
                 }
                 return DamageDirection.Front;//相当于强制将伤害方向设为正面
             }
@@ -35,7 +35,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 if (showEffectOverlay && !UnitTBPatch.GetIsClearMindEffect(origTile.unit))
                 {
                     UnitTBPatch.SetIsClearMindEffect(origTile.unit, true);
-                    new EffectOverlay(origTile.unit.thisT.position + new Vector3(0f, 1.5f, 0f), "避实就虚", _OverlayType.ParentedUI);
+                    new EffectOverlay(origTile.unit.thisT.position + new Vector3(0f, 1.5f, 0f), "避实就虚", (_OverlayType)18);
                 }
                 return DamageDirection.Back;//相当于强制将伤害方向设为背面
             }
@@ -94,19 +94,19 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         public static string GetConditionShowStr(ConditionNode conditionNode, bool isAppendDesc = true)
         {
             string text = string.Empty;
-            if (conditionNode.m_iCondType == _ConditionType.InstantBuff || conditionNode.m_iCondType == _ConditionType.LongTurnBuff)
+            if (conditionNode.m_iCondType == (_ConditionType)0 || conditionNode.m_iCondType == (_ConditionType)2)
             {
                 text = ((conditionNode.m_iRemoveByAttack > 0) ? $"[40FF40]{conditionNode.m_strName}({conditionNode.m_iRemoveByAttack})[-]" : ((conditionNode.m_iRemoveOnHit <= 0) ? ("[40FF40]" + conditionNode.m_strName + "[-]") : $"[40FF40]{conditionNode.m_strName}({conditionNode.m_iRemoveOnHit})[-]"));
             }
-            else if (conditionNode.m_iCondType == _ConditionType.StateBuff || conditionNode.m_iCondType == (_ConditionType)_ConditionTypeEx.StackStateBuff)
+            else if (conditionNode.m_iCondType == (_ConditionType)4 || conditionNode.m_iCondType == (_ConditionType)_ConditionTypeEx.StackStateBuff)
             {
                 text = $"[40FF40]{conditionNode.m_strName}({conditionNode.m_iRemoveByAttack}/{conditionNode.m_iRemoveOnHit})[-]";
             }
-            else if (conditionNode.m_iCondType == _ConditionType.InstantDeBuff || conditionNode.m_iCondType == _ConditionType.LongTurnDeBuff)
+            else if (conditionNode.m_iCondType == (_ConditionType)1 || conditionNode.m_iCondType == (_ConditionType)3)
             {
                 text = ((conditionNode.m_iRemoveByAttack > 0) ? $"[FF3030]{conditionNode.m_strName}({conditionNode.m_iRemoveByAttack})[-]" : ((conditionNode.m_iRemoveOnHit <= 0) ? ("[FF3030]" + conditionNode.m_strName + "[-]") : $"[FF3030]{conditionNode.m_strName}({conditionNode.m_iRemoveOnHit})[-]"));
             }
-            else if (conditionNode.m_iCondType == _ConditionType.StateDeBuff || conditionNode.m_iCondType == (_ConditionType)_ConditionTypeEx.StackStateDeBuff)
+            else if (conditionNode.m_iCondType == (_ConditionType)5 || conditionNode.m_iCondType == (_ConditionType)_ConditionTypeEx.StackStateDeBuff)
             {
                 text = $"[FF3030]{conditionNode.m_strName}({conditionNode.m_iRemoveByAttack})[-]";
             }

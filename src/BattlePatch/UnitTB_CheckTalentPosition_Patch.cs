@@ -118,7 +118,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                         UINGUI.BattleMessage(string.Format(StringTable.GetString(260019), __instance.unitName, talentData.m_strTalentName));
                         // Offsets each talent's label upward by its list index so several labels
                         // do not overlap.
-                        new EffectOverlay(__instance.thisT.position + new Vector3(0f, 1.5f + i, 0f), talentData.m_strTalentName.ToString(), _OverlayType.ParentedUI);
+                        new EffectOverlay(__instance.thisT.position + new Vector3(0f, 1.5f + i, 0f), talentData.m_strTalentName.ToString(), (_OverlayType)18);
                     }
                 }
             }
@@ -209,10 +209,10 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             /// </summary>
             static bool Prefix(UnitTB __instance, float fOrigDR, ref float __result)
             {
-                float damageReduce = fOrigDR + __instance.GetTileDamageReduc() + (float)__instance.GetEffectPartValue(_EffectPartType.DamageReductPercent, null);
+                float damageReduce = fOrigDR + __instance.GetTileDamageReduc() + (float)__instance.GetEffectPartValue((_EffectPartType)4, null);
                 // Example: base 10, tile 5, effect 5, percent 20, tile mod 0.1 gives 20 * 1.3 =
                 // 26.
-                damageReduce *= 1f + ((float)__instance.GetEffectPartValuePercent(_EffectPartType.DamageReductPercent, null)) * 0.01f + __instance.GetTileDamageReducMod();
+                damageReduce *= 1f + ((float)__instance.GetEffectPartValuePercent((_EffectPartType)4, null)) * 0.01f + __instance.GetTileDamageReducMod();
                 __result = Mathf.Max(0f, damageReduce);
                 return false;
             }
@@ -296,12 +296,12 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     return false;
                 }
                 int hpDamage;
-                float lifeStealRate, shieldRate;
+                float reflectRate, shieldRate;
 
                 // A dodge costs SP equal to fDodgeSpRate times full SP.
                 if (attInstance.missed)
                 {
-                    __instance.EffectPartAfterSuccess(_EffectPartType.DEFENSE, null, attInstance.srcUnit);
+                    __instance.EffectPartAfterSuccess((_EffectPartType)6, null, attInstance.srcUnit);
                     if (__instance.thisObj.layer != LayerManager.GetLayerUnitAIInvisible())
                     {
                         new EffectOverlay(thisT.position + new Vector3(0f, 0.5f, 0f), string.Empty, (_OverlayType)5);
@@ -313,7 +313,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 }
                 // Critical number and crit talents are skipped for hidden units and for effect
                 // types 1 and 3.
-                if (__instance.thisObj.layer != LayerManager.GetLayerUnitAIInvisible() && attInstance.critical && attInstance.unitAbility.effectType != _EffectType.Heal && attInstance.unitAbility.effectType != _EffectType.Friendly)
+                if (__instance.thisObj.layer != LayerManager.GetLayerUnitAIInvisible() && attInstance.critical && attInstance.unitAbility.effectType != (_EffectType)1 && attInstance.unitAbility.effectType != (_EffectType)3)
                 {
                     new EffectOverlay(thisT.position + new Vector3(0f, 1.5f, 0f), attInstance.damageDone.ToString(), (_OverlayType)4);
                     traverse.Method("CheckTalentBeCritical").GetValue();
@@ -344,13 +344,13 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 }
                 hpDamage = attInstance.damageDone;
 
-                // Life steal percent: unit value plus tile value, then scaled to a fraction.
-                lifeStealRate = (float)__instance.GetEffectPartValuePercent((_EffectPartType)15, null);
+                // Reflected damage percent: unit value plus tile value, then scaled to a fraction.
+                reflectRate = (float)__instance.GetEffectPartValuePercent((_EffectPartType)15, null);
                 if (__instance.occupiedTile != null)
                 {
-                    lifeStealRate += (float)__instance.occupiedTile.GetEffectPartValuePercent((_EffectPartType)15, __instance);
+                    reflectRate += (float)__instance.occupiedTile.GetEffectPartValuePercent((_EffectPartType)15, __instance);
                 }
-                lifeStealRate *= 0.01f;
+                reflectRate *= 0.01f;
                 // Shield fraction, clamped to 0..1 so damage can never turn negative or exceed the
                 // attack.
                 shieldRate = (float)__instance.GetEffectPartValuePercent((_EffectPartType)16, null);
@@ -361,12 +361,12 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 shieldRate *= 0.01f;
 
                 shieldRate = Mathf.Clamp(shieldRate, 0, 1f);
-                if (lifeStealRate > 0f)
+                if (reflectRate > 0f)
                 {
                     // Calls ApplyDamage on the attacker; the amount is damageDone times the
-                    // life-steal fraction.
-                    lifeStealRate = ((float)attInstance.damageDone) * lifeStealRate;
-                    int hp = Mathf.RoundToInt(lifeStealRate);
+                    // reflected fraction.
+                    reflectRate = ((float)attInstance.damageDone) * reflectRate;
+                    int hp = Mathf.RoundToInt(reflectRate);
                     attInstance.srcUnit.ApplyDamage(hp, null);
                 }
 
