@@ -4,7 +4,7 @@ using Z_XiakePre_Pllugin.Util;
 
 namespace Z_XiakePre_Pllugin.BattlePatch
 {
-    public static class ConditionNode_Extentions
+    public static class ConditionNode_Extensions
     {
        /// <summary>
        /// Stops at the first Absolute part of the given type, so only that part's chance roll

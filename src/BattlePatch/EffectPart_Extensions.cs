@@ -1,6 +1,6 @@
 namespace Z_XiakePre_Pllugin.BattlePatch
 {
-    public static class EffectPart_Extentions
+    public static class EffectPart_Extensions
     {
         /// <summary>
         /// True for InvokedAuras, AbsoluteAurasFriend and AbsoluteAuras.

@@ -175,7 +175,7 @@ namespace Z_XiakePre_Pllugin.UI
 			/// </summary>
 			static void Postfix(WgTalentTwoForm __instance, int iD, LevelUpPassiveNode node)
 			{
-				string title = LevelUpPassiveNode_Extenstion.GetTitle(node);
+				string title = LevelUpPassiveNode_Extension.GetTitle(node);
 				var m_LblSkill = Traverse.Create(__instance).Field("m_LblSkill").GetValue<Control>();
 				m_LblSkill.Text = title;
 			}

@@ -23,7 +23,7 @@ namespace Z_XiakePre_Pllugin.UI
 			Control explainLabel = traverse.Field("m_SkillInfoExplain").GetValue<Control>();
 			explainLabel.GameObject.SetActive(value: false);
 			Control titleLabel = traverse.Field("m_SkillInfoTitle").GetValue<Control>();
-			LevelUpPassiveNode_Extenstion.GetTitle_Desc(levelUpPassiveNode, out var title, out var desc);
+			LevelUpPassiveNode_Extension.GetTitle_Desc(levelUpPassiveNode, out var title, out var desc);
 			PassiveNode passiveNode = levelUpPassiveNode.m_PassiveNodeList[0];
 			// Stat-gain and poison-move nodes have no skill or neigong behind them, so only the
 			// title and text are shown.

@@ -5,7 +5,7 @@ namespace Z_XiakePre_Pllugin.Data
     /// <summary>
     /// 自訂 LevelUpPassiveNode 擴展方法
     /// </summary>
-    static class LevelUpPassiveNode_Extenstion
+    static class LevelUpPassiveNode_Extension
     {
         // 天賦,套路,內功
         public static string GetTitle(this LevelUpPassiveNode levelUpPassiveNode)
