@@ -563,7 +563,7 @@ namespace Z_XiakePre_Pllugin.Config
     }
 
     [HarmonyPatch(typeof(Heluo.Wulin.RoutineNewManager), "LoadFile")]
-    class TextDataManager_LoadFile_Patch
+    class RoutineNewManager_LoadFile_Patch
     {
         /// <summary>
         /// Replaces the game's own parser entirely; returning false skips it even when the file

@@ -11,7 +11,7 @@ namespace Z_XiakePre_Pllugin.UI
 	/// from the type of its first passive effect.
 	/// </summary>
 	[HarmonyPatch(typeof(WgSkillInfoForm), "UpdateSkillTowFormDLC")]
-	internal class WgTalentTwoForm_UpdateSkillTowFormDLC_Patch
+	internal class WgSkillInfoForm_UpdateSkillTowFormDLC_Patch
 	{
 		private static bool Prefix(WgSkillInfoForm __instance, int skillTreeID)
 		{
