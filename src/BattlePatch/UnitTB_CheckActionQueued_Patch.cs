@@ -65,7 +65,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 __instance.CheckTalentNightFragrance();
                 CoroutineUtil.Start(UnitTBExtern.ActionComplete(__instance, 0.24f));
             }
-            else if (attInstance.type == (_AttackType)EnumExtension.GetValue(_AttackTypeEx.Skill_RandomDoubleAttack))
+            else if (attInstance.type == _AttackTypeEx.Skill_RandomDoubleAttack.GetValue())
             {
                 float remainingAnimationTime = attInstance.animationLength - attInstance.lastEmitHitTime;
                 if (remainingAnimationTime < 0f)

@@ -102,7 +102,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     {
                         if (!attInstance.missed)
                         {
-                            if (attInstance.type == _AttackType.Skill || attInstance.type == _AttackType.Dbl || attInstance.type ==((_AttackType)EnumExtension.GetValue(_AttackTypeEx.Skill_RandomDoubleAttack)))
+                            if (attInstance.type == _AttackType.Skill || attInstance.type == _AttackType.Dbl || attInstance.type ==_AttackTypeEx.Skill_RandomDoubleAttack.GetValue())
                             {
                                 // If the hit-target talent effect triggers, stack-condition checks
                                 // are skipped for this hit.
@@ -154,7 +154,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                             // counterAttacking = true.
                             attInstance = target.CheckCounterAttack(attInstance);
                         }
-                        if (attInstance.type == _AttackType.Skill || attInstance.type == _AttackType.Dbl || attInstance.type ==((_AttackType)EnumExtension.GetValue(_AttackTypeEx.Skill_RandomDoubleAttack)))
+                        if (attInstance.type == _AttackType.Skill || attInstance.type == _AttackType.Dbl || attInstance.type ==_AttackTypeEx.Skill_RandomDoubleAttack.GetValue())
                         {
                             if (!attInstance.unitAbility.bItemSkill)
                             {
@@ -183,7 +183,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
             if (!__instance.IsDestroyed() && !attInstance.captureTarget && target.IsDestroyed())
             {
                 if (attInstance.type == _AttackType.Skill || attInstance.type == _AttackType.Dbl || attInstance.type == 
-                    ((_AttackType)EnumExtension.GetValue(_AttackTypeEx.Skill_RandomDoubleAttack)))
+                    _AttackTypeEx.Skill_RandomDoubleAttack.GetValue())
                 {
                     // Waits for the death effect before granting a fresh turn, so the extra move
                     // does not overlap the death animation.
@@ -281,7 +281,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                 // assistTheUnit field.
                 traverse.Field("assistTheUnit").GetValue<UnitTB>().AssistAttackComplete();
             }
-            else if(attInstance.type ==((_AttackType)EnumExtension.GetValue(_AttackTypeEx.Skill_RandomDoubleAttack)))
+            else if(attInstance.type ==_AttackTypeEx.Skill_RandomDoubleAttack.GetValue())
             {
                 float remainingAnimationTime = attInstance.animationLength - attInstance.lastEmitHitTime;
                 if (remainingAnimationTime < 0f)
@@ -305,7 +305,7 @@ namespace Z_XiakePre_Pllugin.BattlePatch
                     __instance.StartCoroutine(routine);
                 }
             }
-            else if(attInstance.type ==((_AttackType)EnumExtension.GetValue(_AttackTypeEx.Skill_ShouZhuAttack)))
+            else if(attInstance.type ==_AttackTypeEx.Skill_ShouZhuAttack.GetValue())
             {
                 // This attack type only releases one queued slot on its target, with no completion
                 // call here.
