@@ -16,19 +16,19 @@ internal class UnitTB_GetConditionInstantValuePercent_Patch
     private static bool Prefix(UnitTB __instance, _EffectPartType typePart, int ConditionID, int iRange,
         ref float __result)
     {
-        var num = 0f;
+        var total = 0f;
         var conditionNode = g_BattleControl.m_battleAbility.GetConditionNode(ConditionID);
         if (conditionNode == null)
         {
             // A missing condition is logged and yields 0 rather than throwing.
             Debug.LogError(ConditionID + " 狀態找不到");
-            __result = num;
+            __result = total;
             return false;
         }
 
         if (conditionNode.m_iCondType is not _ConditionType.Global and not _ConditionType.Invisible)
         {
-            __result = num;
+            __result = total;
             return false;
         }
 
@@ -56,15 +56,15 @@ internal class UnitTB_GetConditionInstantValuePercent_Patch
             // Global adds and Invisible subtracts; no other type reaches this loop.
             if (conditionNode.m_iCondType == _ConditionType.Global)
             {
-                num += current.m_iValueSum;
+                total += current.m_iValueSum;
             }
             else if (conditionNode.m_iCondType == _ConditionType.Invisible)
             {
-                num -= current.m_iValueSum;
+                total -= current.m_iValueSum;
             }
         }
 
-        __result = num;
+        __result = total;
         return false;
     }
 }

@@ -16,7 +16,7 @@ internal class UnitTB_GetEffectPartValuePercent_Patch
     private static bool Prefix(UnitTB __instance, _EffectPartType typePart, UnitAbility currentAbility, int iRange,
         ref float __result)
     {
-        var num = 0f;
+        var total = 0f;
         var traverse = UnitTBExtern.GetTraverse(__instance);
         if (UnitTBExtern.IsNeigongRunning(__instance, currentAbility))
         {
@@ -40,15 +40,15 @@ internal class UnitTB_GetEffectPartValuePercent_Patch
                         traverse.Method("CalculateEffectPart", effectPart, iRange).GetValue();
                     }
 
-                    num += effectPart.m_iValueSum;
+                    total += effectPart.m_iValueSum;
                 }
             }
 
             // Percent sums scale by level as well; for example 30 at level 5 gives 30 * 5 * 0.1 =
             // 15.
-            if (num != 0f)
+            if (total != 0f)
             {
-                num = num * (float)__instance.iNeigongLv * 0.1f;
+                total = total * __instance.iNeigongLv * 0.1f;
             }
         }
 
@@ -77,17 +77,17 @@ internal class UnitTB_GetEffectPartValuePercent_Patch
                 // DontCare subtract it.
                 if (current.m_iCondType is _ConditionType.Normal or _ConditionType.Global or _ConditionType.Special)
                 {
-                    num += current2.m_iValueSum;
+                    total += current2.m_iValueSum;
                 }
                 else if (current.m_iCondType is _ConditionType.Absolute or _ConditionType.Invisible
                          or _ConditionType.DontCare)
                 {
-                    num -= current2.m_iValueSum;
+                    total -= current2.m_iValueSum;
                 }
             }
         }
 
-        __result = num + __instance.GetUnitAbilityValuePercent(typePart, currentAbility, iRange, true);
+        __result = total + __instance.GetUnitAbilityValuePercent(typePart, currentAbility, iRange, true);
         return false;
     }
 }

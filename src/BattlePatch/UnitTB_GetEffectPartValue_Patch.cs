@@ -16,7 +16,7 @@ internal class UnitTB_GetEffectPartValue_Patch
     private static bool Prefix(UnitTB __instance, _EffectPartType typePart, UnitAbility currentAbility, int iRange,
         ref float __result)
     {
-        var num = 0f;
+        var total = 0f;
         var traverse = UnitTBExtern.GetTraverse(__instance);
         if (UnitTBExtern.IsNeigongRunning(__instance, currentAbility))
         {
@@ -42,15 +42,15 @@ internal class UnitTB_GetEffectPartValue_Patch
                         traverse.Method("CalculateEffectPart", effectPart, iRange).GetValue();
                     }
 
-                    num += effectPart.m_iValueSum;
+                    total += effectPart.m_iValueSum;
                 }
             }
 
             // Internal-art parts scale by level tenths; for example a sum of 20 at level 7 gives
             // 20 * 7 * 0.1 = 14.
-            if (num != 0f)
+            if (total != 0f)
             {
-                num = num * (float)__instance.iNeigongLv * 0.1f;
+                total = total * __instance.iNeigongLv * 0.1f;
             }
         }
 
@@ -80,18 +80,18 @@ internal class UnitTB_GetEffectPartValue_Patch
                 // DontCare subtract it; any other type is skipped after the recompute.
                 if (current.m_iCondType is _ConditionType.Normal or _ConditionType.Global or _ConditionType.Special)
                 {
-                    num += current2.m_iValueSum;
+                    total += current2.m_iValueSum;
                 }
                 else if (current.m_iCondType is _ConditionType.Absolute or _ConditionType.Invisible
                          or _ConditionType.DontCare)
                 {
-                    num -= current2.m_iValueSum;
+                    total -= current2.m_iValueSum;
                 }
             }
         }
 
         // The unit's ability value is added last, after every condition has been summed.
-        __result = num + __instance.GetUnitAbilityValue(typePart, currentAbility, iRange, true);
+        __result = total + __instance.GetUnitAbilityValue(typePart, currentAbility, iRange, true);
         return false;
     }
 }
