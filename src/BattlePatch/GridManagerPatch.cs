@@ -35,11 +35,11 @@ namespace Z_XiakePre_Pllugin.BattlePatch
         class Tile_OnTouchMouseEnter_Patch
         {
             /// <summary>
-            /// Logs the hovered tile only when EablePrintCell is on.
+            /// Logs the hovered tile only when EnablePrintCell is on.
             /// </summary>
             static void Postfix(Tile __instance)
             {
-                if (GM.GMConsle.EablePrintCell)
+                if (GM.GMConsle.EnablePrintCell)
                 {
                     Log.Info(string.Format("当前格子: {0}", __instance.name));
                 }

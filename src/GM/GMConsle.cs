@@ -392,7 +392,7 @@ namespace Z_XiakePre_Pllugin.GM
             }
             UnityEngine.GUILayout.EndHorizontal();
 
-            EablePrintCell = UnityEngine.GUILayout.Toggle(EablePrintCell, "打印格子");
+            EnablePrintCell = UnityEngine.GUILayout.Toggle(EnablePrintCell, "打印格子");
             UnityEngine.GUILayout.EndVertical();
         }
 
@@ -685,7 +685,7 @@ namespace Z_XiakePre_Pllugin.GM
             UnityEngine.GUILayout.EndHorizontal();
             Z_XiakePre_Pllugin.BattlePatch.AIManager_AIRoutine_Patch.IsUseThread = UnityEngine.GUILayout.Toggle(Z_XiakePre_Pllugin.BattlePatch.AIManager_AIRoutine_Patch.IsUseThread, "AI是否使用线程");
 
-            EablePrintCell = UnityEngine.GUILayout.Toggle(EablePrintCell, "打印格子");
+            EnablePrintCell = UnityEngine.GUILayout.Toggle(EnablePrintCell, "打印格子");
             UnityEngine.GUILayout.EndVertical();
         }
 
@@ -693,7 +693,7 @@ namespace Z_XiakePre_Pllugin.GM
         /// This is static so code outside this component can read the cell-printing switch without
         /// a reference to it.
         /// </summary>
-        public static bool EablePrintCell = false;
+        public static bool EnablePrintCell = false;
 
         private void DrawEffectParts(List<EffectPart> effectParts)
         {

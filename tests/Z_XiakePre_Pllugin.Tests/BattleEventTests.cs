@@ -258,14 +258,14 @@ namespace Z_XiakePre_Pllugin.Tests
             Console.SetOut(output);
             try
             {
-                GM.GMConsle.EablePrintCell = false;
+                GM.GMConsle.EnablePrintCell = false;
                 Traverse.Create(BattleWorld.Tiles[3]).Method("OnTouchMouseEnter").GetValue();
-                GM.GMConsle.EablePrintCell = true;
+                GM.GMConsle.EnablePrintCell = true;
                 Traverse.Create(BattleWorld.Tiles[5]).Method("OnTouchMouseEnter").GetValue();
             }
             finally
             {
-                GM.GMConsle.EablePrintCell = false;
+                GM.GMConsle.EnablePrintCell = false;
                 Console.SetOut(console);
             }
             Assert.DoesNotContain("Tile3", output.ToString());

@@ -32,7 +32,7 @@ namespace Z_XiakePre_Pllugin.Tests
             }
             Console.SetOut(m_Console);
             UnityEngine.Time.timeScale = 1f;
-            GMConsle.EablePrintCell = false;
+            GMConsle.EnablePrintCell = false;
             AIManager_AIRoutine_Patch.IsUseThread = true;
         }
 
@@ -98,7 +98,7 @@ namespace Z_XiakePre_Pllugin.Tests
             Assert.Equal(1001, Assert.Single(npc.NeigongList).iSkillID);
             Assert.Equal(2f, UnityEngine.Time.timeScale);
             Assert.Equal(105003, Game.g_BattleControl.m_iBattleID);
-            Assert.True(GMConsle.EablePrintCell);
+            Assert.True(GMConsle.EnablePrintCell);
 
             Frame(() =>
             {
