@@ -148,12 +148,12 @@ namespace Z_XiakePre_Pllugin.UI
                 // visited; only the title icon is kept.
                 for (int j = t.childCount - 1; j >= 0; j--)
                 {
-                    Transform t1 = t.GetChild(j);
-                    if (t1.name != "NeigongTitleIcon")
-                        Object.Destroy(t1.gameObject);
+                    Transform child = t.GetChild(j);
+                    if (child.name != "NeigongTitleIcon")
+                        Object.Destroy(child.gameObject);
                     else
                     {
-                        t1.transform.localPosition = new Vector3(-52, 0, 0);
+                        child.localPosition = new Vector3(-52, 0, 0);
                     }
                 }
 
@@ -185,12 +185,12 @@ namespace Z_XiakePre_Pllugin.UI
                 UnityEngine.Object.Destroy(t.GetComponent<WgNowPractice>());
                 for (int j = t.childCount - 1; j >= 0; j--)
                 {
-                    Transform t1 = t.GetChild(j);
-                    if (t1.name != "LblNowPractice" && t1.name != "IconPracticeOpen" && t1.name != "LblNowPractice")
-                        UnityEngine.Object.Destroy(t1.gameObject);
-                    else if (t1.name == "LblNowPractice")
+                    Transform child = t.GetChild(j);
+                    if (child.name != "LblNowPractice" && child.name != "IconPracticeOpen" && child.name != "LblNowPractice")
+                        UnityEngine.Object.Destroy(child.gameObject);
+                    else if (child.name == "LblNowPractice")
                     {
-                        t1.GetComponent<UILabel>().text = "反击招式";
+                        child.GetComponent<UILabel>().text = "反击招式";
                     }
                 }
                 m_nowCounterAbility = t.gameObject.AddComponent<WgNowCounterAbility>();
@@ -205,10 +205,10 @@ namespace Z_XiakePre_Pllugin.UI
                 t.SetParent(gridTalentl.GameObject.transform.parent, false);
                 for (int j = t.childCount - 1; j >= 0; j--)
                 {
-                    Transform t1 = t.GetChild(j);
-                    if (t1.name == "LblChangePractice")
+                    Transform child = t.GetChild(j);
+                    if (child.name == "LblChangePractice")
                     {
-                        t1.GetComponent<UILabel>().text = "选择反击招式";
+                        child.GetComponent<UILabel>().text = "选择反击招式";
                     }
                 }
 
